@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+internal class Global
+{
+    internal static Dictionary<string, int> StringIndexMap;
+}
