@@ -12,6 +12,31 @@ namespace VECTOR
         {
             InitializeComponent();
         }
+
+        public AboutForm(string version, string company, string product, string serialNumber, int option1, int option2)
+            : this()
+        {
+            DeviceInfo info = new DeviceInfo();
+            info.NameProduct = product;
+            info.Unit = product;
+            info.Version = version;
+            info.SerialNumber = serialNumber;
+            info.Company = company;
+            info.Copyright = "Copyright \u00a9 " + company;
+            info.FrameworkText = ".NET Framework " + Environment.Version.ToString();
+            info.AdvancedInfo = "";
+            if ((option1 & 0x01) != 0) info.AdvancedInfo += "DTF ";
+            if ((option1 & 0x04) != 0) info.AdvancedInfo += "ARP ";
+            if ((option1 & 0x08) != 0) info.AdvancedInfo += "GPS Map ";
+            if ((option1 & 0x10) != 0) info.AdvancedInfo += "GPS Antenna Meas ";
+            if (option2 != 0) info.AdvancedInfo += "opt2: " + option2.ToString("X");
+            info.FontAdvancedSize = 8F;
+            info.LocXAdvancedText = 230;
+            info.LocYAdvancedText = 133;
+            info.WidhtAdvancedText = 252;
+            info.HeightAdvancedText = 20;
+            SetLbl(info);
+        }
         public void SetLbl(DeviceInfo deviceInfo)
         {
             PnaText.Text = deviceInfo.NameProduct;

@@ -169,7 +169,7 @@ namespace VECTOR
             if (incVal < MinStep ) incVal = MinStep;
             if (incVal > MaxStep) incVal = MaxStep;
 
-            if (IncrDir == IncrDirection.Positive)
+            if (IncrDir == IncrDirection.Up)
             {
                 UiVal = UiVal + incVal;
             }
@@ -220,5 +220,119 @@ namespace VECTOR
     }
 
     
+
+
+    public enum SettingsElements { UiVal, IncrementStep };
+
+    public class DoubleParameter
+    {
+        private double uiVal;
+        private double hwVal;
+        private double incrStep;
+        private double[] incrStepPresets;
+        public double MaxVal;
+        public double MinVal;
+        public double MaxStep;
+        public double MinStep;
+
+        public double UiVal { get { return uiVal; } set { uiVal = Math.Min(Math.Max(value, MinVal), MaxVal); } }
+
+        public double HwVal { get { return hwVal; } set { hwVal = Math.Min(Math.Max(value, MinVal), MaxVal); } }
+
+        public double IncrStep { get { return incrStep; } set { incrStep = Math.Min(Math.Max(value, MinStep), MaxStep); } }
+
+        public DoubleParameter(double UiVal, double HwVal, double IncrStep, double MaxVal, double MinVal, double MaxStep, double MinStep)
+        {
+            this.MaxVal = MaxVal;
+            this.MinVal = MinVal;
+            this.MaxStep = MaxStep;
+            this.MinStep = MinStep;
+            uiVal = UiVal;
+            hwVal = HwVal;
+            incrStep = IncrStep;
+        }
+
+        public DoubleParameter(double UiVal, double HwVal, double IncrStep, double MaxVal, double MinVal, double[] IncrStepPresets)
+            : this(UiVal, HwVal, IncrStep, MaxVal, MinVal, IncrStepPresets[IncrStepPresets.Length - 1], IncrStepPresets[0])
+        {
+            incrStepPresets = IncrStepPresets;
+        }
+
+        public void Incr(IncrDirection IncrDir, double IncrCount)
+        {
+            double incVal = Math.Min(Math.Max(IncrCount * incrStep, MinStep), MaxStep);
+            UiVal = (IncrDir == IncrDirection.Up) ? UiVal + incVal : UiVal - incVal;
+        }
+
+        // moves the increment step along the preset list
+        public void SetIncrPreset(IncrDirection IncrDir, int IncrCount)
+        {
+            if (incrStepPresets == null) return;
+            int idx = Array.FindIndex(incrStepPresets, p => p >= incrStep);
+            if (idx < 0) idx = incrStepPresets.Length - 1;
+            idx += (IncrDir == IncrDirection.Up) ? IncrCount : -IncrCount;
+            IncrStep = incrStepPresets[Math.Min(Math.Max(idx, 0), incrStepPresets.Length - 1)];
+        }
+
+        public void LoadFromString(string ParamStr)
+        {
+            try
+            {
+                string[] elements = ParamStr.Split(new char[] { ';' });
+                uiVal = Convert.ToDouble(elements[(int)SettingsElements.UiVal]);
+                incrStep = Convert.ToDouble(elements[(int)SettingsElements.IncrementStep]);
+            }
+            catch
+            {
+            }
+        }
+
+        public void LoadIncrStepFromString(string ParamStr)
+        {
+            try
+            {
+                string[] elements = ParamStr.Split(new char[] { ';' });
+                incrStep = Convert.ToDouble(elements[(int)SettingsElements.IncrementStep]);
+            }
+            catch
+            {
+            }
+        }
+
+        public string GetSettingsString()
+        {
+            return String.Format("{0};{1};", uiVal.ToString("R"), incrStep.ToString("R"));
+        }
+    }
+
+    public class UshortParameter
+    {
+        private ushort uiVal;
+        public ushort HwVal;
+        public ushort IncrStep;
+        public ushort MaxVal;
+        public ushort MinVal;
+        public ushort MaxStep;
+        public ushort MinStep;
+
+        public ushort UiVal { get { return uiVal; } set { uiVal = Math.Min(Math.Max(value, MinVal), MaxVal); } }
+
+        public UshortParameter(ushort UiVal, ushort HwVal, ushort IncrStep, ushort MaxVal, ushort MinVal, ushort MaxStep, ushort MinStep)
+        {
+            this.MaxVal = MaxVal;
+            this.MinVal = MinVal;
+            this.MaxStep = MaxStep;
+            this.MinStep = MinStep;
+            uiVal = UiVal;
+            this.HwVal = HwVal;
+            this.IncrStep = IncrStep;
+        }
+
+        public void Incr(IncrDirection IncrDir, double IncrCount)
+        {
+            int incVal = Math.Min(Math.Max(Convert.ToInt32(IncrCount) * IncrStep, MinStep), MaxStep);
+            UiVal = (ushort)Math.Min(Math.Max((IncrDir == IncrDirection.Up) ? uiVal + incVal : uiVal - incVal, MinVal), MaxVal);
+        }
+    }
 
 }

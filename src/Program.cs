@@ -1,0 +1,32 @@
+using System;
+using System.Windows.Forms;
+
+namespace VECTOR
+{
+    static class Program
+    {
+        // Shows the form of the current mode; a form that closes with OK hands on to NewInstrumentModeId
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            int modeId = 0;
+            while (true)
+            {
+                dynamic form = CreateForm(modeId);
+                if (form == null || form.ShowDialog() != DialogResult.OK || form.FlagCloseSoftware)
+                    break;
+                modeId = form.NewInstrumentModeId;
+            }
+        }
+
+        internal static Form CreateForm(int modeId)
+        {
+            switch (modeId)
+            {
+                default: return null;
+            }
+        }
+    }
+}
