@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 
 namespace VECTOR
 {
-    public partial class EVRIVEX_FastPlotterControl1 : UserControl
+    public partial class EVRIVEX_FastPlotterControl : UserControl
     {
         public enum PlotMode
         {
@@ -20,7 +20,7 @@ namespace VECTOR
             Constellation,
         };
 
-        public EVRIVEX_FastPlotterControl1()
+        public EVRIVEX_FastPlotterControl()
         {
             InitializeComponent();
 
@@ -680,11 +680,11 @@ namespace VECTOR
         {
             this.SuspendLayout();
             // 
-            // EVRIVEX_FastPlotterControl1
+            // EVRIVEX_FastPlotterControl
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Name = "EVRIVEX_FastPlotterControl1";
+            this.Name = "EVRIVEX_FastPlotterControl";
             this.Size = new System.Drawing.Size(1024, 512);
             this.Paint += new System.Windows.Forms.PaintEventHandler(this.EVRIVEX_FastPlotterControl_Paint);
             this.Resize += new System.EventHandler(this.EVRIVEX_FastPlotterControl_Resize);
