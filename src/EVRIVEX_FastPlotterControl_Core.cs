@@ -1567,6 +1567,7 @@ namespace VECTOR
                     }
 
                 }
+                DrawTraceList();
 				#endregion
 
 
