@@ -369,16 +369,16 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.OneColumnTopLeft;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnTopLeft;
                     break;
                 case 2:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.OneColumnTopRight;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnTopRight;
                     break;
                 case 3:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.OneColumnBottomLeft;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomLeft;
                     break;
                 case 4:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.OneColumnBottomRight;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomRight;
                     break;
                 case 5:
                     LoadMenuMkLayout2(0);
@@ -415,10 +415,10 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.TwoColumnsTop;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.TwoColumnsTop;
                     break;
                 case 2:
-                    plotter1.MarkerLayout = ELAD_FastPlotterControl.MarkerLayouts.TwoColumnsBottom;
+                    plotter1.MarkerLayout = EVRIVEX_FastPlotterControl.MarkerLayouts.TwoColumnsBottom;
                     break;
                 case 5:
                     LoadMenuMkLayout1(0);
