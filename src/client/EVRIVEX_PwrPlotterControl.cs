@@ -84,7 +84,7 @@ namespace VECTOR
         private int TraceStartIndex = 0;
         private int TraceLength = 0;
 
-        public byte[] InfoBatteria = new byte[80];
+        public byte[] InfoBatteria = new byte[128];
 
         public bool NoGraph = false;
 
@@ -401,7 +401,7 @@ namespace VECTOR
         #region Public API
         public void InitData()
         {
-            if (PlotStartPosition == PowerPlotStarPosition.Start)
+            if (PlotStartPosition == PowerPlotStarPosition.Begin)
             {
                 TraceStartIndex = 0;
                 TraceLength = 0;
@@ -420,7 +420,7 @@ namespace VECTOR
         }
         public void AddData(double NewMeas)
         {
-            if (PlotStartPosition == PowerPlotStarPosition.Start)
+            if (PlotStartPosition == PowerPlotStarPosition.Begin)
             {
                 if (TraceLength == 0)
                 {
