@@ -21,11 +21,17 @@ namespace VECTOR.Tests
             }
         }
 
-        // The action runs once the dialog is up and must close it
+        // The action runs once the dialog is up; a dialog it leaves open is closed (Cancel), a failure is rethrown
         static DialogResult Run(Form f, Action act)
         {
-            f.Shown += (s, e) => act();
-            return f.ShowDialog();
+            Exception err = null;
+            f.Shown += delegate {
+                try { act(); } catch (Exception x) { err = x; }
+                if (f.DialogResult == DialogResult.None) f.Close();
+            };
+            DialogResult r = f.ShowDialog();
+            if (err != null) throw err;
+            return r;
         }
 
         static string[] Report(ReportViewerForm f)
@@ -38,7 +44,6 @@ namespace VECTOR.Tests
                     .Concat(Get<ListView>(f, "lvMarkers").Columns.Cast<ColumnHeader>().Select(c => c.Text))
                     .Concat(Get<ListView>(f, "lvMarkers").Items.Cast<ListViewItem>().Select(i =>
                         string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)))).ToArray();
-                f.Close();
             });
             f.Dispose();
             return shown;
@@ -151,7 +156,6 @@ namespace VECTOR.Tests
                 Get<NumericUpDown>(f, "numFreq").Value = 3000;
                 Get<NumericUpDown>(f, "numDAC").Value = 65535;
                 Get<Button>(f, "btnSend").PerformClick();
-                f.Close();
             });
             f.Dispose();
             Assert.Equal(2, sent.Count);
