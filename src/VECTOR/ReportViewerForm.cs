@@ -41,7 +41,7 @@ namespace VECTOR
             CancelButton = btnClose;
             Text = title;
             StartPosition = FormStartPosition.CenterScreen;
-            ClientSize = new Size(800, 480);
+            ClientSize = new Size(800, 450);
 
             AddPicture(logo, new Size(160, 60));
             AddLabel(version, 9F, FontStyle.Regular);
