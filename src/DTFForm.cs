@@ -61,7 +61,7 @@ namespace VECTOR
                             string m = string.Format("Mk{0}", (j + 1).ToString());
                             string f = string.Format("{0}{1}", marker.AbscissaValue.ToString("##0.######"), marker.AbscissaUnit);
                             double v = marker.FreqVectorIdx.UiVal * meterResolution;
-                            if (DtfMode == DTFMode.FULL_BAND)
+                            if (DtfMode == DTFMode.FromFile)
                             {
                                 v = marker.FreqVectorIdx.UiVal * meterResolutionFromFile;
                             }
@@ -479,7 +479,7 @@ namespace VECTOR
 
             if (SelectedMarker>0)
             {
-                if (DtfMode == DTFMode.FULL_BAND)
+                if (DtfMode == DTFMode.FromFile)
                 {
                     step = meterResolutionFromFile;
                     range = RangeFromFile.UiVal;
@@ -521,7 +521,7 @@ namespace VECTOR
                         double stopFreq = StopFrequency.UiVal;
                         switch (DtfMode)
                         {
-                            case DTFMode.FULL_BAND:
+                            case DTFMode.FromFile:
                                 startFreq = StartFrequencyFromFile;
                                 stopFreq = StopFrequencyFromFile;
                                 break;
@@ -552,7 +552,7 @@ namespace VECTOR
 
             switch (DtfMode)
             {
-                case DTFMode.FULL_BAND:
+                case DTFMode.FromFile:
                     startFreq = StartFrequencyFromFile;
                     stopFreq = StopFrequencyFromFile;
                     break;
@@ -594,7 +594,7 @@ namespace VECTOR
                     FreqMtsTmp = this.CheckMkFrequency(FreqMtsTmp);
 
                     markers[SelTrace0, SelectedMk0].FreqVectorIdx.UiVal = Convert.ToInt16(FreqMtsTmp / meterResolution);
-                    if (DtfMode == DTFMode.FULL_BAND)
+                    if (DtfMode == DTFMode.FromFile)
                     {
                         markers[SelTrace0, SelectedMk0].FreqVectorIdx.UiVal = Convert.ToInt16(FreqMtsTmp / meterResolutionFromFile);
                     }
@@ -612,7 +612,7 @@ namespace VECTOR
             int Npoints = (int)SweepPointN.UiVal;
             switch (DtfMode)
             {
-                case DTFMode.FULL_BAND:
+                case DTFMode.FromFile:
                     Npoints = (int)numberOfPointsFromFile;
                     break;
                 default:
@@ -817,7 +817,7 @@ namespace VECTOR
             else
             {
                 double range = (mk.FreqVectorIdx.UiVal)*meterResolution;
-                if (DtfMode == DTFMode.FULL_BAND)
+                if (DtfMode == DTFMode.FromFile)
                 {
                     range = (mk.FreqVectorIdx.UiVal)*meterResolutionFromFile;
                 }

@@ -25,6 +25,7 @@ namespace VECTOR
         {
             switch (modeId)
             {
+                case 5: return new DTFForm();
                 default: return null;
             }
         }

@@ -360,7 +360,7 @@ namespace VECTOR
             bool MkChanged = false;
             for (int i = 0; i < NumOfTrace; i++)
             {
-                if (TraceStateVector[i] == VECTOR.TraceState.TRACE_STATE_ON)
+                if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
                     for (int j = 0; j < 8; j++)
                     {
@@ -398,7 +398,7 @@ namespace VECTOR
             bool MkChanged = false;
             for (int i = 0; i < NumOfTrace; i++)
             {
-                if (TraceStateVector[i] == VECTOR.TraceState.TRACE_STATE_ON)
+                if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
                     for (int j = 0; j < 8; j++)
                     {

@@ -891,7 +891,7 @@ namespace VECTOR
         ///==================================================  Auxiliary functions  ================
         private uint[] GenerateFreqTable()
         {
-            if (DtfMode == DTFMode.FromResults)
+            if (DtfMode == DTFMode.FromFile)
             {
                 return null;
             }
@@ -959,7 +959,7 @@ namespace VECTOR
 
         private uint[] GenerateFreqTableFromFile()
         {
-            if (DtfMode != DTFMode.FromResults)
+            if (DtfMode != DTFMode.FromFile)
                 return null;
 
             uint[] tmp = new uint[numberOfPointsFromFile];

@@ -27,7 +27,7 @@ namespace VECTOR
             while (RunVnaThread)
             {
 
-                if (DtfMode == DTFMode.Auto)
+                if (DtfMode == DTFMode.FromFile)
                 {
                     if (StartFrequency.HwVal != StartFrequencyFromFile ||
                         StopFrequency.HwVal != StopFrequencyFromFile ||

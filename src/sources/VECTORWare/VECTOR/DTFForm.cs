@@ -41,7 +41,7 @@ namespace VECTOR
                 DTF_AdjustFrequencies();
             }
             UpdateMkFreqIdx();
-            InitPlotCb(reLoadID: true);
+            InitPlotCb(ReInitAmplVector: true);
             LoadMenuDtfCb(2);
             ChkActiveMkFreq();
             return 0;
@@ -68,7 +68,7 @@ namespace VECTOR
             }
             LoadMenuDtf(1);
             UpdateMkFreqIdx();
-            InitPlot(reLoadID: true);
+            InitPlot(ReInitAmplVector: true);
             ChkActiveMkFreq();
             return 0;
         }
@@ -95,7 +95,7 @@ namespace VECTOR
             }
             LoadMenuDtf(3);
             UpdateMkFreqIdx();
-            InitPlot(reLoadID: true);
+            InitPlot(ReInitAmplVector: true);
             ChkActiveMkFreq();
             return 0;
         }

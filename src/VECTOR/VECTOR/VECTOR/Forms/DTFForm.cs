@@ -516,7 +516,7 @@ public partial class DTFForm: Form
         lblParamName.Focus();
     }
 
-    private string LoadMenuOption(string name, byte option, byte index, int btn)
+    private string LoadMenuOption(string name, int option, byte index, int btn)
     {
         if ( (option & index) == 0x00 ) DimmedButton(btn);      // If option is not installed => Dim the button
         return name;
