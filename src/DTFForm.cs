@@ -547,14 +547,13 @@ namespace VECTOR
         private double CheckMkFrequency(double freq)
         {
             double outFreq = freq;
-            double startFreq = StartFrequency.UiVal;
-            double stopFreq = StopFrequency.UiVal;
+            double startFreq = 0;
+            double stopFreq = Range.UiVal;
 
             switch (DtfMode)
             {
                 case DTFMode.FromFile:
-                    startFreq = StartFrequencyFromFile;
-                    stopFreq = StopFrequencyFromFile;
+                    stopFreq = RangeFromFile.UiVal;
                     break;
                 default:
                     break;

@@ -162,8 +162,8 @@ namespace VECTOR
 
                                                 if (update_GlobalMeasData)
                                                 {
-                                                    GlobalMeasData[i * 2] = SweepDatas[sdIndex];
-                                                    GlobalMeasData[i * 2 + 1] = SweepDatas[sdIndex + 1];
+                                                    GlobalMeasData[i * 2] = SweepDatas[sdIndex - 2];
+                                                    GlobalMeasData[i * 2 + 1] = SweepDatas[sdIndex - 1];
                                                 }
                                             }
                                             else // if user has de-selected the DTF algorithm, he is interested only in the Hx data

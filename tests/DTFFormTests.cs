@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using PNA4500DllInterface;
+using PNA4500EncoderInterface;
+using Xunit;
+
+namespace VECTOR.Tests
+{
+    // DTFForm created by the launcher (mode 5) and shown modally; keys, soft keys and the knob as the user drives them
+    public class DTFFormTests
+    {
+        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+        static readonly string Tmp = Path.Combine(Path.GetTempPath(), "dtf-tests");
+
+        static T Get<T>(object o, string name)
+        {
+            FieldInfo f = o.GetType().GetField(name, Any);
+            if (f != null) return (T)f.GetValue(o);
+            return (T)o.GetType().GetProperty(name, Any).GetValue(o, null);
+        }
+        static void Set(object o, string name, object v) { o.GetType().GetField(name, Any).SetValue(o, v); }
+        static object Call(object o, string name, params object[] args)
+        {
+            return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
+        }
+
+        static void Wait(Func<bool> cond, int ms = 5000)
+        {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (!cond())
+            {
+                Assert.True(sw.ElapsedMilliseconds < ms, "timed out");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        // The form as the launcher makes it, shown modally; act runs once it is up, the form is closed afterwards
+        static DialogResult Run(Action<Form> act)
+        {
+            Form f = (Form)typeof(DTFForm).Assembly.GetType("VECTOR.Program")
+                .GetMethod("CreateForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 5 });
+            Exception err = null;
+            f.Shown += delegate {
+                try { act(f); } catch (Exception x) { err = x; }
+                if (f.Visible && f.DialogResult == DialogResult.None) f.Close();
+            };
+            DialogResult r = f.ShowDialog();
+            f.Dispose();
+            if (err != null) throw err;
+            return r;
+        }
+
+        static void Key(Form f, Keys k)
+        {
+            if (!(bool)Call(f, "ManageKeyShortcut", k))
+                Call(f, "Form1_KeyDown", f, new KeyEventArgs(k));
+        }
+        static void Btn(Form f, int n) { Get<Button>(f, "btn" + n).PerformClick(); }
+        static void Enter(Form f, string text) { Get<TextBox>(f, "txtParamEdit").Text = text; Key(f, Keys.Enter); }
+        static EVRIVEX_FastPlotterControl Plot(Form f) { return Get<EVRIVEX_FastPlotterControl>(f, "plotter1"); }
+        static double Res(Form f) { return Get<double>(f, "meterResolution"); }
+
+        // distance of the strongest return on trace 1
+        static double Peak(Form f, double res)
+        {
+            BasicCplx[] d = Plot(f).YdataList[0];
+            int k = 0;
+            for (int i = 0; i < d.Length; i++) if (d[i].Real > d[k].Real) k = i;
+            return k * res;
+        }
+
+        // The next dialog the form opens (any form but itself) gets act; a file dialog gets the path typed and confirmed
+        static void OnDialog(Form owner, Action<Form> act)
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += delegate {
+                Form d = Application.OpenForms.Cast<Form>().LastOrDefault(x => x != owner && x.Visible && !(x is LoadingForm));
+                if (d == null) return;
+                t.Stop();
+                act(d);
+            };
+            t.Start();
+        }
+        static void FileDialog(Form owner, string path)
+        {
+            OnDialog(owner, d => {
+                d.Controls.OfType<ComboBox>().First(c => !c.Text.Contains("(*.")).Text = path;
+                d.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            });
+        }
+
+        [Fact]
+        public void LiveSweepShowsTheCableEndAtFiveMetresAndRefreshesEachSweep()
+        {
+            Run(f => {
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                Assert.Equal("100.00m", Plot(f).StopFreqString);
+                foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+            });
+        }
+    }
+}
