@@ -18,6 +18,7 @@ namespace VECTOR.Tests
     {
         const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
         static readonly string Tmp = Path.Combine(Path.GetTempPath(), "dtf-tests");
+        static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RENSARA", "PNA4500");
 
         static T Get<T>(object o, string name)
         {
@@ -31,20 +32,29 @@ namespace VECTOR.Tests
             return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
         }
 
-        static void Wait(Func<bool> cond, int ms = 5000)
+        static void Wait(Func<bool> cond, int ms = 5000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
             Stopwatch sw = Stopwatch.StartNew();
             while (!cond())
             {
-                Assert.True(sw.ElapsedMilliseconds < ms, "timed out");
+                Assert.True(sw.ElapsedMilliseconds < ms, "timed out at line " + line);
                 Application.DoEvents();
                 Thread.Sleep(20);
             }
         }
 
-        // The form as the launcher makes it, shown modally; act runs once it is up, the form is closed afterwards
-        static DialogResult Run(Action<Form> act)
+        static void Pump(int ms)
         {
+            Stopwatch sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(10); }
+        }
+
+        // The form as the launcher makes it, shown modally; act runs once it is up, the form is closed afterwards
+        static DialogResult Run(Action<Form> act, bool keepSettings = false)
+        {
+            Directory.CreateDirectory(Folder);
+            if (!keepSettings) File.Delete(Path.Combine(Folder, "Settings.xml"));
+            File.WriteAllText(Path.Combine(Folder, "Kn00.xml"), "<xml_config><USEKNOB value=\"1\" /></xml_config>");
             Form f = (Form)typeof(DTFForm).Assembly.GetType("VECTOR.Program")
                 .GetMethod("CreateForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 5 });
             Exception err = null;
@@ -105,6 +115,75 @@ namespace VECTOR.Tests
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
                 foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+            });
+        }
+
+        [Fact]
+        public void DtfMenuSetsRangeWindowDielectricFromTheCableListAndSingleShot()
+        {
+            Run(f => {
+                Key(f, Keys.F2);
+                Btn(f, 2);
+                Enter(f, "50m");
+                Assert.Equal(50, Get<DoubleParameter>(f, "Range").UiVal);
+                Assert.Equal("50.00m", Plot(f).StopFreqString);
+                Wait(() => Res(f) == 0.125 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
+                Btn(f, 3);
+                PNA4500EncoderInterfaceClass.Turn(1);
+                Wait(() => Get<TextBox>(f, "txtParamEdit").Text == "Hamming");
+                Btn(f, 1);
+                Btn(f, 1);
+                Enter(f, "0.8");
+                Assert.Equal(0.8, Get<DoubleParameter>(f, "Dielectric").UiVal);
+                Btn(f, 1);
+                Assert.Equal("DIELETRIC MODE", Get<Label>(f, "labelMM").Text);
+                Assert.Equal("RG-58", Get<DualFontButton>(f, "btn2").Text1);
+                Btn(f, 2);
+                Assert.Equal(0.66, Get<DoubleParameter>(f, "Dielectric").UiVal);
+                Key(f, Keys.F2);
+                Btn(f, 4);
+                Assert.Equal("SingleShot", Get<DualFontButton>(f, "btn6").Text2);
+                Wait(() => !Get<bool>(f, "singleShotFlag"));
+                Pump(200);
+                foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
+                Pump(300);
+                Assert.All(Plot(f).YdataList[0], c => Assert.Equal(-200, c.Real));
+                Btn(f, 6);
+                Btn(f, 6);
+                Assert.Equal("Auto", Get<DualFontButton>(f, "btn6").Text2);
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
+            });
+        }
+
+        [Fact]
+        public void TraceSavedAsS1pCarriesTheMeasuredPointsAndLoadsBackAsItsDtf()
+        {
+            Directory.CreateDirectory(Tmp);
+            string s1p = Path.Combine(Tmp, "t" + Environment.TickCount + ".s1p");
+            Run(f => {
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                Key(f, Keys.F6);
+                Btn(f, 2);
+                FileDialog(f, s1p);
+                Btn(f, 2);
+                string[] rows = File.ReadAllLines(s1p);
+                Assert.Equal("!RENSARA ,PNA4500 ,PNA4500-0001 ,1.0.11", rows[0]);
+                Assert.Contains("!Dielectric: 0.660", rows);
+                string[] p0 = rows[rows.ToList().IndexOf("# Hz  S  DB  R 50") + 1].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(401, rows.Length - rows.ToList().IndexOf("# Hz  S  DB  R 50") - 1);
+                double f0 = double.Parse(p0[0]);
+                double deg = Math.IEEERemainder(-4 * Math.PI * f0 * 5 / (0.66 * 299792458d), 2 * Math.PI) * 180 / Math.PI;
+                Assert.Equal(deg, double.Parse(p0[2], System.Globalization.CultureInfo.InvariantCulture), 1);
+                Key(f, Keys.F2);
+                Btn(f, 2);
+                Enter(f, "50");
+                FileDialog(f, s1p);
+                Btn(f, 5);
+                Assert.Equal("FromFile", Get<DualFontButton>(f, "btn6").Text2);
+                Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
+                Pump(300);
+                Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
+                Assert.Equal("100.00m", Plot(f).StopFreqString);
             });
         }
     }
