@@ -186,5 +186,124 @@ namespace VECTOR.Tests
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
             });
         }
+
+        [Fact]
+        public void MarkersReadDistancesMaxFindsTheCableEndDeltaAndLayouts()
+        {
+            Run(f => {
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                Key(f, Keys.F8);
+                Btn(f, 1);
+                Btn(f, 2);
+                Enter(f, "20m");
+                Assert.Equal("20.00m", Get<TextBox>(f, "txtParamEdit").Text);
+                Enter(f, "500m");
+                Assert.Equal("100.00m", Get<TextBox>(f, "txtParamEdit").Text);
+                Btn(f, 5);
+                Btn(f, 2);
+                Btn(f, 2);
+                Assert.Equal("Max", Get<DualFontButton>(f, "btn2").Text2);
+                Marker mk2 = Get<Marker[,]>(f, "markers")[0, 1];
+                Wait(() => mk2.DisplayString != null && mk2.DisplayString.Contains(" 5.00m"));
+                Btn(f, 1);
+                Wait(() => mk2.DisplayString.Contains("D:"));
+                Btn(f, 6);
+                Btn(f, 6);
+                Btn(f, 6);
+                Btn(f, 1);
+                Btn(f, 4);
+                Assert.Equal(EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomRight, Plot(f).MarkerLayout);
+            });
+        }
+
+        [Fact]
+        public void TraceHideShowScaleAutoscaleAndServiceS11View()
+        {
+            Run(f => {
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                Key(f, Keys.F5);
+                Btn(f, 3);
+                Enter(f, "-10");
+                Assert.Equal(-10, Plot(f).RefLevel[0]);
+                double max = Plot(f).YdataList[0].Max(c => c.Real);
+                Btn(f, 4);
+                Assert.Equal(max, Plot(f).RefLevel[0], 1);
+                Btn(f, 5);
+                Assert.Equal(new[] { 0.0, 10, 10 }, new[] { Plot(f).RefLevel[0], Plot(f).RefPosition[0], Plot(f).PointPerDiv[0] });
+                Btn(f, 6);
+                Btn(f, 5);
+                Btn(f, 2);
+                Assert.True(Get<Label>(f, "lblService").Visible);
+                Wait(() => Math.Abs(Plot(f).YdataList[0][0].Real - 20 * Math.Log10(0.5 * Math.Pow(10, -0.1 * 0.1 * 5 / 10))) < 0.05);
+                Assert.Equal("SCALE", Get<Label>(f, "labelMM").Text);
+                Btn(f, 6);
+                Btn(f, 6);
+                Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
+                Btn(f, 6);
+                Assert.Equal(TraceState.OFF, Plot(f).TraceStatusVector[0]);
+                Btn(f, 6);
+                Assert.Equal(TraceState.ON, Plot(f).TraceStatusVector[0]);
+            });
+        }
+
+        [Fact]
+        public void CalibrationS11OpenShortLoadDoneAndReset()
+        {
+            Run(f => {
+                Key(f, Keys.F7);
+                Btn(f, 5);
+                Btn(f, 1);
+                Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
+                for (int i = 1; i <= 3; i++)
+                {
+                    Btn(f, i);
+                    Assert.True(Get<Label>(f, "lblCalibration").Visible);
+                    Wait(() => !Get<Label>(f, "lblCalibration").Visible && !Get<bool>(f, "UICalibMode"));
+                }
+                Assert.Equal("Done", Get<DualFontButton>(f, "btn5").Text1);
+                Btn(f, 5);
+                Assert.Equal(CalibrationStatus.Cal, Plot(f).CalStatusS11);
+                Assert.Equal("SETUP", Get<Label>(f, "labelMM").Text);
+                Wait(() => !Get<bool>(f, "StartCalFlagS11"));
+                Btn(f, 5);
+                Btn(f, 1);
+                Btn(f, 4);
+                Assert.Equal(CalibrationStatus.Uncal, Plot(f).CalStatusS11);
+                Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
+                Set(f, "ServiceMode", true);
+                Btn(f, 6);
+                Btn(f, 3);
+                Assert.Equal("FACTORY CAL", Get<Label>(f, "labelMM").Text);
+                Btn(f, 4);
+                Assert.False(Plot(f).CalibrationS11Enabled);
+            });
+        }
+
+        [Fact]
+        public void SetupPagesAndOutputPower()
+        {
+            Run(f => {
+                Key(f, Keys.F7);
+                Assert.Equal("Filter BW", Get<Label>(f, "lblParamName").Text);
+                Key(f, Keys.Up);
+                Assert.Equal("filter: 200Hz", Plot(f).FilterBwString);
+                Btn(f, 2);
+                Key(f, Keys.Up);
+                Assert.Equal(801, Plot(f).FrequencyVector.Length);
+                Wait(() => Plot(f).YdataList[0].Length == 801 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
+                Btn(f, 6);
+                Enter(f, "3");
+                Assert.Equal("3/1", Get<DualFontButton>(f, "btn1").Text2);
+                Key(f, Keys.Up);
+                Assert.Equal("4/1", Get<DualFontButton>(f, "btn1").Text2);
+                Btn(f, 6);
+                Btn(f, 2);
+                Assert.True(Get<PictureBox>(f, "pictureBoxKeyboard").Visible);
+                Key(f, Keys.F4);
+                Enter(f, "-10dBm");
+                Assert.Equal("Pwr: -10dBm", Plot(f).PowerString);
+                Assert.Equal(10, Get<IntParameter>(f, "OutputPowerAttenuation").UiVal);
+            });
+        }
     }
 }

@@ -398,10 +398,10 @@ namespace VECTOR
             
             switch (SelectedButton)
             {
-                case 1:
+                case 2:
                     SetUITimeIncr(IncrDirection.Up, 1);
                     break;
-                case 2:
+                case 1:
                     SetStepKnobRatioIncr(IncrDirection.Up, 1);
                     break;
                 case 3:
@@ -419,10 +419,10 @@ namespace VECTOR
             
             switch (SelectedButton)
             {
-                case 1:
+                case 2:
                     SetUITimeIncr(IncrDirection.Down, 1);
                     break;
-                case 2:
+                case 1:
                     SetStepKnobRatioIncr(IncrDirection.Down, 1);
                     break;
                 case 3:
