@@ -17,12 +17,12 @@ namespace VECTOR
         {
             string sourceDirPath = DeviceInfoHw.FolderPath;
 
-            string FileNameGraph = sourceDirPath + @"\g00.png"; ;
+            string FileNameGraph = Path.Combine(sourceDirPath, "g00.png"); ;
             GenerateGraphics(FileNameGraph);
 
             // display in report viewer
             string ReportHeaderDescription = DeviceInfoHw.NameProduct + @"  Report Ver 1.00";
-            string logoURL = Path.GetDirectoryName(Application.ExecutablePath) + @"\logo.jpg";
+            string logoURL = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "logo.jpg");
             ReportParamDTF ReportParam = new ReportParamDTF(ReportHeaderDescription,
                                                 "file:///" + logoURL,
                                                 "REPORT Distance To Fault",

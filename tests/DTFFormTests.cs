@@ -305,5 +305,118 @@ namespace VECTOR.Tests
                 Assert.Equal(10, Get<IntParameter>(f, "OutputPowerAttenuation").UiVal);
             });
         }
+
+        [Fact]
+        public void FilePresetSaveAndLoadPngScreenshotAndReport()
+        {
+            Directory.CreateDirectory(Tmp);
+            string png = Path.Combine(Tmp, "g" + Environment.TickCount + ".png");
+            string name = "Preset_T" + Environment.TickCount;
+            Run(f => {
+                Key(f, Keys.F2);
+                Btn(f, 2);
+                Enter(f, "30");
+                Key(f, Keys.F6);
+                Btn(f, 1);
+                OnDialog(f, d => { Get<TextBox>(d, "txtName").Text = name; Get<Button>(d, "btnOk").PerformClick(); });
+                Btn(f, 2);
+                Key(f, Keys.F2);
+                Btn(f, 2);
+                Enter(f, "70");
+                Key(f, Keys.F6);
+                Btn(f, 1);
+                OnDialog(f, d => { ListBox l = Get<ListBox>(d, "lstPresets"); l.SelectedItem = name + ".xml"; Get<Button>(d, "btnOk").PerformClick(); });
+                Btn(f, 1);
+                Assert.Equal(30, Get<DoubleParameter>(f, "Range").UiVal);
+                Assert.Equal("30.00m", Plot(f).StopFreqString);
+                Btn(f, 6);
+                Btn(f, 2);
+                FileDialog(f, png);
+                Btn(f, 1);
+                using (Bitmap b = new Bitmap(png)) Assert.Equal(new Size(1024, 768), b.Size);
+                Assert.Equal(new Size(680, 400), Plot(f).Size);
+                string title = null;
+                OnDialog(f, d => { title = d.Text; d.Close(); });
+                Btn(f, 3);
+                Assert.True(title != null && File.Exists(Path.Combine(Get<DeviceInfoHwClass>(f, "DeviceInfoHw").FolderPath, "g00.png")));
+            });
+        }
+
+        [Fact]
+        public void ModeKeysSwitchToVnaAndPmAndRefuseOptionsNotInstalled()
+        {
+            int id = -1;
+            Assert.Equal(DialogResult.OK, Run(f => { Key(f, Keys.F1); Btn(f, 5); Btn(f, 6); Btn(f, 4); Assert.True(f.Visible); Btn(f, 1); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(0, id);
+            Assert.Equal(DialogResult.OK, Run(f => { Key(f, Keys.F1); Btn(f, 3); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(3, id);
+            PNA4500DllInterfaceClass.Option1 = 0x10;
+            try { Run(f => { Key(f, Keys.F1); Btn(f, 5); id = Get<int>(f, "NewInstrumentModeId"); }); }
+            finally { PNA4500DllInterfaceClass.Option1 = 0; }
+            Assert.Equal(2, id);
+        }
+
+        [Fact]
+        public void ShortcutsAboutAndExit()
+        {
+            bool flag = false;
+            string about = null;
+            Run(f => {
+                Key(f, Keys.F3);
+                Btn(f, 2);
+                Key(f, Keys.PageUp);
+                Assert.Equal("Range Step", Get<Label>(f, "lblParamName").Text);
+                Get<TextBox>(f, "txtParamEdit").Text = "10";
+                Key(f, Keys.Control | Keys.K);
+                Key(f, Keys.PageUp);
+                Assert.Equal("Range", Get<Label>(f, "lblParamName").Text);
+                Key(f, Keys.Down);
+                Assert.Equal(90, Get<DoubleParameter>(f, "Range").UiVal);
+                Key(f, Keys.F5);
+                Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
+                Key(f, Keys.F8);
+                Assert.Equal("MARKER", Get<Label>(f, "labelMM").Text);
+                Key(f, Keys.F7);
+                Btn(f, 6);
+                Btn(f, 6);
+                OnDialog(f, d => { about = Get<Label>(d, "SerialNumberText").Text; d.Close(); });
+                Btn(f, 1);
+                Key(f, Keys.F12);
+                flag = Get<bool>(f, "FlagCloseSoftware");
+            });
+            Assert.True(flag);
+            Assert.Contains("PNA4500-0001", about);
+        }
+
+        [Fact]
+        public void SettingsSavedOnCloseAreLoadedOnTheNextStart()
+        {
+            Run(f => {
+                Key(f, Keys.F2);
+                Btn(f, 2);
+                Enter(f, "42");
+                Btn(f, 3);
+                Key(f, Keys.Up);
+                Key(f, Keys.F6);
+                Btn(f, 2);
+                Btn(f, 4);
+                Enter(f, "Ann");
+            });
+            Run(f => {
+                Assert.Equal(42, Get<DoubleParameter>(f, "Range").UiVal);
+                Assert.Equal("Hamming", Get<DualFontButton>(f, "btn3").Text2);
+                Assert.Equal("Ann", Get<string>(f, "OperatorName"));
+            }, true);
+        }
+
+        [Fact]
+        public void BatteryAndCpuStatusAreShown()
+        {
+            Run(f => {
+                Wait(() => Get<Label>(f, "labelLevelBatt").Text == "80%" && Get<Label>(f, "lblCpu").Text.StartsWith("CPU: "));
+                Assert.True(Get<PictureBox>(f, "pictureBatt").Visible);
+                Assert.False(Get<PictureBox>(f, "pictureCharge").Visible);
+            });
+        }
     }
 }

@@ -229,13 +229,13 @@ namespace VECTOR
             SweepPointN = new IntParameter(SweepPointNDefault, 0, 1, 1001, 1, 1, 1);
             SweepPointNumberIdx = new IntParameter(1, 0, 1, SweepPointNumberPreset.Length - 1, 0, 1, 1);
             CwStopPointIdx = new UshortParameter((ushort)DEFAULT_MAX_OUTPUT_POWER_ATTENUATION, (ushort)0, (ushort)1, (ushort)SweepTimeDefault, (ushort)0, (ushort)100, (ushort)1);
-            DefaultPrintScreenDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\" + DeviceInfoHw.Company + "\\" + DeviceInfoHw.NameProduct + "\\Saves\\Printscreen";
-            DefaultTraceDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\" + DeviceInfoHw.Company + "\\" + DeviceInfoHw.NameProduct + "\\Saves\\Trace";
-            DefaultReportDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\" + DeviceInfoHw.Company + "\\" + DeviceInfoHw.NameProduct + "\\Saves\\Report";
+            DefaultPrintScreenDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Printscreen");
+            DefaultTraceDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Trace");
+            DefaultReportDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Report");
             PrintScreenDir = DefaultPrintScreenDir;
             TraceDir = DefaultTraceDir;
             ReportDir = DefaultReportDir;
-            DefaultPresetDir = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal) + "\\" + DeviceInfoHw.Company + "\\" + DeviceInfoHw.NameProduct + "\\Presets";
+            DefaultPresetDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Presets");
             LoadLogo();
 
         }

@@ -623,7 +623,7 @@ namespace VECTOR
         {
             if (e.Control)
             {
-                int val = e.KeyValue;
+                int val = (int)e.KeyCode;
                 switch (val)
                 {
                     case 73://  CTRL + "I"
