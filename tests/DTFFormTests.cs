@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
@@ -26,27 +25,19 @@ namespace VECTOR.Tests
             if (f != null) return (T)f.GetValue(o);
             return (T)o.GetType().GetProperty(name, Any).GetValue(o, null);
         }
-        static void Set(object o, string name, object v) { o.GetType().GetField(name, Any).SetValue(o, v); }
         static object Call(object o, string name, params object[] args)
         {
             return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
         }
 
+        // pumps the UI until cond holds (fails after 5 s), or for ms when cond is null
         static void Wait(Func<bool> cond, int ms = 5000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
         {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (!cond())
+            for (Stopwatch sw = Stopwatch.StartNew(); cond == null ? sw.ElapsedMilliseconds < ms : !cond(); Thread.Sleep(10))
             {
-                Assert.True(sw.ElapsedMilliseconds < ms, "timed out at line " + line);
+                Assert.True(cond == null || sw.ElapsedMilliseconds < ms, "timed out at line " + line);
                 Application.DoEvents();
-                Thread.Sleep(20);
             }
-        }
-
-        static void Pump(int ms)
-        {
-            Stopwatch sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < ms) { Application.DoEvents(); Thread.Sleep(10); }
         }
 
         // The form as the launcher makes it, shown modally; act runs once it is up, the form is closed afterwards
@@ -68,13 +59,14 @@ namespace VECTOR.Tests
             return r;
         }
 
-        static void Key(Form f, Keys k)
+        // presses keys (Keys) and soft keys (1..6) in turn
+        static void Do(Form f, params object[] keys)
         {
-            if (!(bool)Call(f, "ManageKeyShortcut", k))
-                Call(f, "Form1_KeyDown", f, new KeyEventArgs(k));
+            foreach (object k in keys)
+                if (k is int) Get<Button>(f, "btn" + k).PerformClick();
+                else if (!(bool)Call(f, "ManageKeyShortcut", k)) Call(f, "Form1_KeyDown", f, new KeyEventArgs((Keys)k));
         }
-        static void Btn(Form f, int n) { Get<Button>(f, "btn" + n).PerformClick(); }
-        static void Enter(Form f, string text) { Get<TextBox>(f, "txtParamEdit").Text = text; Key(f, Keys.Enter); }
+        static void Enter(Form f, string text) { Get<TextBox>(f, "txtParamEdit").Text = text; Do(f, Keys.Enter); }
         static EVRIVEX_FastPlotterControl Plot(Form f) { return Get<EVRIVEX_FastPlotterControl>(f, "plotter1"); }
         static double Res(Form f) { return Get<double>(f, "meterResolution"); }
 
@@ -122,34 +114,30 @@ namespace VECTOR.Tests
         public void DtfMenuSetsRangeWindowDielectricFromTheCableListAndSingleShot()
         {
             Run(f => {
-                Key(f, Keys.F2);
-                Btn(f, 2);
+                Do(f, Keys.F2, 2);
                 Enter(f, "50m");
                 Assert.Equal(50, Get<DoubleParameter>(f, "Range").UiVal);
                 Assert.Equal("50.00m", Plot(f).StopFreqString);
                 Wait(() => Res(f) == 0.125 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
-                Btn(f, 3);
+                Do(f, 3);
                 PNA4500EncoderInterfaceClass.Turn(1);
                 Wait(() => Get<TextBox>(f, "txtParamEdit").Text == "Hamming");
-                Btn(f, 1);
-                Btn(f, 1);
+                Do(f, 1, 1);
                 Enter(f, "0.8");
                 Assert.Equal(0.8, Get<DoubleParameter>(f, "Dielectric").UiVal);
-                Btn(f, 1);
+                Do(f, 1);
                 Assert.Equal("DIELETRIC MODE", Get<Label>(f, "labelMM").Text);
                 Assert.Equal("RG-58", Get<DualFontButton>(f, "btn2").Text1);
-                Btn(f, 2);
+                Do(f, 2);
                 Assert.Equal(0.66, Get<DoubleParameter>(f, "Dielectric").UiVal);
-                Key(f, Keys.F2);
-                Btn(f, 4);
+                Do(f, Keys.F2, 4);
                 Assert.Equal("SingleShot", Get<DualFontButton>(f, "btn6").Text2);
                 Wait(() => !Get<bool>(f, "singleShotFlag"));
-                Pump(200);
+                Wait(null, 200);
                 foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
-                Pump(300);
+                Wait(null, 300);
                 Assert.All(Plot(f).YdataList[0], c => Assert.Equal(-200, c.Real));
-                Btn(f, 6);
-                Btn(f, 6);
+                Do(f, 6, 6);
                 Assert.Equal("Auto", Get<DualFontButton>(f, "btn6").Text2);
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
             });
@@ -162,10 +150,9 @@ namespace VECTOR.Tests
             string s1p = Path.Combine(Tmp, "t" + Environment.TickCount + ".s1p");
             Run(f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Key(f, Keys.F6);
-                Btn(f, 2);
+                Do(f, Keys.F6, 2);
                 FileDialog(f, s1p);
-                Btn(f, 2);
+                Do(f, 2);
                 string[] rows = File.ReadAllLines(s1p);
                 Assert.Equal("!RENSARA ,PNA4500 ,PNA4500-0001 ,1.0.11", rows[0]);
                 Assert.Contains("!Dielectric: 0.660", rows);
@@ -174,14 +161,13 @@ namespace VECTOR.Tests
                 double f0 = double.Parse(p0[0]);
                 double deg = Math.IEEERemainder(-4 * Math.PI * f0 * 5 / (0.66 * 299792458d), 2 * Math.PI) * 180 / Math.PI;
                 Assert.Equal(deg, double.Parse(p0[2], System.Globalization.CultureInfo.InvariantCulture), 1);
-                Key(f, Keys.F2);
-                Btn(f, 2);
+                Do(f, Keys.F2, 2);
                 Enter(f, "50");
                 FileDialog(f, s1p);
-                Btn(f, 5);
+                Do(f, 5);
                 Assert.Equal("FromFile", Get<DualFontButton>(f, "btn6").Text2);
                 Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
-                Pump(300);
+                Wait(null, 300);
                 Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
             });
@@ -192,26 +178,18 @@ namespace VECTOR.Tests
         {
             Run(f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Key(f, Keys.F8);
-                Btn(f, 1);
-                Btn(f, 2);
+                Do(f, Keys.F8, 1, 2);
                 Enter(f, "20m");
                 Assert.Equal("20.00m", Get<TextBox>(f, "txtParamEdit").Text);
                 Enter(f, "500m");
                 Assert.Equal("100.00m", Get<TextBox>(f, "txtParamEdit").Text);
-                Btn(f, 5);
-                Btn(f, 2);
-                Btn(f, 2);
+                Do(f, 5, 2, 2);
                 Assert.Equal("Max", Get<DualFontButton>(f, "btn2").Text2);
                 Marker mk2 = Get<Marker[,]>(f, "markers")[0, 1];
                 Wait(() => mk2.DisplayString != null && mk2.DisplayString.Contains(" 5.00m"));
-                Btn(f, 1);
+                Do(f, 1);
                 Wait(() => mk2.DisplayString.Contains("D:"));
-                Btn(f, 6);
-                Btn(f, 6);
-                Btn(f, 6);
-                Btn(f, 1);
-                Btn(f, 4);
+                Do(f, 6, 6, 6, 1, 4);
                 Assert.Equal(EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomRight, Plot(f).MarkerLayout);
             });
         }
@@ -221,27 +199,23 @@ namespace VECTOR.Tests
         {
             Run(f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Key(f, Keys.F5);
-                Btn(f, 3);
+                Do(f, Keys.F5, 3);
                 Enter(f, "-10");
                 Assert.Equal(-10, Plot(f).RefLevel[0]);
                 double max = Plot(f).YdataList[0].Max(c => c.Real);
-                Btn(f, 4);
+                Do(f, 4);
                 Assert.Equal(max, Plot(f).RefLevel[0], 1);
-                Btn(f, 5);
+                Do(f, 5);
                 Assert.Equal(new[] { 0.0, 10, 10 }, new[] { Plot(f).RefLevel[0], Plot(f).RefPosition[0], Plot(f).PointPerDiv[0] });
-                Btn(f, 6);
-                Btn(f, 5);
-                Btn(f, 2);
+                Do(f, 6, 5, 2);
                 Assert.True(Get<Label>(f, "lblService").Visible);
                 Wait(() => Math.Abs(Plot(f).YdataList[0][0].Real - 20 * Math.Log10(0.5 * Math.Pow(10, -0.1 * 0.1 * 5 / 10))) < 0.05);
                 Assert.Equal("SCALE", Get<Label>(f, "labelMM").Text);
-                Btn(f, 6);
-                Btn(f, 6);
+                Do(f, 6, 6);
                 Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
-                Btn(f, 6);
+                Do(f, 6);
                 Assert.Equal(TraceState.OFF, Plot(f).TraceStatusVector[0]);
-                Btn(f, 6);
+                Do(f, 6);
                 Assert.Equal(TraceState.ON, Plot(f).TraceStatusVector[0]);
             });
         }
@@ -250,31 +224,26 @@ namespace VECTOR.Tests
         public void CalibrationS11OpenShortLoadDoneAndReset()
         {
             Run(f => {
-                Key(f, Keys.F7);
-                Btn(f, 5);
-                Btn(f, 1);
+                Do(f, Keys.F7, 5, 1);
                 Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
                 for (int i = 1; i <= 3; i++)
                 {
-                    Btn(f, i);
+                    Do(f, i);
                     Assert.True(Get<Label>(f, "lblCalibration").Visible);
                     Wait(() => !Get<Label>(f, "lblCalibration").Visible && !Get<bool>(f, "UICalibMode"));
                 }
                 Assert.Equal("Done", Get<DualFontButton>(f, "btn5").Text1);
-                Btn(f, 5);
+                Do(f, 5);
                 Assert.Equal(CalibrationStatus.Cal, Plot(f).CalStatusS11);
                 Assert.Equal("SETUP", Get<Label>(f, "labelMM").Text);
                 Wait(() => !Get<bool>(f, "StartCalFlagS11"));
-                Btn(f, 5);
-                Btn(f, 1);
-                Btn(f, 4);
+                Do(f, 5, 1, 4);
                 Assert.Equal(CalibrationStatus.Uncal, Plot(f).CalStatusS11);
                 Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
-                Set(f, "ServiceMode", true);
-                Btn(f, 6);
-                Btn(f, 3);
+                f.GetType().GetField("ServiceMode", Any).SetValue(f, true);
+                Do(f, 6, 3);
                 Assert.Equal("FACTORY CAL", Get<Label>(f, "labelMM").Text);
-                Btn(f, 4);
+                Do(f, 4);
                 Assert.False(Plot(f).CalibrationS11Enabled);
             });
         }
@@ -283,23 +252,21 @@ namespace VECTOR.Tests
         public void SetupPagesAndOutputPower()
         {
             Run(f => {
-                Key(f, Keys.F7);
+                Do(f, Keys.F7);
                 Assert.Equal("Filter BW", Get<Label>(f, "lblParamName").Text);
-                Key(f, Keys.Up);
+                Do(f, Keys.Up);
                 Assert.Equal("filter: 200Hz", Plot(f).FilterBwString);
-                Btn(f, 2);
-                Key(f, Keys.Up);
+                Do(f, 2, Keys.Up);
                 Assert.Equal(801, Plot(f).FrequencyVector.Length);
                 Wait(() => Plot(f).YdataList[0].Length == 801 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
-                Btn(f, 6);
+                Do(f, 6);
                 Enter(f, "3");
                 Assert.Equal("3/1", Get<DualFontButton>(f, "btn1").Text2);
-                Key(f, Keys.Up);
+                Do(f, Keys.Up);
                 Assert.Equal("4/1", Get<DualFontButton>(f, "btn1").Text2);
-                Btn(f, 6);
-                Btn(f, 2);
+                Do(f, 6, 2);
                 Assert.True(Get<PictureBox>(f, "pictureBoxKeyboard").Visible);
-                Key(f, Keys.F4);
+                Do(f, Keys.F4);
                 Enter(f, "-10dBm");
                 Assert.Equal("Pwr: -10dBm", Plot(f).PowerString);
                 Assert.Equal(10, Get<IntParameter>(f, "OutputPowerAttenuation").UiVal);
@@ -313,31 +280,25 @@ namespace VECTOR.Tests
             string png = Path.Combine(Tmp, "g" + Environment.TickCount + ".png");
             string name = "Preset_T" + Environment.TickCount;
             Run(f => {
-                Key(f, Keys.F2);
-                Btn(f, 2);
+                Do(f, Keys.F2, 2);
                 Enter(f, "30");
-                Key(f, Keys.F6);
-                Btn(f, 1);
+                Do(f, Keys.F6, 1);
                 OnDialog(f, d => { Get<TextBox>(d, "txtName").Text = name; Get<Button>(d, "btnOk").PerformClick(); });
-                Btn(f, 2);
-                Key(f, Keys.F2);
-                Btn(f, 2);
+                Do(f, 2, Keys.F2, 2);
                 Enter(f, "70");
-                Key(f, Keys.F6);
-                Btn(f, 1);
+                Do(f, Keys.F6, 1);
                 OnDialog(f, d => { ListBox l = Get<ListBox>(d, "lstPresets"); l.SelectedItem = name + ".xml"; Get<Button>(d, "btnOk").PerformClick(); });
-                Btn(f, 1);
+                Do(f, 1);
                 Assert.Equal(30, Get<DoubleParameter>(f, "Range").UiVal);
                 Assert.Equal("30.00m", Plot(f).StopFreqString);
-                Btn(f, 6);
-                Btn(f, 2);
+                Do(f, 6, 2);
                 FileDialog(f, png);
-                Btn(f, 1);
+                Do(f, 1);
                 using (Bitmap b = new Bitmap(png)) Assert.Equal(new Size(1024, 768), b.Size);
                 Assert.Equal(new Size(680, 400), Plot(f).Size);
                 string title = null;
                 OnDialog(f, d => { title = d.Text; d.Close(); });
-                Btn(f, 3);
+                Do(f, 3);
                 Assert.True(title != null && File.Exists(Path.Combine(Get<DeviceInfoHwClass>(f, "DeviceInfoHw").FolderPath, "g00.png")));
             });
         }
@@ -346,12 +307,12 @@ namespace VECTOR.Tests
         public void ModeKeysSwitchToVnaAndPmAndRefuseOptionsNotInstalled()
         {
             int id = -1;
-            Assert.Equal(DialogResult.OK, Run(f => { Key(f, Keys.F1); Btn(f, 5); Btn(f, 6); Btn(f, 4); Assert.True(f.Visible); Btn(f, 1); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(DialogResult.OK, Run(f => { Do(f, Keys.F1, 5, 6, 4); Assert.True(f.Visible); Do(f, 1); id = Get<int>(f, "NewInstrumentModeId"); }));
             Assert.Equal(0, id);
-            Assert.Equal(DialogResult.OK, Run(f => { Key(f, Keys.F1); Btn(f, 3); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(DialogResult.OK, Run(f => { Do(f, Keys.F1, 3); id = Get<int>(f, "NewInstrumentModeId"); }));
             Assert.Equal(3, id);
             PNA4500DllInterfaceClass.Option1 = 0x10;
-            try { Run(f => { Key(f, Keys.F1); Btn(f, 5); id = Get<int>(f, "NewInstrumentModeId"); }); }
+            try { Run(f => { Do(f, Keys.F1, 5); id = Get<int>(f, "NewInstrumentModeId"); }); }
             finally { PNA4500DllInterfaceClass.Option1 = 0; }
             Assert.Equal(2, id);
         }
@@ -362,26 +323,20 @@ namespace VECTOR.Tests
             bool flag = false;
             string about = null;
             Run(f => {
-                Key(f, Keys.F3);
-                Btn(f, 2);
-                Key(f, Keys.PageUp);
+                Do(f, Keys.F3, 2, Keys.PageUp);
                 Assert.Equal("Range Step", Get<Label>(f, "lblParamName").Text);
                 Get<TextBox>(f, "txtParamEdit").Text = "10";
-                Key(f, Keys.Control | Keys.K);
-                Key(f, Keys.PageUp);
+                Do(f, Keys.Control | Keys.K, Keys.PageUp);
                 Assert.Equal("Range", Get<Label>(f, "lblParamName").Text);
-                Key(f, Keys.Down);
+                Do(f, Keys.Down);
                 Assert.Equal(90, Get<DoubleParameter>(f, "Range").UiVal);
-                Key(f, Keys.F5);
+                Do(f, Keys.F5);
                 Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
-                Key(f, Keys.F8);
+                Do(f, Keys.F8);
                 Assert.Equal("MARKER", Get<Label>(f, "labelMM").Text);
-                Key(f, Keys.F7);
-                Btn(f, 6);
-                Btn(f, 6);
+                Do(f, Keys.F7, 6, 6);
                 OnDialog(f, d => { about = Get<Label>(d, "SerialNumberText").Text; d.Close(); });
-                Btn(f, 1);
-                Key(f, Keys.F12);
+                Do(f, 1, Keys.F12);
                 flag = Get<bool>(f, "FlagCloseSoftware");
             });
             Assert.True(flag);
@@ -392,14 +347,9 @@ namespace VECTOR.Tests
         public void SettingsSavedOnCloseAreLoadedOnTheNextStart()
         {
             Run(f => {
-                Key(f, Keys.F2);
-                Btn(f, 2);
+                Do(f, Keys.F2, 2);
                 Enter(f, "42");
-                Btn(f, 3);
-                Key(f, Keys.Up);
-                Key(f, Keys.F6);
-                Btn(f, 2);
-                Btn(f, 4);
+                Do(f, 3, Keys.Up, Keys.F6, 2, 4);
                 Enter(f, "Ann");
             });
             Run(f => {
