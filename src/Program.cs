@@ -25,6 +25,7 @@ namespace VECTOR
         {
             switch (modeId)
             {
+                case 2: return new SAForm();
                 default: return null;
             }
         }

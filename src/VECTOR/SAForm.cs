@@ -112,7 +112,7 @@ namespace VECTOR
         private OnScreenKeyboardInterface OskInterface;
         private int TraceSelected;
         private TraceState[] TraceStateVector;
-        private SAForm.TraceMeas[] TraceMeasVector;
+        private TraceMeas[] TraceMeasVector;
         private TraceFormat[] TraceFormatVector;
         private TraceDisplayMode[] TraceDisplayModeVector;
         private DoubleParameter[,] PointPerDiv;
@@ -145,13 +145,11 @@ namespace VECTOR
         private int ActiveMkNumber;
         private float Power;
         private int RxAtten;
-        private bool SendSweepTableFlag;
         private bool StartCalFlag;
         private bool SetMeasFlag;
         private bool SaveDataToReferenceFlg;
         private bool ResetReferenceFlg;
         private bool RunSAThread;
-        private int UIResfreshTime;
         private System.Threading.Thread SAThread;
         private bool PerfCounterOk;
         private System.Diagnostics.PerformanceCounter TotalCpuCounter;
@@ -339,7 +337,7 @@ namespace VECTOR
         {
             for (int traceIndex = 0; traceIndex < TRACE_NUMBER; traceIndex++)
             {
-                if (TraceStateVector[traceIndex] == TraceState.Active)
+                if (TraceStateVector[traceIndex] == TraceState.ON)
                 {
                     for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                     {
@@ -489,7 +487,7 @@ namespace VECTOR
         {
             for (int traceIndex = 0; traceIndex < TRACE_NUMBER; traceIndex++)
             {
-                if (TraceStateVector[traceIndex] == TraceState.Active)
+                if (TraceStateVector[traceIndex] == TraceState.ON)
                 {
                     for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                     {

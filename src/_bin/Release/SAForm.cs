@@ -89,7 +89,7 @@ namespace VECTOR
 
             for (int i = 0; i < TraceMeasVector.Length; i++)
             {
-                if (TraceStateVector[i] == VECTOR.TraceState.On)
+                if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
                     tracesStatus |= (1 << 1);
                     break;
@@ -573,7 +573,7 @@ namespace VECTOR
             lblParamName.Focus();
         }
 
-        string LoadMenuOption(string name, byte option, byte index, int btn)
+        string LoadMenuOption(string name, int option, byte index, int btn)
         {
             if ((option & index) == 0)
                 DimmedButton(btn);
