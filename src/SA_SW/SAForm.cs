@@ -123,11 +123,12 @@ namespace VECTOR
 			{
 				#region adjust table point
 				if ((StartFrequency.HwVal != StartFrequency.UiVal) ||
-				    (StopFrequency.HwVal != StopFrequency.UiVal))
+				    (StopFrequency.HwVal != StopFrequency.UiVal) || (FrequencySpan.HwVal != FrequencySpan.UiVal) || (FreqTable.Length != SweepPointN.UiVal))
 				{
 					FreqTable = GenerateFreqTable();
 					StartFrequency.HwVal = StartFrequency.UiVal;
 					StopFrequency.HwVal = StopFrequency.UiVal;
+					FrequencySpan.HwVal = FrequencySpan.UiVal;
 				}
 				CheckFreqTablePoints(ref FreqTable);
 				#endregion
@@ -160,7 +161,7 @@ namespace VECTOR
 				int status = 0;
 				status = CmdReadSweepData(ref chflg, ref start, ref data);
 				// enough data
-				if (status >= 0 && start > 0)
+				if (status >= 0 && start >= 2 * SweepPointN.UiVal)
 				{
 					for (int TraceCount = 0; TraceCount < TraceMeasVector.Length; TraceCount++)
 					{
@@ -202,7 +203,7 @@ namespace VECTOR
 								case TraceDisplayMode.DataAndReference:
 									if (plotter1.YrefList[TraceCount] == null)
 									{
-										SaveDataToReferenceTrace((TraceSelected - 1));
+										SaveDataToReferenceTrace(TraceCount);
 									}
 									for (int PointCount = 0; PointCount < SweepPointN.UiVal; PointCount++)
 									{
@@ -222,18 +223,19 @@ namespace VECTOR
 								case TraceDisplayMode.Reference:
 									if (plotter1.YrefList[TraceCount] == null)
 									{
-										SaveDataToReferenceTrace((TraceSelected - 1));
+										SaveDataToReferenceTrace(TraceCount);
 									}
 									else
 									{
-										Array.Copy(plotter1.YrefList[TraceCount], plotter1.YdataList[TraceCount], plotter1.YdataList[TraceCount].Length);
+										for (int PointCount = 0; PointCount < plotter1.YdataList[TraceCount].Length; PointCount++)
+											plotter1.YdataList[TraceCount][PointCount].Real = plotter1.YrefList[TraceCount][PointCount].Real;
 									}
 									break;
 
 								case TraceDisplayMode.DataMinusReference:
 									if (plotter1.YrefList[TraceCount] == null)
 									{
-										SaveDataToReferenceTrace((TraceSelected - 1));
+										SaveDataToReferenceTrace(TraceCount);
 									}
 									for (int PointCount = 0; PointCount < SweepPointN.UiVal; PointCount++)
 									{
@@ -687,7 +689,7 @@ namespace VECTOR
 		
 		private void SwSettingsCheck()
 		{
-			if ((TraceSelected <= 0) || (TraceSelected >= 4))
+			if ((TraceSelected <= 0) || (TraceSelected > 4))
 			{
 				TraceSelected = 1;
 			}

@@ -23,13 +23,13 @@ namespace VECTOR
          int MeasIdx = GetTraceMeasId(TraceFormatVector[i]);
          
 
-         if (!System.Enum.IsDefined(typeof(TraceState), TraceStateVector[0]))
+         if (!System.Enum.IsDefined(typeof(TraceState), TraceStateVector[i]))
              TraceStateVector[i] = TraceState.OFF;
 
-         if (!System.Enum.IsDefined(typeof(TraceMeas), TraceMeasVector[0]))
+         if (!System.Enum.IsDefined(typeof(TraceMeas), TraceMeasVector[i]))
              TraceMeasVector[i] = TraceMeas.Unassigned;
 
-         if (!System.Enum.IsDefined(typeof(TraceFormat), TraceFormatVector[0]))
+         if (!System.Enum.IsDefined(typeof(TraceFormat), TraceFormatVector[i]))
              TraceFormatVector[i] = TraceFormat.Unassigned;
         
          if (TraceMeasVector[i] == TraceMeas.Unassigned)

@@ -815,7 +815,7 @@ namespace VECTOR
             FilterBwPreset = new int[] { 100, 200, 300, 500, 700, 1000, 1500, 2000, 3000, 5000, 7000, 10000, 20000, 50000, 75000, 100000, 150000 };
             FilterBwPresetStr = new String[] { "100Hz", "200Hz", "300Hz", "500Hz", "700Hz", "1kHz", "1.5kHz", "2kHz", "3kHz", "5kHz", "7kHz", "10kHz", "20kHz", "50kHz", "75kHz", "100kHz", "150kHz" };
 
-            BwFilterIdx = new IntParameter(0, 0, 1, 16, 1, 1, 1);
+            BwFilterIdx = new IntParameter(0, 0, 1, 16, 0, 1, 1);
 
             markers = new Marker[4, 4 * 2];
 

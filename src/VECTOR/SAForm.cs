@@ -481,6 +481,8 @@ namespace VECTOR
                 mk.AbscissaUnit,
                 mk.OrdinateValue.Real.ToString(formatScale),
                 mk.OrdinateUnit);
+            if (mk.DeltaEnable && MkIdx != 0)
+                mkString += " D:" + Math.Abs(markers[TraceIdx, 0].OrdinateValue.Real - mk.OrdinateValue.Real).ToString(formatScale) + mk.OrdinateUnit;
             return mkString;
         }
         private void ChkActiveMkFreq()

@@ -102,7 +102,7 @@ namespace VECTOR
         }
         private int SetUITimeIncr(IncrDirection IncrDir, double IncCount)
         {
-            this.UIResfreshTime += Convert.ToInt32(IncCount + 0.5);
+            this.UIResfreshTime += (IncrDir == IncrDirection.Up ? 1 : -1) * Convert.ToInt32(IncCount + 0.5);
 
             if (this.UIResfreshTime < 1)
             {
@@ -939,18 +939,19 @@ namespace VECTOR
         {
             SelectedButton = btn;
 
+            Marker mk = markers[TraceSelected - 1, SelectedMarker];
             switch (btn)
             {
                 case 1:
-
+                    if (mk.Enabled) mk.DeltaEnable = !mk.DeltaEnable;
                     break;
 
                 case 2:
-
+                    if (mk.Enabled) FindMaxMinMK(TraceSelected - 1, SelectedMarker, 1);
                     break;
 
                 case 3:
-
+                    if (mk.Enabled) FindMaxMinMK(TraceSelected - 1, SelectedMarker, -1);
                     break;
 
                 case 4:

@@ -300,6 +300,11 @@ namespace VECTOR
                     CurrentMenu.KnobFunction = SetPointPerDivIncr;
                     SetButtonUnderline(SelectedParameter);
                     break;
+                case 4:
+                    SetAutoscale();
+                    LoadMenuScale(1);
+                    InitPlot();
+                    break;
                 case 5:
                     SetRefLevelDefaultValue(TraceSelected - 1);
                     SetRefPositionDefaultValue(TraceSelected - 1);
@@ -335,7 +340,7 @@ namespace VECTOR
             }
             else if (SweepTime.UiVal < SweepTimeDefault)
             {
-                strSweepTime = SweepTime.ToString() + "ms";
+                strSweepTime = SweepTime.UiVal.ToString() + "ms";
             }
             else if (SweepTime.UiVal >= SweepTimeDefault)
             {
@@ -386,7 +391,7 @@ namespace VECTOR
                     break;
                 case 2:
                     lblParamName.Text = "Sweep point";
-                    txtParamEdit.Text = SweepPointN.ToString();
+                    txtParamEdit.Text = SweepPointN.UiVal.ToString();
                     CurrentMenu.EnterFunction = SetSweepPoint;
                     CurrentMenu.KnobFunction = SetSweepPointIncr;
                     ActiveControl = txtParamEdit;
