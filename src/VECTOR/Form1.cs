@@ -530,7 +530,7 @@ namespace VECTOR
       {
          if (e.Control == true)
          {
-            int kV = e.KeyValue;
+            int kV = (int)e.KeyCode;
             switch (kV)
             {
                case (char)'I':
