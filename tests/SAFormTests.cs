@@ -135,9 +135,9 @@ namespace VECTOR.Tests
                 TypeIn(f, "10", Keys.Control | Keys.K);
                 Btn(f, 2);
                 TypeIn(f, "1601");
-                Pump(500);
                 Btn(f, 3);
                 TypeIn(f, "200");
+                Pump(500);
                 Assert.Equal(new[] { "10kHz", "1601", "200ms" }, new[] { Label(f, 1), Label(f, 2), Label(f, 3) });
                 Assert.Equal(1601, Trace1(f).Length);
                 Assert.Equal(1000e6, Get<EVRIVEX_FastPlotterControl>(f, "plotter1").FrequencyVector[Peak(Trace1(f))], 0);
