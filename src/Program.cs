@@ -25,6 +25,7 @@ namespace VECTOR
         {
             switch (modeId)
             {
+                case 3: return new PMForm();
                 default: return null;
             }
         }

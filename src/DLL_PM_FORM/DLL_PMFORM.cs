@@ -519,7 +519,7 @@ namespace VECTOR
                                 if (TracePwrUnitsVector == TracePwrUnits.mWatt)
                                 {
                                     //mW
-                                    double power_mW = Math.Pow(10, TrigValue / 10) / 1000000.0;
+                                    double power_mW = Math.Pow(10, TrigValue / 10);
                                     AddPowerWatt(power_mW);
                                 }
 
@@ -553,7 +553,7 @@ namespace VECTOR
                         if (TracePwrUnitsVector == TracePwrUnits.mWatt)
                         {
                             //mW
-                            double power_mW = Math.Pow(10, pow / 10) / 1000000.0;
+                            double power_mW = Math.Pow(10, pow / 10);
                             AddPowerWatt(power_mW);
                             pow = power_mW;
                         }

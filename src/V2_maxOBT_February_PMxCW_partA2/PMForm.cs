@@ -323,6 +323,7 @@ namespace VECTOR
         // display frequency of selected marker
         private void DisplaySelMarkerFreq()
         {
+            if (SelectedMarker <= 0) return;
             lblParamName.Text = String.Format("Mk{0}", SelectedMarker);
             int timeSin = (int)(Period_Continue * markers[SelectedMarker - 1].FreqVectorIdx.UiVal);
             txtParamEdit.Text = String.Format(STR_FMT__PERIODSAMPLE, timeSin.ToString());

@@ -71,7 +71,8 @@ namespace VECTOR
 		private int SelectedButton;
 		enum MenuList { MAIN, TRACE, FREQ, MARKER, STEP, CAL, SWEEP, AUTOCAL,SETCAL,
 			FILES,SYSTEM,RESPONSECAL, SETRESPONSECAL,MARKERSETTING, CONV,DMINMAX,ASSIST,UTILITY,
-			POWER, TRIG_SETTING, SAVE, PRESET,SIFIRST,SISECOND};
+			POWER, TRIG_SETTING, SAVE, PRESET,SIFIRST,SISECOND,
+			MODE, SETUP, PRESET2, MARKER_NORMAL_1, MARKER_MAIN, MKLAYOUT1, MKLAYOUT2, FORMAT, SCALE};
 		private MenuList SelectedMenu;
 		private int SelectedMarker;
 		//*****  Management Power ****************************************
@@ -184,7 +185,12 @@ namespace VECTOR
 		{
 			ShowPowerValue,
 			SetPowerMeterParameter,
-			Exit
+			Exit,
+			Init,
+			ReadPower,
+			WaitStartRead,
+			AnalyzeTrig,
+			CloseSerialSM
 		};
 
 		public PMThreadStatus PMThreadCurrentStatus;
@@ -575,7 +581,7 @@ namespace VECTOR
 			switch (i)
 			{
 				case 1:
-					SetMeasFreq(1.0);
+					SetMeasFreqIncr(IncrDirection.Up, 1);
 					if (txtParamEdit.SelectionLength == 0)
 					{
 						this.txtParamEdit.SelectAll();
@@ -591,7 +597,7 @@ namespace VECTOR
 			switch (i)
 			{
 				case 1:
-					SetMeasFreq(-1.0);
+					SetMeasFreqIncr(IncrDirection.Down, 1);
 					if (txtParamEdit.SelectionLength == 0)
 					{
 						this.txtParamEdit.SelectAll();

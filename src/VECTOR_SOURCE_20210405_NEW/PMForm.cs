@@ -901,6 +901,15 @@ namespace VECTOR
                     CurrentMenu.KnobFunction = SetPointPerDivIncr;
                     SetButtonUnderline(SelectedParameter);
                     break;
+                case 4:
+                    lblParamName.Text = "Autoscale";
+                    txtParamEdit.Text = "";
+                    CurrentMenu.EnterFunction = Fnull;
+                    CurrentMenu.KnobFunction = Fnull;
+                    SetAutoscale();
+                    LoadMenuScale(1);
+                    InitPlot();
+                    break;
                 case 5:
                     SetRefLevelDefaultValue();
                     SetRefPositionDefaultValue();

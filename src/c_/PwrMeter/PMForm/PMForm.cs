@@ -74,17 +74,17 @@ namespace VECTOR
 
                 case Keys.F2:
                     this.LoadMenuFreq(1);
-                    this.CurrentMenu.Btn1Function(1f);
+                    this.CurrentMenu.Btn1Function(1);
                     return true;
 
                 case Keys.F3:
                     this.LoadMenuFreq(1);
-                    this.CurrentMenu.Btn2Function(1f);
+                    this.CurrentMenu.Btn2Function(1);
                     return true;
 
                 case Keys.F4:
                     this.LoadMenuPower(1);
-                    this.CurrentMenu.Btn2Function(1f);
+                    this.CurrentMenu.Btn2Function(1);
                     return true;
 
                 case Keys.F5:
@@ -180,37 +180,37 @@ namespace VECTOR
         private void btn6_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 6;
-            this.CurrentMenu.Btn6Function(6f);
+            this.CurrentMenu.Btn6Function(6);
         }
 
         private void btn5_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 5;
-            this.CurrentMenu.Btn5Function(5f);
+            this.CurrentMenu.Btn5Function(5);
         }
 
         private void btn4_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 4;
-            this.CurrentMenu.Btn4Function(4f);
+            this.CurrentMenu.Btn4Function(4);
         }
 
         private void btn3_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 3;
-            this.CurrentMenu.Btn3Function(3f);
+            this.CurrentMenu.Btn3Function(3);
         }
 
         private void btn2_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 2;
-            this.CurrentMenu.Btn2Function(2f);
+            this.CurrentMenu.Btn2Function(2);
         }
 
         private void btn1_Click(object sender, EventArgs e)
         {
             this.SelectedButton = 1;
-            this.CurrentMenu.Btn1Function(1f);
+            this.CurrentMenu.Btn1Function(1);
         }
 
         private void Form1_KeyDown(object sender, KeyEventArgs e)
@@ -225,17 +225,17 @@ namespace VECTOR
 
                     case 0x71:
                         this.LoadMenuFreq(1);
-                        this.CurrentMenu.Btn1Function(1f);
+                        this.CurrentMenu.Btn1Function(1);
                         return;
 
                     case 0x72:
                         this.LoadMenuFreq(2);
-                        this.CurrentMenu.Btn2Function(2f);
+                        this.CurrentMenu.Btn2Function(2);
                         return;
 
                     case 0x73:
                         this.LoadMenuPower(1);
-                        this.CurrentMenu.Btn2Function(1f);
+                        this.CurrentMenu.Btn2Function(1);
                         return;
 
                     case 0x74:

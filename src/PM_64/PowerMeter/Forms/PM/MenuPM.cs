@@ -26,7 +26,7 @@ namespace VECTOR
         }
 
 
-        private string LoadMenuOption(string name, byte option, byte index, int btn)
+        private string LoadMenuOption(string name, int option, byte index, int btn)
         {
             if ((option & index) == 0) DimmedButton(btn);
             return name;

@@ -356,6 +356,7 @@ namespace VECTOR
                 case 2:
                     lblParamName.Text = "Trigger Dir";
                     txtParamEdit.Text = TrigDir.ToString();
+                    CurrentMenu.KnobFunction = SetDirTrigIncr;
                     CurrentMenu.UpArrFunction = TrigParamUp;
                     CurrentMenu.DownArrFunction = TrigParamDown;
                     SetButtonUnderline(SelectedParameter);
@@ -363,6 +364,7 @@ namespace VECTOR
                 case 3:
                     lblParamName.Text = "PreTrigger Index";
                     txtParamEdit.Text = Trig_PreTrigIndex.UiVal.ToString();
+                    CurrentMenu.KnobFunction = SetPreTrigIncr;
                     CurrentMenu.UpArrFunction = TrigParamUp;
                     CurrentMenu.DownArrFunction = TrigParamDown;
                     SetButtonUnderline(SelectedParameter);
