@@ -32,6 +32,11 @@ namespace VECTOR
         void PMThreadLoop()
         {
             PMThreadStatus LastStatus = PMThreadStatus.Exit;
+            // the *Cb callbacks need the running form (under Mono not yet during Form1_Load)
+            while (RunPMThread && !InvokeRequired)
+            {
+                Thread.Sleep(UIResfreshTime);
+            }
             while (RunPMThread)
             {
                 PMThreadStatus Status = PMThreadCurrentStatus;
