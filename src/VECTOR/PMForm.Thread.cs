@@ -77,6 +77,9 @@ namespace VECTOR
                         {
                             SendWrCommand("SM0;");
                         }
+                        // markers follow the frozen capture
+                        SetMksInMainLoop();
+                        RefreshPlotCb();
                         break;
                     case PMThreadStatus.CloseSerialSM:
                         ClosePowerMeter();
