@@ -105,6 +105,17 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void KnobStepsTheFrequency()
+        {
+            PMForm f = Start();
+            Key(f, Keys.F2);
+            Enter(f, "1000");
+            PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.Turn(2);
+            Assert.True(WaitFor(() => Get<DoubleParameter>(f, "MeasuringFrequency").UiVal > 1001.5));
+            Stop(f);
+        }
+
+        [Fact]
         public void OwnUsbMeterStreamsIntoReadoutAndPlot()
         {
             PMForm f = Start();
@@ -167,6 +178,9 @@ namespace VECTOR.Tests
             PMForm f = Start();
             SingleCapture(f);
             EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
+            Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 300, 100, 0));
+            Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 250, 100, 0));
+            Assert.True(Get<int>(f, "StartPoint") > 0);  // dragged left: later samples
             Call(f, "plotterPM_KeyDown", p, new KeyEventArgs(Keys.Shift | Keys.ShiftKey));
             Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
             Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 250, 100, 0));
