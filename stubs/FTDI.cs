@@ -3,7 +3,8 @@
 // ASCII, ended by ';' or a line end, and each reply ends with ';':
 //   HI  -> "HI" version(7) ' ' serial(16) ' ' model(32)      VS  -> "VS " firmware(7)
 //   RP  -> "RP" dBm(6, "-20.03") ' ' mW(9, "0.0099300")      SM1 / SM0 -> "SM1" / "SM0", and while on
-//   a stream of 7-char items "PW" + 0.01 dBm(5, "-2003"), 5 items every 50 ms.
+//   a stream of 7-char items "PW" + 0.01 dBm(5, "-2003"), one item per sampling period (5 items every 50 ms until
+//   SR<rate Hz>,<samples> sets the period to samples/rate). FR<MHz> sets the frequency: the source falls 0.3 dB/GHz.
 using System;
 using System.Globalization;
 using System.Text;
@@ -50,6 +51,8 @@ namespace FTD2XX_NET
         private readonly StringBuilder rx = new StringBuilder();
         private EventWaitHandle rxEvent;
         private Timer stream;
+        private double freqMHz;
+        private double periodMs = 10;
 
         public bool IsOpen { get; private set; }
 
@@ -127,7 +130,16 @@ namespace FTD2XX_NET
             foreach (string cmd in Encoding.ASCII.GetString(dataBuffer, 0, numBytesToWrite).Split(';', '\r', '\n'))
             {
                 string c = cmd.Trim().ToUpperInvariant();
-                if (c.StartsWith("HI"))
+                if (c.StartsWith("FR"))
+                {
+                    freqMHz = double.Parse(c.Substring(2), CultureInfo.InvariantCulture);
+                }
+                else if (c.StartsWith("SR"))
+                {
+                    string[] p = c.Substring(2).Split(',');
+                    periodMs = 1000.0 * int.Parse(p[1]) / int.Parse(p[0]);
+                }
+                else if (c.StartsWith("HI"))
                 {
                     Send("HI1.00.00 " + Serial.PadRight(16) + " " + "EL3012 USB Power Sensor".PadRight(32));
                 }
@@ -162,24 +174,26 @@ namespace FTD2XX_NET
             return IsOpen ? FT_STATUS.FT_OK : FT_STATUS.FT_DEVICE_NOT_OPENED;
         }
 
-        private static double Reading()
+        private double Reading()
         {
             lock (rnd)
             {
-                return -20 + 0.1 * (rnd.NextDouble() - 0.5);
+                return -20 - 0.3 * freqMHz / 1000 + 0.1 * (rnd.NextDouble() - 0.5);
             }
         }
 
         private void Stream(bool on)
         {
             stream?.Dispose();
+            int tick = (int)Math.Max(50, periodMs);
+            int items = (int)Math.Round(tick / periodMs);
             stream = on ? new Timer(delegate
             {
-                for (int i = 0; i < 5; i++)
+                for (int i = 0; i < items; i++)
                 {
                     Send("PW" + ((int)Math.Round(Reading() * 100)).ToString("+0000;-0000", CultureInfo.InvariantCulture));
                 }
-            }, null, 50, 50) : null;
+            }, null, tick, tick) : null;
         }
 
         private void Send(string reply)

@@ -71,6 +71,9 @@ namespace VECTOR.Tests
             return y[y.Length - 1];
         }
 
+        // the stand-ins' source: -20 dBm falling 0.3 dB/GHz
+        static double Source(PMForm f) { return -20 - 0.3 * Get<DoubleParameter>(f, "MeasuringFrequency").UiVal / 1000; }
+
         // F7 SETUP: 1 Mini-Circuits, 2 own USB meter
         static void Sensor(PMForm f, int btn, string sensorText)
         {
@@ -121,9 +124,10 @@ namespace VECTOR.Tests
             PMForm f = Start();
             Sensor(f, 2, "EL3012");
             Key(f, Keys.F3);                               // Continue
-            Assert.True(WaitFor(() => LastPoint(f) > -20.1 && LastPoint(f) < -19.9));
-            Assert.InRange(Power(f), -20.06, -19.94);
-            Assert.EndsWith("pnt", Text(f, "lblInfoSampling"));
+            Assert.True(WaitFor(() => Text(f, "lblInfoSampling").EndsWith("pnt")));
+            Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata[0] = 0;
+            Assert.True(WaitFor(() => Math.Abs(Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata[0] - Source(f)) < 0.06));
+            Assert.InRange(Power(f), Source(f) - 0.06, Source(f) + 0.06);
             Stop(f);
         }
 
@@ -136,8 +140,9 @@ namespace VECTOR.Tests
             Key(f, Keys.F5);
             Btn(f, 1);                                     // Units
             Btn(f, 2);                                     // mW
-            Assert.True(WaitFor(() => Text(f, "lblUnits") == "mW" && LastPoint(f) > 0.0098 && LastPoint(f) < 0.0102));
-            Assert.InRange(Power(f), 0.0095, 0.0105);      // -20 dBm = 0.010 mW
+            double mW = Math.Pow(10, Source(f) / 10);
+            Assert.True(WaitFor(() => Text(f, "lblUnits") == "mW" && Math.Abs(LastPoint(f) - mW) < 0.0002));
+            Assert.InRange(Power(f), mW - 0.0006, mW + 0.0006);
             Key(f, Keys.F5);
             Btn(f, 1);
             Btn(f, 1);                                     // back to dBm
@@ -166,7 +171,7 @@ namespace VECTOR.Tests
             PMForm f = Start();
             SingleCapture(f);
             double[] capture = Get<double[]>(f, "TrigPlotBuffer");
-            Assert.InRange(capture[capture.Length - 1], -20.06, -19.94);
+            Assert.InRange(capture[capture.Length - 1], Source(f) - 0.06, Source(f) + 0.06);
             Assert.False(Get<Control>(f, "lblTrigOn").Visible);
             Assert.True(Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").ZoomEnabled);
             Stop(f);

@@ -8,6 +8,8 @@ namespace VECTOR
     public partial class PMForm : Form
     {
         #region pm thread
+        private int OpenedPM = -1;
+
         private void StartPMThread()
         {
             PMThread = new Thread(new ThreadStart(PMThreadLoop));
@@ -40,6 +42,11 @@ namespace VECTOR
             while (RunPMThread)
             {
                 PMThreadStatus Status = PMThreadCurrentStatus;
+                // the sensor was switched while the other one was opening
+                if (((Status == PMThreadStatus.SetPowerMeterParameter) || (Status == PMThreadStatus.ReadPower)) && (OpenedPM != PMselect))
+                {
+                    Status = PMThreadCurrentStatus = PMThreadStatus.Init;
+                }
                 switch (Status)
                 {
                     case PMThreadStatus.Init:
@@ -105,7 +112,8 @@ namespace VECTOR
         {
             ClosePowerMeter();
             LblErrorVisibleCb(false);
-            if (PMselect == MINICIRCUIT)
+            OpenedPM = PMselect;
+            if (OpenedPM == MINICIRCUIT)
             {
                 string SN = "";
                 PowerMeter = new usb_pm();
@@ -146,12 +154,18 @@ namespace VECTOR
                 DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
                                     + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString()));
                 datalast = "";
-                SendWrCommand((ModeWork == MODE_READ_PM) ? "SM0;" : "SM1;");
+                SendWrCommand(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SM0;FR{0:0.000};SR{1},{2};",
+                                            MeasuringFrequency.UiVal, Freq_Sampling_Continue, NSample_Continue));
+                if (ModeWork != MODE_READ_PM)
+                {
+                    SendWrCommand("SM1;");
+                }
             }
         }
 
         private void ClosePowerMeter()
         {
+            OpenedPM = -1;
             if (PowerMeter != null)
             {
                 ClosePwrMeterConnection(PowerMeter);

@@ -79,7 +79,7 @@ namespace VECTOR
 
                 case Keys.F3:
                     this.LoadMenuFreq(1);
-                    this.CurrentMenu.Btn2Function(1);
+                    this.CurrentMenu.Btn2Function(2);
                     return true;
 
                 case Keys.F4:
