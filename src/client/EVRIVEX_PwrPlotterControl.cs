@@ -84,7 +84,7 @@ namespace VECTOR
         private int TraceStartIndex = 0;
         private int TraceLength = 0;
 
-        public byte[] InfoBatteria = new byte[80];
+        public byte[] InfoBatteria = new byte[128];
 
         public bool NoGraph = false;
 
