@@ -61,6 +61,19 @@ namespace VECTOR.Tests
             Pump(50);
         }
 
+        // acts on the next dialog of type T once the form has opened it
+        static void Answer<T>(Action<T> act) where T : Form
+        {
+            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
+            t.Tick += delegate {
+                T d = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (d == null || !d.Visible) return;
+                t.Stop();
+                act(d);
+            };
+            t.Start();
+        }
+
         static string Text(PMForm f, string label) { return Get<Control>(f, label).Text; }
 
         static double Power(PMForm f) { return double.Parse(Text(f, "lblPower"), System.Globalization.CultureInfo.InvariantCulture); }
@@ -260,6 +273,50 @@ namespace VECTOR.Tests
                 Assert.Equal(1024, b.Width);
             }
             Assert.Equal(673, Get<Control>(f, "plotterPM").Width);
+            Stop(f);
+        }
+
+        [Fact]
+        public void PresetSavedAndLoadedBack()
+        {
+            PMForm f = Start();
+            string dir = Get<string>(f, "DefaultPresetDir");
+            File.Delete(Path.Combine(dir, "pm-test.xml"));
+            Key(f, Keys.F2);
+            Enter(f, "1500");
+            Key(f, Keys.F6);
+            Btn(f, 1);                                     // Preset
+            Answer<PresetNameForm>(d => { Get<TextBox>(d, "txtName").Text = "pm-test"; d.AcceptButton.PerformClick(); });
+            Btn(f, 2);                                     // Save
+            Key(f, Keys.F2);
+            Enter(f, "2500");
+            Key(f, Keys.F6);
+            Btn(f, 1);
+            Answer<PreseLoadForm>(d => { Get<ListBox>(d, "lstPresets").SelectedItem = "pm-test.xml"; d.AcceptButton.PerformClick(); });
+            Btn(f, 1);                                     // Load
+            Assert.Equal(1500, Get<DoubleParameter>(f, "MeasuringFrequency").UiVal, 3);
+            Stop(f);
+        }
+
+        [Fact]
+        public void ReportShowsThePlotAndTheMarkers()
+        {
+            PMForm f = Start();
+            Key(f, Keys.F8);
+            Btn(f, 6);
+            Btn(f, 2);                                     // All Off
+            Key(f, Keys.F8);
+            Btn(f, 1);                                     // Marker 1 on
+            Key(f, Keys.F6);
+            Btn(f, 2);                                     // Save
+            int rows = -1;
+            Answer<ReportViewerForm>(d => { rows = Get<ListView>(d, "lvMarkers").Items.Count; d.Close(); });
+            Btn(f, 3);                                     // Report
+            Assert.Equal(1, rows);
+            Assert.True(File.Exists(Get<DeviceInfoHwClass>(f, "DeviceInfoHw").FolderPath + "\\g00.png"));
+            Key(f, Keys.F8);
+            Btn(f, 6);
+            Btn(f, 2);
             Stop(f);
         }
 
