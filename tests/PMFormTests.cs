@@ -208,6 +208,40 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void SetupPageSelectsMeterSerialAndRefreshTime()
+        {
+            PMForm f = Start();
+            Sensor(f, 2, "EL3012");
+            Answer<SelectPort>(d => { Get<ListBox>(d, "lstPorts").SelectedIndex = 0; d.AcceptButton.PerformClick(); });
+            Btn(f, 3);                                     // Serial Port
+            Assert.Equal("00001", Get<DualFontButton>(f, "btn3").Text2);
+            Btn(f, 5);                                     // UI Refresh time
+            Enter(f, "50");
+            Assert.Equal(50, Get<int>(f, "UIResfreshTime"));
+            Enter(f, "100");
+            Stop(f);
+        }
+
+        [Fact]
+        public void SetupPage3TogglesKeyboardIconAndPowerMonitor()
+        {
+            PMForm f = Start();
+            Key(f, Keys.F7);
+            Btn(f, 6);
+            Btn(f, 6);                                     // Setup 3/3
+            bool osk = Get<Control>(f, "pictureBoxKeyboard").Visible;
+            Btn(f, 2);
+            Assert.NotEqual(osk, Get<Control>(f, "pictureBoxKeyboard").Visible);
+            Btn(f, 2);
+            Btn(f, 3);                                     // Power Monitor on
+            Assert.True(Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").NoGraph);
+            Assert.False(Get<Control>(f, "panel3").Visible);
+            Btn(f, 3);
+            Assert.True(Get<Control>(f, "panel3").Visible);
+            Stop(f);
+        }
+
+        [Fact]
         public void SamplingPresetSetsTheTimeBase()
         {
             PMForm f = Start();
