@@ -26,6 +26,7 @@ namespace VECTOR
             switch (modeId)
             {
                 case 2: return new SAForm();
+                case 3: return new PMForm();
                 case 5: return new DTFForm();
                 default: return null;
             }
