@@ -171,6 +171,7 @@ namespace VECTOR.Tests
                 Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
             });
+            File.Delete(s1p);
         }
 
         [Fact]
@@ -301,6 +302,8 @@ namespace VECTOR.Tests
                 Do(f, 3);
                 Assert.True(title != null && File.Exists(Path.Combine(Get<DeviceInfoHwClass>(f, "DeviceInfoHw").FolderPath, "g00.png")));
             });
+            File.Delete(Path.Combine(Folder, "Presets", name + ".xml"));
+            Directory.Delete(Tmp, true);
         }
 
         [Fact]
