@@ -25,6 +25,7 @@ namespace VECTOR
         {
             switch (modeId)
             {
+                case 0: return new VnaForm();
                 default: return null;
             }
         }

@@ -282,7 +282,7 @@ namespace VECTOR
 					break;
 				case Marker.FormatTypeEnum.SMITH:
 				{
-					BasicCplx basicCplx = this.CalculateZ(marker.OrdinateValue);
+					BasicCplx basicCplx = CalculateZ(marker.OrdinateValue);
 					string text2 = "";
 					double value14 = 0.0;
 					double value15 = 0.0;
@@ -433,7 +433,7 @@ namespace VECTOR
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				if (this.TraceStateVector[i] == TraceState.Active)
+				if (this.TraceStateVector[i] == TraceState.ON)
 				{
 					for (int j = 0; j < 8; j++)
 					{
@@ -502,7 +502,7 @@ namespace VECTOR
 				{
 					if (j != iTrace)
 					{
-						if (this.TraceStateVector[j] == TraceState.Active)
+						if (this.TraceStateVector[j] == TraceState.ON)
 						{
 							for (int k = 0; k < 8; k++)
 							{
@@ -663,7 +663,7 @@ namespace VECTOR
 			bool flag2 = false;
 			for (int i = 0; i < 4; i++)
 			{
-				if (this.TraceStateVector[i] == TraceState.Active)
+				if (this.TraceStateVector[i] == TraceState.ON)
 				{
 					if (this.TraceFormatVector[i] == TraceFormat.Smith)
 					{
@@ -699,7 +699,7 @@ namespace VECTOR
 			bool flag2 = false;
 			for (int i = 0; i < 4; i++)
 			{
-				if (this.TraceStateVector[i] == TraceState.Active)
+				if (this.TraceStateVector[i] == TraceState.ON)
 				{
 					if (this.TraceFormatVector[i] == TraceFormat.Smith)
 					{

@@ -1101,7 +1101,7 @@ namespace VECTOR
         {
             for (int i = 0; i < 4; i++)
             {
-                if (TraceStateVector[i] == TraceState.Off)
+                if (TraceStateVector[i] == TraceState.ON)
                 {
                     for (int j = 0; j < 8; j++)
                     {

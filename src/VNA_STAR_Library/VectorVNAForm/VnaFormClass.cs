@@ -278,8 +278,8 @@ namespace VECTOR
         // Calibration 
         private bool StartCalFlagS11;
         private bool StartCalFlagS21;
-        private Vector.VnaFW.UserCalibration UserCalS11;
-        private Vector.VnaFW.UserCalibration UserCalS21;
+        private UserCalibration UserCalS11;
+        private UserCalibration UserCalS21;
         private bool SetMeasFlag;
         private bool SaveDataToReferenceFlg;
         private bool ResetReferenceFlg;
