@@ -23,7 +23,8 @@ namespace VECTOR
             SelectedMenu = MenuList.FREQ;
             LoadMenu(CurrentMenu);
             ClearButtonUnderline();
-            SetButtonUnderline(SelectedParameter);
+            if (SelectedParameter >= 1 && SelectedParameter <= 4)
+                MenuFreqButton(SelectedParameter);
         }
 
         private int FreqParamUp(double coeff)
@@ -70,8 +71,6 @@ namespace VECTOR
             ChkActiveMkFreq();
             InitPlotCb(true);
             LoadMenuFreqCb(button);
-            if (!btn1.InvokeRequired)
-                MenuFreqButton(button);
         }
 
         private int SetFreqStart(double coeff)

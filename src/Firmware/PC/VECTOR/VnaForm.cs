@@ -652,7 +652,7 @@ namespace VECTOR
         {
             if (e.Control)
             {
-                int channel = e.KeyValue;
+                int channel = (int)e.KeyCode;
                 switch (channel)
                 {
                     case (int)('I'):
