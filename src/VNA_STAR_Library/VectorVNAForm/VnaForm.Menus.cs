@@ -634,6 +634,8 @@ namespace VECTOR
             SelectedMenu = MenuList.CAL;
             LoadMenu(CurrentMenu);
             ClearButtonUnderline();
+            lblParamName.Text = "";
+            txtParamEdit.Text = "";
         }
 
         private int MenuCalibrationButton(int btn)

@@ -729,6 +729,8 @@ namespace VECTOR
             plotter1.PowerString = FormatPowerLevelForPlot(OutputPower.UiVal);
             plotter1.FilterBwString = FormatFilterBwt();
             plotter1.FilterBwAvgString = FormatFilterBwtAvg();
+            plotter1.CalibrationS11Enabled = CalibrationS11Enabled;
+            plotter1.CalibrationS21Enabled = CalibrationS21Enabled;
             plotter1.RedrawGrid();
             plotter1.Refresh();
         }
