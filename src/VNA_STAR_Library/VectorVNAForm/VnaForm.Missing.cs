@@ -682,7 +682,6 @@ namespace VECTOR
 
         private void InitPlot(bool ReInitAmplVector)
         {
-            VnaMode = VNAMode.Auto;
             plotter1.FrequencyVector = GenerateFreqTable();
             plotter1.FreqStart = Convert.ToUInt32(StartFrequency.UiVal * freqDivisor);
             plotter1.FreqStop = Convert.ToUInt32(StopFrequency.UiVal * freqDivisor);
