@@ -61,7 +61,7 @@ namespace VECTOR
                             string m = string.Format("Mk{0}", (j + 1).ToString());
                             string f = string.Format("{0}{1}", marker.AbscissaValue.ToString("##0.######"), marker.AbscissaUnit);
                             double v = marker.FreqVectorIdx.UiVal * meterResolution;
-                            if (DtfMode == DTFMode.FULL_BAND)
+                            if (DtfMode == DTFMode.FromFile)
                             {
                                 v = marker.FreqVectorIdx.UiVal * meterResolutionFromFile;
                             }
@@ -479,7 +479,7 @@ namespace VECTOR
 
             if (SelectedMarker>0)
             {
-                if (DtfMode == DTFMode.FULL_BAND)
+                if (DtfMode == DTFMode.FromFile)
                 {
                     step = meterResolutionFromFile;
                     range = RangeFromFile.UiVal;
@@ -521,7 +521,7 @@ namespace VECTOR
                         double stopFreq = StopFrequency.UiVal;
                         switch (DtfMode)
                         {
-                            case DTFMode.FULL_BAND:
+                            case DTFMode.FromFile:
                                 startFreq = StartFrequencyFromFile;
                                 stopFreq = StopFrequencyFromFile;
                                 break;
@@ -547,14 +547,13 @@ namespace VECTOR
         private double CheckMkFrequency(double freq)
         {
             double outFreq = freq;
-            double startFreq = StartFrequency.UiVal;
-            double stopFreq = StopFrequency.UiVal;
+            double startFreq = 0;
+            double stopFreq = Range.UiVal;
 
             switch (DtfMode)
             {
-                case DTFMode.FULL_BAND:
-                    startFreq = StartFrequencyFromFile;
-                    stopFreq = StopFrequencyFromFile;
+                case DTFMode.FromFile:
+                    stopFreq = RangeFromFile.UiVal;
                     break;
                 default:
                     break;
@@ -594,7 +593,7 @@ namespace VECTOR
                     FreqMtsTmp = this.CheckMkFrequency(FreqMtsTmp);
 
                     markers[SelTrace0, SelectedMk0].FreqVectorIdx.UiVal = Convert.ToInt16(FreqMtsTmp / meterResolution);
-                    if (DtfMode == DTFMode.FULL_BAND)
+                    if (DtfMode == DTFMode.FromFile)
                     {
                         markers[SelTrace0, SelectedMk0].FreqVectorIdx.UiVal = Convert.ToInt16(FreqMtsTmp / meterResolutionFromFile);
                     }
@@ -612,7 +611,7 @@ namespace VECTOR
             int Npoints = (int)SweepPointN.UiVal;
             switch (DtfMode)
             {
-                case DTFMode.FULL_BAND:
+                case DTFMode.FromFile:
                     Npoints = (int)numberOfPointsFromFile;
                     break;
                 default:
@@ -817,7 +816,7 @@ namespace VECTOR
             else
             {
                 double range = (mk.FreqVectorIdx.UiVal)*meterResolution;
-                if (DtfMode == DTFMode.FULL_BAND)
+                if (DtfMode == DTFMode.FromFile)
                 {
                     range = (mk.FreqVectorIdx.UiVal)*meterResolutionFromFile;
                 }

@@ -26,6 +26,8 @@ namespace VECTOR
             switch (modeId)
             {
                 case 0: return new VnaForm();
+                case 2: return new SAForm();
+                case 5: return new DTFForm();
                 default: return null;
             }
         }

@@ -89,7 +89,7 @@ namespace VECTOR
 
             for (int i = 0; i < TraceMeasVector.Length; i++)
             {
-                if (TraceStateVector[i] == VECTOR.TraceState.On)
+                if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
                     tracesStatus |= (1 << 1);
                     break;
@@ -300,6 +300,11 @@ namespace VECTOR
                     CurrentMenu.KnobFunction = SetPointPerDivIncr;
                     SetButtonUnderline(SelectedParameter);
                     break;
+                case 4:
+                    SetAutoscale();
+                    LoadMenuScale(1);
+                    InitPlot();
+                    break;
                 case 5:
                     SetRefLevelDefaultValue(TraceSelected - 1);
                     SetRefPositionDefaultValue(TraceSelected - 1);
@@ -335,7 +340,7 @@ namespace VECTOR
             }
             else if (SweepTime.UiVal < SweepTimeDefault)
             {
-                strSweepTime = SweepTime.ToString() + "ms";
+                strSweepTime = SweepTime.UiVal.ToString() + "ms";
             }
             else if (SweepTime.UiVal >= SweepTimeDefault)
             {
@@ -386,7 +391,7 @@ namespace VECTOR
                     break;
                 case 2:
                     lblParamName.Text = "Sweep point";
-                    txtParamEdit.Text = SweepPointN.ToString();
+                    txtParamEdit.Text = SweepPointN.UiVal.ToString();
                     CurrentMenu.EnterFunction = SetSweepPoint;
                     CurrentMenu.KnobFunction = SetSweepPointIncr;
                     ActiveControl = txtParamEdit;
@@ -573,7 +578,7 @@ namespace VECTOR
             lblParamName.Focus();
         }
 
-        string LoadMenuOption(string name, byte option, byte index, int btn)
+        string LoadMenuOption(string name, int option, byte index, int btn)
         {
             if ((option & index) == 0)
                 DimmedButton(btn);
