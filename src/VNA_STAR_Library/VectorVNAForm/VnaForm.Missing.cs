@@ -19,7 +19,6 @@ namespace VECTOR
         private delegate void SetLblTextDel(Label lbl, string txt);
         private delegate void PlotInitDel(bool ReInitAmplVector);
         private delegate void PlotDel();
-        private delegate void GestBattDel(bool batt, int lev, bool charge);
 
         private string OperatorName;
         private string Site;
@@ -656,19 +655,6 @@ namespace VECTOR
         {
             InvokeMenu(v => { DisplaySelMarkerFreq(); ActiveControl = txtParamEdit; }, val);
         }
-
-        private void GestBattCb(bool batt, int lev, bool charge)
-        {
-            if (labelLevelBatt.InvokeRequired)
-            {
-                try { labelLevelBatt.Invoke(new GestBattDel(GestioneBatt), new object[] { batt, lev, charge }); }
-                catch (Exception) { }
-            }
-            else
-            {
-                GestioneBatt(batt, lev, charge);
-            }
-        }
         #endregion
 
         #region Plot
@@ -787,13 +773,6 @@ namespace VECTOR
         private static double ToDelay(float LinMag)
         {
             return 0;
-        }
-
-        private static byte[] SerializeString(string str)
-        {
-            byte[] barr = new byte[str.Length * sizeof(char)];
-            Buffer.BlockCopy(str.ToCharArray(), 0, barr, 0, barr.Length);
-            return barr;
         }
 
         private void OpenAbout()
