@@ -27,6 +27,7 @@ namespace VECTOR
             {
                 case 0: return new VnaForm();
                 case 2: return new SAForm();
+                case 3: return new PMForm();
                 case 5: return new DTFForm();
                 default: return null;
             }
