@@ -215,6 +215,27 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void CoupledMarkersFollowTheSelectedTraceAndLayoutsMove()
+        {
+            Run(f => {
+                Call(f, "btnTrace2_Click", null, EventArgs.Empty);
+                Call(f, "LoadMenuNormalMarker_1");
+                Call(f, "MenuMarkerNormal_Button_1", 1);       // marker 1 on trace 2
+                Call(f, "btnTrace1_Click", null, EventArgs.Empty);
+                Call(f, "MenuMarkerNormal_Button_1", 1);       // and on trace 1
+                Call(f, "LoadMenuNormalMarker_3");
+                Call(f, "MenuMarkerMain_Button", 2);           // coupled
+                Call(f, "LoadMenuNormalMarker_1");
+                Enter(f, "20", Keys.Enter);
+                Marker[,] mk = Get<Marker[,]>(f, "markers");
+                Wait(() => Math.Abs(mk[1, 0].AbscissaValue - 20) < 0.1);
+                Call(f, "MenuMarkerMain_Button", 1);
+                Call(f, "MenuMkLayout1Button", 3);
+                Assert.Equal(EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomLeft, Get<EVRIVEX_FastPlotterControl>(f, "plotter1").MarkerLayout);
+            });
+        }
+
+        [Fact]
         public void CalibrationS11OpenShortLoadAndS21Through()
         {
             Run(f => {
