@@ -1,72 +1,20 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
 using Xunit;
+using static VECTOR.Tests.FormDriver;
 
 namespace VECTOR.Tests
 {
     // DTFForm created by the launcher (mode 5) and shown modally; keys, soft keys and the knob as the user drives them
     public class DTFFormTests
     {
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
         static readonly string Tmp = Path.Combine(Path.GetTempPath(), "dtf-tests");
-        static readonly string Folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RENSARA", "PNA4500");
 
-        static T Get<T>(object o, string name)
-        {
-            FieldInfo f = o.GetType().GetField(name, Any);
-            if (f != null) return (T)f.GetValue(o);
-            return (T)o.GetType().GetProperty(name, Any).GetValue(o, null);
-        }
-        static object Call(object o, string name, params object[] args)
-        {
-            return o.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(o, args);
-        }
-
-        // pumps the UI until cond holds (fails after 5 s), or for ms when cond is null
-        static void Wait(Func<bool> cond, int ms = 5000, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0)
-        {
-            for (Stopwatch sw = Stopwatch.StartNew(); cond == null ? sw.ElapsedMilliseconds < ms : !cond(); Thread.Sleep(10))
-            {
-                Assert.True(cond == null || sw.ElapsedMilliseconds < ms, "timed out at line " + line);
-                Application.DoEvents();
-            }
-        }
-
-        // The form as the launcher makes it, shown modally; act runs once it is up, the form is closed afterwards
-        static DialogResult Run(Action<Form> act, bool keepSettings = false)
-        {
-            Directory.CreateDirectory(Folder);
-            if (!keepSettings) File.Delete(Path.Combine(Folder, "Settings.xml"));
-            File.WriteAllText(Path.Combine(Folder, "Kn00.xml"), "<xml_config><USEKNOB value=\"1\" /></xml_config>");
-            Form f = (Form)typeof(DTFForm).Assembly.GetType("VECTOR.Program")
-                .GetMethod("CreateForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { 5 });
-            Exception err = null;
-            f.Shown += delegate {
-                try { act(f); } catch (Exception x) { err = x; }
-                if (f.Visible && f.DialogResult == DialogResult.None) f.Close();
-            };
-            DialogResult r = f.ShowDialog();
-            f.Dispose();
-            if (err != null) throw err;
-            return r;
-        }
-
-        // presses keys (Keys) and soft keys (1..6) in turn
-        static void Do(Form f, params object[] keys)
-        {
-            foreach (object k in keys)
-                if (k is int) Get<Button>(f, "btn" + k).PerformClick();
-                else if (!(bool)Call(f, "ManageKeyShortcut", k)) Call(f, "Form1_KeyDown", f, new KeyEventArgs((Keys)k));
-        }
-        static void Enter(Form f, string text) { Get<TextBox>(f, "txtParamEdit").Text = text; Do(f, Keys.Enter); }
         static EVRIVEX_FastPlotterControl Plot(Form f) { return Get<EVRIVEX_FastPlotterControl>(f, "plotter1"); }
         static double Res(Form f) { return Get<double>(f, "meterResolution"); }
 
@@ -79,30 +27,10 @@ namespace VECTOR.Tests
             return k * res;
         }
 
-        // The next dialog the form opens (any form but itself) gets act; a file dialog gets the path typed and confirmed
-        static void OnDialog(Form owner, Action<Form> act)
-        {
-            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
-            t.Tick += delegate {
-                Form d = Application.OpenForms.Cast<Form>().LastOrDefault(x => x != owner && x.Visible && !(x is LoadingForm));
-                if (d == null) return;
-                t.Stop();
-                act(d);
-            };
-            t.Start();
-        }
-        static void FileDialog(Form owner, string path)
-        {
-            OnDialog(owner, d => {
-                d.Controls.OfType<ComboBox>().First(c => !c.Text.Contains("(*.")).Text = path;
-                d.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
-            });
-        }
-
         [Fact]
         public void LiveSweepShowsTheCableEndAtFiveMetresAndRefreshesEachSweep()
         {
-            Run(f => {
+            Run<Form>(5, f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
                 foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
@@ -113,31 +41,31 @@ namespace VECTOR.Tests
         [Fact]
         public void DtfMenuSetsRangeWindowDielectricFromTheCableListAndSingleShot()
         {
-            Run(f => {
-                Do(f, Keys.F2, 2);
+            Run<Form>(5, f => {
+                Key(f, Keys.F2, 2);
                 Enter(f, "50m");
                 Assert.Equal(50, Get<DoubleParameter>(f, "Range").UiVal);
                 Assert.Equal("50.00m", Plot(f).StopFreqString);
                 Wait(() => Res(f) == 0.125 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
-                Do(f, 3);
+                Key(f, 3);
                 PNA4500EncoderInterfaceClass.Turn(1);
                 Wait(() => Get<TextBox>(f, "txtParamEdit").Text == "Hamming");
-                Do(f, 1, 1);
+                Key(f, 1, 1);
                 Enter(f, "0.8");
                 Assert.Equal(0.8, Get<DoubleParameter>(f, "Dielectric").UiVal);
-                Do(f, 1);
+                Key(f, 1);
                 Assert.Equal("DIELETRIC MODE", Get<Label>(f, "labelMM").Text);
                 Assert.Equal("RG-58", Get<DualFontButton>(f, "btn2").Text1);
-                Do(f, 2);
+                Key(f, 2);
                 Assert.Equal(0.66, Get<DoubleParameter>(f, "Dielectric").UiVal);
-                Do(f, Keys.F2, 4);
+                Key(f, Keys.F2, 4);
                 Assert.Equal("SingleShot", Get<DualFontButton>(f, "btn6").Text2);
                 Wait(() => !Get<bool>(f, "singleShotFlag"));
-                Wait(null, 200);
+                Pump(200);
                 foreach (BasicCplx c in Plot(f).YdataList[0]) c.Real = -200;
-                Wait(null, 300);
+                Pump(300);
                 Assert.All(Plot(f).YdataList[0], c => Assert.Equal(-200, c.Real));
-                Do(f, 6, 6);
+                Key(f, 6, 6);
                 Assert.Equal("Auto", Get<DualFontButton>(f, "btn6").Text2);
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
             });
@@ -148,11 +76,11 @@ namespace VECTOR.Tests
         {
             Directory.CreateDirectory(Tmp);
             string s1p = Path.Combine(Tmp, "t" + Environment.TickCount + ".s1p");
-            Run(f => {
+            Run<Form>(5, f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Do(f, Keys.F6, 2);
-                FileDialog(f, s1p);
-                Do(f, 2);
+                Key(f, Keys.F6, 2);
+                FileDialog(s1p);
+                Key(f, 2);
                 string[] rows = File.ReadAllLines(s1p);
                 Assert.Equal("!RENSARA ,PNA4500 ,PNA4500-0001 ,1.0.11", rows[0]);
                 Assert.Contains("!Dielectric: 0.660", rows);
@@ -161,13 +89,13 @@ namespace VECTOR.Tests
                 double f0 = double.Parse(p0[0]);
                 double deg = Math.IEEERemainder(-4 * Math.PI * f0 * 5 / (0.66 * 299792458d), 2 * Math.PI) * 180 / Math.PI;
                 Assert.Equal(deg, double.Parse(p0[2], System.Globalization.CultureInfo.InvariantCulture), 1);
-                Do(f, Keys.F2, 2);
+                Key(f, Keys.F2, 2);
                 Enter(f, "50");
-                FileDialog(f, s1p);
-                Do(f, 5);
+                FileDialog(s1p);
+                Key(f, 5);
                 Assert.Equal("FromFile", Get<DualFontButton>(f, "btn6").Text2);
                 Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
-                Wait(null, 300);
+                Pump(300);
                 Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
                 Assert.Equal("100.00m", Plot(f).StopFreqString);
             });
@@ -177,20 +105,20 @@ namespace VECTOR.Tests
         [Fact]
         public void MarkersReadDistancesMaxFindsTheCableEndDeltaAndLayouts()
         {
-            Run(f => {
+            Run<Form>(5, f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Do(f, Keys.F8, 1, 2);
+                Key(f, Keys.F8, 1, 2);
                 Enter(f, "20m");
                 Assert.Equal("20.00m", Get<TextBox>(f, "txtParamEdit").Text);
                 Enter(f, "500m");
                 Assert.Equal("100.00m", Get<TextBox>(f, "txtParamEdit").Text);
-                Do(f, 5, 2, 2);
+                Key(f, 5, 2, 2);
                 Assert.Equal("Max", Get<DualFontButton>(f, "btn2").Text2);
                 Marker mk2 = Get<Marker[,]>(f, "markers")[0, 1];
                 Wait(() => mk2.DisplayString != null && mk2.DisplayString.Contains(" 5.00m"));
-                Do(f, 1);
+                Key(f, 1);
                 Wait(() => mk2.DisplayString.Contains("D:"));
-                Do(f, 6, 6, 6, 1, 4);
+                Key(f, 6, 6, 6, 1, 4);
                 Assert.Equal(EVRIVEX_FastPlotterControl.MarkerLayouts.OneColumnBottomRight, Plot(f).MarkerLayout);
             });
         }
@@ -198,25 +126,25 @@ namespace VECTOR.Tests
         [Fact]
         public void TraceHideShowScaleAutoscaleAndServiceS11View()
         {
-            Run(f => {
+            Run<Form>(5, f => {
                 Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
-                Do(f, Keys.F5, 3);
+                Key(f, Keys.F5, 3);
                 Enter(f, "-10");
                 Assert.Equal(-10, Plot(f).RefLevel[0]);
                 double max = Plot(f).YdataList[0].Max(c => c.Real);
-                Do(f, 4);
+                Key(f, 4);
                 Assert.Equal(max, Plot(f).RefLevel[0], 1);
-                Do(f, 5);
+                Key(f, 5);
                 Assert.Equal(new[] { 0.0, 10, 10 }, new[] { Plot(f).RefLevel[0], Plot(f).RefPosition[0], Plot(f).PointPerDiv[0] });
-                Do(f, 6, 5, 2);
+                Key(f, 6, 5, 2);
                 Assert.True(Get<Label>(f, "lblService").Visible);
                 Wait(() => Math.Abs(Plot(f).YdataList[0][0].Real - 20 * Math.Log10(0.5 * Math.Pow(10, -0.1 * 0.1 * 5 / 10))) < 0.05);
                 Assert.Equal("SCALE", Get<Label>(f, "labelMM").Text);
-                Do(f, 6, 6);
+                Key(f, 6, 6);
                 Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
-                Do(f, 6);
+                Key(f, 6);
                 Assert.Equal(TraceState.OFF, Plot(f).TraceStatusVector[0]);
-                Do(f, 6);
+                Key(f, 6);
                 Assert.Equal(TraceState.ON, Plot(f).TraceStatusVector[0]);
             });
         }
@@ -224,27 +152,27 @@ namespace VECTOR.Tests
         [Fact]
         public void CalibrationS11OpenShortLoadDoneAndReset()
         {
-            Run(f => {
-                Do(f, Keys.F7, 5, 1);
+            Run<Form>(5, f => {
+                Key(f, Keys.F7, 5, 1);
                 Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
                 for (int i = 1; i <= 3; i++)
                 {
-                    Do(f, i);
+                    Key(f, i);
                     Assert.True(Get<Label>(f, "lblCalibration").Visible);
                     Wait(() => !Get<Label>(f, "lblCalibration").Visible && !Get<bool>(f, "UICalibMode"));
                 }
                 Assert.Equal("Done", Get<DualFontButton>(f, "btn5").Text1);
-                Do(f, 5);
+                Key(f, 5);
                 Assert.Equal(CalibrationStatus.Cal, Plot(f).CalStatusS11);
                 Assert.Equal("SETUP", Get<Label>(f, "labelMM").Text);
                 Wait(() => !Get<bool>(f, "StartCalFlagS11"));
-                Do(f, 5, 1, 4);
+                Key(f, 5, 1, 4);
                 Assert.Equal(CalibrationStatus.Uncal, Plot(f).CalStatusS11);
                 Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
-                f.GetType().GetField("ServiceMode", Any).SetValue(f, true);
-                Do(f, 6, 3);
+                Set(f, "ServiceMode", true);
+                Key(f, 6, 3);
                 Assert.Equal("FACTORY CAL", Get<Label>(f, "labelMM").Text);
-                Do(f, 4);
+                Key(f, 4);
                 Assert.False(Plot(f).CalibrationS11Enabled);
             });
         }
@@ -252,22 +180,22 @@ namespace VECTOR.Tests
         [Fact]
         public void SetupPagesAndOutputPower()
         {
-            Run(f => {
-                Do(f, Keys.F7);
+            Run<Form>(5, f => {
+                Key(f, Keys.F7);
                 Assert.Equal("Filter BW", Get<Label>(f, "lblParamName").Text);
-                Do(f, Keys.Up);
+                Key(f, Keys.Up);
                 Assert.Equal("filter: 200Hz", Plot(f).FilterBwString);
-                Do(f, 2, Keys.Up);
+                Key(f, 2, Keys.Up);
                 Assert.Equal(801, Plot(f).FrequencyVector.Length);
                 Wait(() => Plot(f).YdataList[0].Length == 801 && Math.Abs(Peak(f, Res(f)) - 5) < 0.3);
-                Do(f, 6);
+                Key(f, 6);
                 Enter(f, "3");
                 Assert.Equal("3/1", Get<DualFontButton>(f, "btn1").Text2);
-                Do(f, Keys.Up);
+                Key(f, Keys.Up);
                 Assert.Equal("4/1", Get<DualFontButton>(f, "btn1").Text2);
-                Do(f, 6, 2);
+                Key(f, 6, 2);
                 Assert.True(Get<PictureBox>(f, "pictureBoxKeyboard").Visible);
-                Do(f, Keys.F4);
+                Key(f, Keys.F4);
                 Enter(f, "-10dBm");
                 Assert.Equal("Pwr: -10dBm", Plot(f).PowerString);
                 Assert.Equal(10, Get<IntParameter>(f, "OutputPowerAttenuation").UiVal);
@@ -275,47 +203,84 @@ namespace VECTOR.Tests
         }
 
         [Fact]
-        public void FilePresetSaveAndLoadPngScreenshotAndReport()
+        public void FilePresetSaveAndLoadAndPngScreenshot()
         {
             Directory.CreateDirectory(Tmp);
             string png = Path.Combine(Tmp, "g" + Environment.TickCount + ".png");
             string name = "Preset_T" + Environment.TickCount;
-            Run(f => {
-                Do(f, Keys.F2, 2);
+            Run<Form>(5, f => {
+                Key(f, Keys.F2, 2);
                 Enter(f, "30");
-                Do(f, Keys.F6, 1);
-                OnDialog(f, d => { Get<TextBox>(d, "txtName").Text = name; Get<Button>(d, "btnOk").PerformClick(); });
-                Do(f, 2, Keys.F2, 2);
+                Key(f, Keys.F6, 1);
+                Answer(null, d => { Get<TextBox>(d, "txtName").Text = name; Get<Button>(d, "btnOk").PerformClick(); });
+                Key(f, 2, Keys.F2, 2);
                 Enter(f, "70");
-                Do(f, Keys.F6, 1);
-                OnDialog(f, d => { ListBox l = Get<ListBox>(d, "lstPresets"); l.SelectedItem = name + ".xml"; Get<Button>(d, "btnOk").PerformClick(); });
-                Do(f, 1);
+                Key(f, Keys.F6, 1);
+                Answer(null, d => { ListBox l = Get<ListBox>(d, "lstPresets"); l.SelectedItem = name + ".xml"; Get<Button>(d, "btnOk").PerformClick(); });
+                Key(f, 1);
                 Assert.Equal(30, Get<DoubleParameter>(f, "Range").UiVal);
                 Assert.Equal("30.00m", Plot(f).StopFreqString);
-                Do(f, 6, 2);
-                FileDialog(f, png);
-                Do(f, 1);
+                Key(f, 6, 2);
+                FileDialog(png);
+                Key(f, 1);
                 using (Bitmap b = new Bitmap(png)) Assert.Equal(new Size(1024, 768), b.Size);
                 Assert.Equal(new Size(680, 400), Plot(f).Size);
-                string title = null;
-                OnDialog(f, d => { title = d.Text; d.Close(); });
-                Do(f, 3);
-                Assert.True(title != null && File.Exists(Path.Combine(Get<DeviceInfoHwClass>(f, "DeviceInfoHw").FolderPath, "g00.png")));
             });
             File.Delete(Path.Combine(Folder, "Presets", name + ".xml"));
             Directory.Delete(Tmp, true);
+        }
+
+        // File > Report: what the report the form shows lists (labels, plot image or none, columns, marker rows)
+        static string[] Report(Form f)
+        {
+            string[] shown = null;
+            Answer("ReportViewerForm3", d => {
+                Control panel = Get<Control>(d, "panelReport");
+                ListView lv = Get<ListView>(d, "lvMarkers");
+                shown = panel.Controls.OfType<Label>().Select(l => l.Text)
+                    .Concat(panel.Controls.OfType<PictureBox>().Select(p => p.Image == null ? "no image" : "image"))
+                    .Concat(lv.Columns.Cast<ColumnHeader>().Select(c => c.Text))
+                    .Concat(lv.Items.Cast<ListViewItem>().Select(i => string.Join("|", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text))))
+                    .ToArray();
+                d.Close();
+            });
+            Key(f, Keys.F6, 2, 3);
+            Assert.True(File.Exists(Path.Combine(FormDriver.Folder, "g00.png")));
+            return shown;
+        }
+
+        [Fact]
+        public void ReportListsOperatorSiteTheTraceAndEachMarkerOnOrAnEmptyTable()
+        {
+            Run<Form>(5, f => {
+                Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                Key(f, Keys.F6, 2, 4);
+                Enter(f, "Ann");
+                Key(f, 5);
+                Enter(f, "Tower 7");
+                string[] shown = Report(f);
+                Assert.Equal(new[] { "REPORT Distance To Fault", "", "Operator: Ann", "Site: Tower 7" }, shown.Skip(1).Where((x, i) => i != 2).Take(4));
+                Assert.StartsWith("Trace 1: S11", shown[6]);
+                Assert.Equal(new[] { "no image", "image", "Trace", "Marker", "Frequency", "Distance", "Value" }, shown.Skip(7));
+                Key(f, Keys.F8, 1, 2);
+                Enter(f, "5m");
+                shown = Report(f);
+                Assert.Equal(16, shown.Length);
+                Assert.StartsWith("Trace 1|Mk1|", shown[14]);
+                Assert.Matches(@"^Trace 1\|Mk2\|[^|]+\|5\.00m\|[-+]\d+\.\d\d", shown[15]);
+            });
         }
 
         [Fact]
         public void ModeKeysSwitchToVnaAndPmAndRefuseOptionsNotInstalled()
         {
             int id = -1;
-            Assert.Equal(DialogResult.OK, Run(f => { Do(f, Keys.F1, 5, 6, 4); Assert.True(f.Visible); Do(f, 1); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(DialogResult.OK, Run<Form>(5, f => { Key(f, Keys.F1, 5, 6, 4); Assert.True(f.Visible); Key(f, 1); id = Get<int>(f, "NewInstrumentModeId"); }).DialogResult);
             Assert.Equal(0, id);
-            Assert.Equal(DialogResult.OK, Run(f => { Do(f, Keys.F1, 3); id = Get<int>(f, "NewInstrumentModeId"); }));
+            Assert.Equal(DialogResult.OK, Run<Form>(5, f => { Key(f, Keys.F1, 3); id = Get<int>(f, "NewInstrumentModeId"); }).DialogResult);
             Assert.Equal(3, id);
             PNA4500DllInterfaceClass.Option1 = 0x10;
-            try { Run(f => { Do(f, Keys.F1, 5); id = Get<int>(f, "NewInstrumentModeId"); }); }
+            try { Run<Form>(5, f => { Key(f, Keys.F1, 5); id = Get<int>(f, "NewInstrumentModeId"); }); }
             finally { PNA4500DllInterfaceClass.Option1 = 0; }
             Assert.Equal(2, id);
         }
@@ -325,21 +290,21 @@ namespace VECTOR.Tests
         {
             bool flag = false;
             string about = null;
-            Run(f => {
-                Do(f, Keys.F3, 2, Keys.PageUp);
+            Run<Form>(5, f => {
+                Key(f, Keys.F3, 2, Keys.PageUp);
                 Assert.Equal("Range Step", Get<Label>(f, "lblParamName").Text);
                 Get<TextBox>(f, "txtParamEdit").Text = "10";
-                Do(f, Keys.Control | Keys.K, Keys.PageUp);
+                Key(f, Keys.Control | Keys.K, Keys.PageUp);
                 Assert.Equal("Range", Get<Label>(f, "lblParamName").Text);
-                Do(f, Keys.Down);
+                Key(f, Keys.Down);
                 Assert.Equal(90, Get<DoubleParameter>(f, "Range").UiVal);
-                Do(f, Keys.F5);
+                Key(f, Keys.F5);
                 Assert.Equal("TRACE", Get<Label>(f, "labelMM").Text);
-                Do(f, Keys.F8);
+                Key(f, Keys.F8);
                 Assert.Equal("MARKER", Get<Label>(f, "labelMM").Text);
-                Do(f, Keys.F7, 6, 6);
-                OnDialog(f, d => { about = Get<Label>(d, "SerialNumberText").Text; d.Close(); });
-                Do(f, 1, Keys.F12);
+                Key(f, Keys.F7, 6, 6);
+                Answer(null, d => { about = Get<Label>(d, "SerialNumberText").Text; d.Close(); });
+                Key(f, 1, Keys.F12);
                 flag = Get<bool>(f, "FlagCloseSoftware");
             });
             Assert.True(flag);
@@ -349,13 +314,13 @@ namespace VECTOR.Tests
         [Fact]
         public void SettingsSavedOnCloseAreLoadedOnTheNextStart()
         {
-            Run(f => {
-                Do(f, Keys.F2, 2);
+            Run<Form>(5, f => {
+                Key(f, Keys.F2, 2);
                 Enter(f, "42");
-                Do(f, 3, Keys.Up, Keys.F6, 2, 4);
+                Key(f, 3, Keys.Up, Keys.F6, 2, 4);
                 Enter(f, "Ann");
             });
-            Run(f => {
+            Run<Form>(5, f => {
                 Assert.Equal(42, Get<DoubleParameter>(f, "Range").UiVal);
                 Assert.Equal("Hamming", Get<DualFontButton>(f, "btn3").Text2);
                 Assert.Equal("Ann", Get<string>(f, "OperatorName"));
@@ -365,7 +330,7 @@ namespace VECTOR.Tests
         [Fact]
         public void BatteryAndCpuStatusAreShown()
         {
-            Run(f => {
+            Run<Form>(5, f => {
                 Wait(() => Get<Label>(f, "labelLevelBatt").Text == "80%" && Get<Label>(f, "lblCpu").Text.StartsWith("CPU: "));
                 Assert.True(Get<PictureBox>(f, "pictureBatt").Visible);
                 Assert.False(Get<PictureBox>(f, "pictureCharge").Visible);

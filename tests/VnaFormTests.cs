@@ -1,110 +1,26 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
 using Xunit;
+using static VECTOR.Tests.FormDriver;
 
 namespace VECTOR.Tests
 {
     // VnaForm created by the launcher and driven through its own keys, soft keys and handlers against the stand-ins
     public class VnaFormTests
     {
-        const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
-        static readonly string DevDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "RENSARA", "PNA4500");
-
-        static object Call(object o, string name, params object[] args)
-        {
-            MethodInfo m = o.GetType().GetMethods(Any).First(x => x.Name == name && x.GetParameters().Length == args.Length);
-            return m.Invoke(o, args);
-        }
-
-        static T Get<T>(object o, string name)
-        {
-            return (T)o.GetType().GetField(name, Any).GetValue(o);
-        }
-
-        static double Ui(object o, string name)
-        {
-            object p = Get<object>(o, name);
-            return Convert.ToDouble(p.GetType().GetProperty("UiVal").GetValue(p));
-        }
-
-        static Form Launch()
-        {
-            Type program = typeof(VnaForm).Assembly.GetType("VECTOR.Program");
-            return (Form)program.GetMethod("CreateForm", Any).Invoke(null, new object[] { 0 });
-        }
-
-        // The launcher's first form, shown modally; act runs once it is up, then the form is closed
-        static void Run(Action<Form> act, bool keepSettings = false)
-        {
-            if (!keepSettings)
-                File.Delete(Path.Combine(DevDir, "Settings.xml"));
-            Form f = Launch();
-            Exception err = null;
-            f.Shown += delegate {
-                try { act(f); } catch (Exception x) { err = x is TargetInvocationException ? x.InnerException : x; }
-                if (f.Visible) f.Close();
-            };
-            f.ShowDialog();
-            f.Dispose();
-            if (err != null) throw err;
-        }
-
-        static void Wait(Func<bool> cond, int ms = 3000)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(ms);
-            while (!cond() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(cond(), "timed out");
-        }
-
-        static void Sweep(Form f)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(400);
-            while (DateTime.Now < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
         static double Y(Form f, int trace, int point)
         {
             return Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YdataList[trace][point].Real;
         }
 
-        // Closes the next dialog of the type named, after act has filled it in
-        static void Answer(string typeName, Action<Form> act, DialogResult result = DialogResult.OK)
-        {
-            System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
-            t.Tick += delegate {
-                Form d = Application.OpenForms.Cast<Form>().FirstOrDefault(x => x.GetType().Name == typeName && x.Visible);
-                if (d == null) return;
-                t.Stop();
-                act?.Invoke(d);
-                if (result != DialogResult.None) d.DialogResult = result;
-            };
-            t.Start();
-        }
-
-        static void Enter(Form f, string text, Keys key)
-        {
-            Get<TextBox>(f, "txtParamEdit").Text = text;
-            Call(f, "Form1_KeyDown", f, new KeyEventArgs(key));
-        }
-
         [Fact]
         public void StartsInModeZeroWithTheLiveSweepBatteryAndCpu()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Assert.IsType<VnaForm>(f);
                 Wait(() => Y(f, 0, 0) != 0);
                 Assert.InRange(Y(f, 0, 0), -6.3, -5.9);     // S11 of the 0.5 mismatch at 1 MHz
@@ -117,7 +33,7 @@ namespace VECTOR.Tests
         [Fact]
         public void FrequenciesTypedWithUnitKeysAndSteppedByKnobAndArrows()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 VnaForm v = (VnaForm)f;
                 v.ManageKeyShortcut(Keys.F2);
                 Enter(f, "5", Keys.Enter);
@@ -146,7 +62,7 @@ namespace VECTOR.Tests
         [Fact]
         public void TracesMeasureAndDisplayModes()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Call(f, "btnTrace2_Click", null, EventArgs.Empty);
                 Call(f, "MenuTraceButton", 1);
                 Call(f, "MenuMeasureButton", 2);
@@ -157,7 +73,7 @@ namespace VECTOR.Tests
                 Wait(() => Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[1] != null);
                 Call(f, "MenuTraceButton", 5);
                 Call(f, "MenuTraceDisplayModeButton", 4);      // data - reference
-                Sweep(f);
+                Pump(400);
                 Assert.InRange(Y(f, 1, 0), -0.01, 0.01);
                 Call(f, "MenuTraceDisplayModeButton", 6);
                 Call(f, "MenuTraceButton", 6);                 // hide trace 2
@@ -168,10 +84,10 @@ namespace VECTOR.Tests
         [Fact]
         public void SmithAndSwrOnlyForS11AndAutoscale()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Call(f, "MenuTraceButton", 2);
                 Call(f, "MenuFormatButton", 4);                // SWR on S11
-                Sweep(f);
+                Pump(400);
                 Wait(() => Y(f, 0, 0) > 1);
                 Assert.InRange(Y(f, 0, 0), 2.8, 3.0);
                 Call(f, "MenuFormatButton", 6);
@@ -192,7 +108,7 @@ namespace VECTOR.Tests
         [Fact]
         public void MarkersSearchDeltaAndSmithReadout()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Wait(() => Y(f, 0, 400) < -6.2);
                 Call(f, "LoadMenuNormalMarker_1");
                 Call(f, "MenuMarkerNormal_Button_1", 1);
@@ -202,13 +118,13 @@ namespace VECTOR.Tests
                 Marker[,] mk = Get<Marker[,]>(f, "markers");
                 Assert.Equal(30, mk[0, 1].AbscissaValue, 3);
                 Call(f, "MenuMarkerSingle_Button", 1);         // delta to marker 1
-                Sweep(f);
+                Pump(400);
                 Wait(() => mk[0, 1].DisplayString.Contains("D:"));
                 Assert.True(mk[0, 0].Enabled && mk[0, 1].Selected);
 
                 Call(f, "MenuTraceButton", 2);
                 Call(f, "MenuFormatButton", 3);                // Smith
-                Sweep(f);
+                Pump(400);
                 Wait(() => mk[0, 0].DisplayString.Contains("Ω"));
                 Assert.Equal(PlotTypeEnum.SmithChart, Get<EVRIVEX_FastPlotterControl>(f, "plotter1").PlotType);
             });
@@ -217,7 +133,7 @@ namespace VECTOR.Tests
         [Fact]
         public void CoupledMarkersFollowTheSelectedTraceAndLayoutsMove()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Call(f, "btnTrace2_Click", null, EventArgs.Empty);
                 Call(f, "LoadMenuNormalMarker_1");
                 Call(f, "MenuMarkerNormal_Button_1", 1);       // marker 1 on trace 2
@@ -238,7 +154,7 @@ namespace VECTOR.Tests
         [Fact]
         public void CalibrationS11OpenShortLoadAndS21Through()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Call(f, "LoadMenuSetup", 0);
                 Call(f, "MenuSetupButton", 5);
                 Call(f, "MenuCalibrationButton", 1);
@@ -267,7 +183,7 @@ namespace VECTOR.Tests
         [Fact]
         public void SetupPointsAndOutputPower()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 ((VnaForm)f).ManageKeyShortcut(Keys.F4);
                 Enter(f, "-10", Keys.Enter);
                 EVRIVEX_FastPlotterControl p = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
@@ -286,14 +202,14 @@ namespace VECTOR.Tests
         {
             string png = Path.Combine(Path.GetTempPath(), "vna-plot.png");
             File.Delete(png);
-            File.Delete(Path.Combine(DevDir, "Presets", "VnaTest.xml"));
-            Run(f => {
+            File.Delete(Path.Combine(Folder, "Presets", "VnaTest.xml"));
+            Run<Form>(0, f => {
                 Call(f, "SetFreqStart", 1.0);                  // 1 MHz typed nothing: start stays
                 Get<TextBox>(f, "txtParamEdit").Text = "7";
                 Call(f, "SetFreqStart", 1.0);
                 Answer("PresetNameForm", d => d.Controls.OfType<TextBox>().First().Text = "VnaTest");
                 Call(f, "MenuPresetButton", 2);
-                Assert.True(File.Exists(Path.Combine(DevDir, "Presets", "VnaTest.xml")));
+                Assert.True(File.Exists(Path.Combine(Folder, "Presets", "VnaTest.xml")));
                 Get<TextBox>(f, "txtParamEdit").Text = "9";
                 Call(f, "SetFreqStart", 1.0);
                 Answer("PreseLoadForm", d => d.Controls.OfType<ListBox>().First().SelectedItem = "VnaTest.xml");
@@ -307,18 +223,8 @@ namespace VECTOR.Tests
 
                 Answer("ReportViewerForm", null);
                 Call(f, "MenuSaveButton", 3);
-                Assert.True(File.Exists(Path.Combine(DevDir, "g00.png")));
+                Assert.True(File.Exists(Path.Combine(Folder, "g00.png")));
             });
-        }
-
-        // Mono's file dialog: the name typed into its combo box, then its Save/Open key
-        static void AnswerFile(string path)
-        {
-            Answer("DialogForm", d => {
-                Control[] all = d.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Prepend(c)).ToArray();
-                all.OfType<ComboBox>().First(c => c.Text.StartsWith("Trace") || c.Text == "").Text = path;
-                all.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
-            }, DialogResult.None);
         }
 
         [Fact]
@@ -326,12 +232,12 @@ namespace VECTOR.Tests
         {
             string s1p = Path.Combine(Path.GetTempPath(), "vna-trace.s1p");
             File.Delete(s1p);
-            Run(f => {
+            Run<Form>(0, f => {
                 Wait(() => Get<float[]>(f, "GlobalMeasData").Length > 0);
-                AnswerFile(s1p);
+                FileDialog(s1p);
                 Call(f, "MenuSaveButton", 2);
                 Assert.Contains("# Hz  S  DB  R 50", File.ReadAllText(s1p));
-                AnswerFile(s1p);
+                FileDialog(s1p);
                 Call(f, "MenuUtilityButton", 3);
                 Assert.Equal(TraceDisplayMode.Reference, Get<TraceDisplayMode[]>(f, "TraceDisplayModeVector")[0]);
                 Assert.InRange(Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0][0].Real, -6.3, -5.9);
@@ -341,7 +247,7 @@ namespace VECTOR.Tests
         [Fact]
         public void ModeKeysSwitchOnlyWithTheirOption()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 ((VnaForm)f).ManageKeyShortcut(Keys.F1);
                 Call(f, "MenuModeButton", 2);                  // DTF without its option
                 Assert.Equal(DialogResult.None, f.DialogResult);
@@ -353,7 +259,7 @@ namespace VECTOR.Tests
             PNA4500DllInterfaceClass.Option1 = 0x01;
             try
             {
-                Run(f => {
+                Run<Form>(0, f => {
                     Call(f, "MenuModeButton", 2);
                     Assert.Equal(5, ((VnaForm)f).NewInstrumentModeId);
                 });
@@ -367,13 +273,13 @@ namespace VECTOR.Tests
         [Fact]
         public void SettingsSavedOnCloseAreLoadedOnTheNextStart()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Get<TextBox>(f, "txtParamEdit").Text = "12";
                 Call(f, "SetFreqStart", 1.0);
                 Call(f, "btnTrace3_Click", null, EventArgs.Empty);
                 Get<Marker[,]>(f, "markers")[2, 0].Enabled = true;
             });
-            Run(f => {
+            Run<Form>(0, f => {
                 Assert.Equal(12, Ui(f, "StartFrequency"));
                 Assert.Equal(TraceState.ON, Get<TraceState[]>(f, "TraceStateVector")[2]);
                 Assert.True(Get<Marker[,]>(f, "markers")[2, 0].Enabled);
@@ -383,7 +289,7 @@ namespace VECTOR.Tests
         [Fact]
         public void AboutAndExit()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 Answer("AboutForm", null);
                 Call(f, "MenuSetupButton3", 1);
                 ((VnaForm)f).ManageKeyShortcut(Keys.F12);
@@ -395,7 +301,7 @@ namespace VECTOR.Tests
         [Fact]
         public void WebCommandsDriveTheKeysAndAnswerWithTheSoftKeys()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 string resp = "";
                 object[] args = { "KEYSTART", resp };
                 Assert.True((bool)Call(f, "ParseWebCmd", args));
@@ -410,7 +316,7 @@ namespace VECTOR.Tests
         [Fact]
         public void BadEntriesKeepTheFrequenciesInRange()
         {
-            Run(f => {
+            Run<Form>(0, f => {
                 ((VnaForm)f).ManageKeyShortcut(Keys.F2);
                 Enter(f, "abc", Keys.Enter);
                 Assert.Equal(1, Ui(f, "StartFrequency"));
@@ -420,6 +326,42 @@ namespace VECTOR.Tests
                 Enter(f, "9", Keys.Control | Keys.G);          // 9 GHz: clamped to the VNA's top
                 Assert.Equal(3000, Ui(f, "StopFrequency"));
             });
+        }
+
+        // Srv01.xml carrying the service password puts the form in service mode: Setup > Calibration > ALC
+        [Fact]
+        public void ServiceModeSendsEachAlcPointToTheDevice()
+        {
+            string srv = Path.Combine(Folder, "Srv01.xml");
+            AlcCalibrationPoint[] sent = {
+                new AlcCalibrationPoint { CalibrationType = 1, Frequency = 1000500000, DDS = 100, DAC = 200 },
+                new AlcCalibrationPoint { CalibrationType = 1, Frequency = 3000000000, DDS = 100, DAC = 65535 } };
+            File.WriteAllText(srv, "<xml_config><ServiceStatus value=\"&lt;SERVICE_PASSWORD&gt;\" /></xml_config>");
+            try
+            {
+                Run<Form>(0, f => {
+                    bool done = false;
+                    Answer("AlcCalibration", d => {
+                        Get<NumericUpDown>(d, "numType").Value = 1;
+                        Get<NumericUpDown>(d, "numFreq").Value = 1000.5m;
+                        Get<NumericUpDown>(d, "numDDS").Value = 100;
+                        Get<NumericUpDown>(d, "numDAC").Value = 200;
+                        Get<Button>(d, "btnSend").PerformClick();
+                        Wait(() => Get<AlcCalibrationPoint>(f, "HWAlcCalibrationPoint") == sent[0]);
+                        Get<NumericUpDown>(d, "numFreq").Value = 3000;
+                        Get<NumericUpDown>(d, "numDAC").Value = 65535;
+                        Get<Button>(d, "btnSend").PerformClick();
+                        Wait(() => Get<AlcCalibrationPoint>(f, "HWAlcCalibrationPoint") == sent[1]);
+                        done = true;
+                    }, DialogResult.Cancel);
+                    Key(f, Keys.F7, 5, 5);
+                    Assert.True(done);
+                });
+            }
+            finally
+            {
+                File.WriteAllText(srv, "<xml_config><ServiceStatus value=\"None\" /></xml_config>");
+            }
         }
     }
 }
