@@ -623,7 +623,7 @@ namespace VECTOR
             return inst;
         }
 
-        private string ObtainProcessName()
+        internal static string ObtainProcessName()
         {
             string procname;
             string id = null;

@@ -9,43 +9,6 @@ namespace VECTOR
     public partial class SAForm
     {
         #region cpu counter functions
-        private string ObtainProcessName()
-        {
-            string procname;
-            string id = null;
-            int idp;
-            try
-            {
-                procname = Process.GetCurrentProcess().ProcessName;
-                idp = Process.GetCurrentProcess().Id;
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-
-            for (int ind = 0; ind <= 4; ind++)
-            {
-                id = procname;
-                if (ind == 1)
-                    id = string.Format("{0}_{1}", procname, idp);
-                else if (ind > 1)
-                    id = string.Format("{0}#{1}", procname, (ind - 1));
-                try
-                {
-                    using (PerformanceCounter pc = new PerformanceCounter("Process", "ID Process", id))
-                    {
-                        if (idp == (int)pc.NextValue())
-                            break;
-                    }
-                }
-                catch (Exception)
-                {
-                }
-            }
-            return id;
-        }
-
         private void InitProcessCounter()
         {
             try
@@ -55,7 +18,7 @@ namespace VECTOR
                     return;
                 }
                 CoreCount = Environment.ProcessorCount;
-                VNACpuCounter = new PerformanceCounter("Process", "% Processor Time", ObtainProcessName());
+                VNACpuCounter = new PerformanceCounter("Process", "% Processor Time", DTFForm.ObtainProcessName());
                 TotalCpuCounter = new PerformanceCounter("Processor", "% Processor Time", "_Total");
                 PerfCounterOk = true;
             }
