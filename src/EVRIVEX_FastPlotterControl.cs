@@ -22,8 +22,8 @@ namespace VECTOR
         public string[] TraceDescriptionVector = new string[4];
         public string[] MeasUnitStr = new string[4];
         public double[] RefLevel = new double[4], RefPosition = new double[4], PointPerDiv = { 10, 10, 10, 10 };
-        public Color[] DataDrawColorVector = { Color.Yellow, Color.Cyan, Color.Fuchsia, Color.Lime };
-        public Color[] RefDrawColorVector = { Color.Olive, Color.Teal, Color.Purple, Color.Green };
+        public Color[] DataDrawColorVector = { Color.Yellow, Color.Cyan, Color.Lime, Color.Coral };
+        public Color[] RefDrawColorVector = { Color.Olive, Color.Teal, Color.Green, Color.Sienna };
         public Color RefLineColor = Color.White, NoteColor = Color.Lime;
         public bool[] TraceCursorEnabledVector = new bool[4];
         public int[] TraceCursorIndexVector = new int[4];

@@ -20,8 +20,8 @@ namespace VECTOR
             Color txtColor = Enabled ? ForeColor : Color.Gray;
             Rectangle top = new Rectangle(0, 0, Width, Height / 2);
             Rectangle bottom = new Rectangle(0, Height / 2, Width, Height - Height / 2);
-            TextRenderer.DrawText(pevent.Graphics, text1, Font1, top, txtColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.Bottom | TextFormatFlags.WordEllipsis);
-            TextRenderer.DrawText(pevent.Graphics, text2, Font, bottom, txtColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.Top | TextFormatFlags.WordEllipsis);
+            TextRenderer.DrawText(pevent.Graphics, text1, Font1, top, txtColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.Bottom | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPrefix);
+            TextRenderer.DrawText(pevent.Graphics, text2, Font, bottom, txtColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.Top | TextFormatFlags.WordEllipsis | TextFormatFlags.NoPrefix);
         }
     }
 }

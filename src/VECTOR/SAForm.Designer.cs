@@ -43,6 +43,10 @@ namespace VECTOR
             this.plotter1.Location = new Point(0, 0);
             this.plotter1.Name = "plotter1";
             this.plotter1.Size = new Size(680, 400);
+            this.plotter1.BorderLeft = 64;
+            this.plotter1.BorderRight = 64;
+            this.plotter1.BorderTop = 20;
+            this.plotter1.BorderBottom = 30;
             this.plotter1.TabStop = false;
             // 
             // panel1: menu title and the six soft keys

@@ -40,6 +40,10 @@ namespace VECTOR
 
             plotter1.Location = new Point(0, 0);
             plotter1.Size = new Size(640, 430);
+            plotter1.BorderLeft = 64;
+            plotter1.BorderRight = 64;
+            plotter1.BorderTop = 20;
+            plotter1.BorderBottom = 30;
 
             // soft-key column
             panel1.BackColor = Color.FromArgb(40, 40, 40);
