@@ -136,6 +136,8 @@ namespace VECTOR.Tests
                 Assert.Equal(max, Plot(f).RefLevel[0], 1);
                 Key(f, 5);
                 Assert.Equal(new[] { 0.0, 10, 10 }, new[] { Plot(f).RefLevel[0], Plot(f).RefPosition[0], Plot(f).PointPerDiv[0] });
+                Key(f, 3);                                     // per division, as the key and the plot
+                Assert.Equal("10.0", Get<TextBox>(f, "txtParamEdit").Text);
                 Key(f, 6, 5, 2);
                 Assert.True(Get<Label>(f, "lblService").Visible);
                 Wait(() => Math.Abs(Plot(f).YdataList[0][0].Real - 20 * Math.Log10(0.5 * Math.Pow(10, -0.1 * 0.1 * 5 / 10))) < 0.05);

@@ -117,6 +117,8 @@ namespace VECTOR.Tests
                 Assert.InRange(plot.RefLevel[0], -31, -29);
                 Assert.Equal(10, plot.RefPosition[0]);
                 Assert.InRange(plot.PointPerDiv[0], 6, 7);
+                Key(f, 2);                                     // Ref. Position
+                Assert.Equal("10", Get<TextBox>(f, "txtParamEdit").Text);
             });
         }
 

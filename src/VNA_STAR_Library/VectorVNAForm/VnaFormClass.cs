@@ -627,7 +627,7 @@ namespace VECTOR
             }
             else
             {
-                MenuMarkerNormal_Button_1(param);
+                LoadMenuNormalMarker_1();
             }
         }
 

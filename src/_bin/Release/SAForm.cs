@@ -287,7 +287,7 @@ namespace VECTOR
                         int traceIdx = TraceSelected - 1;
                         int measIdx = GetTraceMeasId(TraceFormatVector[traceIdx]);
                         lblParamName.Text = "Ref. Position";
-                        txtParamEdit.Text = string.Format("{0}", RefPosition[measIdx, traceIdx]);
+                        txtParamEdit.Text = string.Format("{0}", RefPosition[measIdx, traceIdx].UiVal);
                         CurrentMenu.EnterFunction = SetRefPosition;
                         CurrentMenu.KnobFunction = SetRefPosIncr;
                         SetButtonUnderline(SelectedParameter);
