@@ -22,6 +22,7 @@ namespace VECTOR.Tests
         {
             Run<Form>(0, f => {
                 Assert.IsType<VnaForm>(f);
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), x => x is LoadingForm && x.Visible);   // the splash has gone
                 Wait(() => Y(f, 0, 0) != 0);
                 Assert.InRange(Y(f, 0, 0), -6.3, -5.9);     // S11 of the 0.5 mismatch at 1 MHz
                 Assert.True(Y(f, 0, 400) < Y(f, 0, 0));     // cable loss grows with frequency
@@ -310,6 +311,8 @@ namespace VECTOR.Tests
                 Assert.Equal(12, Ui(f, "StartFrequency"));
                 Assert.Equal(12, ((string)args[1]).Split(';').Length);
                 Assert.Contains("Start", (string)args[1]);
+                Call(f, "ParseWebCmd", "KEYMKR", resp);
+                Assert.Equal("MARKER", Get<Label>(f, "labelMM").Text);
             });
         }
 

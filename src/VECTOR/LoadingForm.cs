@@ -23,6 +23,14 @@ namespace VECTOR
             ShowInTaskbar = false;
         }
 
+        // Mono ignores Close while a modal form is active: the splash goes all the same
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x0010) // WM_CLOSE
+                Hide();
+            base.WndProc(ref m);
+        }
+
         public void SetLblMsg(string product, string message, string company)
         {
             lblMsg.Text = company + " " + product + "\n\nLoading...\n" + message;
