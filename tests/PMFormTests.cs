@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 using static VECTOR.Tests.FormDriver;
@@ -47,11 +48,11 @@ namespace VECTOR.Tests
         }
 
         [Fact]
-        public void ArrowDownStepsTheFrequencyDown()
+        public void CtrlKeysEnterTheFrequencyAndArrowDownStepsItDown()
         {
             Run<PMForm>(3, f => {
-                Key(f, Keys.F2);
-                Enter(f, "1000");
+                Key(f, Keys.Control | Keys.F2);
+                Enter(f, "1", Keys.Control | Keys.G);
                 Get<Menu>(f, "CurrentMenu").DownArrFunction(1);
                 Assert.Equal(999, Get<DoubleParameter>(f, "MeasuringFrequency").UiVal, 3);
             });
@@ -201,19 +202,40 @@ namespace VECTOR.Tests
         }
 
         [Fact]
-        public void AutoscaleFitsTheTrace()
+        public void AutoscaleFitsTheTraceInDbmAndMilliwatt()
         {
             Run<PMForm>(3, f => {
                 Sensor(f, 1, "Mini-Circuits");
-                Key(f, Keys.F5);
-                Key(f, 2);                                     // Scale
                 EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
-                double max = p.Ydata.Max();
-                Key(f, 4);                                     // Autoscale
-                Assert.InRange(p.RefLevel, max - 0.2, max + 0.2);
-                Assert.Equal(10, p.RefPosition);
-                Key(f, 5);                                     // Default
-                Assert.Equal(0, p.RefLevel);
+                foreach (int units in new[] { 1, 2 })           // dBm, mW
+                {
+                    Key(f, Keys.F5, 1, units);
+                    Pump(300);
+                    Key(f, Keys.F5, 2, 5);                     // Scale, Default: a new plot in these units
+                    Assert.Equal(0, p.RefLevel);
+                    Wait(() => p.TraceLength - p.TraceStartIndex > 3);
+                    Key(f, 4);                                 // Autoscale
+                    Wait(() => p.TraceLength - p.TraceStartIndex > 3);
+                    double[] held = p.Ydata.Skip(p.TraceStartIndex).Take(p.TraceLength - p.TraceStartIndex).ToArray();
+                    Assert.Equal(10, p.RefPosition);
+                    Assert.InRange(held.Min(), p.RefLevel - 10 * p.PointPerDiv, p.RefLevel);
+                    Assert.InRange(held.Max(), p.RefLevel - 2 * p.PointPerDiv, p.RefLevel);
+                }
+            });
+        }
+
+        [Fact]
+        public void MiniCircuitsMarkerIsPlacedAtTheTypedTime()
+        {
+            Run<PMForm>(3, f => {
+                Sensor(f, 1, "Mini-Circuits");
+                EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
+                Wait(() => p.TraceLength > p.TraceStartIndex);  // a point each refresh period, 100 ms
+                Key(f, Keys.F8, 1);                            // Marker 1
+                Enter(f, "500");
+                Assert.Equal(5, Get<Marker[]>(f, "markers")[0].FreqVectorIdx.UiVal);
+                Key(f, Keys.F8);
+                Assert.Equal("500ms", Text(f, "txtParamEdit"));
             });
         }
 
@@ -326,6 +348,21 @@ namespace VECTOR.Tests
                 Assert.True(f.FlagCloseSoftware);
             });
             Run<PMForm>(3, f => Assert.Equal(1234, Get<DoubleParameter>(f, "MeasuringFrequency").UiVal, 3), true);
+        }
+
+        [Fact]
+        public void F12EndsTheProgramWhileTheUsbMeterStreams()
+        {
+            Thread listener = null;
+            Run<PMForm>(3, f => {
+                Set(f, "af", new EventHandler(delegate { listener = Thread.CurrentThread; }));
+                Sensor(f, 2, "EL3012");
+                Key(f, Keys.F3);                               // Continue
+                Wait(() => listener != null);
+                Assert.True(listener.IsBackground);            // blocked on the closed form, it holds no process
+                Key(f, Keys.F12);
+                Assert.True(f.FlagCloseSoftware);
+            });
         }
 
         [Fact]

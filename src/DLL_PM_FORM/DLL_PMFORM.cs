@@ -399,7 +399,7 @@ namespace VECTOR
         public void StartListening(EventWaitHandle waitHandle)
         {
             _done = false;
-            new Thread(() => PortListener(waitHandle)).Start();
+            new Thread(() => PortListener(waitHandle)) { IsBackground = true }.Start();
         }
 
         // stop the data listener

@@ -141,18 +141,24 @@ namespace VECTOR
         private void SetAutoscale()
         {
             int j = GetTraceMeasId(TracePwrUnitsVector);
-            double maxval = plotterPM.Ydata[0];
-            double minval = plotterPM.Ydata[0];
-            for (int i = 0; i < plotterPM.Ydata.Length; i++)
+            // only the samples the plot holds
+            if (plotterPM.TraceStartIndex >= plotterPM.TraceLength)
+            {
+                return;
+            }
+            double maxval = plotterPM.Ydata[plotterPM.TraceStartIndex];
+            double minval = maxval;
+            for (int i = plotterPM.TraceStartIndex; i < plotterPM.TraceLength; i++)
             {
                 maxval = Math.Max(maxval, plotterPM.Ydata[i]);
                 minval = Math.Min(minval, plotterPM.Ydata[i]);
             }
-            RefLevel[j].UiVal = Math.Round(maxval, 1, MidpointRounding.AwayFromZero);
+            // reference on top, rounded up to its finest step (0.1 dB, 0.001 mW)
+            RefLevel[j].UiVal = Math.Ceiling(maxval / RefLevel[j].MinStep) * RefLevel[j].MinStep;
             CheckRefLevel();
             RefPosition[j].UiVal = RefPosition[j].MaxVal;
             CheckRefPosition();
-            PointPerDiv[j].UiVal = (maxval - minval) / 10.0;
+            PointPerDiv[j].UiVal = (RefLevel[j].UiVal - minval) / 10.0;
             CheckPointPerDiv();
         }
 

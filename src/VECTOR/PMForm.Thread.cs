@@ -59,6 +59,8 @@ namespace VECTOR
                     case PMThreadStatus.ReadPower:
                         if (PMselect == MINICIRCUIT)
                         {
+                            // one point each refresh period
+                            Period_Continue = UIResfreshTime;
                             double power = ReadPower(PowerMeter);
                             if (TracePwrUnitsVector == TracePwrUnits.dBm)
                             {

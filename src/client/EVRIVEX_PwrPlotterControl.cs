@@ -81,8 +81,8 @@ namespace VECTOR
         public Marker[] markers;
 
 
-        private int TraceStartIndex = 0;
-        private int TraceLength = 0;
+        public int TraceStartIndex = 0;
+        public int TraceLength = 0;
 
         public byte[] InfoBatteria = new byte[128];
 

@@ -217,7 +217,7 @@ namespace VECTOR
         {
             if (e.Control)
             {
-                switch (e.KeyValue)
+                switch ((int)e.KeyCode)
                 {
                     case 0x70:
                         this.LoadMenuMode(0);
