@@ -159,7 +159,7 @@ namespace VECTOR.Tests
                 Assert.Equal("", Get<DualFontButton>(f, "btn5").Text1);
                 for (int i = 1; i <= 3; i++)
                 {
-                    Key(f, i);
+                    Call(f, "btn" + i + "_Click", f, EventArgs.Empty);   // unpumped: the thread hides the label through the UI
                     Assert.True(Get<Label>(f, "lblCalibration").Visible);
                     Wait(() => !Get<Label>(f, "lblCalibration").Visible && !Get<bool>(f, "UICalibMode"));
                 }
