@@ -214,9 +214,8 @@ namespace VECTOR.Tests
                     Key(f, Keys.F5, 2, 5);                     // Scale, Default: a new plot in these units
                     Assert.Equal(0, p.RefLevel);
                     Wait(() => p.TraceLength - p.TraceStartIndex > 3);
-                    Key(f, 4);                                 // Autoscale
-                    Wait(() => p.TraceLength - p.TraceStartIndex > 3);
                     double[] held = p.Ydata.Skip(p.TraceStartIndex).Take(p.TraceLength - p.TraceStartIndex).ToArray();
+                    Key(f, 4);                                 // Autoscale on these samples
                     Assert.Equal(10, p.RefPosition);
                     Assert.InRange(held.Min(), p.RefLevel - 10 * p.PointPerDiv, p.RefLevel);
                     Assert.InRange(held.Max(), p.RefLevel - 2 * p.PointPerDiv, p.RefLevel);
