@@ -768,7 +768,8 @@ namespace VECTOR
 
                 case 3:
                     lblParamName.Text = string.Format("Scale {0}", FormatScaleString2(TraceSelected - 1));
-                    txtParamEdit.Text = PointPerDivPreset[GetTraceMeasId(TraceFormatVector[TraceSelected - 1])][PointPerDivIdx[GetTraceMeasId(TraceFormatVector[TraceSelected - 1]), TraceSelected - 1].UiVal].ToString("##0.0");
+                    int measId = GetTraceMeasId(TraceFormatVector[TraceSelected - 1]);
+                    txtParamEdit.Text = PointPerDivPreset[measId][PointPerDivIdx[measId, TraceSelected - 1].UiVal].ToString("##0.0");
                     CurrentMenu.EnterFunction = SetPointPerDivIdx;
                     CurrentMenu.KnobFunction = SetPointPerDivIdxIncr;
                     SetButtonUnderline(SelectedParameter);
