@@ -1,5 +1,6 @@
 // Stand-in for the PNA4500 front-panel knob library (PNA4500EncoderInterface): it never turns and no key is
-// pressed unless a test calls Turn (4 counts per detent, as the forms divide by 4).
+// pressed unless a test calls Turn (4 counts per detent, as the forms divide by 4); it connects unless a test sets
+// OpenResult to an error code.
 using System.Threading;
 
 namespace PNA4500EncoderInterface
@@ -7,6 +8,7 @@ namespace PNA4500EncoderInterface
     public static class PNA4500EncoderInterfaceClass
     {
         private static int count;
+        public static int OpenResult;
 
         public static void Turn(int detents)
         {
@@ -15,7 +17,7 @@ namespace PNA4500EncoderInterface
 
         public static int OpenKnobConnection()
         {
-            return 0;
+            return OpenResult;
         }
 
         public static void CloseKnobConnection()
