@@ -110,8 +110,9 @@ namespace VECTOR.Tests
         static Exception dialogError;   // what an answer to a dialog threw, rethrown by Run
 
         // The next dialog the form opens (of the type named, or any but a loading splash) gets act, then closes with
-        // result unless act closed it or result is None; a failure in act cancels the dialog and fails the test
-        public static void Answer(string typeName, Action<Form> act, DialogResult result = DialogResult.OK)
+        // result unless act closed it or result is None; a failure in act cancels the dialog and fails the test.
+        // Disposing the timer returned withdraws an answer no dialog took
+        public static System.Windows.Forms.Timer Answer(string typeName, Action<Form> act, DialogResult result = DialogResult.OK)
         {
             Form[] open = Application.OpenForms.Cast<Form>().Where(x => x.Visible).ToArray();   // the form, not a dialog made earlier
             System.Windows.Forms.Timer t = new System.Windows.Forms.Timer { Interval = 100 };
@@ -125,6 +126,7 @@ namespace VECTOR.Tests
                 if (result != DialogResult.None && d.Visible && d.DialogResult == DialogResult.None) d.DialogResult = result;
             };
             t.Start();
+            return t;
         }
         public static void Answer<D>(Action<D> act) where D : Form { Answer(typeof(D).Name, d => act((D)d)); }
 

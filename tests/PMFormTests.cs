@@ -350,6 +350,27 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void UnreadablePresetTableIsReplacedOnceAtStart()
+        {
+            string table = Path.Combine(Folder, "PresetPM.xml");
+            File.Delete(table);
+            Directory.CreateDirectory(table);                  // a folder of its name: neither read nor written
+            bool again = false;
+            System.Windows.Forms.Timer next = null;
+            try
+            {
+                // the save error; a second one ends the retries (the table can be written again)
+                Answer(null, d => next = Answer(d.GetType().Name, e => { again = true; Directory.Delete(table); }));
+                Run<PMForm>(3, f => Assert.False(again));
+            }
+            finally
+            {
+                next?.Dispose();
+                if (Directory.Exists(table)) Directory.Delete(table);
+            }
+        }
+
+        [Fact]
         public void F12EndsTheProgramWhileTheUsbMeterStreams()
         {
             Thread listener = null;

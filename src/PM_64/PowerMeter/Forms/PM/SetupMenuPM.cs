@@ -65,7 +65,7 @@ namespace VECTOR
 
 
         //! controllo se esistono le presetload USB, altrimenti ne creo di default. (creano preset x PM)
-        private void LoadPresetUSB_PM()
+        private void LoadPresetUSB_PM(bool retry = true)
         {
             string label;
             string tmpFolder = DeviceInfoHw.FolderPath;
@@ -100,8 +100,7 @@ namespace VECTOR
             }
             catch (Exception)
             {
-                SavePresetUSB_PM();
-                LoadPresetUSB_PM();
+                if (retry) { SavePresetUSB_PM(); LoadPresetUSB_PM(false); }
             }
         }
 
