@@ -386,6 +386,26 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void MeterOpenedAgainEndsTheListenerThatWasBusy()
+        {
+            Thread first = null, current = null;
+            ManualResetEvent hold = new ManualResetEvent(false);
+            Run<PMForm>(3, f => {
+                Set(f, "af", new EventHandler(delegate {
+                    if (first == null) first = Thread.CurrentThread;
+                    if (Thread.CurrentThread == first) hold.WaitOne();   // the first listener is busy with its data
+                    else current = Thread.CurrentThread;
+                }));
+                Sensor(f, 2, "EL3012");
+                Wait(() => first != null);
+                Key(f, Keys.F7, 2);                            // the meter is opened again
+                Wait(() => current != null);
+                hold.Set();
+                Wait(() => !first.IsAlive);
+            });
+        }
+
+        [Fact]
         public void ModeMenuSwitchesToVnaAndRefusesDtfWithoutOption()
         {
             Run<PMForm>(3, f => {

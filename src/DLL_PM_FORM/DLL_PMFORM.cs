@@ -365,9 +365,12 @@ namespace VECTOR
         {
             string readData;
             uint readBytes = 0, dataAv = 0;
+            FTDI device = myFtdiDevice;     // StopCOM may null it meanwhile
 
-            myFtdiDevice.GetRxBytesAvailable(ref dataAv);
-            myFtdiDevice.Read(out readData, dataAv, ref readBytes);
+            if (device == null)
+                return;
+            device.GetRxBytesAvailable(ref dataAv);
+            device.Read(out readData, dataAv, ref readBytes);
             readData = readData.Trim();
             DecodeSerialData(readData);
         }
@@ -384,7 +387,7 @@ namespace VECTOR
             while (true)
             {
                 waitHandle.WaitOne(); // waiting...
-                if (_done) // serve un modo per chiudere il thread fuori dal ciclo
+                if (_done || (waitHandle != evHandle)) // serve un modo per chiudere il thread fuori dal ciclo
                 {
                     return;
                 }
