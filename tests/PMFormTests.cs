@@ -83,6 +83,34 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void SimpleReadOfTheUsbMeterUnderACommaLocale()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Run<PMForm>(3, f => {
+                    Sensor(f, 2, "EL3012");
+                    Set(f, "ModeWork", 3);                     // Simple Read (a settings file's mode): RP requests
+                    f.PMThreadCurrentStatus = PMForm.PMThreadStatus.SetPowerMeterParameter;
+                    double[] y = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata;
+                    y[y.Length - 1] = 0;
+                    Wait(() => LastPoint(f) != 0);             // "RP-20.90 0.0081283": dBm and mW written with a dot
+                    Assert.InRange(LastPoint(f), Source(f) - 0.06, Source(f) + 0.06);
+                    Key(f, Keys.F5, 1, 2);                     // mW
+                    y = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata;
+                    y[y.Length - 1] = 0;
+                    Wait(() => LastPoint(f) != 0);
+                    Assert.InRange(LastPoint(f), Math.Pow(10, Source(f) / 10) - 0.0002, Math.Pow(10, Source(f) / 10) + 0.0002);
+                });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void UnitsMilliwattShowTheStreamInMilliwatt()
         {
             Run<PMForm>(3, f => {

@@ -621,14 +621,14 @@ namespace VECTOR
                                 if (TracePwrUnitsVector == TracePwrUnits.dBm)
                                 {
                                     tmps = Dati[i].Substring(2, 6);
-                                    tmp_pow = Convert.ToDouble(tmps);
+                                    tmp_pow = Convert.ToDouble(tmps, System.Globalization.CultureInfo.InvariantCulture);
                                     AddPowerdBm(tmp_pow);
                                 }
                                 if (TracePwrUnitsVector == TracePwrUnits.mWatt)
                                 {
                                     //mW
                                     tmps = Dati[i].Substring(9, 9);
-                                    tmp_pow = Convert.ToSingle(tmps);
+                                    tmp_pow = Convert.ToSingle(tmps, System.Globalization.CultureInfo.InvariantCulture);
                                     AddPowerWatt(tmp_pow);
                                 }
                                 plotterPM.AddData(tmp_pow);
