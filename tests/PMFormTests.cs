@@ -267,6 +267,18 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void MarkerMenuWithNoMarkerOnIgnoresATimeAndEdit()
+        {
+            Run<PMForm>(3, f => {
+                Key(f, Keys.F8);                               // no marker on
+                Enter(f, "500");
+                Key(f, 5);                                     // Edit
+                Assert.Equal("MARKER", Text(f, "labelMM"));
+                Assert.Equal(0, Get<Marker[]>(f, "markers")[0].FreqVectorIdx.UiVal);
+            });
+        }
+
+        [Fact]
         public void MarkerMinSearchAndLayout()
         {
             Run<PMForm>(3, f => {

@@ -397,7 +397,7 @@ namespace VECTOR
             // convert string to value
             Boolean b = ExtractNumFromString(txtParamEdit.Text, out freqStr);
       
-            if (b == true)
+            if ((b == true) && (SelectedMarker > 0))
             {
                 try
                 {

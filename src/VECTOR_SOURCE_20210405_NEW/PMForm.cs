@@ -226,7 +226,8 @@ namespace VECTOR
                     break;
 
                 case 5:
-                    LoadMenuSingleMarker(SelectedMarker);
+                    if (SelectedMarker > 0)
+                        LoadMenuSingleMarker(SelectedMarker);
                     DisplaySelMarkerFreq();
                     break;
                 case 6:
