@@ -157,6 +157,28 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void CaptureThatEndsPastTheBufferEndShowsTheTriggerAtThePretrigger()
+        {
+            Run<PMForm>(3, f => {
+                Sensor(f, 2, "EL3012");
+                Key(f, Keys.F7, 6, 2, 1);
+                Enter(f, "10");                                // above the stand-in's source: only the fed stream triggers
+                Key(f, Keys.F3, 3, 5);                         // Single, Start
+                Wait(() => f.PMThreadCurrentStatus == PMForm.PMThreadStatus.ReadPower);
+                Call(f, "SendWrCommand", "SM0;");              // the meter's stream stops; the stream below is fed instead
+                Pump(300);
+                // -30 dBm up to 210 samples before the buffer's end, the trigger (+15 dBm), 450 samples more
+                int low = Get<double[]>(f, "TrigMEMbuffer").Length - 1 - 210 - Get<int>(f, "TrigPnt_buffer");
+                Call(f, "DecodeSerialData", string.Concat(Enumerable.Repeat("PW-3000;", low)) + "PW+1500;"
+                                            + string.Concat(Enumerable.Repeat("PW-3000;", 450)));
+                double[] capture = Get<double[]>(f, "TrigPlotBuffer");
+                Assert.Equal(15, capture[51]);                 // pretrigger index 1: one division of 50 samples before it
+                Assert.Equal(-30, capture[50]);
+                Assert.Equal(-30, capture[0]);
+            });
+        }
+
+        [Fact]
         public void ShiftDragZoomsIntoTheCapture()
         {
             Run<PMForm>(3, f => {

@@ -504,7 +504,7 @@ namespace VECTOR
                                     }
                                     else
                                     {
-                                        pow = TrigMEMbuffer[(TrigMEMbuffer.Length) - (PlotPointN - n) + j];
+                                        pow = TrigMEMbuffer[(TrigMEMbuffer.Length - 1) + (TrigPnt_buffer - PlotPointN + j)];
                                     }
 
                                     plotterPM.AddData(pow);
