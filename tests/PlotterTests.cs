@@ -125,6 +125,17 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void PowerPlotDrawsDivXGridColumns()
+        {
+            // plot area x 40..760: 20 columns of 36 px
+            var p = new EVRIVEX_PwrPlotterControl { Width = 800, Height = 400, BorderLeft = 40, BorderRight = 40, DivX = 20 };
+            var b = new Bitmap(800, 400);
+            p.DrawToBitmap(b, p.ClientRectangle);
+            Assert.Equal(p.GridColor.ToArgb(), b.GetPixel(76, 100).ToArgb());
+            Assert.Equal(p.GridColor.ToArgb(), b.GetPixel(724, 100).ToArgb());
+        }
+
+        [Fact]
         public void BatteryPagesTakeBothPackets()
         {
             // the forms copy battery packets 0 and 1 (64 bytes each) at offsets 0 and 64

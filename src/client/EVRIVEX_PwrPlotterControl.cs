@@ -547,7 +547,7 @@ namespace VECTOR
 
                 if (NoGraph == false)
                 {
-                    double gridStepX = (xRangeEnd - xRangeStart) / 10;
+                    double gridStepX = (xRangeEnd - xRangeStart) / divX;
 
                     int stepY = Convert.ToInt32((double)(this.Height - borderTop - BorderBottom - r_y) / (double)divY);
                     for (int i = 0; i < divY; i++)
