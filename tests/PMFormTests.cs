@@ -196,6 +196,22 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void ZoomPastThePlotEndIsRefusedAndChangesNothing()
+        {
+            Run<PMForm>(3, f => {
+                SingleCapture(f);
+                EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
+                string span = p.stopFreqString;
+                Answer(null, null);                            // "Zoom limit reached!"
+                Call(f, "plotterPM_KeyDown", p, new KeyEventArgs(Keys.Shift | Keys.ShiftKey));
+                Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 300, 100, 0));
+                Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 670, 100, 0));   // past the grid
+                Assert.Equal(501, Get<int>(f, "PlotPointN"));
+                Assert.Equal(span, p.stopFreqString);
+            });
+        }
+
+        [Fact]
         public void SetupPageSelectsMeterSerialAndRefreshTime()
         {
             Run<PMForm>(3, f => {

@@ -539,7 +539,7 @@ namespace VECTOR
                     zoomOffset = this.plotterPM.StartZoomPoint.X - this.plotterPM.BorderLeft;
                 }
                 int newStart = this.StartPointZoom + ((int) ((this.PlotPointN / plotWidth) * zoomOffset));
-                if (newPointCount <= NbufferGr)
+                if ((newPointCount <= NbufferGr) || (newStart < 0) || ((newStart + newPointCount) > this.TrigPlotBuffer.Length))
                 {
                     return 1;
                 }
