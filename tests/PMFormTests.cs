@@ -484,6 +484,24 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void KnobThatFailsToConnectClosesTheFormBeforeTheMeterStarts()
+        {
+            PMForm form = null;
+            PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.OpenResult = -1;
+            try
+            {
+                Answer(null, null);                            // "Keyboard error"
+                form = Run<PMForm>(3, f => { });
+                Assert.Null(Get<Thread>(form, "PMThread"));
+            }
+            finally
+            {
+                PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.OpenResult = 0;
+                if (form != null) Set(form, "RunPMThread", false);
+            }
+        }
+
+        [Fact]
         public void ModeMenuSwitchesToVnaAndRefusesDtfWithoutOption()
         {
             Run<PMForm>(3, f => {

@@ -153,6 +153,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + knobStatus.ToString(), "Keyboard error");
                     this.Close();
+                    this.LoadForm.Close();
+                    return;
                 }
                 else
                 {
