@@ -157,6 +157,22 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void EnterOnTriggerDirectionOrPretriggerLeavesTheLevel()
+        {
+            Run<PMForm>(3, f => {
+                Sensor(f, 2, "EL3012");
+                Key(f, Keys.F7, 6, 2, 1);                      // Trigger Level
+                Enter(f, "-25");
+                foreach (int item in new[] { 2, 3 })           // from the level to Trigger Dir, PreTrigger Index
+                {
+                    Key(f, 1, item);
+                    Enter(f, "5");
+                    Assert.Equal(-25, Get<DoubleParameter>(f, "TrigLevel").UiVal);
+                }
+            });
+        }
+
+        [Fact]
         public void CaptureThatEndsPastTheBufferEndShowsTheTriggerAtThePretrigger()
         {
             Run<PMForm>(3, f => {

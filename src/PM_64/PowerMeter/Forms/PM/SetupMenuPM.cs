@@ -355,6 +355,7 @@ namespace VECTOR
                 case 2:
                     lblParamName.Text = "Trigger Dir";
                     txtParamEdit.Text = TrigDir.ToString();
+                    CurrentMenu.EnterFunction = Fnull;
                     CurrentMenu.KnobFunction = SetDirTrigIncr;
                     CurrentMenu.UpArrFunction = TrigParamUp;
                     CurrentMenu.DownArrFunction = TrigParamDown;
@@ -363,6 +364,7 @@ namespace VECTOR
                 case 3:
                     lblParamName.Text = "PreTrigger Index";
                     txtParamEdit.Text = Trig_PreTrigIndex.UiVal.ToString();
+                    CurrentMenu.EnterFunction = Fnull;
                     CurrentMenu.KnobFunction = SetPreTrigIncr;
                     CurrentMenu.UpArrFunction = TrigParamUp;
                     CurrentMenu.DownArrFunction = TrigParamDown;
