@@ -291,7 +291,7 @@ namespace VECTOR
                     if (markers[n1Mk].Enabled)
                     {
                         markers[n1Mk].Selected = true;
-                        SelectedMarker = n1Mk;
+                        SelectedMarker = n1Mk + 1;
                         return false;
                     }
                 }
