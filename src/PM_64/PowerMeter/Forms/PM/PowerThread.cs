@@ -107,6 +107,7 @@ namespace VECTOR
                         }
 
 
+                ico1.Dispose();
                 switch (tempLevel)
                 {
                     case 3:
@@ -122,6 +123,7 @@ namespace VECTOR
                         ico1 = ((System.Drawing.Bitmap)(resources.GetObject("battlow2")));
                         break;
                 }
+                this.pictureBatt.BackgroundImage?.Dispose();
                 this.pictureBatt.BackgroundImage = ico1;
                 this.pictureBatt.Visible = true;
                 this.labelLevelBatt.Visible = true;
@@ -129,10 +131,12 @@ namespace VECTOR
             }
             else
             {
+                ico1.Dispose();
                 this.pictureBatt.Visible = false;
                 this.labelLevelBatt.Visible = false;
             }
 
+            this.pictureCharge.BackgroundImage?.Dispose();
             this.pictureCharge.BackgroundImage = ico2;
             if (charge == true)
             {
@@ -192,7 +196,7 @@ namespace VECTOR
 
         private int ReadBatteryInfos(ref bool bat, ref int valore, ref bool charge, ref bool shutdown)
         {
-            int ritorno = 0;
+            int ritorno = -1;
             byte[] buffer = new byte[0];
             byte N = 0;
 
@@ -214,6 +218,7 @@ namespace VECTOR
                                 bat = (((buffer[(int)INFO_BATT_PARAM.INFO_BATT_STATUS1] & 8) != 0));
                                 shutdown = ((buffer[(int)INFO_BATT_PARAM.INFO_BATT_STATUS3] & 8) != 0);
                                 if (plotterPM.NoGraph) Array.Copy(buffer, plotterPM.InfoBatteria, USB_PACKET_SIZE);
+                                ritorno = 0;
                                 break;
                             }
                         case 0x01:
