@@ -33,7 +33,7 @@ namespace VECTOR
                             {
                                 enabled1 = true;
                             }
-                            if (markers[ii].Enabled == true)
+                            if (markers[ii].Selected == true)
                             {
                                 selected1 = true;
                             }
@@ -45,7 +45,7 @@ namespace VECTOR
                             {
                                 enabled2 = true;
                             }
-                            if (markers[ii].Enabled == true)
+                            if (markers[ii].Selected == true)
                             {
                                 selected2 = true;
                             }
@@ -57,7 +57,7 @@ namespace VECTOR
                             {
                                 enabled3 = true;
                             }
-                            if (markers[ii].Enabled == true)
+                            if (markers[ii].Selected == true)
                             {
                                 selected3 = true;
                             }
@@ -69,7 +69,7 @@ namespace VECTOR
                             {
                                 enabled4 = true;
                             }
-                            if (markers[ii].Enabled == true)
+                            if (markers[ii].Selected == true)
                             {
                                 selected4 = true;
                             }
