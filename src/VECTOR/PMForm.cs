@@ -413,6 +413,7 @@ namespace VECTOR
 			RepView.Update();
 
 			RepView.ShowDialog();
+			RepView.Dispose();
 		}
 
 		private List<MarkerReport> GetTraceMkForReport()

@@ -947,6 +947,7 @@ namespace VECTOR
                 SwSettingsSave(SettingFilePath);
                 changingCOM = false; 
             }
+            SP.Dispose();
            LoadMenuSetup(-1);
 
         }

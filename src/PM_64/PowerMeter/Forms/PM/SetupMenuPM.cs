@@ -492,6 +492,7 @@ namespace VECTOR
                          DeviceInfoHw.Company, DeviceInfoHw.NameProduct, DeviceInfoHw.SerialNumber,
                          DeviceInfoHw.option1, DeviceInfoHw.option2);
             aboutDlg.ShowDialog();
+            aboutDlg.Dispose();
         }
 
 
