@@ -778,6 +778,7 @@ namespace VECTOR
 				InitPlot();
 				plotterPM.RedrawGrid();
 			}
+			PresetLoad.Dispose();
 		}
 
 		private void SavePreset()
@@ -791,6 +792,7 @@ namespace VECTOR
 				string SavePath = System.IO.Path.Combine(DefaultPresetDir, PresetName.PresetName + ".xml");
 				SwSettingsSave(SavePath);
 			}
+			PresetName.Dispose();
 
 		}
 
