@@ -264,6 +264,8 @@ namespace VECTOR
 				Graphics g = Graphics.FromImage(img);
 				g.CopyFromScreen(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y, 0, 0, Screen.PrimaryScreen.Bounds.Size, CopyPixelOperation.SourceCopy);
 				img.Save(saveFileDialog1.FileName, System.Drawing.Imaging.ImageFormat.Png);
+				g.Dispose();
+				img.Dispose();
 			}
 		}
 
@@ -318,17 +320,24 @@ namespace VECTOR
 			tmpPlotter.RedrawGrid();
 			tmpPlotter.Refresh();
 
-			Bitmap bmp = new Bitmap(tmpPlotter.Width, tmpPlotter.Height);
-			tmpPlotter.DrawToBitmap(bmp, tmpPlotter.ClientRectangle);
-			bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
-
-			plotterPM.BorderTop = currentTop;
-			plotterPM.Width = currentWidth;
-			plotterPM.Height = currentHeight;
-			plotterPM.LabelBorder = currentNote;
-			RestorePlotterColor(plotterPM, currentPlotterInfo);
-			plotterPM.RedrawGrid();
-			plotterPM.Refresh();
+			try
+			{
+				using (Bitmap bmp = new Bitmap(tmpPlotter.Width, tmpPlotter.Height))
+				{
+					tmpPlotter.DrawToBitmap(bmp, tmpPlotter.ClientRectangle);
+					bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+				}
+			}
+			finally
+			{
+				plotterPM.BorderTop = currentTop;
+				plotterPM.Width = currentWidth;
+				plotterPM.Height = currentHeight;
+				plotterPM.LabelBorder = currentNote;
+				RestorePlotterColor(plotterPM, currentPlotterInfo);
+				plotterPM.RedrawGrid();
+				plotterPM.Refresh();
+			}
 		}
 
 		private struct PloterColorInfo
