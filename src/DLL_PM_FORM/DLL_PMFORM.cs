@@ -495,21 +495,22 @@ namespace VECTOR
                             if (TrigCounterIndex == 0)
                             {
                                 int n = 0;
+                                double plotPow;     // pow stays the current sample, stored below
                                 for (int j = 0; j < PlotPointN; j++)
                                 {
                                     if ((TrigPnt_buffer - PlotPointN + j) >= 0)
                                     {
-                                        pow = TrigMEMbuffer[TrigPnt_buffer - PlotPointN + j];
+                                        plotPow = TrigMEMbuffer[TrigPnt_buffer - PlotPointN + j];
                                         n = j;
                                     }
                                     else
                                     {
-                                        pow = TrigMEMbuffer[(TrigMEMbuffer.Length - 1) + (TrigPnt_buffer - PlotPointN + j)];
+                                        plotPow = TrigMEMbuffer[(TrigMEMbuffer.Length - 1) + (TrigPnt_buffer - PlotPointN + j)];
                                     }
 
-                                    plotterPM.AddData(pow);
+                                    plotterPM.AddData(plotPow);
                                     if (j < TrigPlotBuffer.Length)
-                                        TrigPlotBuffer[j] = pow;
+                                        TrigPlotBuffer[j] = plotPow;
                                 }
 
                                 SetMksInMainLoop();
