@@ -40,7 +40,7 @@ namespace VECTOR
                     {
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                            Freq_Sampling_Continue.ToString(TO_STR__FREQSAMPLEING));
+                            ((double)Freq_Sampling_Continue / CONSTTimeout).ToString(TO_STR__FREQSAMPLEING));
                         if (PagePreset < 1 || PagePreset > TotPagePreset) { PagePreset = 1; }//! se la pagina eccede gli estremi va riportata a 1..totpage.
                         LoadMenuPreset2USB_PM(0);
                     }
@@ -170,7 +170,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 1) <= NPreset)
             {
                 str1 = PresetNAME[(((PagePreset - 1) * 3))];
-                tmpF = PresetFREQ[(((PagePreset - 1) * 3))] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3))] / CONSTTimeout;
                 str5 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
             }
@@ -182,7 +182,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 2) <= NPreset)
             {
                 str2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
-                tmpF = PresetFREQ[(((PagePreset - 1) * 3) + 1)] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / CONSTTimeout;
                 str6 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
             }
@@ -194,7 +194,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 3) <= NPreset)
             {
                 str3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
-                tmpF = PresetFREQ[(((PagePreset - 1) * 3) + 2)] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / CONSTTimeout;
                 str7 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
             }
@@ -205,7 +205,7 @@ namespace VECTOR
             }
 
             DimmedButton(0);
-            tmpF = Freq_Sampling_Continue / CONSTTimeout;
+            tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
             CurrentMenu = new Menu(STR__PRESET,
                           string.Format(STR_FMT__FREQSAMPLEING, tmpF.ToString(TO_STR__FREQSAMPLEING)) +
                               " " + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
@@ -231,7 +231,7 @@ namespace VECTOR
             {
                 case 1:
                     lblParamName.Text = STR__PRESET;
-                    double tmpF = Freq_Sampling_Continue / CONSTTimeout;
+                    double tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                     txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
                                 tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                 string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
@@ -241,7 +241,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 1) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3))];
-                        tmpF = Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3))];
 
                         ModeWork = 0;
@@ -263,7 +263,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 2) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 1)];
-                        tmpF = Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)];
 
                         ModeWork = 0;
@@ -285,7 +285,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 3) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 2)];
-                        tmpF = Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)];
 
                         ModeWork = 0;
