@@ -421,7 +421,7 @@ namespace VECTOR
         {
 
             int selectedMarker = GetSelectedMarker();
-            if (selectedMarker >= 0)
+            if (markers[selectedMarker].Selected)     // the lookup gives 0 for none too
             {
                 if (IncrDir == IncrDirection.Up)
                 {
