@@ -339,6 +339,7 @@ namespace VECTOR
                     // riposiziona i marker secondo il nuovo intervallo di frequenze
                     if (markers[n1Mk].OrdinateValue.Imag == 0)
                     {
+                        markers[n1Mk].OrdinateValue.Imag = markers[n1Mk].FreqVectorIdx.UiVal;
                         if (markers[n1Mk].FreqVectorIdx.UiVal < minX)
                         {
                             markers[n1Mk].FreqVectorIdx.UiVal = 0;
@@ -349,7 +350,6 @@ namespace VECTOR
                         }
                         else
                         {
-                            markers[n1Mk].OrdinateValue.Imag = markers[n1Mk].FreqVectorIdx.UiVal;
                             markers[n1Mk].FreqVectorIdx.UiVal = markers[n1Mk].FreqVectorIdx.UiVal - minX;
                         }
                     }
