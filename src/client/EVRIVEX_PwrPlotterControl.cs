@@ -527,7 +527,10 @@ namespace VECTOR
                 b_top = borderTop;
                 b_bottom = this.Height - BorderBottom - r_y;
 
+                b_grid?.Dispose();
                 b_grid = new Bitmap(b, this.Width, this.Height);
+                b.Dispose();
+                b_data?.Dispose();
                 b_data = new Bitmap(this.Width, this.Height);
                 bmpGridData = b_grid.LockBits(new Rectangle(0, 0, this.Width, this.Height), ImageLockMode.ReadWrite, b_grid.PixelFormat);
                 IntPtr gridPtr = bmpGridData.Scan0;
@@ -545,6 +548,7 @@ namespace VECTOR
                     rgbGridValues[i + 3] = bkgColor.A;
                 }
 
+                b_data1?.Dispose();
                 if (NoGraph == false)
                 {
                     double gridStepX = (xRangeEnd - xRangeStart) / divX;
@@ -629,6 +633,7 @@ namespace VECTOR
                     e.Graphics.DrawImage(b_grid, 0, 0);
                     Graphics gr = Graphics.FromImage(b_grid);
                     DrawLabels(gr);
+                    gr.Dispose();
                     b_data1 = new Bitmap(b_grid);
                     bmpData1 = b_data1.LockBits(new Rectangle(0, 0, this.Width, this.Height), ImageLockMode.ReadWrite, b_data1.PixelFormat);
                     IntPtr Ptr = bmpData1.Scan0;
@@ -1376,6 +1381,7 @@ namespace VECTOR
                 STRING = "NO Battery";
             g.DrawString(STRING, fontAxis, new SolidBrush(noteColor), bound_right - 50, Yoffset, stringFormat1);
             Yoffset = Yoffset + size.Height + 2;
+            stringFormat1.Dispose();
         }
         byte[] rgbGridValues;
         byte[] rgbValues;
