@@ -70,7 +70,7 @@ namespace VECTOR
             {
                 case Keys.F1:
                     this.LoadMenuMode(0);
-                    return handled;
+                    return true;
 
                 case Keys.F2:
                     this.LoadMenuFreq(1);
