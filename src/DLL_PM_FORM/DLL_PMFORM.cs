@@ -86,9 +86,11 @@ namespace VECTOR
                 // check if the current name is ok
                 try
                 {
-                    PerformanceCounter cntr = new PerformanceCounter("Process", "ID Process", processName);
-                    if (pid == (int)cntr.NextValue())
-                        searching = false;
+                    using (PerformanceCounter cntr = new PerformanceCounter("Process", "ID Process", processName))
+                    {
+                        if (pid == (int)cntr.NextValue())
+                            searching = false;
+                    }
                 }
                 catch (Exception ex) { }
                 // check next name
@@ -680,6 +682,8 @@ namespace VECTOR
             uint dw = 0;
             FT_STATUS ftStatus;
             ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref dw);
+            if ((ftStatus != FT_STATUS.FT_OK) || (dw != bytedata.Length))
+                i = 1;
             return i;
         }
 
