@@ -14,10 +14,12 @@ namespace VECTOR
             int modeId = 0;
             while (true)
             {
-                dynamic form = CreateForm(modeId);
-                if (form == null || form.ShowDialog() != DialogResult.OK || form.FlagCloseSoftware)
-                    break;
-                modeId = form.NewInstrumentModeId;
+                using (dynamic form = CreateForm(modeId))
+                {
+                    if (form == null || form.ShowDialog() != DialogResult.OK || form.FlagCloseSoftware)
+                        break;
+                    modeId = form.NewInstrumentModeId;
+                }
             }
         }
 
