@@ -1618,12 +1618,12 @@ namespace VECTOR
                 if (this.FillUnderTrace)
                 {
                     GraphicsPath myGraphicsPath = new GraphicsPath();
-                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[0], yRangeStart), CalculatePoint(Xdata1[0], Ydata1[0]));
+                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[0] + Xoffset, yRangeStart), CalculatePoint(Xdata1[0] + Xoffset, Ydata1[0]));
 
                     for (Int32 i = InitialIndex; i < (Trace1Length - 1); i++)
                     {
-                        pt = CalculatePoint(Xdata1[i], Ydata1[i]);
-                        pt2 = CalculatePoint(Xdata1[i + 1], Ydata1[i + 1]);
+                        pt = CalculatePoint(Xdata1[i] + Xoffset, Ydata1[i]);
+                        pt2 = CalculatePoint(Xdata1[i + 1] + Xoffset, Ydata1[i + 1]);
 
                         if (pt.Y > b_bottom)
                         {
@@ -1656,11 +1656,11 @@ namespace VECTOR
                         }
                     }
 
-                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[Trace1Length - 1], Ydata1[Trace1Length - 1]),
-                        CalculatePoint(Xdata1[Xdata1.Length - 1], yRangeStart));
+                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[Trace1Length - 1] + Xoffset, Ydata1[Trace1Length - 1]),
+                        CalculatePoint(Xdata1[Trace1Length - 1] + Xoffset, yRangeStart));
 
-                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[Trace1Length - 1], yRangeStart),
-                        CalculatePoint(Xdata1[0], yRangeStart));
+                    myGraphicsPath.AddLine(CalculatePoint(Xdata1[Trace1Length - 1] + Xoffset, yRangeStart),
+                        CalculatePoint(Xdata1[0] + Xoffset, yRangeStart));
 
                     g.FillPath(this.fillUnderRegionBrush, myGraphicsPath);
                 }
@@ -1783,7 +1783,7 @@ namespace VECTOR
 				// display central filter string
                 if (this.DisplayTuningLabel)
                 {
-                    if ((this.Tuning >= xRangeStart) || (this.Tuning <= xRangeEnd))
+                    if ((this.Tuning >= xRangeStart) && (this.Tuning <= xRangeEnd))
                     {
                         pt = this.CalculatePoint(this.Tuning, this.yRangeEnd);
                         size = g.MeasureString(this.DemodFreqStr, this.MkFont);
@@ -1921,7 +1921,7 @@ namespace VECTOR
                     }
                     if (XdivString != "")
                     {
-                        g.DrawString(XdivString, this.fontAxis, this.InfoStringBrush, (bound_right - size_b.Width - CenterArea - size_d.Width), YStringCoord);
+                        g.DrawString(XdivString, this.fontAxis, this.InfoStringBrush, (bound_right - size_b.Width - CenterArea - size_c.Width), YStringCoord);
                     }
                 }
 
@@ -1947,7 +1947,7 @@ namespace VECTOR
                         g.DrawString(FFtResString, this.fontAxis, this.InfoStringBrush, bound_right - size_d.Width, YStringCoord);
                     }
 
-                    int CenterArea_ = (bound_right - bound_left - (int)size_a.Width - (int)size_d.Width - (int)size_c.Width - (int)size_d.Width) / 3;
+                    int CenterArea_ = (bound_right - bound_left - (int)size_a.Width - (int)size_b.Width - (int)size_c.Width - (int)size_d.Width) / 3;
 
                     if (CenterFreqStr != "")
                     {
