@@ -7,13 +7,13 @@ using System.IO;
 
 namespace System.Management
 {
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         public ManagementObjectSearcher(string query)
         {
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
             string caption = Environment.OSVersion.ToString();
             if (File.Exists("/etc/os-release"))
@@ -23,14 +23,29 @@ namespace System.Management
             ManagementObject os = new ManagementObject();
             os.properties["Caption"] = caption;
             os.properties["OSArchitecture"] = Environment.Is64BitOperatingSystem ? "64-bit" : "32-bit";
-            yield return os;
+            return new ManagementObjectCollection { os };
+        }
+
+        public void Dispose()
+        {
         }
     }
 
-    public class ManagementObject
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+
+    public class ManagementObject : IDisposable
     {
         internal Dictionary<string, object> properties = new Dictionary<string, object>();
 
         public object this[string propertyName] { get { return properties[propertyName]; } }
+
+        public void Dispose()
+        {
+        }
     }
 }

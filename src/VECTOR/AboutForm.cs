@@ -65,12 +65,15 @@ namespace VECTOR
         {
             string query = @"SELECT Caption, OSArchitecture FROM Win32_OperatingSystem";
 
-            var searcher = new System.Management.ManagementObjectSearcher(query);
-
-            foreach (System.Management.ManagementObject OS in searcher.Get())
+            using (var searcher = new System.Management.ManagementObjectSearcher(query))
+            using (var results = searcher.Get())
             {
-                //GET OS INFO WMI
-                return "OS Info (WMI):" + OS["Caption"].ToString() + ", OSArch: " + OS["OSArchitecture"].ToString();
+                foreach (System.Management.ManagementObject OS in results)
+                {
+                    //GET OS INFO WMI
+                    using (OS)
+                        return "OS Info (WMI):" + OS["Caption"].ToString() + ", OSArch: " + OS["OSArchitecture"].ToString();
+                }
             }
             return "";
         }
