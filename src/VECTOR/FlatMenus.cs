@@ -45,6 +45,7 @@ namespace VECTOR
                                 Color ButtonNormalDisabledColorTxtVal)
         {
             BorderColor = BorderColorVal;
+            FlatAppearance.BorderColor = BorderColor;
             ButtonActiveColorBkg = ButtonActiveColorBkgVal;
             ButtonNormalColorBkg = ButtonNormalColorBkgVal;
             ButtonActiveColorTxt = ButtonActiveColorTxtVal;
