@@ -216,6 +216,22 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void ReferenceCurveIsLoadedWholeOnTheNextStart()
+        {
+            double[] saved = null;
+            Run<SAForm>(2, f => {
+                TuneToTone(f);
+                Key(f, Keys.F5, 4, 5, 4);                      // data to reference, display Data - Ref
+                saved = Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0].Select(c => c.Real).ToArray();
+            });
+            Run<SAForm>(2, f => {
+                double[] loaded = Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0].Select(c => c.Real).ToArray();
+                Assert.Equal(saved.Length, loaded.Length);
+                Assert.Equal(saved[saved.Length - 1], loaded[loaded.Length - 1], 6);
+            }, true);
+        }
+
+        [Fact]
         public void StatusLineShowsBatteryAndCpu()
         {
             Run<SAForm>(2, f => {

@@ -179,7 +179,7 @@ namespace VECTOR
 
          try
          {
-            for (int i = 0; i < Ref.Length - 1; i++)
+            for (int i = 0; i < Ref.Length; i++)
             {
                Ref[i].Real = Convert.ToDouble(sa[idx]);
                idx++;
