@@ -231,6 +231,31 @@ namespace VECTOR.Tests
             }, true);
         }
 
+        // the knob and hardware files unreadable and not writable: one error box, then the reload's answer is taken
+        [Fact]
+        public void UnreadableKnobAndHardwareFilesAreSavedAndReadOnce()
+        {
+            string knob = Path.Combine(Folder, "Kn00.xml"), hw = Path.Combine(Folder, "Kn01.xml");
+            Func<SAForm, string, string, string, bool> load = (f, path, key, method) => {
+                File.Delete(path);
+                Directory.CreateDirectory(path);
+                Answer("MessageBoxForm", d => { Directory.Delete(path); File.WriteAllText(path, "<xml_config><" + key + " value=\"0\" /></xml_config>"); });
+                return (bool)Call(f, method, true);
+            };
+            try
+            {
+                Run<SAForm>(2, f => {
+                    Assert.False(load(f, knob, "USEKNOB", "LoadUseKnobStatus"));
+                    Assert.False(load(f, hw, "USEHW", "LoadUseHwStatus"));
+                });
+            }
+            finally
+            {
+                foreach (string path in new[] { knob, hw })
+                    if (Directory.Exists(path)) Directory.Delete(path); else File.Delete(path);
+            }
+        }
+
         [Fact]
         public void StatusLineShowsBatteryAndCpu()
         {

@@ -616,7 +616,7 @@ namespace VECTOR
 		}
 
 		#region use knob/use hw
-		private bool LoadUseKnobStatus()
+		private bool LoadUseKnobStatus(bool retry = true)
 		{
 			bool useknobenable = true;
 
@@ -629,12 +629,15 @@ namespace VECTOR
 			}
 			catch (Exception)
 			{
-				SaveUseKeyboardStatus();
-				LoadUseKnobStatus();
+				if (retry)
+				{
+					SaveUseKeyboardStatus();
+					useknobenable = LoadUseKnobStatus(false);
+				}
 			}
 			return useknobenable;
 		}
-		private bool LoadUseHwStatus()
+		private bool LoadUseHwStatus(bool retry = true)
 		{
 			bool UseHwVar = true;
 
@@ -647,8 +650,11 @@ namespace VECTOR
 			}
 			catch (Exception)
 			{
-				SaveUseHwStatus();
-				LoadUseHwStatus();
+				if (retry)
+				{
+					SaveUseHwStatus();
+					UseHwVar = LoadUseHwStatus(false);
+				}
 			}
 			return UseHwVar;
 		}
