@@ -257,6 +257,21 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void KnobThatDoesNotConnectClosesTheFormWithNoSweepLeftRunning()
+        {
+            PNA4500EncoderInterfaceClass.OpenResult = -3;
+            try
+            {
+                Answer("MessageBoxForm", null);
+                Assert.Null(Get<System.Threading.Thread>(Run<SAForm>(2, f => { }), "SAThread"));
+            }
+            finally
+            {
+                PNA4500EncoderInterfaceClass.OpenResult = 0;
+            }
+        }
+
+        [Fact]
         public void StatusLineShowsBatteryAndCpu()
         {
             Run<SAForm>(2, f => {

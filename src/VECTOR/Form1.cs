@@ -388,6 +388,8 @@ namespace VECTOR
                KnobConnected = false;
                MessageBox.Show("VNA_KnobOpenConnection() returns " + iRet.ToString(), "Keyboard error");
                Close();
+               LoadForm.Close();
+               return;
             }
          }
 
