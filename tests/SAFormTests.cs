@@ -186,6 +186,17 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void PlotIsRestoredWhenTheGraphicsFileCannotBeWritten()
+        {
+            Run<SAForm>(2, f => {
+                EVRIVEX_FastPlotterControl plot = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                object[] shown = { plot.Width, plot.Height, plot.BkgColor };
+                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", Path.Combine(Folder, "none", "g.png")));
+                Assert.Equal(shown, new object[] { plot.Width, plot.Height, plot.BkgColor });
+            });
+        }
+
+        [Fact]
         public void ModeKeysSwitchOnlyToPurchasedModesAndF12ExitsTheProgram()
         {
             SAForm f = Run<SAForm>(2, s => {

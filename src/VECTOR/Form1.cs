@@ -710,25 +710,31 @@ namespace VECTOR
          plotter.DisplayBorderRectangle = true;
 
          SetPrintColors(plotter);
-         plotter.RedrawGrid();
-         plotter.Refresh();
-         Bitmap screenShot = new Bitmap(plotter.Width, plotter.Height);
-         plotter.DrawToBitmap(screenShot,
-                           plotter.ClientRectangle);
-         screenShot.Save(ImgPath, ImageFormat.Png);
-
-
-         plotter1.BorderTop = tmp1;
-         plotter1.Width = tmp2;
-         plotter1.Height = tmp3;
-         plotter1.DisplayRefMarkers = tmp4;
-         plotter1.DisplayTraceLegend = tmp5;
-         plotter1.DisplayDateTime = tmp6;
-         plotter1.LabelBorder = tmp7;
-         plotter1.DisplayBorderRectangle = tmp8;
-         RestorePlotterColor(plotter1, info);
-         plotter1.RedrawGrid();
-         plotter1.Refresh();
+         try
+         {
+            plotter.RedrawGrid();
+            plotter.Refresh();
+            using (Bitmap screenShot = new Bitmap(plotter.Width, plotter.Height))
+            {
+               plotter.DrawToBitmap(screenShot,
+                                 plotter.ClientRectangle);
+               screenShot.Save(ImgPath, ImageFormat.Png);
+            }
+         }
+         finally
+         {
+            plotter1.BorderTop = tmp1;
+            plotter1.Width = tmp2;
+            plotter1.Height = tmp3;
+            plotter1.DisplayRefMarkers = tmp4;
+            plotter1.DisplayTraceLegend = tmp5;
+            plotter1.DisplayDateTime = tmp6;
+            plotter1.LabelBorder = tmp7;
+            plotter1.DisplayBorderRectangle = tmp8;
+            RestorePlotterColor(plotter1, info);
+            plotter1.RedrawGrid();
+            plotter1.Refresh();
+         }
       }
 
       private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
