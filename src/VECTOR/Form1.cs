@@ -243,6 +243,7 @@ namespace VECTOR
             //--------- PREVIEW NEXT MENU
             case Keys.F1:
                LoadMenuMode(0);
+               Handled = true;
                break;
             case Keys.F2:
                LoadMenuFreq(1);
