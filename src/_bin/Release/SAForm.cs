@@ -413,6 +413,9 @@ namespace VECTOR
                     }
                     SetButtonUnderline(3);
                     break;
+                case 5:
+                    OpenAbout();
+                    break;
                 case 6:
                     LoadMenuSetup2(1);
                     break;
