@@ -55,6 +55,8 @@ namespace VECTOR
             if (UseHw)
             {
                 int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(8, ref cmdData, ref CmdSendSetMeasLength);
+                if (error_status < 0)
+                    Status = -1;
 
             }
             return Status;
@@ -104,6 +106,8 @@ namespace VECTOR
             if (UseHw)
             {
                 int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(4, ref cmdData, ref CmdSendSweepTableLength);
+                if (error_status < 0)
+                    Status = -1;
                   
             }
             return Status;
