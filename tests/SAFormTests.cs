@@ -147,6 +147,21 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void ReferenceIsTakenAgainWhenThePointsChange()
+        {
+            Run<SAForm>(2, f => {
+                TuneToTone(f);
+                EVRIVEX_FastPlotterControl plot = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                Key(f, Keys.F5, 4, 5, 4);                      // data to reference, display Data - Ref
+                Key(f, Keys.F7, 2);
+                Enter(f, "1601");
+                Wait(() => plot.YrefList[0] != null && plot.YrefList[0].Length == 1601);
+                Pump(500);
+                Assert.True(Get<System.Threading.Thread>(f, "SAThread").IsAlive);
+            });
+        }
+
+        [Fact]
         public void MarkerSearchFindsMaxAndMinAndShowsDelta()
         {
             Run<SAForm>(2, f => {

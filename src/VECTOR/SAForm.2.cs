@@ -416,6 +416,9 @@ namespace VECTOR
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
+            for (int i = 0; i < 4; i++)
+                if (plotter1.YrefList[i] != null && plotter1.YrefList[i].Length != SweepPointN.UiVal)
+                    plotter1.YrefList[i] = null;
 
             int[] IdCurve = new int[4];
   
