@@ -147,6 +147,21 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void ReferenceIsTakenAgainWhenThePointsChange()
+        {
+            Run<SAForm>(2, f => {
+                TuneToTone(f);
+                EVRIVEX_FastPlotterControl plot = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                Key(f, Keys.F5, 4, 5, 4);                      // data to reference, display Data - Ref
+                Key(f, Keys.F7, 2);
+                Enter(f, "1601");
+                Wait(() => plot.YrefList[0] != null && plot.YrefList[0].Length == 1601);
+                Pump(500);
+                Assert.True(Get<System.Threading.Thread>(f, "SAThread").IsAlive);
+            });
+        }
+
+        [Fact]
         public void MarkerSearchFindsMaxAndMinAndShowsDelta()
         {
             Run<SAForm>(2, f => {
@@ -186,6 +201,17 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void PlotIsRestoredWhenTheGraphicsFileCannotBeWritten()
+        {
+            Run<SAForm>(2, f => {
+                EVRIVEX_FastPlotterControl plot = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                object[] shown = { plot.Width, plot.Height, plot.BkgColor };
+                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", Path.Combine(Folder, "none", "g.png")));
+                Assert.Equal(shown, new object[] { plot.Width, plot.Height, plot.BkgColor });
+            });
+        }
+
+        [Fact]
         public void ModeKeysSwitchOnlyToPurchasedModesAndF12ExitsTheProgram()
         {
             SAForm f = Run<SAForm>(2, s => {
@@ -213,6 +239,62 @@ namespace VECTOR.Tests
                 Assert.Equal(new[] { 900.0, 1100.0 }, new[] { Ui(f, "StartFrequency"), Ui(f, "StopFrequency") });
                 Assert.Equal(4, Get<int>(f, "TraceSelected"));
             }, true);
+        }
+
+        [Fact]
+        public void ReferenceCurveIsLoadedWholeOnTheNextStart()
+        {
+            double[] saved = null;
+            Run<SAForm>(2, f => {
+                TuneToTone(f);
+                Key(f, Keys.F5, 4, 5, 4);                      // data to reference, display Data - Ref
+                saved = Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0].Select(c => c.Real).ToArray();
+            });
+            Run<SAForm>(2, f => {
+                double[] loaded = Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0].Select(c => c.Real).ToArray();
+                Assert.Equal(saved.Length, loaded.Length);
+                Assert.Equal(saved[saved.Length - 1], loaded[loaded.Length - 1], 6);
+            }, true);
+        }
+
+        // the knob and hardware files unreadable and not writable: one error box, then the reload's answer is taken
+        [Fact]
+        public void UnreadableKnobAndHardwareFilesAreSavedAndReadOnce()
+        {
+            string knob = Path.Combine(Folder, "Kn00.xml"), hw = Path.Combine(Folder, "Kn01.xml");
+            Func<SAForm, string, string, string, bool> load = (f, path, key, method) => {
+                File.Delete(path);
+                Directory.CreateDirectory(path);
+                Answer("MessageBoxForm", d => { Directory.Delete(path); File.WriteAllText(path, "<xml_config><" + key + " value=\"0\" /></xml_config>"); });
+                return (bool)Call(f, method, true);
+            };
+            try
+            {
+                Run<SAForm>(2, f => {
+                    Assert.False(load(f, knob, "USEKNOB", "LoadUseKnobStatus"));
+                    Assert.False(load(f, hw, "USEHW", "LoadUseHwStatus"));
+                });
+            }
+            finally
+            {
+                foreach (string path in new[] { knob, hw })
+                    if (Directory.Exists(path)) Directory.Delete(path); else File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void KnobThatDoesNotConnectClosesTheFormWithNoSweepLeftRunning()
+        {
+            PNA4500EncoderInterfaceClass.OpenResult = -3;
+            try
+            {
+                Answer("MessageBoxForm", null);
+                Assert.Null(Get<System.Threading.Thread>(Run<SAForm>(2, f => { }), "SAThread"));
+            }
+            finally
+            {
+                PNA4500EncoderInterfaceClass.OpenResult = 0;
+            }
         }
 
         [Fact]
