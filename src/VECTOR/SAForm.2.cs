@@ -55,6 +55,8 @@ namespace VECTOR
             if (UseHw)
             {
                 int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(8, ref cmdData, ref CmdSendSetMeasLength);
+                if (error_status < 0)
+                    Status = -1;
 
             }
             return Status;
@@ -104,6 +106,8 @@ namespace VECTOR
             if (UseHw)
             {
                 int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(4, ref cmdData, ref CmdSendSweepTableLength);
+                if (error_status < 0)
+                    Status = -1;
                   
             }
             return Status;
@@ -412,6 +416,9 @@ namespace VECTOR
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
+            for (int i = 0; i < 4; i++)
+                if (plotter1.YrefList[i] != null && plotter1.YrefList[i].Length != SweepPointN.UiVal)
+                    plotter1.YrefList[i] = null;
 
             int[] IdCurve = new int[4];
   
