@@ -83,6 +83,34 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void SimpleReadOfTheUsbMeterUnderACommaLocale()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture;
+            System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Run<PMForm>(3, f => {
+                    Sensor(f, 2, "EL3012");
+                    Set(f, "ModeWork", 3);                     // Simple Read (a settings file's mode): RP requests
+                    f.PMThreadCurrentStatus = PMForm.PMThreadStatus.SetPowerMeterParameter;
+                    double[] y = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata;
+                    y[y.Length - 1] = 0;
+                    Wait(() => LastPoint(f) != 0);             // "RP-20.90 0.0081283": dBm and mW written with a dot
+                    Assert.InRange(LastPoint(f), Source(f) - 0.06, Source(f) + 0.06);
+                    Key(f, Keys.F5, 1, 2);                     // mW
+                    y = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").Ydata;
+                    y[y.Length - 1] = 0;
+                    Wait(() => LastPoint(f) != 0);
+                    Assert.InRange(LastPoint(f), Math.Pow(10, Source(f) / 10) - 0.0002, Math.Pow(10, Source(f) / 10) + 0.0002);
+                });
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void UnitsMilliwattShowTheStreamInMilliwatt()
         {
             Run<PMForm>(3, f => {
@@ -129,6 +157,44 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void EnterOnTriggerDirectionOrPretriggerLeavesTheLevel()
+        {
+            Run<PMForm>(3, f => {
+                Sensor(f, 2, "EL3012");
+                Key(f, Keys.F7, 6, 2, 1);                      // Trigger Level
+                Enter(f, "-25");
+                foreach (int item in new[] { 2, 3 })           // from the level to Trigger Dir, PreTrigger Index
+                {
+                    Key(f, 1, item);
+                    Enter(f, "5");
+                    Assert.Equal(-25, Get<DoubleParameter>(f, "TrigLevel").UiVal);
+                }
+            });
+        }
+
+        [Fact]
+        public void CaptureThatEndsPastTheBufferEndShowsTheTriggerAtThePretrigger()
+        {
+            Run<PMForm>(3, f => {
+                Sensor(f, 2, "EL3012");
+                Key(f, Keys.F7, 6, 2, 1);
+                Enter(f, "10");                                // above the stand-in's source: only the fed stream triggers
+                Key(f, Keys.F3, 3, 5);                         // Single, Start
+                Wait(() => f.PMThreadCurrentStatus == PMForm.PMThreadStatus.ReadPower);
+                Call(f, "SendWrCommand", "SM0;");              // the meter's stream stops; the stream below is fed instead
+                Pump(300);
+                // -30 dBm up to 210 samples before the buffer's end, the trigger (+15 dBm), 450 samples more
+                int low = Get<double[]>(f, "TrigMEMbuffer").Length - 1 - 210 - Get<int>(f, "TrigPnt_buffer");
+                Call(f, "DecodeSerialData", string.Concat(Enumerable.Repeat("PW-3000;", low)) + "PW+1500;"
+                                            + string.Concat(Enumerable.Repeat("PW-3000;", 450)));
+                double[] capture = Get<double[]>(f, "TrigPlotBuffer");
+                Assert.Equal(15, capture[51]);                 // pretrigger index 1: one division of 50 samples before it
+                Assert.Equal(-30, capture[50]);
+                Assert.Equal(-30, capture[0]);
+            });
+        }
+
+        [Fact]
         public void ShiftDragZoomsIntoTheCapture()
         {
             Run<PMForm>(3, f => {
@@ -142,6 +208,22 @@ namespace VECTOR.Tests
                 Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 250, 100, 0));
                 Assert.InRange(Get<int>(f, "PlotPointN"), 11, 200);
                 Assert.EndsWith("ms", p.stopFreqString);
+            });
+        }
+
+        [Fact]
+        public void ZoomPastThePlotEndIsRefusedAndChangesNothing()
+        {
+            Run<PMForm>(3, f => {
+                SingleCapture(f);
+                EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
+                string span = p.stopFreqString;
+                Answer(null, null);                            // "Zoom limit reached!"
+                Call(f, "plotterPM_KeyDown", p, new KeyEventArgs(Keys.Shift | Keys.ShiftKey));
+                Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 300, 100, 0));
+                Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 670, 100, 0));   // past the grid
+                Assert.Equal(501, Get<int>(f, "PlotPointN"));
+                Assert.Equal(span, p.stopFreqString);
             });
         }
 
@@ -235,6 +317,18 @@ namespace VECTOR.Tests
                 Assert.Equal(5, Get<Marker[]>(f, "markers")[0].FreqVectorIdx.UiVal);
                 Key(f, Keys.F8);
                 Assert.Equal("500ms", Text(f, "txtParamEdit"));
+            });
+        }
+
+        [Fact]
+        public void MarkerMenuWithNoMarkerOnIgnoresATimeAndEdit()
+        {
+            Run<PMForm>(3, f => {
+                Key(f, Keys.F8);                               // no marker on
+                Enter(f, "500");
+                Key(f, 5);                                     // Edit
+                Assert.Equal("MARKER", Text(f, "labelMM"));
+                Assert.Equal(0, Get<Marker[]>(f, "markers")[0].FreqVectorIdx.UiVal);
             });
         }
 
@@ -350,6 +444,27 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void UnreadablePresetTableIsReplacedOnceAtStart()
+        {
+            string table = Path.Combine(Folder, "PresetPM.xml");
+            File.Delete(table);
+            Directory.CreateDirectory(table);                  // a folder of its name: neither read nor written
+            bool again = false;
+            System.Windows.Forms.Timer next = null;
+            try
+            {
+                // the save error; a second one ends the retries (the table can be written again)
+                Answer(null, d => next = Answer(d.GetType().Name, e => { again = true; Directory.Delete(table); }));
+                Run<PMForm>(3, f => Assert.False(again));
+            }
+            finally
+            {
+                next?.Dispose();
+                if (Directory.Exists(table)) Directory.Delete(table);
+            }
+        }
+
+        [Fact]
         public void F12EndsTheProgramWhileTheUsbMeterStreams()
         {
             Thread listener = null;
@@ -362,6 +477,44 @@ namespace VECTOR.Tests
                 Key(f, Keys.F12);
                 Assert.True(f.FlagCloseSoftware);
             });
+        }
+
+        [Fact]
+        public void MeterOpenedAgainEndsTheListenerThatWasBusy()
+        {
+            Thread first = null, current = null;
+            ManualResetEvent hold = new ManualResetEvent(false);
+            Run<PMForm>(3, f => {
+                Set(f, "af", new EventHandler(delegate {
+                    if (first == null) first = Thread.CurrentThread;
+                    if (Thread.CurrentThread == first) hold.WaitOne();   // the first listener is busy with its data
+                    else current = Thread.CurrentThread;
+                }));
+                Sensor(f, 2, "EL3012");
+                Wait(() => first != null);
+                Key(f, Keys.F7, 2);                            // the meter is opened again
+                Wait(() => current != null);
+                hold.Set();
+                Wait(() => !first.IsAlive);
+            });
+        }
+
+        [Fact]
+        public void KnobThatFailsToConnectClosesTheFormBeforeTheMeterStarts()
+        {
+            PMForm form = null;
+            PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.OpenResult = -1;
+            try
+            {
+                Answer(null, null);                            // "Keyboard error"
+                form = Run<PMForm>(3, f => { });
+                Assert.Null(Get<Thread>(form, "PMThread"));
+            }
+            finally
+            {
+                PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.OpenResult = 0;
+                if (form != null) Set(form, "RunPMThread", false);
+            }
         }
 
         [Fact]

@@ -86,9 +86,11 @@ namespace VECTOR
                 // check if the current name is ok
                 try
                 {
-                    PerformanceCounter cntr = new PerformanceCounter("Process", "ID Process", processName);
-                    if (pid == (int)cntr.NextValue())
-                        searching = false;
+                    using (PerformanceCounter cntr = new PerformanceCounter("Process", "ID Process", processName))
+                    {
+                        if (pid == (int)cntr.NextValue())
+                            searching = false;
+                    }
                 }
                 catch (Exception ex) { }
                 // check next name
@@ -365,9 +367,12 @@ namespace VECTOR
         {
             string readData;
             uint readBytes = 0, dataAv = 0;
+            FTDI device = myFtdiDevice;     // StopCOM may null it meanwhile
 
-            myFtdiDevice.GetRxBytesAvailable(ref dataAv);
-            myFtdiDevice.Read(out readData, dataAv, ref readBytes);
+            if (device == null)
+                return;
+            device.GetRxBytesAvailable(ref dataAv);
+            device.Read(out readData, dataAv, ref readBytes);
             readData = readData.Trim();
             DecodeSerialData(readData);
         }
@@ -384,7 +389,7 @@ namespace VECTOR
             while (true)
             {
                 waitHandle.WaitOne(); // waiting...
-                if (_done) // serve un modo per chiudere il thread fuori dal ciclo
+                if (_done || (waitHandle != evHandle)) // serve un modo per chiudere il thread fuori dal ciclo
                 {
                     return;
                 }
@@ -492,21 +497,22 @@ namespace VECTOR
                             if (TrigCounterIndex == 0)
                             {
                                 int n = 0;
+                                double plotPow;     // pow stays the current sample, stored below
                                 for (int j = 0; j < PlotPointN; j++)
                                 {
                                     if ((TrigPnt_buffer - PlotPointN + j) >= 0)
                                     {
-                                        pow = TrigMEMbuffer[TrigPnt_buffer - PlotPointN + j];
+                                        plotPow = TrigMEMbuffer[TrigPnt_buffer - PlotPointN + j];
                                         n = j;
                                     }
                                     else
                                     {
-                                        pow = TrigMEMbuffer[(TrigMEMbuffer.Length) - (PlotPointN - n) + j];
+                                        plotPow = TrigMEMbuffer[(TrigMEMbuffer.Length - 1) + (TrigPnt_buffer - PlotPointN + j)];
                                     }
 
-                                    plotterPM.AddData(pow);
+                                    plotterPM.AddData(plotPow);
                                     if (j < TrigPlotBuffer.Length)
-                                        TrigPlotBuffer[j] = pow;
+                                        TrigPlotBuffer[j] = plotPow;
                                 }
 
                                 SetMksInMainLoop();
@@ -618,14 +624,14 @@ namespace VECTOR
                                 if (TracePwrUnitsVector == TracePwrUnits.dBm)
                                 {
                                     tmps = Dati[i].Substring(2, 6);
-                                    tmp_pow = Convert.ToDouble(tmps);
+                                    tmp_pow = Convert.ToDouble(tmps, System.Globalization.CultureInfo.InvariantCulture);
                                     AddPowerdBm(tmp_pow);
                                 }
                                 if (TracePwrUnitsVector == TracePwrUnits.mWatt)
                                 {
                                     //mW
                                     tmps = Dati[i].Substring(9, 9);
-                                    tmp_pow = Convert.ToSingle(tmps);
+                                    tmp_pow = Convert.ToSingle(tmps, System.Globalization.CultureInfo.InvariantCulture);
                                     AddPowerWatt(tmp_pow);
                                 }
                                 plotterPM.AddData(tmp_pow);
@@ -676,6 +682,8 @@ namespace VECTOR
             uint dw = 0;
             FT_STATUS ftStatus;
             ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref dw);
+            if ((ftStatus != FT_STATUS.FT_OK) || (dw != bytedata.Length))
+                i = 1;
             return i;
         }
 

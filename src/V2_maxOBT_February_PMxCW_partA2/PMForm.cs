@@ -291,7 +291,7 @@ namespace VECTOR
                     if (markers[n1Mk].Enabled)
                     {
                         markers[n1Mk].Selected = true;
-                        SelectedMarker = n1Mk;
+                        SelectedMarker = n1Mk + 1;
                         return false;
                     }
                 }
@@ -339,6 +339,7 @@ namespace VECTOR
                     // riposiziona i marker secondo il nuovo intervallo di frequenze
                     if (markers[n1Mk].OrdinateValue.Imag == 0)
                     {
+                        markers[n1Mk].OrdinateValue.Imag = markers[n1Mk].FreqVectorIdx.UiVal;
                         if (markers[n1Mk].FreqVectorIdx.UiVal < minX)
                         {
                             markers[n1Mk].FreqVectorIdx.UiVal = 0;
@@ -349,7 +350,6 @@ namespace VECTOR
                         }
                         else
                         {
-                            markers[n1Mk].OrdinateValue.Imag = markers[n1Mk].FreqVectorIdx.UiVal;
                             markers[n1Mk].FreqVectorIdx.UiVal = markers[n1Mk].FreqVectorIdx.UiVal - minX;
                         }
                     }
@@ -397,7 +397,7 @@ namespace VECTOR
             // convert string to value
             Boolean b = ExtractNumFromString(txtParamEdit.Text, out freqStr);
       
-            if (b == true)
+            if ((b == true) && (SelectedMarker > 0))
             {
                 try
                 {
@@ -421,7 +421,7 @@ namespace VECTOR
         {
 
             int selectedMarker = GetSelectedMarker();
-            if (selectedMarker >= 0)
+            if (markers[selectedMarker].Selected)     // the lookup gives 0 for none too
             {
                 if (IncrDir == IncrDirection.Up)
                 {

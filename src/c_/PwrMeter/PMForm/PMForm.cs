@@ -70,7 +70,7 @@ namespace VECTOR
             {
                 case Keys.F1:
                     this.LoadMenuMode(0);
-                    return handled;
+                    return true;
 
                 case Keys.F2:
                     this.LoadMenuFreq(1);
@@ -153,6 +153,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + knobStatus.ToString(), "Keyboard error");
                     this.Close();
+                    this.LoadForm.Close();
+                    return;
                 }
                 else
                 {
@@ -539,7 +541,7 @@ namespace VECTOR
                     zoomOffset = this.plotterPM.StartZoomPoint.X - this.plotterPM.BorderLeft;
                 }
                 int newStart = this.StartPointZoom + ((int) ((this.PlotPointN / plotWidth) * zoomOffset));
-                if (newPointCount <= NbufferGr)
+                if ((newPointCount <= NbufferGr) || (newStart < 0) || ((newStart + newPointCount) > this.TrigPlotBuffer.Length))
                 {
                     return 1;
                 }
