@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
@@ -29,6 +30,23 @@ namespace VECTOR.Tests
                 Wait(() => Get<Label>(f, "labelLevelBatt").Text == "80%");
                 Assert.StartsWith("CPU", Get<Label>(f, "lblCpu").Text);
             });
+        }
+
+        [Fact]
+        public void KnobFailureClosesTheFormBeforeTheSweepStarts()
+        {
+            PNA4500EncoderInterfaceClass.OpenResult = 1;
+            try
+            {
+                Answer(null, null);                            // "Keyboard error"
+                Form f = Run<Form>(0, x => { });
+                Assert.Null(Get<Thread>(f, "VnaThread"));
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), x => x is LoadingForm && x.Visible);
+            }
+            finally
+            {
+                PNA4500EncoderInterfaceClass.OpenResult = 0;
+            }
         }
 
         [Fact]

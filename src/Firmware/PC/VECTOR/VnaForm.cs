@@ -429,6 +429,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + errEncoderKnob.ToString(), "Keyboard error");
                     Close();
+                    LoadForm.Close();
+                    return;
                 }
                 else
                 {
