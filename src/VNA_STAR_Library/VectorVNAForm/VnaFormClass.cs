@@ -1021,7 +1021,7 @@ namespace VECTOR
                             WriteGreen("SERVER: Received {0}", RecvStr);
 
                             String RespStr = "ERROR";
-                            ParseWebCmd(RecvStr, ref RespStr);
+                            ParseWebCmd(RecvStr ?? "", ref RespStr);
                            
                             WriteGreen("Waiting for connection resp...");
                             pipeServerSendRes.WaitForConnection();
