@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -261,6 +262,23 @@ namespace VECTOR.Tests
                 Assert.Equal(TraceDisplayMode.Reference, Get<TraceDisplayMode[]>(f, "TraceDisplayModeVector")[0]);
                 Assert.InRange(Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0][0].Real, -6.3, -5.9);
             });
+        }
+
+        [Fact]
+        public void TouchstoneColumnsSplitBySingleSpacesAndReadWithPoints()
+        {
+            string s1p = Path.Combine(Path.GetTempPath(), "vna-single.s1p");
+            File.WriteAllText(s1p, "# Hz S DB R 50\n1000000 -3.5 10.25\n2000000 -7 20\n");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Run<Form>(0, f => Assert.Equal(new[] { 1e6, -3.5, 10.25, 2e6, -7, 20 }, (double[])Call(f, "LoadFileS11", s1p)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
@@ -617,7 +618,8 @@ namespace VECTOR
                         if (str == "") continue;
                         while (r < 2)
                         {
-                            int limitsdouble = str.IndexOf("  ");
+                            str = str.Trim();
+                            int limitsdouble = str.IndexOf(' ');
                             int limittab = str.IndexOf("\t");
 
                             if ((limitsdouble != -1) && (limittab != -1))
@@ -632,14 +634,14 @@ namespace VECTOR
                             if (removeChar != -1)
                             {
                                 tempstr = str.Substring(0, removeChar);
-                                if (double.TryParse(tempstr, out outputData)) output[q] = outputData;
+                                if (double.TryParse(tempstr, NumberStyles.Float, CultureInfo.InvariantCulture, out outputData)) output[q] = outputData;
                                 q++;
                                 tempstr = str.Substring(removeChar + 1, str.Length - removeChar - 1);
                                 str = tempstr;
                             }
                             r++;
                         }
-                        if (double.TryParse(str, out outputData)) output[q] = outputData;
+                        if (double.TryParse(str, NumberStyles.Float, CultureInfo.InvariantCulture, out outputData)) output[q] = outputData;
                         q++;
 
                     }
