@@ -239,7 +239,12 @@ namespace VECTOR.Tests
                 Call(f, "GenerateGraphics", png);
                 using (var b = new System.Drawing.Bitmap(png))
                     Assert.Equal(1024, b.Width);
-                Assert.Equal(640, Get<EVRIVEX_FastPlotterControl>(f, "plotter1").Width);
+                EVRIVEX_FastPlotterControl p = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                Assert.Equal(640, p.Width);
+                System.Drawing.Color bkg = p.BkgColor;
+                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", "/proc/vna-plot.png"));   // not writable
+                Assert.Equal(640, p.Width);
+                Assert.Equal(bkg, p.BkgColor);
 
                 Answer("ReportViewerForm", null);
                 Call(f, "MenuSaveButton", 3);

@@ -134,34 +134,39 @@ namespace VECTOR
             bool refMk = plotter1.DisplayRefMarkers, legend = plotter1.DisplayTraceLegend, dateTime = plotter1.DisplayDateTime, rect = plotter1.DisplayBorderRectangle;
             PloterColorInfo colors = BackupColorInfo(plotter1);
 
-            plotter1.BorderTop = 50;
-            plotter1.Width = 1024;
-            plotter1.Height = 768;
-            plotter1.DisplayRefMarkers = true;
-            plotter1.DisplayTraceLegend = true;
-            plotter1.DisplayDateTime = true;
-            plotter1.LabelBorder = 10;
-            plotter1.DisplayBorderRectangle = true;
-            SetPrintColors(plotter1);
-            plotter1.RedrawGrid();
-            plotter1.Refresh();
-            using (Bitmap bmp = new Bitmap(plotter1.Width, plotter1.Height))
+            try
             {
-                plotter1.DrawToBitmap(bmp, plotter1.ClientRectangle);
-                bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+                plotter1.BorderTop = 50;
+                plotter1.Width = 1024;
+                plotter1.Height = 768;
+                plotter1.DisplayRefMarkers = true;
+                plotter1.DisplayTraceLegend = true;
+                plotter1.DisplayDateTime = true;
+                plotter1.LabelBorder = 10;
+                plotter1.DisplayBorderRectangle = true;
+                SetPrintColors(plotter1);
+                plotter1.RedrawGrid();
+                plotter1.Refresh();
+                using (Bitmap bmp = new Bitmap(plotter1.Width, plotter1.Height))
+                {
+                    plotter1.DrawToBitmap(bmp, plotter1.ClientRectangle);
+                    bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+                }
             }
-
-            plotter1.BorderTop = borderTop;
-            plotter1.Width = width;
-            plotter1.Height = height;
-            plotter1.DisplayRefMarkers = refMk;
-            plotter1.DisplayTraceLegend = legend;
-            plotter1.DisplayDateTime = dateTime;
-            plotter1.LabelBorder = labelBorder;
-            plotter1.DisplayBorderRectangle = rect;
-            RestorePlotterColor(plotter1, colors);
-            plotter1.RedrawGrid();
-            plotter1.Refresh();
+            finally
+            {
+                plotter1.BorderTop = borderTop;
+                plotter1.Width = width;
+                plotter1.Height = height;
+                plotter1.DisplayRefMarkers = refMk;
+                plotter1.DisplayTraceLegend = legend;
+                plotter1.DisplayDateTime = dateTime;
+                plotter1.LabelBorder = labelBorder;
+                plotter1.DisplayBorderRectangle = rect;
+                RestorePlotterColor(plotter1, colors);
+                plotter1.RedrawGrid();
+                plotter1.Refresh();
+            }
         }
 
         private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
