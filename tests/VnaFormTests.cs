@@ -105,6 +105,11 @@ namespace VECTOR.Tests
         public void SmithAndSwrOnlyForS11AndAutoscale()
         {
             Run<Form>(0, f => {
+                Wait(() => Y(f, 0, 400) < -6.2);
+                Call(f, "MenuTraceButton", 3);
+                Call(f, "MenuScaleButton", 4);                 // autoscale of the log magnitude
+                Assert.InRange(Get<EVRIVEX_FastPlotterControl>(f, "plotter1").RefLevel[0], -6.3, -5.9);
+                Call(f, "MenuScaleButton", 6);
                 Call(f, "MenuTraceButton", 2);
                 Call(f, "MenuFormatButton", 4);                // SWR on S11
                 Pump(400);

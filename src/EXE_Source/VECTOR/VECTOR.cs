@@ -789,7 +789,7 @@ namespace VECTOR
 				{
 				case TraceFormat.LogMag:
 				case TraceFormat.SWR:
-					if (basicCplx2.Real < 1.0)
+					if (this.TraceFormatVector[traceIndex] == TraceFormat.SWR && basicCplx2.Real < 1.0)
 					{
 						basicCplx.Real = 2.0;
 						basicCplx2.Real = 1.0;
