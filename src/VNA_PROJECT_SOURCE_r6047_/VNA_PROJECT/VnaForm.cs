@@ -740,6 +740,7 @@ namespace VECTOR
                         TraceStateVector[j] = TraceState.OFF;
 
                 }
+                TraceStateVector[newTrace] = TraceState.ON;
             }
 
             TraceMeasVector[newTrace] = meas;
