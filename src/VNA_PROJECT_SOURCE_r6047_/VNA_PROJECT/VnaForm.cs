@@ -476,7 +476,7 @@ namespace VECTOR
                 }
                 catch (Exception)
                 {
-                    LoadMenuSetupCb(3);
+                    LoadMenuSetupCb(4);
                     InitPlot(false);
                     return 0;
                 }
