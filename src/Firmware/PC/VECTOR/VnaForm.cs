@@ -872,7 +872,7 @@ namespace VECTOR
 
         private int ReadBatteryInfos(ref Boolean bat, ref int valore, ref Boolean charge, ref Boolean shutdown)
         {
-            int risposta = 0;
+            int risposta = -1;
 
             byte[] datiHidByte = new byte[0];
 
@@ -883,6 +883,7 @@ namespace VECTOR
                     switch (datiHidByte[1])
                     {
                         case 0x00:
+                            risposta = 0;
 
                             valore = datiHidByte[8];
                             charge = (((datiHidByte[6] & 0x04) == 0) ? false : true);
