@@ -812,7 +812,9 @@ namespace VECTOR
                         boll = (Bitmap)rm.GetObject("battlow2");
                         break;
                 }
+                Image oldBatt = pictureBatt.BackgroundImage;
                 pictureBatt.BackgroundImage = boll;
+                oldBatt?.Dispose();
 
                 pictureBatt.Visible = true;
                 labelLevelBatt.Visible = true;
@@ -824,7 +826,9 @@ namespace VECTOR
                 labelLevelBatt.Visible = false;
             }
 
+            Image oldCharge = pictureCharge.BackgroundImage;
             pictureCharge.BackgroundImage = charg;
+            oldCharge?.Dispose();
             if (charge == true)
                 pictureCharge.Visible = true;
             else
