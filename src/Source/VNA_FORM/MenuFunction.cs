@@ -837,6 +837,7 @@ namespace VECTOR
                 }
                 catch (Exception)
                 {
+                    LoadMenuCw(2);
                     return 0;
                 }
             }
