@@ -201,9 +201,9 @@ namespace VECTOR
 
         private void CheckCenterFrequency()
         {
-            if (CenterFrequency.UiVal <= MinFreq)
+            if (CenterFrequency.UiVal < MinFreq + MinimumSpan)
                 CenterFrequency.UiVal = MinFreq + MinimumSpan;
-            if (CenterFrequency.UiVal >= MaxFreq)
+            if (CenterFrequency.UiVal > MaxFreq - MinimumSpan)
                 CenterFrequency.UiVal = MaxFreq - MinimumSpan;
             CheckSpanFrequency();
         }
