@@ -34,6 +34,7 @@ namespace VECTOR
             NAME_CMD = "VnaWebCmd";
             NAME_RESP = "VnaWebResp";
             PlotWebPath = " ";
+            PrevWebPlotFilename = "";
             StepKnobRatio = new DoubleParameter(10, 0, 1, 100, 1, 1, 1);
             TraceStateVector = new TraceState[4];
             TraceMeasVector = new TraceMeas[4];
