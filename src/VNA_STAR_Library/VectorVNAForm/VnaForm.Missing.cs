@@ -778,8 +778,8 @@ namespace VECTOR
 
         private void OpenAbout()
         {
-            AboutForm form = new AboutForm("1.0.11", DeviceInfoHw.Company, DeviceInfoHw.NameProduct, DeviceInfoHw.SerialNumber, DeviceInfoHw.option1, DeviceInfoHw.option2);
-            form.ShowDialog();
+            using (AboutForm form = new AboutForm("1.0.11", DeviceInfoHw.Company, DeviceInfoHw.NameProduct, DeviceInfoHw.SerialNumber, DeviceInfoHw.option1, DeviceInfoHw.option2))
+                form.ShowDialog();
         }
         #endregion
 
