@@ -272,7 +272,8 @@ namespace VECTOR
                 TraceStateVector[0] == TraceState.ON, TraceStateVector[1] == TraceState.ON,
                 TraceStateVector[2] == TraceState.ON, TraceStateVector[3] == TraceState.ON,
                 GetTraceDescriptionForReport(0), GetTraceDescriptionForReport(1), GetTraceDescriptionForReport(2), GetTraceDescriptionForReport(3));
-            new ReportViewerForm(rp, GetTraceMkForReport(), EnableOnScreenKeyboard).ShowDialog();
+            using (ReportViewerForm report = new ReportViewerForm(rp, GetTraceMkForReport(), EnableOnScreenKeyboard))
+                report.ShowDialog();
         }
 
         private List<MarkerReport> GetTraceMkForReport()
@@ -330,6 +331,7 @@ namespace VECTOR
                 InitPlot(true);
                 SetMeasFlag = true;
             }
+            presetLoad.Dispose();
         }
 
         private void SavePreset()
@@ -339,6 +341,7 @@ namespace VECTOR
             dlg.SetPosition(new Point(Width / 2 - dlg.Width / 2, Height / 2 - dlg.Height / 2));
             if (dlg.ShowDialog() == DialogResult.OK)
                 SwSettingsSave(Path.Combine(DefaultPresetDir, dlg.PresetName + ".xml"));
+            dlg.Dispose();
         }
         #endregion
 
