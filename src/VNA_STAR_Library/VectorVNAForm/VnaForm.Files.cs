@@ -109,11 +109,13 @@ namespace VECTOR
 
         private string AskSaveFile(string filter, string name, string dir)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = filter;
-            dlg.FileName = name;
-            dlg.InitialDirectory = Directory.Exists(dir) ? dir : DefaultPrintScreenDir;
-            return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = filter;
+                dlg.FileName = name;
+                dlg.InitialDirectory = Directory.Exists(dir) ? dir : DefaultPrintScreenDir;
+                return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+            }
         }
 
         private void SaveGraphics()
