@@ -1,6 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
@@ -29,6 +31,23 @@ namespace VECTOR.Tests
                 Wait(() => Get<Label>(f, "labelLevelBatt").Text == "80%");
                 Assert.StartsWith("CPU", Get<Label>(f, "lblCpu").Text);
             });
+        }
+
+        [Fact]
+        public void KnobFailureClosesTheFormBeforeTheSweepStarts()
+        {
+            PNA4500EncoderInterfaceClass.OpenResult = 1;
+            try
+            {
+                Answer(null, null);                            // "Keyboard error"
+                Form f = Run<Form>(0, x => { });
+                Assert.Null(Get<Thread>(f, "VnaThread"));
+                Assert.DoesNotContain(Application.OpenForms.Cast<Form>(), x => x is LoadingForm && x.Visible);
+            }
+            finally
+            {
+                PNA4500EncoderInterfaceClass.OpenResult = 0;
+            }
         }
 
         [Fact]
@@ -86,6 +105,11 @@ namespace VECTOR.Tests
         public void SmithAndSwrOnlyForS11AndAutoscale()
         {
             Run<Form>(0, f => {
+                Wait(() => Y(f, 0, 400) < -6.2);
+                Call(f, "MenuTraceButton", 3);
+                Call(f, "MenuScaleButton", 4);                 // autoscale of the log magnitude
+                Assert.InRange(Get<EVRIVEX_FastPlotterControl>(f, "plotter1").RefLevel[0], -6.3, -5.9);
+                Call(f, "MenuScaleButton", 6);
                 Call(f, "MenuTraceButton", 2);
                 Call(f, "MenuFormatButton", 4);                // SWR on S11
                 Pump(400);
@@ -220,7 +244,12 @@ namespace VECTOR.Tests
                 Call(f, "GenerateGraphics", png);
                 using (var b = new System.Drawing.Bitmap(png))
                     Assert.Equal(1024, b.Width);
-                Assert.Equal(640, Get<EVRIVEX_FastPlotterControl>(f, "plotter1").Width);
+                EVRIVEX_FastPlotterControl p = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
+                Assert.Equal(640, p.Width);
+                System.Drawing.Color bkg = p.BkgColor;
+                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", "/proc/vna-plot.png"));   // not writable
+                Assert.Equal(640, p.Width);
+                Assert.Equal(bkg, p.BkgColor);
 
                 Answer("ReportViewerForm", null);
                 Call(f, "MenuSaveButton", 3);
@@ -243,6 +272,23 @@ namespace VECTOR.Tests
                 Assert.Equal(TraceDisplayMode.Reference, Get<TraceDisplayMode[]>(f, "TraceDisplayModeVector")[0]);
                 Assert.InRange(Get<EVRIVEX_FastPlotterControl>(f, "plotter1").YrefList[0][0].Real, -6.3, -5.9);
             });
+        }
+
+        [Fact]
+        public void TouchstoneColumnsSplitBySingleSpacesAndReadWithPoints()
+        {
+            string s1p = Path.Combine(Path.GetTempPath(), "vna-single.s1p");
+            File.WriteAllText(s1p, "# Hz S DB R 50\n1000000 -3.5 10.25\n2000000 -7 20\n");
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Run<Form>(0, f => Assert.Equal(new[] { 1e6, -3.5, 10.25, 2e6, -7, 20 }, (double[])Call(f, "LoadFileS11", s1p)));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -476,7 +476,7 @@ namespace VECTOR
                 }
                 catch (Exception)
                 {
-                    LoadMenuSetupCb(3);
+                    LoadMenuSetupCb(4);
                     InitPlot(false);
                     return 0;
                 }
@@ -740,6 +740,7 @@ namespace VECTOR
                         TraceStateVector[j] = TraceState.OFF;
 
                 }
+                TraceStateVector[newTrace] = TraceState.ON;
             }
 
             TraceMeasVector[newTrace] = meas;

@@ -109,11 +109,13 @@ namespace VECTOR
 
         private string AskSaveFile(string filter, string name, string dir)
         {
-            SaveFileDialog dlg = new SaveFileDialog();
-            dlg.Filter = filter;
-            dlg.FileName = name;
-            dlg.InitialDirectory = Directory.Exists(dir) ? dir : DefaultPrintScreenDir;
-            return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+            using (SaveFileDialog dlg = new SaveFileDialog())
+            {
+                dlg.Filter = filter;
+                dlg.FileName = name;
+                dlg.InitialDirectory = Directory.Exists(dir) ? dir : DefaultPrintScreenDir;
+                return dlg.ShowDialog() == DialogResult.OK ? dlg.FileName : null;
+            }
         }
 
         private void SaveGraphics()
@@ -134,34 +136,39 @@ namespace VECTOR
             bool refMk = plotter1.DisplayRefMarkers, legend = plotter1.DisplayTraceLegend, dateTime = plotter1.DisplayDateTime, rect = plotter1.DisplayBorderRectangle;
             PloterColorInfo colors = BackupColorInfo(plotter1);
 
-            plotter1.BorderTop = 50;
-            plotter1.Width = 1024;
-            plotter1.Height = 768;
-            plotter1.DisplayRefMarkers = true;
-            plotter1.DisplayTraceLegend = true;
-            plotter1.DisplayDateTime = true;
-            plotter1.LabelBorder = 10;
-            plotter1.DisplayBorderRectangle = true;
-            SetPrintColors(plotter1);
-            plotter1.RedrawGrid();
-            plotter1.Refresh();
-            using (Bitmap bmp = new Bitmap(plotter1.Width, plotter1.Height))
+            try
             {
-                plotter1.DrawToBitmap(bmp, plotter1.ClientRectangle);
-                bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+                plotter1.BorderTop = 50;
+                plotter1.Width = 1024;
+                plotter1.Height = 768;
+                plotter1.DisplayRefMarkers = true;
+                plotter1.DisplayTraceLegend = true;
+                plotter1.DisplayDateTime = true;
+                plotter1.LabelBorder = 10;
+                plotter1.DisplayBorderRectangle = true;
+                SetPrintColors(plotter1);
+                plotter1.RedrawGrid();
+                plotter1.Refresh();
+                using (Bitmap bmp = new Bitmap(plotter1.Width, plotter1.Height))
+                {
+                    plotter1.DrawToBitmap(bmp, plotter1.ClientRectangle);
+                    bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+                }
             }
-
-            plotter1.BorderTop = borderTop;
-            plotter1.Width = width;
-            plotter1.Height = height;
-            plotter1.DisplayRefMarkers = refMk;
-            plotter1.DisplayTraceLegend = legend;
-            plotter1.DisplayDateTime = dateTime;
-            plotter1.LabelBorder = labelBorder;
-            plotter1.DisplayBorderRectangle = rect;
-            RestorePlotterColor(plotter1, colors);
-            plotter1.RedrawGrid();
-            plotter1.Refresh();
+            finally
+            {
+                plotter1.BorderTop = borderTop;
+                plotter1.Width = width;
+                plotter1.Height = height;
+                plotter1.DisplayRefMarkers = refMk;
+                plotter1.DisplayTraceLegend = legend;
+                plotter1.DisplayDateTime = dateTime;
+                plotter1.LabelBorder = labelBorder;
+                plotter1.DisplayBorderRectangle = rect;
+                RestorePlotterColor(plotter1, colors);
+                plotter1.RedrawGrid();
+                plotter1.Refresh();
+            }
         }
 
         private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
@@ -267,7 +274,8 @@ namespace VECTOR
                 TraceStateVector[0] == TraceState.ON, TraceStateVector[1] == TraceState.ON,
                 TraceStateVector[2] == TraceState.ON, TraceStateVector[3] == TraceState.ON,
                 GetTraceDescriptionForReport(0), GetTraceDescriptionForReport(1), GetTraceDescriptionForReport(2), GetTraceDescriptionForReport(3));
-            new ReportViewerForm(rp, GetTraceMkForReport(), EnableOnScreenKeyboard).ShowDialog();
+            using (ReportViewerForm report = new ReportViewerForm(rp, GetTraceMkForReport(), EnableOnScreenKeyboard))
+                report.ShowDialog();
         }
 
         private List<MarkerReport> GetTraceMkForReport()
@@ -325,6 +333,7 @@ namespace VECTOR
                 InitPlot(true);
                 SetMeasFlag = true;
             }
+            presetLoad.Dispose();
         }
 
         private void SavePreset()
@@ -334,6 +343,7 @@ namespace VECTOR
             dlg.SetPosition(new Point(Width / 2 - dlg.Width / 2, Height / 2 - dlg.Height / 2));
             if (dlg.ShowDialog() == DialogResult.OK)
                 SwSettingsSave(Path.Combine(DefaultPresetDir, dlg.PresetName + ".xml"));
+            dlg.Dispose();
         }
         #endregion
 

@@ -34,6 +34,7 @@ namespace VECTOR
             NAME_CMD = "VnaWebCmd";
             NAME_RESP = "VnaWebResp";
             PlotWebPath = " ";
+            PrevWebPlotFilename = "";
             StepKnobRatio = new DoubleParameter(10, 0, 1, 100, 1, 1, 1);
             TraceStateVector = new TraceState[4];
             TraceMeasVector = new TraceMeas[4];
@@ -777,8 +778,8 @@ namespace VECTOR
 
         private void OpenAbout()
         {
-            AboutForm form = new AboutForm("1.0.11", DeviceInfoHw.Company, DeviceInfoHw.NameProduct, DeviceInfoHw.SerialNumber, DeviceInfoHw.option1, DeviceInfoHw.option2);
-            form.ShowDialog();
+            using (AboutForm form = new AboutForm("1.0.11", DeviceInfoHw.Company, DeviceInfoHw.NameProduct, DeviceInfoHw.SerialNumber, DeviceInfoHw.option1, DeviceInfoHw.option2))
+                form.ShowDialog();
         }
         #endregion
 

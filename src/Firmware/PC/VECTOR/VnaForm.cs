@@ -429,6 +429,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + errEncoderKnob.ToString(), "Keyboard error");
                     Close();
+                    LoadForm.Close();
+                    return;
                 }
                 else
                 {
@@ -810,7 +812,9 @@ namespace VECTOR
                         boll = (Bitmap)rm.GetObject("battlow2");
                         break;
                 }
+                Image oldBatt = pictureBatt.BackgroundImage;
                 pictureBatt.BackgroundImage = boll;
+                oldBatt?.Dispose();
 
                 pictureBatt.Visible = true;
                 labelLevelBatt.Visible = true;
@@ -822,7 +826,9 @@ namespace VECTOR
                 labelLevelBatt.Visible = false;
             }
 
+            Image oldCharge = pictureCharge.BackgroundImage;
             pictureCharge.BackgroundImage = charg;
+            oldCharge?.Dispose();
             if (charge == true)
                 pictureCharge.Visible = true;
             else
@@ -870,7 +876,7 @@ namespace VECTOR
 
         private int ReadBatteryInfos(ref Boolean bat, ref int valore, ref Boolean charge, ref Boolean shutdown)
         {
-            int risposta = 0;
+            int risposta = -1;
 
             byte[] datiHidByte = new byte[0];
 
@@ -881,6 +887,7 @@ namespace VECTOR
                     switch (datiHidByte[1])
                     {
                         case 0x00:
+                            risposta = 0;
 
                             valore = datiHidByte[8];
                             charge = (((datiHidByte[6] & 0x04) == 0) ? false : true);
