@@ -330,6 +330,29 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void UnreadableStatusDielectricAndKnobFilesAreSavedOnceAndTheFormComesUp()
+        {
+            string[] names = { "Srv01.xml", "Dieletric.xml", "Kn01.xml", "Kn00.xml" };
+            foreach (string n in names.Take(3)) { File.Delete(Path.Combine(Folder, n)); Directory.CreateDirectory(Path.Combine(Folder, n)); }
+            try
+            {
+                Answer(null, a => Answer(null, b => Answer(null, c => { })));   // one failed save each while loading
+                Run<Form>(5, f => {
+                    Assert.False(Get<bool>(f, "ServiceMode"));
+                    Assert.True(Get<bool>(f, "UseHW"));
+                    File.Delete(Path.Combine(Folder, names[3]));
+                    Directory.CreateDirectory(Path.Combine(Folder, names[3]));
+                    Answer(null, null);
+                    Assert.True((bool)Call(f, "LoadUseKnobStatus", true));
+                });
+            }
+            finally
+            {
+                foreach (string n in names) if (Directory.Exists(Path.Combine(Folder, n))) Directory.Delete(Path.Combine(Folder, n));
+            }
+        }
+
+        [Fact]
         public void BatteryAndCpuStatusAreShown()
         {
             Run<Form>(5, f => {

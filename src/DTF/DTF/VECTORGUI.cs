@@ -607,7 +607,7 @@ namespace VECTOR
                 MessageBox.Show(ex.Message, "SwSettingsSave", MessageBoxButtons.OK);
             }
         }
-        private bool LoadUseKnobStatus()
+        private bool LoadUseKnobStatus(bool retry = true)
         {
             bool f_Use_Knob = true;
             string basePath = DeviceInfoHw.FolderPath;
@@ -623,12 +623,11 @@ namespace VECTOR
             catch (Exception)
             {
                 //If Settings could not be loaded, save the default value.
-                SaveUseKeyboardStatus();
-                LoadUseKnobStatus();
+                if (retry) { SaveUseKeyboardStatus(); f_Use_Knob = LoadUseKnobStatus(false); }
             }
             return f_Use_Knob;
         }
-        private bool LoadUseHwStatus()
+        private bool LoadUseHwStatus(bool retry = true)
         {
             bool f_Use_HW = true;
             string basePath = DeviceInfoHw.FolderPath;
@@ -644,8 +643,7 @@ namespace VECTOR
             catch (Exception)
             {
                 //If Settings could not be loaded, save the default value.
-                SaveUseHwStatus();
-                LoadUseHwStatus();
+                if (retry) { SaveUseHwStatus(); f_Use_HW = LoadUseHwStatus(false); }
             }
             return f_Use_HW;
         }
@@ -694,7 +692,7 @@ namespace VECTOR
             }
 
         }
-        private bool LoadServiceStatus()
+        private bool LoadServiceStatus(bool retry = true)
         {
             bool f_Service = false;
             string basePath = DeviceInfoHw.FolderPath;
@@ -710,8 +708,7 @@ namespace VECTOR
             catch (Exception)
             {
                 //If Settings could not be loaded, save the default value.
-                SaveServiceStatus();
-                LoadServiceStatus();
+                if (retry) { SaveServiceStatus(); f_Service = LoadServiceStatus(false); }
             }
             return f_Service;
         }

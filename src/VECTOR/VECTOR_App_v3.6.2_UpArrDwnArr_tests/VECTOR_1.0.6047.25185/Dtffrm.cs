@@ -214,7 +214,7 @@ namespace VECTOR
 
         #region dieletric
 
-        void LoadDieletrics()
+        void LoadDieletrics(bool retry = true)
         {
             string oneString;
 
@@ -243,8 +243,7 @@ namespace VECTOR
 
             catch (Exception)
             {
-                SaveDieletrics();
-                LoadDieletrics();
+                if (retry) { SaveDieletrics(); LoadDieletrics(false); }
             }
         }
 
