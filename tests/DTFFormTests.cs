@@ -103,6 +103,37 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void TraceWithAnEmptySiteAndABlankLastLineLoadsBackUnderACommaDecimalCulture()
+        {
+            Directory.CreateDirectory(Tmp);
+            string s1p = Path.Combine(Tmp, "e" + Environment.TickCount + ".s1p");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Run<Form>(5, f => {
+                    Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                    Key(f, Keys.F6, 2, 5);
+                    Enter(f, "");
+                    FileDialog(s1p);
+                    Key(f, 2);
+                    Assert.Contains("!Site: ", File.ReadAllLines(s1p));
+                    File.AppendAllText(s1p, Environment.NewLine);
+                    Key(f, Keys.F2);
+                    FileDialog(s1p);
+                    Key(f, 5);
+                    Assert.Equal("FromFile", Get<DualFontButton>(f, "btn6").Text2);
+                    Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
+                });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(s1p);
+            }
+        }
+
+        [Fact]
         public void MarkersReadDistancesMaxFindsTheCableEndDeltaAndLayouts()
         {
             Run<Form>(5, f => {

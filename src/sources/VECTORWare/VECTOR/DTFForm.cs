@@ -612,7 +612,8 @@ namespace VECTOR
                     {
                         while (sr.Peek() >= 0)
                         {
-                            lines.Add(sr.ReadLine());
+                            string line = sr.ReadLine();
+                            if (line.Trim().Length > 0) lines.Add(line);
                         }
                     }
 
@@ -621,7 +622,7 @@ namespace VECTOR
                     {
                         if (line.IndexOf('!', 0, 1) >= 0) //is comment line
                         {
-                            if (line.Substring(1, 10) == STR__DIELECTRIC)
+                            if (line.StartsWith("!" + STR__DIELECTRIC))
                             {
                                 try
                                 {
@@ -686,7 +687,7 @@ namespace VECTOR
                                 if (cutIndex != -1)
                                 {
                                     vectorStr = temp.Substring(0, cutIndex);
-                                    if (Double.TryParse(vectorStr, out temp2) == true)
+                                    if (Double.TryParse(vectorStr, NumberStyles.Float, CultureInfo.InvariantCulture, out temp2) == true)
                                         MagAndPhase[index] = temp2;
                                     index++;
 
@@ -700,7 +701,7 @@ namespace VECTOR
                                     break;
                             }
 
-                            if (Double.TryParse(temp, out temp2) == true)
+                            if (Double.TryParse(temp, NumberStyles.Float, CultureInfo.InvariantCulture, out temp2) == true)
                                 MagAndPhase[index] = temp2;
                             index++;
                         }
