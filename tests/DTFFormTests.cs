@@ -211,6 +211,22 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void CalibrationSweepTableWithAPointOnTheDiscontinuityStartsAtTheFirstPoint()
+        {
+            Run<Form>(5, f => {
+                Key(f, Keys.F2, 1, 1);
+                Enter(f, "0.626");
+                Key(f, Keys.F2, 2);
+                Enter(f, "15.9m");                              // point 254 lies on the stand-in's 1500 MHz
+                Key(f, Keys.F7, 5, 1);
+                Call(f, "btn1_Click", f, EventArgs.Empty);      // unpumped: calibration mode until the step ends
+                uint[] table = (uint[])Call(f, "GenerateFreqTable");
+                Assert.Equal(new uint[] { 1000000, 1499999999, 1500000000 }, new[] { table[0], table[254], table[255] });
+                Assert.Equal(402, table.Length);
+            });
+        }
+
+        [Fact]
         public void SetupPagesAndOutputPower()
         {
             Run<Form>(5, f => {

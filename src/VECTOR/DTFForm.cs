@@ -930,7 +930,7 @@ namespace VECTOR
                         if (fa[i] < disc && fa[i + 1] > disc)
                         {
                             int len = tmp.Length;
-                            Array.Resize<uint>(ref tmp, len + 2);
+                            Array.Resize<uint>(ref tmp, fa[i + 1] != disc + 1 ? len + 2 : len + 1);
                             tmp[j] = disc;
                             j++;
                             if (fa[i + 1] != disc + 1)
@@ -996,7 +996,7 @@ namespace VECTOR
                         if (fa[i] < disc && fa[i + 1] > disc)
                         {
                             int len = tmp.Length;
-                            Array.Resize<uint>(ref tmp, len + 2);
+                            Array.Resize<uint>(ref tmp, fa[i + 1] != disc + 1 ? len + 2 : len + 1);
                             tmp[j] = disc;
                             j++;
                             if (fa[i + 1] != disc + 1)
