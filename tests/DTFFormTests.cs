@@ -211,6 +211,16 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void CalibrationStartedOnTraceTwoWhileItIsOffShowsTraceTwoOnly()
+        {
+            Run<Form>(5, f => {
+                Call(f, "btnTrace2_Click", f, EventArgs.Empty);
+                Key(f, Keys.F7, 5, 1, 1);
+                Assert.Equal(new[] { TraceState.OFF, TraceState.ON, TraceState.OFF, TraceState.OFF }, Plot(f).TraceStatusVector);
+            });
+        }
+
+        [Fact]
         public void CalibrationSweepTableWithAPointOnTheDiscontinuityStartsAtTheFirstPoint()
         {
             Run<Form>(5, f => {

@@ -545,6 +545,7 @@ namespace VECTOR
                         TraceStateVector[i] = TraceState.OFF;
                     }
                 }
+                TraceStateVector[tracetoActivate] = TraceState.ON;
             }
 
             TraceMeasVector[tracetoActivate] = meas;
