@@ -262,6 +262,17 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void SweepPointsTypedSpreadThePlotOverTheWholeRange()
+        {
+            Run<Form>(5, f => {
+                Key(f, Keys.F7, 2);
+                Enter(f, "801");
+                Assert.Equal(801, Plot(f).FrequencyVector.Length);
+                Assert.Equal(Plot(f).FreqStop, Plot(f).FrequencyVector[800]);
+            });
+        }
+
+        [Fact]
         public void FilePresetSaveAndLoadAndPngScreenshot()
         {
             Directory.CreateDirectory(Tmp);

@@ -209,11 +209,13 @@ namespace VECTOR
                 }
 
                 SearchInPointNumberArray(PointNumber);
+                DTF_AdjustFrequencies();
             }
 
             LoadMenuSetupCb(LBL_LOAD_SETUP_SWEEP_POINT);
             UpdateMkFreqIdx();
             InitPlot(kNoGrid);
+            ChkActiveMkFreq();
             return 0;
         }
 
