@@ -420,6 +420,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + err.ToString(), "Keyboard error");
                     Close();
+                    LoadForm.Close();
+                    return;
                 }
                 else
                 {
