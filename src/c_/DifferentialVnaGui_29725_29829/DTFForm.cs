@@ -529,6 +529,7 @@ namespace VECTOR
                     if (DTF_LoadFile() < 0)
                     {
                         DtfMode = tmpmode;
+                        SweepPointN.HwVal = 0;
                     }
                     lblParamName.Text = STR__DTF_MODE;
                     txtParamEdit.Text = GetDtfModeName(DtfMode);
