@@ -577,7 +577,7 @@ namespace VECTOR
             int SelTrace0 = TraceSelected - 1;
             int SelectedMk0 = GetSelectedMarker(SelTrace0);
 
-            if (SelectedMk0 >= 0)
+            if (markers[SelTrace0, SelectedMk0].Selected)
             {
                 if (ExtractNumFromString(txtParamEdit.Text, out strOut))
                 {
@@ -619,7 +619,7 @@ namespace VECTOR
             }
             int SelTrace0 = TraceSelected - 1;
             int SelectedMk0 = GetSelectedMarker(SelTrace0);
-            if (SelectedMk0 >= 0)
+            if (markers[SelTrace0, SelectedMk0].Selected)
             {
                 markers[SelTrace0, SelectedMk0].FreqVectorIdx.Incr(IncrDir, IncrCount);
                 if (markers[SelTrace0, SelectedMk0].FreqVectorIdx.UiVal > Npoints - 1)

@@ -81,6 +81,7 @@ namespace VECTOR
             if (SweepTime.UiVal <= SweepTimeInMilisec)
             {
                 MeasPointTime.UiVal = MinMeasTimeVector[BwFilterIdx.UiVal];                
+                ReCalcSweepTime();
                 return;
             }
 
@@ -283,7 +284,7 @@ namespace VECTOR
                 }
                 catch (Exception ex)
                 {
-                    LoadMenuSetupCb(LBL_LOAD_SETUP_SWEEP_TIME);
+                    LoadMenuSetupCb(LBL_LOAD_SETUP_MEAS_POINT_TIME);
                     InitPlot(kKeepGrid);
                     return 0;
                 }

@@ -437,7 +437,8 @@ namespace VECTOR
                 }
             }
 
-            
+            LoadMenuScale(LBL_LOAD_SCL_POINT_PER_DIV_IDX);
+            InitPlot(kKeepGrid);
 
             return 0;
         }

@@ -773,7 +773,7 @@ namespace VECTOR
             }
             else if (PointIdx >= (3 * FreqTable.Length) && (PointIdx < (4 * FreqTable.Length)))
             {
-                meastype = TraceMeas.S22;
+                meastype = TraceMeas.S12;
                 meascursor = PointIdx - 3 * (FreqTable.Length);
             }
 

@@ -703,7 +703,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 1;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -722,7 +722,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 2;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -741,7 +741,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 3;
 
                         SetButtonUnderline(SelectedParameter);
                     }
