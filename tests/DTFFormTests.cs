@@ -103,6 +103,37 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void TraceWithAnEmptySiteAndABlankLastLineLoadsBackUnderACommaDecimalCulture()
+        {
+            Directory.CreateDirectory(Tmp);
+            string s1p = Path.Combine(Tmp, "e" + Environment.TickCount + ".s1p");
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Run<Form>(5, f => {
+                    Wait(() => Math.Abs(Peak(f, Res(f)) - 5) < 0.5);
+                    Key(f, Keys.F6, 2, 5);
+                    Enter(f, "");
+                    FileDialog(s1p);
+                    Key(f, 2);
+                    Assert.Contains("!Site: ", File.ReadAllLines(s1p));
+                    File.AppendAllText(s1p, Environment.NewLine);
+                    Key(f, Keys.F2);
+                    FileDialog(s1p);
+                    Key(f, 5);
+                    Assert.Equal("FromFile", Get<DualFontButton>(f, "btn6").Text2);
+                    Assert.Equal(5, Peak(f, Get<double>(f, "meterResolutionFromFile")), 0);
+                });
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(s1p);
+            }
+        }
+
+        [Fact]
         public void MarkersReadDistancesMaxFindsTheCableEndDeltaAndLayouts()
         {
             Run<Form>(5, f => {
@@ -180,6 +211,32 @@ namespace VECTOR.Tests
         }
 
         [Fact]
+        public void CalibrationStartedOnTraceTwoWhileItIsOffShowsTraceTwoOnly()
+        {
+            Run<Form>(5, f => {
+                Call(f, "btnTrace2_Click", f, EventArgs.Empty);
+                Key(f, Keys.F7, 5, 1, 1);
+                Assert.Equal(new[] { TraceState.OFF, TraceState.ON, TraceState.OFF, TraceState.OFF }, Plot(f).TraceStatusVector);
+            });
+        }
+
+        [Fact]
+        public void CalibrationSweepTableWithAPointOnTheDiscontinuityStartsAtTheFirstPoint()
+        {
+            Run<Form>(5, f => {
+                Key(f, Keys.F2, 1, 1);
+                Enter(f, "0.626");
+                Key(f, Keys.F2, 2);
+                Enter(f, "15.9m");                              // point 254 lies on the stand-in's 1500 MHz
+                Key(f, Keys.F7, 5, 1);
+                Call(f, "btn1_Click", f, EventArgs.Empty);      // unpumped: calibration mode until the step ends
+                uint[] table = (uint[])Call(f, "GenerateFreqTable");
+                Assert.Equal(new uint[] { 1000000, 1499999999, 1500000000 }, new[] { table[0], table[254], table[255] });
+                Assert.Equal(402, table.Length);
+            });
+        }
+
+        [Fact]
         public void SetupPagesAndOutputPower()
         {
             Run<Form>(5, f => {
@@ -201,6 +258,17 @@ namespace VECTOR.Tests
                 Enter(f, "-10dBm");
                 Assert.Equal("Pwr: -10dBm", Plot(f).PowerString);
                 Assert.Equal(10, Get<IntParameter>(f, "OutputPowerAttenuation").UiVal);
+            });
+        }
+
+        [Fact]
+        public void SweepPointsTypedSpreadThePlotOverTheWholeRange()
+        {
+            Run<Form>(5, f => {
+                Key(f, Keys.F7, 2);
+                Enter(f, "801");
+                Assert.Equal(801, Plot(f).FrequencyVector.Length);
+                Assert.Equal(Plot(f).FreqStop, Plot(f).FrequencyVector[800]);
             });
         }
 
@@ -327,6 +395,29 @@ namespace VECTOR.Tests
                 Assert.Equal("Hamming", Get<DualFontButton>(f, "btn3").Text2);
                 Assert.Equal("Ann", Get<string>(f, "OperatorName"));
             }, true);
+        }
+
+        [Fact]
+        public void UnreadableStatusDielectricAndKnobFilesAreSavedOnceAndTheFormComesUp()
+        {
+            string[] names = { "Srv01.xml", "Dieletric.xml", "Kn01.xml", "Kn00.xml" };
+            foreach (string n in names.Take(3)) { File.Delete(Path.Combine(Folder, n)); Directory.CreateDirectory(Path.Combine(Folder, n)); }
+            try
+            {
+                Answer(null, a => Answer(null, b => Answer(null, c => { })));   // one failed save each while loading
+                Run<Form>(5, f => {
+                    Assert.False(Get<bool>(f, "ServiceMode"));
+                    Assert.True(Get<bool>(f, "UseHW"));
+                    File.Delete(Path.Combine(Folder, names[3]));
+                    Directory.CreateDirectory(Path.Combine(Folder, names[3]));
+                    Answer(null, null);
+                    Assert.True((bool)Call(f, "LoadUseKnobStatus", true));
+                });
+            }
+            finally
+            {
+                foreach (string n in names) if (Directory.Exists(Path.Combine(Folder, n))) Directory.Delete(Path.Combine(Folder, n));
+            }
         }
 
         [Fact]

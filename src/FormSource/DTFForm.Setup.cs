@@ -81,6 +81,7 @@ namespace VECTOR
             if (SweepTime.UiVal <= SweepTimeInMilisec)
             {
                 MeasPointTime.UiVal = MinMeasTimeVector[BwFilterIdx.UiVal];                
+                ReCalcSweepTime();
                 return;
             }
 
@@ -209,11 +210,13 @@ namespace VECTOR
                 }
 
                 SearchInPointNumberArray(PointNumber);
+                DTF_AdjustFrequencies();
             }
 
             LoadMenuSetupCb(LBL_LOAD_SETUP_SWEEP_POINT);
             UpdateMkFreqIdx();
             InitPlot(kNoGrid);
+            ChkActiveMkFreq();
             return 0;
         }
 
@@ -281,7 +284,7 @@ namespace VECTOR
                 }
                 catch (Exception ex)
                 {
-                    LoadMenuSetupCb(LBL_LOAD_SETUP_SWEEP_TIME);
+                    LoadMenuSetupCb(LBL_LOAD_SETUP_MEAS_POINT_TIME);
                     InitPlot(kKeepGrid);
                     return 0;
                 }
@@ -545,6 +548,7 @@ namespace VECTOR
                         TraceStateVector[i] = TraceState.OFF;
                     }
                 }
+                TraceStateVector[tracetoActivate] = TraceState.ON;
             }
 
             TraceMeasVector[tracetoActivate] = meas;

@@ -529,6 +529,7 @@ namespace VECTOR
                     if (DTF_LoadFile() < 0)
                     {
                         DtfMode = tmpmode;
+                        SweepPointN.HwVal = 0;
                     }
                     lblParamName.Text = STR__DTF_MODE;
                     txtParamEdit.Text = GetDtfModeName(DtfMode);
@@ -702,7 +703,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 1;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -721,7 +722,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 2;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -740,7 +741,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 0;
+                        TraceDieletricVector[TmpSelectedTrace] = 3;
 
                         SetButtonUnderline(SelectedParameter);
                     }

@@ -214,7 +214,7 @@ namespace VECTOR
 
         #region dieletric
 
-        void LoadDieletrics()
+        void LoadDieletrics(bool retry = true)
         {
             string oneString;
 
@@ -243,8 +243,7 @@ namespace VECTOR
 
             catch (Exception)
             {
-                SaveDieletrics();
-                LoadDieletrics();
+                if (retry) { SaveDieletrics(); LoadDieletrics(false); }
             }
         }
 
@@ -421,6 +420,8 @@ namespace VECTOR
                 {
                     MessageBox.Show("VNA_KnobOpenConnection() returns " + err.ToString(), "Keyboard error");
                     Close();
+                    LoadForm.Close();
+                    return;
                 }
                 else
                 {
