@@ -295,6 +295,11 @@ namespace VECTOR.Tests
                 Key(f, 1);
                 using (Bitmap b = new Bitmap(png)) Assert.Equal(new Size(1024, 768), b.Size);
                 Assert.Equal(new Size(680, 400), Plot(f).Size);
+                bool told = false;
+                Answer("MessageBoxForm", d => told = true);
+                Call(f, "GenerateGraphics", Path.Combine(Tmp, "none", "g.png"));   // no such folder
+                Assert.True(told);
+                Assert.Equal(new Size(680, 400), Plot(f).Size);
             });
             File.Delete(Path.Combine(Folder, "Presets", name + ".xml"));
             Directory.Delete(Tmp, true);

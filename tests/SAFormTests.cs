@@ -206,7 +206,10 @@ namespace VECTOR.Tests
             Run<SAForm>(2, f => {
                 EVRIVEX_FastPlotterControl plot = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
                 object[] shown = { plot.Width, plot.Height, plot.BkgColor };
-                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", Path.Combine(Folder, "none", "g.png")));
+                bool told = false;
+                Answer("MessageBoxForm", d => told = true);
+                Call(f, "GenerateGraphics", Path.Combine(Folder, "none", "g.png"));
+                Assert.True(told);
                 Assert.Equal(shown, new object[] { plot.Width, plot.Height, plot.BkgColor });
             });
         }

@@ -247,7 +247,10 @@ namespace VECTOR.Tests
                 EVRIVEX_FastPlotterControl p = Get<EVRIVEX_FastPlotterControl>(f, "plotter1");
                 Assert.Equal(640, p.Width);
                 System.Drawing.Color bkg = p.BkgColor;
-                Assert.ThrowsAny<Exception>(() => Call(f, "GenerateGraphics", "/proc/vna-plot.png"));   // not writable
+                bool told = false;
+                Answer("MessageBoxForm", d => told = true);
+                Call(f, "GenerateGraphics", "/proc/vna-plot.png");                                       // not writable
+                Assert.True(told);
                 Assert.Equal(640, p.Width);
                 Assert.Equal(bkg, p.BkgColor);
 

@@ -722,6 +722,10 @@ namespace VECTOR
                screenShot.Save(ImgPath, ImageFormat.Png);
             }
          }
+         catch (Exception ex)
+         {
+            MessageBox.Show(ex.Message, "GenerateGraphics", MessageBoxButtons.OK);
+         }
          finally
          {
             plotter1.BorderTop = tmp1;

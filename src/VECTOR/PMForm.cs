@@ -328,6 +328,10 @@ namespace VECTOR
 					bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
 				}
 			}
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, "GenerateGraphics", MessageBoxButtons.OK);
+			}
 			finally
 			{
 				plotterPM.BorderTop = currentTop;

@@ -155,6 +155,10 @@ namespace VECTOR
                     bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
                 }
             }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "GenerateGraphics", MessageBoxButtons.OK);
+            }
             finally
             {
                 plotter1.BorderTop = borderTop;

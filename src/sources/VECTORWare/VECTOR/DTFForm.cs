@@ -814,20 +814,32 @@ namespace VECTOR
             printPlotter.RedrawGrid();
             printPlotter.Refresh();
 
-            Bitmap bmp = new Bitmap(printPlotter.Width, printPlotter.Height);
-            printPlotter.DrawToBitmap(bmp, printPlotter.ClientRectangle);
-            bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
-            this.plotter1.BorderTop = height;
-            this.plotter1.Width = weight;
-            this.plotter1.Height = height2;
-            this.plotter1.DisplayRefMarkers = DisplayReferenceMarkers;
-            this.plotter1.DisplayTraceLegend = DisplayLeyenda;
-            this.plotter1.DisplayDateTime = DisplayShowDateTime;
-            this.plotter1.LabelBorder = borde;
-            this.plotter1.DisplayBorderRectangle = ShowBorderRectangle;
-            RestorePlotterColor(this.plotter1, ColorBackup);
-            this.plotter1.RedrawGrid();
-            this.plotter1.Refresh();
+            try
+            {
+                using (Bitmap bmp = new Bitmap(printPlotter.Width, printPlotter.Height))
+                {
+                    printPlotter.DrawToBitmap(bmp, printPlotter.ClientRectangle);
+                    bmp.Save(ImgPath, System.Drawing.Imaging.ImageFormat.Png);
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "GenerateGraphics", MessageBoxButtons.OK);
+            }
+            finally
+            {
+                this.plotter1.BorderTop = height;
+                this.plotter1.Width = weight;
+                this.plotter1.Height = height2;
+                this.plotter1.DisplayRefMarkers = DisplayReferenceMarkers;
+                this.plotter1.DisplayTraceLegend = DisplayLeyenda;
+                this.plotter1.DisplayDateTime = DisplayShowDateTime;
+                this.plotter1.LabelBorder = borde;
+                this.plotter1.DisplayBorderRectangle = ShowBorderRectangle;
+                RestorePlotterColor(this.plotter1, ColorBackup);
+                this.plotter1.RedrawGrid();
+                this.plotter1.Refresh();
+            }
         }
 
         private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
