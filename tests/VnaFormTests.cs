@@ -291,6 +291,7 @@ namespace VECTOR.Tests
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
+                File.Delete(s1p);
             }
         }
 
