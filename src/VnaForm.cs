@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Globalization;
 using System.Reflection;
 using System.Resources;
-using Microsoft.Reporting.WinForms;
 using FTD2XX_NET;
 
 namespace VECTOR

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO.Ports;
 using System.Threading;
-using ReportLibrary;
 using System.Reflection;
 using System.Resources;
 using System.Linq;

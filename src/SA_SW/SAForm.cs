@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Threading;
 using System.IO;
-using KeifEVRIVEX;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
 using PNA4500batteryInteface;

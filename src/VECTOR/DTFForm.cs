@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using FTD2XX_NET;
 using System.Diagnostics;
 using System.Drawing.Printing;
-using Microsoft.Reporting.WinForms;
 using PNA4500EncoderInterface;
 using PNA4500DllInterface;
 using PNA4500batteryInteface;

@@ -10,7 +10,6 @@ using System.IO.Ports;
 using System.Collections.Generic;
 using System.IO;
 using System.Numerics;
-using EVRIVEX_RS;
 using PNA4500DllInterface;
 using PNA4500EncoderInterface;
 using PNA4500batteryInteface;

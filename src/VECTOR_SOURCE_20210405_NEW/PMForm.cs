@@ -4,9 +4,6 @@ using System.IO.Ports;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Reflection.Emit;
-using TestSys.PNA4500;
-using TestSys;
-using Mcl_PM_USB_NETLib;
 using PNA4500DllInterface;
 
 namespace VECTOR

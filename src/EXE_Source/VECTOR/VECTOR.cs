@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Resources;
 using System.Windows.Forms;
-using Microsoft.Reporting.WinForms;
 using FTD2XX_NET;
 
 namespace VECTOR

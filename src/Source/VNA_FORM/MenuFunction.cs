@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using System.Numerics;
-using EVRIVEX;
 
 namespace VECTOR
 {

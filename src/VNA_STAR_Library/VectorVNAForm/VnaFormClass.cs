@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Linq;
 using System.Numerics;
 using System.Globalization;
-using VectorVnaVnaFunctionClass;
 
 namespace VECTOR
 {

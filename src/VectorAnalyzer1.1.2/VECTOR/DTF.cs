@@ -9,7 +9,6 @@ using System.Text;
 
 using System.Xml.Serialization;
 
-using Microsoft.Reporting.WinForms;
 using System.Drawing.Printing;
 using System.Media;
 

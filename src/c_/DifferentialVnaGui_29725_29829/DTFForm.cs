@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Keys = System.Windows.Forms.Keys;
 using System.IO;
 using System.Drawing;
-using ELAD_FastPlotterControl;
 using System.Collections.Concurrent;
 
 namespace VECTOR

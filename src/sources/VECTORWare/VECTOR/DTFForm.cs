@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Reporting.WinForms;
 using System.IO;
 using System.Globalization;
 
