@@ -10,25 +10,25 @@ namespace VECTOR
 	{
 		private int SetMkFreq(double coeff)
 		{
-			string text = "";
-			double num = 0.0;
-			double value = 0.0;
+			string numStr = "";
+			double inputValue = 0.0;
+			double freq = 0.0;
 			int selectedTrace = this.TraceSelected - 1;
 			int selMk = this.GetSelectedMarker(selectedTrace);
 			if (selMk >= 0)
 			{
-				if (ExtractNumFromString(this.txtParamEdit.Text, out text))
+				if (ExtractNumFromString(this.txtParamEdit.Text, out numStr))
 				{
 					try
 					{
-						num = Convert.ToDouble(text);
-						value = num * coeff;
+						inputValue = Convert.ToDouble(numStr);
+						freq = inputValue * coeff;
 					}
 					catch (Exception)
 					{
 						return 0;
 					}
-					this.markers[selectedTrace, selMk].AbscissaValue = this.CheckMkFrequency(value);
+					this.markers[selectedTrace, selMk].AbscissaValue = this.CheckMkFrequency(freq);
 				}
 				this.DisplaySelMarkerFreq();
 				base.ActiveControl = this.txtParamEdit;
@@ -68,7 +68,7 @@ namespace VECTOR
 		private int MKnext(IncrDirection IncrDir, double IncrCount)
 		{
 			int selectedTrace = this.TraceSelected - 1;
-			int num = 0;
+			int count = 0;
 			do
 			{
 				if (IncrDir == IncrDirection.Up)
@@ -87,9 +87,9 @@ namespace VECTOR
 				{
 					this.SelectedMarker = 8;
 				}
-				num++;
+				count++;
 			}
-			while (!this.markers[selectedTrace, this.SelectedMarker - 1].Enabled && num < 8);
+			while (!this.markers[selectedTrace, this.SelectedMarker - 1].Enabled && count < 8);
 			this.LoadMkMenuCb(this.SelectedMarker);
 			return 0;
 		}
@@ -109,28 +109,28 @@ namespace VECTOR
 		private int FindMkIdx(uint MkFreqHz, uint[] inFreqTable, int inSweepPoints, ref bool PointChanged)
 		{
 			int result = -1;
-			bool flag = false;
+			bool found = false;
 			if (MkFreqHz == inFreqTable[0])
 			{
 				result = 0;
-				flag = true;
+				found = true;
 				PointChanged = false;
 			}
 			else
 			{
-				for (int i = 1; i < inSweepPoints && !flag; i++)
+				for (int i = 1; i < inSweepPoints && !found; i++)
 				{
 					if (MkFreqHz == inFreqTable[i])
 					{
-						flag = true;
+						found = true;
 						PointChanged = false;
 						result = i;
 					}
 					else if (MkFreqHz > inFreqTable[i - 1] && MkFreqHz < inFreqTable[i])
 					{
-						uint num = MkFreqHz - inFreqTable[i - 1];
-						uint num2 = inFreqTable[i] - MkFreqHz;
-						if (num2 <= num)
+						uint distBelow = MkFreqHz - inFreqTable[i - 1];
+						uint distAbove = inFreqTable[i] - MkFreqHz;
+						if (distAbove <= distBelow)
 						{
 							result = i;
 						}
@@ -138,7 +138,7 @@ namespace VECTOR
 						{
 							result = i - 1;
 						}
-						flag = true;
+						found = true;
 						PointChanged = true;
 					}
 				}
@@ -166,31 +166,31 @@ namespace VECTOR
 		private static string FormatMkFreqString(double freq)
 		{
 			string result = "";
-			double num = freq * 1000000.0;
-			double num2 = num;
-			string text = "MHz";
-			if (num >= 1000000000.0)
+			double freqHz = freq * 1000000.0;
+			double scaledFreq = freqHz;
+			string unit = "MHz";
+			if (freqHz >= 1000000000.0)
 			{
-				num2 = num * 1E-09;
-				text = "GHz";
+				scaledFreq = freqHz * 1E-09;
+				unit = "GHz";
 			}
-			else if (num >= 1000000.0)
+			else if (freqHz >= 1000000.0)
 			{
-				num2 = num * 1E-06;
-				text = "MHz";
+				scaledFreq = freqHz * 1E-06;
+				unit = "MHz";
 			}
-			else if (num >= 1000.0)
+			else if (freqHz >= 1000.0)
 			{
-				num2 = num * 0.001;
-				text = "kHz";
+				scaledFreq = freqHz * 0.001;
+				unit = "kHz";
 			}
 			else
 			{
-				num2 = num * 1.0;
-				text = "Hz";
+				scaledFreq = freqHz * 1.0;
+				unit = "Hz";
 			}
-			result = num2.ToString("##0.0000");
-			result += text;
+			result = scaledFreq.ToString("##0.0000");
+			result += unit;
 			return result;
 		}
 
@@ -224,11 +224,11 @@ namespace VECTOR
 		{
 			string result = "";
 			Marker marker = this.markers[TraceIdx, MkIdx];
-			string text = "Mk";
-			double num = 0.0;
+			string mkLabel = "Mk";
+			double delta = 0.0;
 			if (this.markers[TraceIdx, MkIdx].Selected)
 			{
-				text = "*Mk";
+				mkLabel = "*Mk";
 			}
 			Marker.FormatTypeEnum formatType = marker.FormatType;
 			if (formatType != Marker.FormatTypeEnum.LOG_MAG)
@@ -238,78 +238,78 @@ namespace VECTOR
 				case Marker.FormatTypeEnum.PHASE:
 					if (this.markers[TraceIdx, MkIdx].DeltaEnable && MkIdx != 0)
 					{
-						num = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
-						string[] array = new string[]
+						delta = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
+						string[] parts = new string[]
 						{
-							text,
+							mkLabel,
 							(MkIdx + 1).ToString(),
 							VnaForm.FormatMkFreqString(marker.AbscissaValue),
 							VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit),
-							VnaForm.FormatMkMeasString(num, marker.OrdinateUnit)
+							VnaForm.FormatMkMeasString(delta, marker.OrdinateUnit)
 						};
 						result = string.Concat(new string[]
 						{
-							array[0].PadLeft(3),
-							array[1],
+							parts[0].PadLeft(3),
+							parts[1],
 							" ",
-							array[2].PadLeft(11),
+							parts[2].PadLeft(11),
 							" ",
-							array[3].PadLeft(8),
+							parts[3].PadLeft(8),
 							" D:",
-							array[4].PadLeft(8)
+							parts[4].PadLeft(8)
 						});
 					}
 					else
 					{
-						string[] array2 = new string[]
+						string[] parts = new string[]
 						{
-							text,
+							mkLabel,
 							(MkIdx + 1).ToString(),
 							VnaForm.FormatMkFreqString(marker.AbscissaValue),
 							VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit)
 						};
 						result = string.Concat(new string[]
 						{
-							array2[0].PadLeft(3),
-							array2[1],
+							parts[0].PadLeft(3),
+							parts[1],
 							" ",
-							array2[2].PadLeft(11),
+							parts[2].PadLeft(11),
 							" ",
-							array2[3].PadLeft(8)
+							parts[3].PadLeft(8)
 						});
 					}
 					break;
 				case Marker.FormatTypeEnum.SMITH:
 				{
-					BasicCplx basicCplx = CalculateZ(marker.OrdinateValue);
-					string text2 = "";
-					double value14 = 0.0;
-					double value15 = 0.0;
-					double value16 = 0.0;
-					double value17 = 0.0;
-					double value18 = 0.0;
-					double value19 = 0.0;
-					double value20 = 0.0;
-					this.Cplx_to_Polar(basicCplx, ref value14, ref value15);
-					this.CalcolaRCL(basicCplx, marker.AbscissaValue, ref value16, ref text2);
-					this.Cplx_to_Polar(marker.OrdinateValue, ref value17, ref value18);
-					value19 = (1.0 + value17) / (1.0 - value17);
-					value20 = -20.0 * Math.Log10(value17);
-					string[] array3 = new string[]
+					BasicCplx z = CalculateZ(marker.OrdinateValue);
+					string unit = "";
+					double zMag = 0.0;
+					double zPhase = 0.0;
+					double lcValue = 0.0;
+					double gammaMag = 0.0;
+					double gammaPhase = 0.0;
+					double vswr = 0.0;
+					double returnLoss = 0.0;
+					this.Cplx_to_Polar(z, ref zMag, ref zPhase);
+					this.CalcolaRCL(z, marker.AbscissaValue, ref lcValue, ref unit);
+					this.Cplx_to_Polar(marker.OrdinateValue, ref gammaMag, ref gammaPhase);
+					vswr = (1.0 + gammaMag) / (1.0 - gammaMag);
+					returnLoss = -20.0 * Math.Log10(gammaMag);
+					string[] parts = new string[]
 					{
-						text,
+						mkLabel,
 						(MkIdx + 1).ToString(),
 						marker.AbscissaValue.ToString("##0.0000"),
-						basicCplx.Real.ToString("0.00;-0.00;0.00")
+						z.Real.ToString("0.00;-0.00;0.00")
 					};
 					result = string.Concat(new string[]
 					{
-						array3[0],
-						array3[1],
+						parts[0],
+						parts[1],
 						" ",
-						array3[2],
+						parts[2],
 						" ",
-						array3[3],
+						parts[3],
 						"Ω"
 					});
 					if (MkIdx == 0 && this.ServiceMode)
@@ -317,67 +317,67 @@ namespace VECTOR
 						this.plotter1.markers[TraceIdx, MkIdx].SmithInfo[0] = string.Concat(new string[]
 						{
 							"mod:",
-							value17.ToString("0.00;-0.00;0.00"),
+							gammaMag.ToString("0.00;-0.00;0.00"),
 							",ph:",
-							value18.ToString("0.00;-0.00;0.00"),
+							gammaPhase.ToString("0.00;-0.00;0.00"),
 							",",
-							basicCplx.Imag.ToString("0.00;-0.00;0.00"),
+							z.Imag.ToString("0.00;-0.00;0.00"),
 							"Ω,",
-							value16.ToString("0.00;-0.00;0.00"),
-							text2,
+							lcValue.ToString("0.00;-0.00;0.00"),
+							unit,
 							",VSWR:",
-							value19.ToString("0.00;-0.00;0.00"),
+							vswr.ToString("0.00;-0.00;0.00"),
 							" RL:",
-							value20.ToString("0.00;-0.00;0.00")
+							returnLoss.ToString("0.00;-0.00;0.00")
 						});
 					}
 					else
 					{
-						this.plotter1.markers[TraceIdx, MkIdx].SmithInfo[0] = value16.ToString("0.00;-0.00;0.00") + text2 + " " + basicCplx.Imag.ToString("0.00;-0.00;0.00") + "Ω";
+						this.plotter1.markers[TraceIdx, MkIdx].SmithInfo[0] = lcValue.ToString("0.00;-0.00;0.00") + unit + " " + z.Imag.ToString("0.00;-0.00;0.00") + "Ω";
 					}
 					break;
 				}
 				case Marker.FormatTypeEnum.SWR:
 					if (this.markers[TraceIdx, MkIdx].DeltaEnable && MkIdx != 0)
 					{
-						num = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
-						string[] array4 = new string[]
+						delta = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
+						string[] parts = new string[]
 						{
-							text,
+							mkLabel,
 							(MkIdx + 1).ToString(),
 							VnaForm.FormatMkFreqString(marker.AbscissaValue),
 							VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit),
-							VnaForm.FormatMkMeasString(num, marker.OrdinateUnit)
+							VnaForm.FormatMkMeasString(delta, marker.OrdinateUnit)
 						};
 						result = string.Concat(new string[]
 						{
-							array4[0].PadLeft(3),
-							array4[1],
+							parts[0].PadLeft(3),
+							parts[1],
 							" ",
-							array4[2].PadLeft(11),
+							parts[2].PadLeft(11),
 							" ",
-							array4[3].PadLeft(8),
+							parts[3].PadLeft(8),
 							" D:",
-							array4[4].PadLeft(8)
+							parts[4].PadLeft(8)
 						});
 					}
 					else
 					{
-						string[] array5 = new string[]
+						string[] parts = new string[]
 						{
-							text,
+							mkLabel,
 							(MkIdx + 1).ToString(),
 							VnaForm.FormatMkFreqString(marker.AbscissaValue),
 							VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit)
 						};
 						result = string.Concat(new string[]
 						{
-							array5[0].PadLeft(3),
-							array5[1],
+							parts[0].PadLeft(3),
+							parts[1],
 							" ",
-							array5[2].PadLeft(11),
+							parts[2].PadLeft(11),
 							" ",
-							array5[3].PadLeft(8)
+							parts[3].PadLeft(8)
 						});
 					}
 					break;
@@ -385,44 +385,44 @@ namespace VECTOR
 			}
 			else if (this.markers[TraceIdx, MkIdx].DeltaEnable && MkIdx != 0)
 			{
-				num = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
-				string[] array6 = new string[]
+				delta = Math.Abs(this.markers[TraceIdx, 0].OrdinateValue.Real - marker.OrdinateValue.Real);
+				string[] parts = new string[]
 				{
-					text,
+					mkLabel,
 					(MkIdx + 1).ToString(),
 					VnaForm.FormatMkFreqString(marker.AbscissaValue),
 					VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit),
-					VnaForm.FormatMkMeasString(num, marker.OrdinateUnit)
+					VnaForm.FormatMkMeasString(delta, marker.OrdinateUnit)
 				};
 				result = string.Concat(new string[]
 				{
-					array6[0].PadLeft(3),
-					array6[1],
+					parts[0].PadLeft(3),
+					parts[1],
 					" ",
-					array6[2].PadLeft(11),
+					parts[2].PadLeft(11),
 					" ",
-					array6[3].PadLeft(8),
+					parts[3].PadLeft(8),
 					" D:",
-					array6[4].PadLeft(8)
+					parts[4].PadLeft(8)
 				});
 			}
 			else
 			{
-				string[] array7 = new string[]
+				string[] parts = new string[]
 				{
-					text,
+					mkLabel,
 					(MkIdx + 1).ToString(),
 					VnaForm.FormatMkFreqString(marker.AbscissaValue),
 					VnaForm.FormatMkMeasString(marker.OrdinateValue.Real, marker.OrdinateUnit)
 				};
 				result = string.Concat(new string[]
 				{
-					array7[0].PadLeft(3),
-					array7[1],
+					parts[0].PadLeft(3),
+					parts[1],
 					" ",
-					array7[2].PadLeft(11),
+					parts[2].PadLeft(11),
 					" ",
-					array7[3].PadLeft(8)
+					parts[3].PadLeft(8)
 				});
 			}
 			return result;
@@ -658,33 +658,33 @@ namespace VECTOR
 
 		private void SetPlotGridType()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool standardOn = false;
+			bool smithOn = false;
 			for (int i = 0; i < 4; i++)
 			{
 				if (this.TraceStateVector[i] == TraceState.ON)
 				{
 					if (this.TraceFormatVector[i] == TraceFormat.Smith)
 					{
-						flag2 = true;
+						smithOn = true;
 					}
 					else
 					{
-						flag = true;
+						standardOn = true;
 					}
 				}
 			}
-			if (flag && !flag2)
+			if (standardOn && !smithOn)
 			{
 				this.plotter1.PlotType = PlotTypeEnum.Stantdard;
 				return;
 			}
-			if (!flag && flag2)
+			if (!standardOn && smithOn)
 			{
 				this.plotter1.PlotType = PlotTypeEnum.SmithChart;
 				return;
 			}
-			if (flag && flag2)
+			if (standardOn && smithOn)
 			{
 				this.plotter1.PlotType = PlotTypeEnum.StandardAndSmithChart;
 				return;
@@ -694,33 +694,33 @@ namespace VECTOR
 
 		private void SetPlotGridType2()
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool standardOn = false;
+			bool smithOn = false;
 			for (int i = 0; i < 4; i++)
 			{
 				if (this.TraceStateVector[i] == TraceState.ON)
 				{
 					if (this.TraceFormatVector[i] == TraceFormat.Smith)
 					{
-						flag2 = true;
+						smithOn = true;
 					}
 					else
 					{
-						flag = true;
+						standardOn = true;
 					}
 				}
 			}
-			if (flag && !flag2)
+			if (standardOn && !smithOn)
 			{
 				this.plotter1.ChangePlotMode(PlotTypeEnum.Stantdard);
 				return;
 			}
-			if (!flag && flag2)
+			if (!standardOn && smithOn)
 			{
 				this.plotter1.ChangePlotMode(PlotTypeEnum.SmithChart);
 				return;
 			}
-			if (flag && flag2)
+			if (standardOn && smithOn)
 			{
 				this.plotter1.ChangePlotMode(PlotTypeEnum.StandardAndSmithChart);
 				return;
@@ -731,10 +731,10 @@ namespace VECTOR
 		private void SetAutoscale()
 		{
 			int traceIndex = this.TraceSelected - 1;
-			bool flag = false;
-			bool flag2 = false;
-			BasicCplx basicCplx = new BasicCplx(-400.0, -400.0);
-			BasicCplx basicCplx2 = new BasicCplx(400.0, 400.0);
+			bool maxFound = false;
+			bool minFound = false;
+			BasicCplx maxVal = new BasicCplx(-400.0, -400.0);
+			BasicCplx minVal = new BasicCplx(400.0, 400.0);
 			int traceMeasId = -1;
 			traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 			TraceFormat traceFormat = this.TraceFormatVector[traceIndex];
@@ -745,15 +745,15 @@ namespace VECTOR
 			case TraceFormat.SWR:
 				for (int i = 0; i < this.plotter1.YdataList[traceIndex].Length; i++)
 				{
-					if (basicCplx.Real < this.plotter1.YdataList[traceIndex][i].Real)
+					if (maxVal.Real < this.plotter1.YdataList[traceIndex][i].Real)
 					{
-						basicCplx.Real = this.plotter1.YdataList[traceIndex][i].Real;
-						flag = true;
+						maxVal.Real = this.plotter1.YdataList[traceIndex][i].Real;
+						maxFound = true;
 					}
-					if (basicCplx2.Real > this.plotter1.YdataList[traceIndex][i].Real)
+					if (minVal.Real > this.plotter1.YdataList[traceIndex][i].Real)
 					{
-						basicCplx2.Real = this.plotter1.YdataList[traceIndex][i].Real;
-						flag2 = true;
+						minVal.Real = this.plotter1.YdataList[traceIndex][i].Real;
+						minFound = true;
 					}
 				}
 				break;
@@ -761,45 +761,45 @@ namespace VECTOR
 			{
 				for (int j = 0; j < this.plotter1.YdataList[traceIndex].Length; j++)
 				{
-					if (basicCplx.Real < this.plotter1.YdataList[traceIndex][j].Real)
+					if (maxVal.Real < this.plotter1.YdataList[traceIndex][j].Real)
 					{
-						basicCplx.Real = this.plotter1.YdataList[traceIndex][j].Real;
+						maxVal.Real = this.plotter1.YdataList[traceIndex][j].Real;
 					}
-					if (basicCplx.Imag < this.plotter1.YdataList[traceIndex][j].Imag)
+					if (maxVal.Imag < this.plotter1.YdataList[traceIndex][j].Imag)
 					{
-						basicCplx.Imag = this.plotter1.YdataList[traceIndex][j].Imag;
+						maxVal.Imag = this.plotter1.YdataList[traceIndex][j].Imag;
 					}
-					if (basicCplx2.Real > this.plotter1.YdataList[traceIndex][j].Real)
+					if (minVal.Real > this.plotter1.YdataList[traceIndex][j].Real)
 					{
-						basicCplx2.Real = this.plotter1.YdataList[traceIndex][j].Real;
+						minVal.Real = this.plotter1.YdataList[traceIndex][j].Real;
 					}
-					if (basicCplx2.Imag > this.plotter1.YdataList[traceIndex][j].Imag)
+					if (minVal.Imag > this.plotter1.YdataList[traceIndex][j].Imag)
 					{
-						basicCplx2.Imag = this.plotter1.YdataList[traceIndex][j].Imag;
+						minVal.Imag = this.plotter1.YdataList[traceIndex][j].Imag;
 					}
 				}
 				break;
 			}
 			}
-			double value = 0.0;
-			if (flag && flag2)
+			double pointPerDiv = 0.0;
+			if (maxFound && minFound)
 			{
 				switch (this.TraceFormatVector[traceIndex])
 				{
 				case TraceFormat.LogMag:
 				case TraceFormat.SWR:
-					if (this.TraceFormatVector[traceIndex] == TraceFormat.SWR && basicCplx2.Real < 1.0)
+					if (this.TraceFormatVector[traceIndex] == TraceFormat.SWR && minVal.Real < 1.0)
 					{
-						basicCplx.Real = 2.0;
-						basicCplx2.Real = 1.0;
+						maxVal.Real = 2.0;
+						minVal.Real = 1.0;
 					}
-					this.RefLevel[traceMeasId, traceIndex].UiVal = basicCplx.Real;
+					this.RefLevel[traceMeasId, traceIndex].UiVal = maxVal.Real;
 					this.RefLevel[traceMeasId, traceIndex].UiVal = Math.Round(this.RefLevel[traceMeasId, traceIndex].UiVal, 1, MidpointRounding.AwayFromZero);
 					this.CheckRefLevel(traceIndex);
 					this.RefPosition[traceMeasId, traceIndex].UiVal = this.RefPosition[traceMeasId, traceIndex].MaxVal;
 					this.CheckRefPosition(traceIndex);
-					value = (basicCplx.Real - basicCplx2.Real) / 10.0;
-					this.FindNearPointPerDivValue(traceMeasId, traceIndex, value);
+					pointPerDiv = (maxVal.Real - minVal.Real) / 10.0;
+					this.FindNearPointPerDivValue(traceMeasId, traceIndex, pointPerDiv);
 					break;
 				case TraceFormat.Phase:
 					this.RefLevel[traceMeasId, traceIndex].UiVal = 0.0;
@@ -807,8 +807,8 @@ namespace VECTOR
 					this.CheckRefLevel(traceIndex);
 					this.RefPosition[traceMeasId, traceIndex].UiVal = (this.RefPosition[traceMeasId, traceIndex].MaxVal - this.RefPosition[traceMeasId, traceIndex].MinVal) / 2.0;
 					this.CheckRefPosition(traceIndex);
-					value = (basicCplx.Real - basicCplx2.Real) / 10.0;
-					this.FindNearPointPerDivValue(traceMeasId, traceIndex, value);
+					pointPerDiv = (maxVal.Real - minVal.Real) / 10.0;
+					this.FindNearPointPerDivValue(traceMeasId, traceIndex, pointPerDiv);
 					break;
 				}
 			}
@@ -816,33 +816,33 @@ namespace VECTOR
 
 		private void CheckRefLevel(int traceIndex)
 		{
-			double num = 0.0;
-			double num2 = 0.0;
+			double minLevel = 0.0;
+			double maxLevel = 0.0;
 			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
-				num = -100.0;
-				num2 = 100.0;
+				minLevel = -100.0;
+				maxLevel = 100.0;
 				break;
 			case TraceFormat.Phase:
-				num = -180.0;
-				num2 = 180.0;
+				minLevel = -180.0;
+				maxLevel = 180.0;
 				break;
 			case TraceFormat.SWR:
-				num = 0.0;
-				num2 = 200.0;
+				minLevel = 0.0;
+				maxLevel = 200.0;
 				break;
 			case TraceFormat.Smith:
 				break;
 			}
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			if (this.RefLevel[traceMeasId, traceIndex].UiVal < num)
+			if (this.RefLevel[traceMeasId, traceIndex].UiVal < minLevel)
 			{
-				this.RefLevel[traceMeasId, traceIndex].UiVal = num;
+				this.RefLevel[traceMeasId, traceIndex].UiVal = minLevel;
 			}
-			if (this.RefLevel[traceMeasId, traceIndex].UiVal > num2)
+			if (this.RefLevel[traceMeasId, traceIndex].UiVal > maxLevel)
 			{
-				this.RefLevel[traceMeasId, traceIndex].UiVal = num2;
+				this.RefLevel[traceMeasId, traceIndex].UiVal = maxLevel;
 			}
 			this.RefLevel[traceMeasId, traceIndex].UiVal = Math.Round(this.RefLevel[traceMeasId, traceIndex].UiVal, 1, MidpointRounding.AwayFromZero);
 		}
@@ -850,31 +850,31 @@ namespace VECTOR
 		private void CheckRefPosition(int traceIndex)
 		{
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			double num = 10.0;
+			double maxPosition = 10.0;
 			if (this.RefPosition[traceMeasId, traceIndex].UiVal < 0.0)
 			{
 				this.RefPosition[traceMeasId, traceIndex].UiVal = 0.0;
 			}
-			if (this.RefPosition[traceMeasId, traceIndex].UiVal > num)
+			if (this.RefPosition[traceMeasId, traceIndex].UiVal > maxPosition)
 			{
-				this.RefPosition[traceMeasId, traceIndex].UiVal = num;
+				this.RefPosition[traceMeasId, traceIndex].UiVal = maxPosition;
 			}
 		}
 
 		private void CheckPointPerDivIdx(int traceIndex)
 		{
-			int num = 0;
+			int maxIdx = 0;
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
-				num = this.PointPerDiv_LogMag.Length - 1;
+				maxIdx = this.PointPerDiv_LogMag.Length - 1;
 				break;
 			case TraceFormat.Phase:
-				num = this.PointPerDiv_Phase.Length - 1;
+				maxIdx = this.PointPerDiv_Phase.Length - 1;
 				break;
 			case TraceFormat.SWR:
-				num = this.PointPerDiv_SWR.Length - 1;
+				maxIdx = this.PointPerDiv_SWR.Length - 1;
 				break;
 			case TraceFormat.Smith:
 				break;
@@ -883,9 +883,9 @@ namespace VECTOR
 			{
 				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 0;
 			}
-			if (this.PointPerDivIdx[traceMeasId, traceIndex].UiVal > num)
+			if (this.PointPerDivIdx[traceMeasId, traceIndex].UiVal > maxIdx)
 			{
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = num;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = maxIdx;
 			}
 		}
 
@@ -947,31 +947,31 @@ namespace VECTOR
 		private string FormatScaleString(int traceIndex)
 		{
 			string result = "";
-			string str = "";
-			string text = "";
-			double num = 0.0;
+			string unit = "";
+			string valueStr = "";
+			double pointPerDiv = 0.0;
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
-				str = "dB/div";
-				num = this.PointPerDiv_LogMag[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
-				text = num.ToString("##0");
+				unit = "dB/div";
+				pointPerDiv = this.PointPerDiv_LogMag[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
+				valueStr = pointPerDiv.ToString("##0");
 				break;
 			case TraceFormat.Phase:
-				str = "°/div";
-				num = this.PointPerDiv_Phase[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
-				text = num.ToString("##0");
+				unit = "°/div";
+				pointPerDiv = this.PointPerDiv_Phase[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
+				valueStr = pointPerDiv.ToString("##0");
 				break;
 			case TraceFormat.SWR:
-				str = "SWR/div";
-				num = this.PointPerDiv_SWR[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
-				text = num.ToString("##0.0");
+				unit = "SWR/div";
+				pointPerDiv = this.PointPerDiv_SWR[this.PointPerDivIdx[traceMeasId, traceIndex].UiVal];
+				valueStr = pointPerDiv.ToString("##0.0");
 				break;
 			case TraceFormat.Smith:
 				return result;
 			}
-			result = text + str;
+			result = valueStr + unit;
 			return result;
 		}
 
@@ -996,27 +996,27 @@ namespace VECTOR
 		private string FormatRefLevel(int traceIndex)
 		{
 			string result = "";
-			string str = "";
-			string text = "";
+			string unit = "";
+			string valueStr = "";
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
 			{
-				str = "dB";
+				unit = "dB";
 				double uiVal = this.RefLevel[traceMeasId, traceIndex].UiVal;
-				text = uiVal.ToString("##0.0");
+				valueStr = uiVal.ToString("##0.0");
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
 			{
-				str = "°";
+				unit = "°";
 				double uiVal2 = this.RefLevel[traceMeasId, traceIndex].UiVal;
-				text = uiVal2.ToString("##0.0");
+				valueStr = uiVal2.ToString("##0.0");
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.SWR)
 			{
-				str = "SWR";
-				text = this.RefLevel[traceMeasId, traceIndex].UiVal.ToString("##0.0");
+				unit = "SWR";
+				valueStr = this.RefLevel[traceMeasId, traceIndex].UiVal.ToString("##0.0");
 			}
-			result = text + str;
+			result = valueStr + unit;
 			return result;
 		}
 
