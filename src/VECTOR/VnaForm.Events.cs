@@ -291,8 +291,8 @@ namespace VECTOR
         public bool ManageKeyShortcut(Keys keyData)
         {
             bool gestito = false;
-            int channel = Convert.ToInt32(keyData);
-            if (channel == 131144)
+            int keyCode = Convert.ToInt32(keyData);
+            if (keyCode == 131144)
             {
                 CurrentMenu.EnterFunction(0.000001);
                 if (txtParamEdit.Text != "")
@@ -624,25 +624,25 @@ namespace VECTOR
         //B1_S
         private void timer1_Tick(object sender, EventArgs e)
         {
-            int col_d = 0;
-            Boolean flagb;
-            Boolean flagc;
+            int level = 0;
+            Boolean charge;
+            Boolean batt;
             int batteryRes;
 
             GetCpuLoad();
 
-            flagb = false;
-            flagc = false;
+            charge = false;
+            batt = false;
             batteryRes = -1;
 
             if (IsBatteryDevHandleOpened == true)
             {
-                batteryRes = ReadBatteryInfos(ref flagc, ref col_d, ref flagb, ref shutdownPC);
+                batteryRes = ReadBatteryInfos(ref batt, ref level, ref charge, ref shutdownPC);
             }
 
             if (batteryRes == 0)
             {
-                GestioneBatt(flagc, col_d, flagb);
+                GestioneBatt(batt, level, charge);
                 if (shutdownPC == true)
                 {
                     SoftClose();
@@ -654,8 +654,8 @@ namespace VECTOR
         {
             if (e.Control)
             {
-                int channel = (int)e.KeyCode;
-                switch (channel)
+                int keyCode = (int)e.KeyCode;
+                switch (keyCode)
                 {
                     case (int)('I'):
                         break;

@@ -765,7 +765,7 @@ namespace VECTOR
             string[] words = str.Split(';');
             
             int RndCode;
-            bool RndMaybe;
+            bool RndParsable;
 
             switch (words[0])
             {
@@ -776,9 +776,9 @@ namespace VECTOR
 
                 case "GETPLOT":
 
-                    RndMaybe = int.TryParse(words[1], out RndCode);
+                    RndParsable = int.TryParse(words[1], out RndCode);
                 
-                    if (RndMaybe)
+                    if (RndParsable)
                     {
                         GeneratePlotPngCb(RndCode);
                     }
@@ -1098,8 +1098,8 @@ namespace VECTOR
         {
             BasicCplx value = new BasicCplx(0.0, 0.0);
 
-            System.Numerics.Complex tempDbl = System.Numerics.Complex.FromPolarCoordinates(Mag, Phase);
-            value = new BasicCplx(tempDbl.Real, tempDbl.Imaginary);
+            System.Numerics.Complex polar = System.Numerics.Complex.FromPolarCoordinates(Mag, Phase);
+            value = new BasicCplx(polar.Real, polar.Imaginary);
 
             return value;
         }

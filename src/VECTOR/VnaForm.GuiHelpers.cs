@@ -281,18 +281,18 @@ namespace VECTOR
         {
             out_string = "";
             string temp_out_string = "";
-            bool sucess = false;
+            bool success = false;
             int last_num_indx = input_string.LastIndexOfAny(new char[] { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9', '.', ',' });
 
             // If number found
             if (last_num_indx >= 0)
             {
-                sucess = true;
+                success = true;
                 temp_out_string = input_string.Substring(0, last_num_indx + 1);
                 out_string = string.Format(new CultureInfo("en-US"), temp_out_string);
             }
 
-            return sucess;
+            return success;
         }
         
         int Fnull() { return 0;}

@@ -231,7 +231,7 @@ namespace VECTOR
                 if (openFileDialog1.ShowDialog() == DialogResult.OK)
                 {
 
-                    int nonSelectedTrace1 = TraceSelected - 1;
+                    int selectedTrace = TraceSelected - 1;
 
                     VnaMode = VNAMode.FromFile;
 
@@ -246,7 +246,7 @@ namespace VECTOR
 
 
                     float[] LOGMAGData;
-                    if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Smith) 
+                    if (TraceFormatVector[selectedTrace] == TraceFormat.Smith) 
                         LOGMAGData = LoadDataS11FileLOGMAGtoComplex(openFileDialog1.FileName);
                     else                                                                  
                         LOGMAGData = LoadDataS11FileLOGMAGtoLinRAD(openFileDialog1.FileName);
@@ -258,65 +258,65 @@ namespace VECTOR
                         int k = 0;
 
 
-                        if ((TraceFormatVector[nonSelectedTrace1] == TraceFormat.LogMag)
-                            || (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Smith)
-                            || (TraceFormatVector[nonSelectedTrace1] == TraceFormat.SWR)
-                            || (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Delay))
+                        if ((TraceFormatVector[selectedTrace] == TraceFormat.LogMag)
+                            || (TraceFormatVector[selectedTrace] == TraceFormat.Smith)
+                            || (TraceFormatVector[selectedTrace] == TraceFormat.SWR)
+                            || (TraceFormatVector[selectedTrace] == TraceFormat.Delay))
                             k = offset;
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Phase)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.Phase)
                             k = offset + 1;
 
                     // Alimentando o vetor referencia da classe de plot com os pontos
                     // dos dados vindos do arquivo s1p.
-                    plotter1.YrefList[nonSelectedTrace1] = new BasicCplx[FreqTable.Length];
+                    plotter1.YrefList[selectedTrace] = new BasicCplx[FreqTable.Length];
 
-                    for (int i = 0; i < plotter1.YrefList[nonSelectedTrace1].Length; i++)
+                    for (int i = 0; i < plotter1.YrefList[selectedTrace].Length; i++)
                     {
-                        plotter1.YrefList[nonSelectedTrace1][i] = new BasicCplx(0, 0);
+                        plotter1.YrefList[selectedTrace][i] = new BasicCplx(0, 0);
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.LogMag)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.LogMag)
                         {
-                            plotter1.YrefList[nonSelectedTrace1][i].Real = ToLogMag(LOGMAGData[k]);         // for L(S11)
-                            plotter1.YrefList[nonSelectedTrace1][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
+                            plotter1.YrefList[selectedTrace][i].Real = ToLogMag(LOGMAGData[k]);         // for L(S11)
+                            plotter1.YrefList[selectedTrace][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
                             k += 2;
                         }
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Phase)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.Phase)
                         {
-                            plotter1.YrefList[nonSelectedTrace1][i].Real = RadianToDegree(LOGMAGData[k]);   // for Phase
+                            plotter1.YrefList[selectedTrace][i].Real = RadianToDegree(LOGMAGData[k]);   // for Phase
                             k += 2;
                         }
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.SWR)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.SWR)
                         {
-                            plotter1.YrefList[nonSelectedTrace1][i].Real = ToVSWR(LOGMAGData[k]);         // for L(S11)
-                            plotter1.YrefList[nonSelectedTrace1][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
+                            plotter1.YrefList[selectedTrace][i].Real = ToVSWR(LOGMAGData[k]);         // for L(S11)
+                            plotter1.YrefList[selectedTrace][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
                             k += 2;
                         }
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Delay)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.Delay)
                         {
-                            plotter1.YrefList[nonSelectedTrace1][i].Real = ToDelay(LOGMAGData[k]);         // for L(S11)
-                            plotter1.YrefList[nonSelectedTrace1][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
+                            plotter1.YrefList[selectedTrace][i].Real = ToDelay(LOGMAGData[k]);         // for L(S11)
+                            plotter1.YrefList[selectedTrace][i].Imag = LOGMAGData[k + 1];               // for Linear Phase
                             k += 2;
                         }
 
-                        if (TraceFormatVector[nonSelectedTrace1] == TraceFormat.Smith)
+                        if (TraceFormatVector[selectedTrace] == TraceFormat.Smith)
                         {
-                            plotter1.YrefList[nonSelectedTrace1][i].Real = LOGMAGData[k];               // for Smith
-                            plotter1.YrefList[nonSelectedTrace1][i].Imag = LOGMAGData[k + 1];           // for Smith  
+                            plotter1.YrefList[selectedTrace][i].Real = LOGMAGData[k];               // for Smith
+                            plotter1.YrefList[selectedTrace][i].Imag = LOGMAGData[k + 1];           // for Smith  
                             k += 2;
                         }
                     }
 
-                    TraceDisplayModeVector[nonSelectedTrace1] = TraceDisplayMode.Reference;
+                    TraceDisplayModeVector[selectedTrace] = TraceDisplayMode.Reference;
 
                     uint numberSweepTrace = FindNumberPoinS11fromfile();
                     if (numberSweepTrace != SweepPointN.UiVal)
                     {
-                        string str3 = "The number of Sweep Point will be changed from " + SweepPointN.UiVal.ToString() + " to " + numberSweepTrace.ToString();
-                        if (MessageBox.Show(str3, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning) == DialogResult.OK)
+                        string sweepPointMsg = "The number of Sweep Point will be changed from " + SweepPointN.UiVal.ToString() + " to " + numberSweepTrace.ToString();
+                        if (MessageBox.Show(sweepPointMsg, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning) == DialogResult.OK)
                         {
                             SweepPointN.UiVal = (int)numberSweepTrace;
                             ReCalcSweepTime();
@@ -326,8 +326,8 @@ namespace VECTOR
                    
                     if (StartFrequencyFromFile != StartFrequency.UiVal || StopFrequencyFromFile != StopFrequency.UiVal)
                     {
-                        string str1 = "Start/Stop Frequencies will be changed from " + string.Format("{0}MHz", StartFrequency.UiVal.ToString(FREQ_FORMAT)) + "/" + string.Format("{0}MHz", StopFrequency.UiVal.ToString(FREQ_FORMAT)) + " to " + string.Format("{0}MHz", StartFrequencyFromFile.ToString(FREQ_FORMAT)) + "/" + string.Format("{0}MHz", StopFrequencyFromFile.ToString(FREQ_FORMAT));
-                        if (MessageBox.Show(str1, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning) == DialogResult.OK)
+                        string frequencyMsg = "Start/Stop Frequencies will be changed from " + string.Format("{0}MHz", StartFrequency.UiVal.ToString(FREQ_FORMAT)) + "/" + string.Format("{0}MHz", StopFrequency.UiVal.ToString(FREQ_FORMAT)) + " to " + string.Format("{0}MHz", StartFrequencyFromFile.ToString(FREQ_FORMAT)) + "/" + string.Format("{0}MHz", StopFrequencyFromFile.ToString(FREQ_FORMAT));
+                        if (MessageBox.Show(frequencyMsg, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning) == DialogResult.OK)
                         {
                             StartFrequency.UiVal = StartFrequencyFromFile;
                             StopFrequency.UiVal = StopFrequencyFromFile;
@@ -826,9 +826,9 @@ namespace VECTOR
                     InputValue = Convert.ToInt32(tempStr);
                     if ((InputValue < 0) || (InputValue >= SweepPointN.UiVal))
                     {
-                        string sweeppoint0 = String.Format("Please select a value between 0 and {0}", SweepPointN.UiVal.ToString());
+                        string rangeMsg = String.Format("Please select a value between 0 and {0}", SweepPointN.UiVal.ToString());
 
-                        MessageBox.Show(sweeppoint0, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show(rangeMsg, "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return 0;
                     }
                     CwStopPointIdx.UiVal = (ushort)InputValue;
