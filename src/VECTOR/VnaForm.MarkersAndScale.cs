@@ -692,7 +692,7 @@ namespace VECTOR
 			this.plotter1.PlotType = PlotTypeEnum.Stantdard;
 		}
 
-		private void SetPlotGridType2()
+		private void ChangePlotGridType()
 		{
 			bool standardOn = false;
 			bool smithOn = false;

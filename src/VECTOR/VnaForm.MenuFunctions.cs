@@ -312,7 +312,7 @@ namespace VECTOR
 
                     TraceDisplayModeVector[selectedTrace] = TraceDisplayMode.Reference;
 
-                    uint numberSweepTrace = FindNumberPoinS11fromfile();
+                    uint numberSweepTrace = FindNumberPointsS11fromfile();
                     if (numberSweepTrace != SweepPointN.UiVal)
                     {
                         string sweepPointMsg = "The number of Sweep Point will be changed from " + SweepPointN.UiVal.ToString() + " to " + numberSweepTrace.ToString();
@@ -363,7 +363,7 @@ namespace VECTOR
         ///   Search number of sweep point to VNA mode from file
         /// </summary>
         /// <returns>The number of sweep point for VNA mode</returns>
-        private uint FindNumberPoinS11fromfile()
+        private uint FindNumberPointsS11fromfile()
         {
             uint retNumber = numberOfPointsFromFile;
 
