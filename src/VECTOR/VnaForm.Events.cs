@@ -148,7 +148,7 @@ namespace VECTOR
         private string GenerateMkStatusString (int TraceIdx, int MkIdx)
         {
             string str = "";
-            Marker _mk = markers[(int)TraceIdx, (int)MkIdx];
+            Marker _mk = markers[TraceIdx, MkIdx];
             uint abscissaValue;
             
             abscissaValue = System.Convert.ToUInt32(_mk.AbscissaValue * freqDivisor);
@@ -159,7 +159,7 @@ namespace VECTOR
 
         private void LoadMkStatusFromString(string MkStatusStr, int TraceIdx, int MkIdx)
         {
-            Marker _mk = markers[(int)TraceIdx, (int)MkIdx];
+            Marker _mk = markers[TraceIdx, MkIdx];
             string[] str = new string[6];
             str = MkStatusStr.Split(';');
             _mk.Enabled = System.Convert.ToBoolean( str[0] );

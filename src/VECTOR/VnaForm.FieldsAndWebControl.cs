@@ -1076,7 +1076,7 @@ namespace VECTOR
         private static double RadianToDegree(float angle)
         {
             double phase = 0;
-            phase = ((double)angle * (180.0 / (System.Math.PI)));
+            phase = (angle * (180.0 / (System.Math.PI)));
             return phase;
         }
 
@@ -1085,7 +1085,7 @@ namespace VECTOR
             double dBMag = 0.0;
             try
             {
-                dBMag = 20.0 * System.Math.Log10((double)LinMag);
+                dBMag = 20.0 * System.Math.Log10(LinMag);
             }
             catch (Exception)
             {

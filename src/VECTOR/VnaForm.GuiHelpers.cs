@@ -322,7 +322,7 @@ namespace VECTOR
             this.Icon = LogoIcon;
             label1.Location = new Point(pictureBox2.Location.X + pictureBox2.Size.Width + 5, 448);
             label1.Text = DeviceInfoHw.NameProduct;
-            pictureBox2.BackgroundImage = (Image)LogoImage;
+            pictureBox2.BackgroundImage = LogoImage;
         }
     }
 }

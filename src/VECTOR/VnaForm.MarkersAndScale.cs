@@ -47,7 +47,7 @@ namespace VECTOR
 				{
 					this.markers[selectedTrace, selMk].FreqVectorIdx.UiVal = this.SweepPointN.UiVal - 1;
 				}
-				this.markers[selectedTrace, selMk].AbscissaValue = (double)Convert.ToDouble(this.FreqTable[this.markers[selectedTrace, selMk].FreqVectorIdx.UiVal]) * 1E-06;
+				this.markers[selectedTrace, selMk].AbscissaValue = Convert.ToDouble(this.FreqTable[this.markers[selectedTrace, selMk].FreqVectorIdx.UiVal]) * 1E-06;
 				this.LoadMkSelFreqCb(0);
 			}
 			return 0;
@@ -735,10 +735,8 @@ namespace VECTOR
 			bool minFound = false;
 			BasicCplx maxVal = new BasicCplx(-400.0, -400.0);
 			BasicCplx minVal = new BasicCplx(400.0, 400.0);
-			int traceMeasId = -1;
-			traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			TraceFormat traceFormat = this.TraceFormatVector[traceIndex];
-			switch (traceFormat)
+			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
+			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
 			case TraceFormat.Phase:
@@ -1002,14 +1000,12 @@ namespace VECTOR
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
 			{
 				unit = "dB";
-				double uiVal = this.RefLevel[traceMeasId, traceIndex].UiVal;
-				valueStr = uiVal.ToString("##0.0");
+				valueStr = this.RefLevel[traceMeasId, traceIndex].UiVal.ToString("##0.0");
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
 			{
 				unit = "°";
-				double uiVal2 = this.RefLevel[traceMeasId, traceIndex].UiVal;
-				valueStr = uiVal2.ToString("##0.0");
+				valueStr = this.RefLevel[traceMeasId, traceIndex].UiVal.ToString("##0.0");
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.SWR)
 			{
