@@ -79,17 +79,17 @@ namespace VECTOR
 				{
 					this.SelectedMarker--;
 				}
-				if (this.SelectedMarker > 8)
+				if (this.SelectedMarker > MARKER_PER_TRACE)
 				{
 					this.SelectedMarker = 1;
 				}
 				if (this.SelectedMarker < 1)
 				{
-					this.SelectedMarker = 8;
+					this.SelectedMarker = MARKER_PER_TRACE;
 				}
 				count++;
 			}
-			while (!this.markers[selectedTrace, this.SelectedMarker - 1].Enabled && count < 8);
+			while (!this.markers[selectedTrace, this.SelectedMarker - 1].Enabled && count < MARKER_PER_TRACE);
 			this.LoadMkMenuCb(this.SelectedMarker);
 			return 0;
 		}
@@ -148,7 +148,7 @@ namespace VECTOR
 
 		private void AssignTraceMkXlabel(int TraceIdx, string Xlabel)
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < MARKER_PER_TRACE; i++)
 			{
 				this.markers[TraceIdx, i].AbscissaUnit = Xlabel;
 			}
@@ -156,7 +156,7 @@ namespace VECTOR
 
 		private void AssignTraceMkYlabel(int TraceIdx, string Ylabel, Marker.FormatTypeEnum FormatType)
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < MARKER_PER_TRACE; i++)
 			{
 				this.markers[TraceIdx, i].OrdinateUnit = Ylabel;
 				this.markers[TraceIdx, i].FormatType = FormatType;
@@ -166,7 +166,7 @@ namespace VECTOR
 		private static string FormatMkFreqString(double freq)
 		{
 			string result = "";
-			double freqHz = freq * 1000000.0;
+			double freqHz = freq * freqDivisor;
 			double scaledFreq = freqHz;
 			string unit = "MHz";
 			if (freqHz >= 1000000000.0)
@@ -189,20 +189,20 @@ namespace VECTOR
 				scaledFreq = freqHz * 1.0;
 				unit = "Hz";
 			}
-			result = scaledFreq.ToString("##0.0000");
+			result = scaledFreq.ToString(FREQ_FORMAT_MARKER);
 			result += unit;
 			return result;
 		}
 
 		private static string FormatMkMeasString(double val, string UnitsVal)
 		{
-			return val.ToString("+##0.00;-##0.00;+##0.00") + UnitsVal;
+			return val.ToString(AMPL_FORMAT_MARKER) + UnitsVal;
 		}
 
 		private void Cplx_to_Polar(BasicCplx v, ref double m, ref double p)
 		{
 			m = Math.Sqrt(v.Real * v.Real + v.Imag * v.Imag);
-			p = Math.Atan2(v.Imag, v.Real) * 180.0 / 3.1415926535897931;
+			p = Math.Atan2(v.Imag, v.Real) * 180.0 / Math.PI;
 		}
 
 		private void CalcolaRCL(BasicCplx v, double freq, ref double c, ref string mis)
@@ -210,12 +210,12 @@ namespace VECTOR
 			c = 0.0;
 			if (v.Imag >= 0.0)
 			{
-				c = 1000.0 * v.Imag / (6.2831853071795862 * freq);
+				c = 1000.0 * v.Imag / (2.0 * Math.PI * freq);
 				mis = "nH";
 			}
 			else
 			{
-				c = -1000000.0 / (6.2831853071795862 * freq * v.Imag);
+				c = -1000000.0 / (2.0 * Math.PI * freq * v.Imag);
 				mis = "pF";
 			}
 		}
@@ -299,8 +299,8 @@ namespace VECTOR
 					{
 						mkLabel,
 						(MkIdx + 1).ToString(),
-						marker.AbscissaValue.ToString("##0.0000"),
-						z.Real.ToString("0.00;-0.00;0.00")
+						marker.AbscissaValue.ToString(FREQ_FORMAT_MARKER),
+						z.Real.ToString(AMPL_CPLX_RE_FORMAT)
 					};
 					result = string.Concat(new string[]
 					{
@@ -430,11 +430,11 @@ namespace VECTOR
 
 		private void ChkActiveMkFreq()
 		{
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < TRACE_NUMBER; i++)
 			{
 				if (this.TraceStateVector[i] == TraceState.ON)
 				{
-					for (int j = 0; j < 8; j++)
+					for (int j = 0; j < MARKER_PER_TRACE; j++)
 					{
 						if (this.markers[i, j].Enabled || this.markers[i, j].Selected)
 						{
@@ -463,7 +463,7 @@ namespace VECTOR
 
 		private void SetMksInMainLoop(int iTrace, bool isCoupled)
 		{
-			for (int i = 0; i < 8; i++)
+			for (int i = 0; i < MARKER_PER_TRACE; i++)
 			{
 				if (this.markers[iTrace, i].Selected || this.markers[iTrace, i].Enabled)
 				{
@@ -497,13 +497,13 @@ namespace VECTOR
 			}
 			if (iTrace == this.TraceSelected - 1)
 			{
-				for (int j = 0; j < 4; j++)
+				for (int j = 0; j < TRACE_NUMBER; j++)
 				{
 					if (j != iTrace)
 					{
 						if (this.TraceStateVector[j] == TraceState.ON)
 						{
-							for (int k = 0; k < 8; k++)
+							for (int k = 0; k < MARKER_PER_TRACE; k++)
 							{
 								if (this.markers[iTrace, k].Enabled && this.markers[j, k].Enabled && this.markers[iTrace, k].FreqVectorIdx.UiVal >= 0 && this.markers[iTrace, k].FreqVectorIdx.UiVal < this.FreqTable.Length)
 								{
@@ -660,7 +660,7 @@ namespace VECTOR
 		{
 			bool standardOn = false;
 			bool smithOn = false;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < TRACE_NUMBER; i++)
 			{
 				if (this.TraceStateVector[i] == TraceState.ON)
 				{
@@ -696,7 +696,7 @@ namespace VECTOR
 		{
 			bool standardOn = false;
 			bool smithOn = false;
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < TRACE_NUMBER; i++)
 			{
 				if (this.TraceStateVector[i] == TraceState.ON)
 				{
@@ -819,16 +819,16 @@ namespace VECTOR
 			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
-				minLevel = -100.0;
-				maxLevel = 100.0;
+				minLevel = RefLevelDbMin;
+				maxLevel = RefLevelDbMax;
 				break;
 			case TraceFormat.Phase:
-				minLevel = -180.0;
-				maxLevel = 180.0;
+				minLevel = RefLevelDegMin;
+				maxLevel = RefLevelDegMax;
 				break;
 			case TraceFormat.SWR:
-				minLevel = 0.0;
-				maxLevel = 200.0;
+				minLevel = RefLevelSwrMin;
+				maxLevel = RefLevelSwrMax;
 				break;
 			case TraceFormat.Smith:
 				break;
@@ -848,10 +848,10 @@ namespace VECTOR
 		private void CheckRefPosition(int traceIndex)
 		{
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			double maxPosition = 10.0;
-			if (this.RefPosition[traceMeasId, traceIndex].UiVal < 0.0)
+			double maxPosition = RefPositionMax;
+			if (this.RefPosition[traceMeasId, traceIndex].UiVal < RefPositionMin)
 			{
-				this.RefPosition[traceMeasId, traceIndex].UiVal = 0.0;
+				this.RefPosition[traceMeasId, traceIndex].UiVal = RefPositionMin;
 			}
 			if (this.RefPosition[traceMeasId, traceIndex].UiVal > maxPosition)
 			{
@@ -889,16 +889,16 @@ namespace VECTOR
 
 		private void SetScaleDefaultParameter()
 		{
-			for (int i = 0; i < 4; i++)
+			for (int i = 0; i < TRACE_NUMBER; i++)
 			{
 				int traceMeasId = this.GetTraceMeasId(TraceFormat.LogMag);
-				this.RefLevel[traceMeasId, i].UiVal = 0.0;
-				this.RefPosition[traceMeasId, i].UiVal = 5.0;
-				this.PointPerDivIdx[traceMeasId, i].UiVal = 3;
+				this.RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
+				this.RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
+				this.PointPerDivIdx[traceMeasId, i].UiVal = PointPerDivIdx_dB_Default;
 				traceMeasId = this.GetTraceMeasId(TraceFormat.Phase);
-				this.RefLevel[traceMeasId, i].UiVal = 0.0;
-				this.RefPosition[traceMeasId, i].UiVal = 5.0;
-				this.PointPerDivIdx[traceMeasId, i].UiVal = 3;
+				this.RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
+				this.RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
+				this.PointPerDivIdx[traceMeasId, i].UiVal = PointPerDivIdx_Deg_Default;
 			}
 		}
 
@@ -908,38 +908,38 @@ namespace VECTOR
 			switch (this.TraceFormatVector[traceIndex])
 			{
 			case TraceFormat.LogMag:
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_dB_Default;
 				break;
 			case TraceFormat.Phase:
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_Deg_Default;
 				break;
 			case TraceFormat.SWR:
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 0;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_SWR_Default;
 				break;
 			case TraceFormat.Smith:
 				return;
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
 			{
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_dB_Default;
 			}
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
 			{
-				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+				this.PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_Deg_Default;
 			}
 		}
 
 		private void SetRefLevelDefaultValue(int traceIndex)
 		{
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			this.RefLevel[traceMeasId, traceIndex].UiVal = 0.0;
+			this.RefLevel[traceMeasId, traceIndex].UiVal = RefLevelDefault;
 			this.RefLevel[traceMeasId, traceIndex].UiVal = Math.Round(this.RefLevel[traceMeasId, traceIndex].UiVal, 1, MidpointRounding.AwayFromZero);
 		}
 
 		private void SetRefPositionDefaultValue(int traceIndex)
 		{
 			int traceMeasId = this.GetTraceMeasId(this.TraceFormatVector[traceIndex]);
-			this.RefPosition[traceMeasId, traceIndex].UiVal = 5.0;
+			this.RefPosition[traceMeasId, traceIndex].UiVal = RefPositionDefault;
 		}
 
 		private string FormatScaleString(int traceIndex)
