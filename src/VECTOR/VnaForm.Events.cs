@@ -64,7 +64,7 @@ namespace VECTOR
             {
                 if ((RefLevel[traceMeasId, i].UiVal < RefLevelDbMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelDbMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
@@ -72,21 +72,21 @@ namespace VECTOR
             {
                 if ((RefLevel[traceMeasId, i].UiVal < RefLevelDegMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelDegMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
             if (TraceFormatVector[i] == TraceFormat.SWR)
             {
-                if ((RefLevel[traceMeasId, i].UiVal < 0) || (RefLevel[traceMeasId, i].UiVal > RefLevelSwrMax))
+                if ((RefLevel[traceMeasId, i].UiVal < RefLevelSwrMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelSwrMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
-            if ((RefPosition[traceMeasId, i].UiVal < 0) || (RefPosition[traceMeasId, i].UiVal > RefPositionMax))
+            if ((RefPosition[traceMeasId, i].UiVal < RefPositionMin) || (RefPosition[traceMeasId, i].UiVal > RefPositionMax))
             {
-                RefPosition[traceMeasId, i].UiVal = 5;
+                RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
             }
 
             if (TraceFormatVector[i] == TraceFormat.LogMag)

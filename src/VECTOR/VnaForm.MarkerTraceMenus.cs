@@ -890,7 +890,7 @@ namespace VECTOR
 
             if (CwDbgFlg != false)
 			{
-                measurementConfig |= 1;
+                measurementConfig |= MEAS_STATUS_MASK_CWDBG;
                 measurementConfig |= CwStopPointIdx.UiVal << 8;
 			}
             MeasurementConfig = measurementConfig;
@@ -906,29 +906,29 @@ namespace VECTOR
                     switch (TraceMeasVector[i])
                     {
                             case TraceMeas.S11:
-                            tracesMeas |= 1;
+                            tracesMeas |= MEAS_STATUS_MASK_S11;
                             break;
 
                             case TraceMeas.S21:
-                            tracesMeas |= 2;
+                            tracesMeas |= MEAS_STATUS_MASK_S21;
                             break;
 
                             case TraceMeas.S12:
-                            tracesMeas |= 8;
+                            tracesMeas |= MEAS_STATUS_MASK_S12;
                             break;
                             
                             case TraceMeas.S22:
-                            tracesMeas |= 4;
+                            tracesMeas |= MEAS_STATUS_MASK_S22;
                             break;
                     }
 
                     switch (TraceAdvOptionVector[i])
                     {
                         case TraceAdvOption.Ref:
-                            tracesMeas |= 16;
+                            tracesMeas |= MEAS_STATUS_MASK_REF;
                             break;
                         case TraceAdvOption.Meas:
-                            tracesMeas |= (uint)MEAS_STATUS_MASK_MEAS;
+                            tracesMeas |= MEAS_STATUS_MASK_MEAS;
                             break;
                     }
                 }

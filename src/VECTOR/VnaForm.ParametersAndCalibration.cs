@@ -804,27 +804,27 @@ namespace VECTOR
         private void StartOpenCalS11()
         {
             ActivateTraceForCalib(TraceMeas.S11);
-            UpdateStartCalParamS11(1, 1, 1);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_OPEN);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x1;
+            CalPerformedStatus |= CAL_OPEN_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
         private void StartShortCalS11()
         {
             ActivateTraceForCalib(TraceMeas.S11);
-            UpdateStartCalParamS11(1, 1, 2);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_SHORT);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x2;
+            CalPerformedStatus |= CAL_SHORT_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
         private void StartLoadCalS11()
         {
             ActivateTraceForCalib(TraceMeas.S11);
-            UpdateStartCalParamS11(1, 1, 3);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_LOAD);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x4;
+            CalPerformedStatus |= CAL_LOAD_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
@@ -845,7 +845,7 @@ namespace VECTOR
             int FactoryMask = 0x7;
             if ((CalPerformedStatus & FactoryMask) == FactoryMask)
             {
-                UpdateStartCalParamS11(3, 1, 0);
+                UpdateStartCalParamS11(CAL_DONE, MEAS_STATUS_MASK_S11, 0);
                 StartCalFlagS11 = true;
                 plotter1.CalStatusS11 = CalibrationStatus.Cal;
                 RestorePreCalibrationTraceStatus();
@@ -857,7 +857,7 @@ namespace VECTOR
             int FactoryMask = 0x7;
             if ((CalPerformedStatus & FactoryMask) == FactoryMask)
             {
-                UpdateStartCalParamS11(2, 1, 0);
+                UpdateStartCalParamS11(CAL_DONE_FACTORY, MEAS_STATUS_MASK_S11, 0);
                 StartCalFlagS11 = true;
                 plotter1.CalStatusS11 = CalibrationStatus.Uncal;
                 RestorePreCalibrationTraceStatus();
@@ -875,15 +875,15 @@ namespace VECTOR
         private void StartThroughCalS21()
         {
             ActivateTraceForCalib(TraceMeas.S21);
-            UpdateStartCalParamS21(1, 2, 4);
+            UpdateStartCalParamS21(CAL_3TERMS, MEAS_STATUS_MASK_S21, CAL_3TERMS_THROUGH);
             StartCalFlagS21 = true;
-            CalPerformedStatus |= 0x8;
+            CalPerformedStatus |= CAL_THROUGH_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
         private void ResetCalS21()
         {
-            CalPerformedStatus &= ~0x8;
+            CalPerformedStatus &= ~CAL_THROUGH_OK;
             plotter1.CalStatusS21 = CalibrationStatus.Uncal;
             ForceSendSweepTable = true;
             plotter1.RedrawGrid();
@@ -895,9 +895,9 @@ namespace VECTOR
         }
         private void DoneCalS21()
         {
-            if ((CalPerformedStatus & 0x8) == 0x8)
+            if ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK)
             {
-                UpdateStartCalParamS21(3, 2, 0);
+                UpdateStartCalParamS21(CAL_DONE, MEAS_STATUS_MASK_S21, 0);
                 StartCalFlagS21 = true;
                 plotter1.CalStatusS21 = CalibrationStatus.Cal;
                 RestorePreCalibrationTraceStatus();
@@ -906,9 +906,9 @@ namespace VECTOR
         }
         private void DoneCalFactoryS21()
         {
-            if ((CalPerformedStatus & 0x8) == 0x8)
+            if ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK)
             {
-                UpdateStartCalParamS21(2, 2, 0);
+                UpdateStartCalParamS21(CAL_DONE_FACTORY, MEAS_STATUS_MASK_S21, 0);
                 StartCalFlagS21 = true;
                 plotter1.CalStatusS21 = CalibrationStatus.Uncal;
                 RestorePreCalibrationTraceStatus();
