@@ -165,7 +165,7 @@ namespace VECTOR
             _mk.Enabled = System.Convert.ToBoolean( str[0] );
             _mk.Selected = System.Convert.ToBoolean( str[1] );
             _mk.FormatType = (Marker.FormatTypeEnum)Enum.Parse(typeof(Marker.FormatTypeEnum), str[2], true);
-            _mk.AbscissaValue = System.Convert.ToDouble(str[3]) * MinimumSpan;
+            _mk.AbscissaValue = System.Convert.ToDouble(str[3]) * 1E-06;
             _mk.AbscissaUnit = str[4]; 
             _mk.OrdinateUnit = str[5];
         }
@@ -753,7 +753,7 @@ namespace VECTOR
                 
                 if(shutdownPC == false)
                 {
-                    System.Threading.Thread.Sleep(SweepTimeDefault);
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
 
@@ -917,7 +917,7 @@ namespace VECTOR
                             break;
                     }
                 }
-                Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                Thread.Sleep(50);
             }
             return risposta;
         }

@@ -1028,7 +1028,7 @@ namespace VECTOR
 
                             sw.WriteLine("{0}", RespStr);
                             sw.Flush();
-                            Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                            Thread.Sleep(50);
                         }
                     }
                 }
@@ -1038,7 +1038,7 @@ namespace VECTOR
                 }
                 finally
                 {
-                    Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                    Thread.Sleep(50);
                 }
             }
         }

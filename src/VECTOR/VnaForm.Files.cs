@@ -235,7 +235,7 @@ namespace VECTOR
             try
             {
                 while (flagGlobalMeasBusy_VnaThread)
-                    Thread.Sleep(MeasPointTimeDefault);
+                    Thread.Sleep(25);
                 flagGlobalMeasBusy_SaveTrace = true;
                 float[] meas = GlobalMeasData;
                 uint[] freqs = FreqTable;

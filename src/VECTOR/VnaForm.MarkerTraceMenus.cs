@@ -516,7 +516,7 @@ namespace VECTOR
                     minIdx = i;
                 }
             }
-            markers[trace, MKselect].AbscissaValue = Convert.ToDouble(FreqTable[minIdx]) * MinimumSpan;
+            markers[trace, MKselect].AbscissaValue = Convert.ToDouble(FreqTable[minIdx]) * 1E-06;
         }
 
         public void FindMaxMK(int trace, int MKselect)
@@ -532,7 +532,7 @@ namespace VECTOR
                     maxIdx = i;
                 }
             }
-            markers[trace, MKselect].AbscissaValue = Convert.ToDouble(FreqTable[maxIdx]) * MinimumSpan;
+            markers[trace, MKselect].AbscissaValue = Convert.ToDouble(FreqTable[maxIdx]) * 1E-06;
         }
         #endregion
 

@@ -291,7 +291,7 @@ namespace VECTOR
         private void CheckAndSetSweepTime()
         {
             int tmpSweepTime;
-            tmpSweepTime = SweepPointN.UiVal * MinMeasTimeVector[BwFilterIdx.UiVal] / SweepTimeDefault;
+            tmpSweepTime = SweepPointN.UiVal * MinMeasTimeVector[BwFilterIdx.UiVal] / 1000;
 
             if (SweepTime.UiVal <= tmpSweepTime)
             {
@@ -301,11 +301,11 @@ namespace VECTOR
             else if (SweepTime.UiVal >= SweepTimeMax)
             {
                 SweepTime.UiVal = SweepTimeMax;
-                MeasPointTime.UiVal = SweepTime.UiVal * SweepTimeDefault / SweepPointN.UiVal;
+                MeasPointTime.UiVal = SweepTime.UiVal * 1000 / SweepPointN.UiVal;
             }
             else
             {
-                MeasPointTime.UiVal = SweepTime.UiVal * SweepTimeDefault / SweepPointN.UiVal;
+                MeasPointTime.UiVal = SweepTime.UiVal * 1000 / SweepPointN.UiVal;
             }
         }
         private int SetMeasPointTimeIncr(IncrDirection IncrDir, double IncrCount)
@@ -321,7 +321,7 @@ namespace VECTOR
         }
         private void ReCalcSweepTime()
         {
-            SweepTime.UiVal = MeasPointTime.UiVal * SweepPointN.UiVal / SweepTimeDefault;
+            SweepTime.UiVal = MeasPointTime.UiVal * SweepPointN.UiVal / 1000;
         }
         #endregion
 
@@ -423,7 +423,7 @@ namespace VECTOR
             double newVal = 0.0;
             double mult;
 
-            if (coeff == MinimumSpan)
+            if (coeff == 0.000001)
                 mult = 1.0;
             else if (coeff == 0.001)
                 mult = 1000.0;
@@ -459,10 +459,10 @@ namespace VECTOR
             double newVal = 0.0;
             double mult;
 
-            if (coeff == MinimumSpan)
+            if (coeff == 0.000001)
                 mult = 1000.0;
             else if (coeff == 0.001)
-                mult = freqDivisor;
+                mult = 1000000.0;
             else if (coeff == 1000.0)
                 mult = 1;
             else
