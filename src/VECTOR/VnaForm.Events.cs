@@ -292,7 +292,7 @@ namespace VECTOR
         {
             bool gestito = false;
             int keyCode = Convert.ToInt32(keyData);
-            if (keyCode == 131144)
+            if (keyCode == (int)(Keys.Control | Keys.H))
             {
                 CurrentMenu.EnterFunction(0.000001);
                 if (txtParamEdit.Text != "")
