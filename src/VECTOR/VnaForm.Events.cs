@@ -64,7 +64,7 @@ namespace VECTOR
             {
                 if ((RefLevel[traceMeasId, i].UiVal < RefLevelDbMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelDbMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
@@ -72,21 +72,21 @@ namespace VECTOR
             {
                 if ((RefLevel[traceMeasId, i].UiVal < RefLevelDegMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelDegMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
             if (TraceFormatVector[i] == TraceFormat.SWR)
             {
-                if ((RefLevel[traceMeasId, i].UiVal < 0) || (RefLevel[traceMeasId, i].UiVal > RefLevelSwrMax))
+                if ((RefLevel[traceMeasId, i].UiVal < RefLevelSwrMin) || (RefLevel[traceMeasId, i].UiVal > RefLevelSwrMax))
                 {
-                    RefLevel[traceMeasId, i].UiVal = 0;
+                    RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
                 }
             }
 
-            if ((RefPosition[traceMeasId, i].UiVal < 0) || (RefPosition[traceMeasId, i].UiVal > RefPositionMax))
+            if ((RefPosition[traceMeasId, i].UiVal < RefPositionMin) || (RefPosition[traceMeasId, i].UiVal > RefPositionMax))
             {
-                RefPosition[traceMeasId, i].UiVal = 5;
+                RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
             }
 
             if (TraceFormatVector[i] == TraceFormat.LogMag)
@@ -148,7 +148,7 @@ namespace VECTOR
         private string GenerateMkStatusString (int TraceIdx, int MkIdx)
         {
             string str = "";
-            Marker _mk = markers[(int)TraceIdx, (int)MkIdx];
+            Marker _mk = markers[TraceIdx, MkIdx];
             uint abscissaValue;
             
             abscissaValue = System.Convert.ToUInt32(_mk.AbscissaValue * freqDivisor);
@@ -159,13 +159,13 @@ namespace VECTOR
 
         private void LoadMkStatusFromString(string MkStatusStr, int TraceIdx, int MkIdx)
         {
-            Marker _mk = markers[(int)TraceIdx, (int)MkIdx];
+            Marker _mk = markers[TraceIdx, MkIdx];
             string[] str = new string[6];
             str = MkStatusStr.Split(';');
             _mk.Enabled = System.Convert.ToBoolean( str[0] );
             _mk.Selected = System.Convert.ToBoolean( str[1] );
             _mk.FormatType = (Marker.FormatTypeEnum)Enum.Parse(typeof(Marker.FormatTypeEnum), str[2], true);
-            _mk.AbscissaValue = System.Convert.ToDouble(str[3]) * MinimumSpan;
+            _mk.AbscissaValue = System.Convert.ToDouble(str[3]) * 1E-06;
             _mk.AbscissaUnit = str[4]; 
             _mk.OrdinateUnit = str[5];
         }
@@ -291,8 +291,8 @@ namespace VECTOR
         public bool ManageKeyShortcut(Keys keyData)
         {
             bool gestito = false;
-            int channel = Convert.ToInt32(keyData);
-            if (channel == 131144)
+            int keyCode = Convert.ToInt32(keyData);
+            if (keyCode == (int)(Keys.Control | Keys.H))
             {
                 CurrentMenu.EnterFunction(0.000001);
                 if (txtParamEdit.Text != "")
@@ -624,25 +624,25 @@ namespace VECTOR
         //B1_S
         private void timer1_Tick(object sender, EventArgs e)
         {
-            int col_d = 0;
-            Boolean flagb;
-            Boolean flagc;
+            int level = 0;
+            Boolean charge;
+            Boolean batt;
             int batteryRes;
 
             GetCpuLoad();
 
-            flagb = false;
-            flagc = false;
+            charge = false;
+            batt = false;
             batteryRes = -1;
 
             if (IsBatteryDevHandleOpened == true)
             {
-                batteryRes = ReadBatteryInfos(ref flagc, ref col_d, ref flagb, ref shutdownPC);
+                batteryRes = ReadBatteryInfos(ref batt, ref level, ref charge, ref shutdownPC);
             }
 
             if (batteryRes == 0)
             {
-                GestioneBatt(flagc, col_d, flagb);
+                GestioneBatt(batt, level, charge);
                 if (shutdownPC == true)
                 {
                     SoftClose();
@@ -654,8 +654,8 @@ namespace VECTOR
         {
             if (e.Control)
             {
-                int channel = (int)e.KeyCode;
-                switch (channel)
+                int keyCode = (int)e.KeyCode;
+                switch (keyCode)
                 {
                     case (int)('I'):
                         break;
@@ -753,7 +753,7 @@ namespace VECTOR
                 
                 if(shutdownPC == false)
                 {
-                    System.Threading.Thread.Sleep(SweepTimeDefault);
+                    System.Threading.Thread.Sleep(1000);
                 }
             }
 
@@ -917,7 +917,7 @@ namespace VECTOR
                             break;
                     }
                 }
-                Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                Thread.Sleep(50);
             }
             return risposta;
         }

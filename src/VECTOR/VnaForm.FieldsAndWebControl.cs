@@ -765,7 +765,7 @@ namespace VECTOR
             string[] words = str.Split(';');
             
             int RndCode;
-            bool RndMaybe;
+            bool RndParsable;
 
             switch (words[0])
             {
@@ -776,9 +776,9 @@ namespace VECTOR
 
                 case "GETPLOT":
 
-                    RndMaybe = int.TryParse(words[1], out RndCode);
+                    RndParsable = int.TryParse(words[1], out RndCode);
                 
-                    if (RndMaybe)
+                    if (RndParsable)
                     {
                         GeneratePlotPngCb(RndCode);
                     }
@@ -1028,7 +1028,7 @@ namespace VECTOR
 
                             sw.WriteLine("{0}", RespStr);
                             sw.Flush();
-                            Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                            Thread.Sleep(50);
                         }
                     }
                 }
@@ -1038,7 +1038,7 @@ namespace VECTOR
                 }
                 finally
                 {
-                    Thread.Sleep(DEFAULT_MAX_OUTPUT_POWER_ATTENUATION);
+                    Thread.Sleep(50);
                 }
             }
         }
@@ -1076,7 +1076,7 @@ namespace VECTOR
         private static double RadianToDegree(float angle)
         {
             double phase = 0;
-            phase = ((double)angle * (180.0 / (System.Math.PI)));
+            phase = (angle * (180.0 / (System.Math.PI)));
             return phase;
         }
 
@@ -1085,7 +1085,7 @@ namespace VECTOR
             double dBMag = 0.0;
             try
             {
-                dBMag = 20.0 * System.Math.Log10((double)LinMag);
+                dBMag = 20.0 * System.Math.Log10(LinMag);
             }
             catch (Exception)
             {
@@ -1098,8 +1098,8 @@ namespace VECTOR
         {
             BasicCplx value = new BasicCplx(0.0, 0.0);
 
-            System.Numerics.Complex tempDbl = System.Numerics.Complex.FromPolarCoordinates(Mag, Phase);
-            value = new BasicCplx(tempDbl.Real, tempDbl.Imaginary);
+            System.Numerics.Complex polar = System.Numerics.Complex.FromPolarCoordinates(Mag, Phase);
+            value = new BasicCplx(polar.Real, polar.Imaginary);
 
             return value;
         }
