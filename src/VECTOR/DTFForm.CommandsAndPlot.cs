@@ -319,11 +319,11 @@ namespace VECTOR
 
 
 
-        private void LoadMenuDtfCb2(int val)
+        private void LoadMenuDielectricCb(int val)
         {
             if (btn1.InvokeRequired)
             {
-                ReloadMenuDel d = new ReloadMenuDel(LoadMenuDtfCb2);
+                ReloadMenuDel d = new ReloadMenuDel(LoadMenuDielectricCb);
                 try
                 {
                     this.Invoke(d, new object[] { val });
@@ -335,7 +335,7 @@ namespace VECTOR
             }
             else
             {
-                LoadMenuDieletric(val);
+                LoadMenuDielectric(val);
             }
 
         }

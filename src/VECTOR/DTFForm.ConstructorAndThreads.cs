@@ -118,7 +118,7 @@ namespace VECTOR
             TraceFormatVector = new TraceFormat[4];
             TraceDisplayModeVector = new TraceDisplayMode[4];
             TraceAdvOptionVector = new TraceAdvOption[4];
-            TraceDieletricVector = new int[15];
+            TraceDielectricVector = new int[15];
             PointPerDiv_Unassigned = new double[5] { 1, 2, 5, 10, 20 };
             PointPerDiv_LogMag = new double[5] { 1, 2, 5, 10, 20 };
             PointPerDiv_Smith = new double[4] { 3, 6, 9, 18 };

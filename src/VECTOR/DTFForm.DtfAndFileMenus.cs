@@ -480,11 +480,11 @@ namespace VECTOR
                     CurrentMenu.EnterFunction = SetDielectric;
                     CurrentMenu.KnobFunction = SetDielectricIncr;
 
-                    if (PageDieletric < 1 || PageDieletric > TotPageDieletric)
+                    if (PageDielectric < 1 || PageDielectric > TotPageDielectric)
                     {
-                        PageDieletric = 1;
+                        PageDielectric = 1;
                     }
-                    LoadMenuDieletric(1);
+                    LoadMenuDielectric(1);
                     break;
 
                 case 2:
@@ -578,61 +578,61 @@ namespace VECTOR
             return 0;
         }
 
-        private void LoadMenuDieletric(int SelectedParameter)
+        private void LoadMenuDielectric(int SelectedParameter)
         {
             labelMM.Text = "DIELETRIC MODE";
 
             int TmpSelectedTrace = TraceSelected - 1;
 
             string cableName1;
-            if ((PageDieletric - 1) * 3 < NCable)
+            if ((PageDielectric - 1) * 3 < NCable)
             {
-                cableName1 = CABLENAME[(PageDieletric - 1) * 3];
+                cableName1 = CABLENAME[(PageDielectric - 1) * 3];
             }
             else
             {
                 cableName1 = "";
             }
             string cableName2;
-            if ((PageDieletric - 1) * 3 + 1 < NCable)
+            if ((PageDielectric - 1) * 3 + 1 < NCable)
             {
-                cableName2 = CABLENAME[(PageDieletric - 1) * 3 + 1];
+                cableName2 = CABLENAME[(PageDielectric - 1) * 3 + 1];
             }
             else
             {
                 cableName2 = "";
             }
             string cableName3;
-            if ((PageDieletric - 1) * 3 + 2 < NCable)
+            if ((PageDielectric - 1) * 3 + 2 < NCable)
             {
-                cableName3 = CABLENAME[(PageDieletric - 1) * 3 + 2];
+                cableName3 = CABLENAME[(PageDielectric - 1) * 3 + 2];
             }
             else
             {
                 cableName3 = "";
             }
             string cableName1_value;
-            if ((PageDieletric - 1) * 3 < NCable)
+            if ((PageDielectric - 1) * 3 < NCable)
             {
-                cableName1_value = CABLEVAL[(PageDieletric - 1) * 3].ToString("0.###");
+                cableName1_value = CABLEVAL[(PageDielectric - 1) * 3].ToString("0.###");
             }
             else
             {
                 cableName1_value = "";
             }
             string cableName2_value;
-            if ((PageDieletric - 1) * 3 + 1 < NCable)
+            if ((PageDielectric - 1) * 3 + 1 < NCable)
             {
-                cableName2_value = CABLEVAL[(PageDieletric - 1) * 3 + 1].ToString("0.###");
+                cableName2_value = CABLEVAL[(PageDielectric - 1) * 3 + 1].ToString("0.###");
             }
             else
             {
                 cableName2_value = "";
             }
             string cableName3_value;
-            if ((PageDieletric - 1) * 3 + 2 < NCable)
+            if ((PageDielectric - 1) * 3 + 2 < NCable)
             {
-                cableName3_value = CABLEVAL[(PageDieletric - 1) * 3 + 2].ToString("0.###");
+                cableName3_value = CABLEVAL[(PageDielectric - 1) * 3 + 2].ToString("0.###");
             }
             else
             {
@@ -650,27 +650,27 @@ namespace VECTOR
                                     cableName3,
                                     cableName3_value,
                                     "- Dielectric -",
-                                    PageDieletric + "/" + TotPageDieletric.ToString(),
+                                    PageDielectric + "/" + TotPageDielectric.ToString(),
                                     "- Back -",
                                     "",
-                                    MenuDieletricButton,
-                                    MenuDieletricButton,
-                                    MenuDieletricButton,
-                                    MenuDieletricButton,
-                                    MenuDieletricButton,
-                                    MenuDieletricButton,
+                                    MenuDielectricButton,
+                                    MenuDielectricButton,
+                                    MenuDielectricButton,
+                                    MenuDielectricButton,
+                                    MenuDielectricButton,
+                                    MenuDielectricButton,
                                     Fnull, Fnull, Fnull, Fnull, Fnull, DtfParamUp2, DtfParamDown2, Fnull, Fnull, Fnull);
 
             LoadMenu(CurrentMenu);
-            MenuDieletricButton(SelectedParameter);
+            MenuDielectricButton(SelectedParameter);
             SelectedMenu = MenuList.DTF;
 
             ClearButtonUnderline();
 
-            SetButtonUnderline(Convert.ToInt32((TraceDieletricVector[TmpSelectedTrace])) + 1);
+            SetButtonUnderline(Convert.ToInt32((TraceDielectricVector[TmpSelectedTrace])) + 1);
         }
 
-        private int MenuDieletricButton(int SelectedParameter)
+        private int MenuDielectricButton(int SelectedParameter)
         {
             int TmpSelectedTrace = TraceSelected - 1;
 
@@ -687,13 +687,13 @@ namespace VECTOR
                     CurrentMenu.KnobFunction = SetDielectricIncr;
 
                     SetButtonUnderline(SelectedParameter);
-                    TraceDieletricVector[TmpSelectedTrace] = 0;
+                    TraceDielectricVector[TmpSelectedTrace] = 0;
                     break;
 
                 case 2:
-                    if ((PageDieletric - 1) * 3 < NCable)
+                    if ((PageDielectric - 1) * 3 < NCable)
                     {
-                        Dielectric.UiVal = CABLEVAL[(PageDieletric - 1) * 3];
+                        Dielectric.UiVal = CABLEVAL[(PageDielectric - 1) * 3];
                         lblParamName.Text = STR__DIELECTRIC;
                         txtParamEdit.Text = string.Format(STR_FMT__DIELECTRIC,
                                                      Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
@@ -702,7 +702,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 1;
+                        TraceDielectricVector[TmpSelectedTrace] = 1;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -710,9 +710,9 @@ namespace VECTOR
                     break;
 
                 case 3:
-                    if ((PageDieletric - 1) * 3 + 1 < NCable)
+                    if ((PageDielectric - 1) * 3 + 1 < NCable)
                     {
-                        Dielectric.UiVal = CABLEVAL[(PageDieletric - 1) * 3 + 1];
+                        Dielectric.UiVal = CABLEVAL[(PageDielectric - 1) * 3 + 1];
                         lblParamName.Text = STR__DIELECTRIC;
                         txtParamEdit.Text = string.Format(STR_FMT__DIELECTRIC,
                                                      Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
@@ -721,7 +721,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 2;
+                        TraceDielectricVector[TmpSelectedTrace] = 2;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -729,9 +729,9 @@ namespace VECTOR
                     break;
 
                 case 4:
-                    if ((PageDieletric - 1) * 3 + 2 < NCable)
+                    if ((PageDielectric - 1) * 3 + 2 < NCable)
                     {
-                        Dielectric.UiVal = CABLEVAL[(PageDieletric - 1) * 3 + 2];
+                        Dielectric.UiVal = CABLEVAL[(PageDielectric - 1) * 3 + 2];
                         lblParamName.Text = STR__DIELECTRIC;
                         txtParamEdit.Text = string.Format(STR_FMT__DIELECTRIC,
                                                      Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
@@ -740,7 +740,7 @@ namespace VECTOR
                         CurrentMenu.EnterFunction = Fnull;
                         CurrentMenu.KnobFunction = Fnull;
 
-                        TraceDieletricVector[TmpSelectedTrace] = 3;
+                        TraceDielectricVector[TmpSelectedTrace] = 3;
 
                         SetButtonUnderline(SelectedParameter);
                     }
@@ -748,13 +748,13 @@ namespace VECTOR
                     break;
 
                 case 5:
-                    PageDieletric++;
-                    if (PageDieletric > TotPageDieletric)
+                    PageDielectric++;
+                    if (PageDielectric > TotPageDielectric)
                     {
-                        PageDieletric = 1;
+                        PageDielectric = 1;
                     }
 
-                    LoadMenuDieletric(0);
+                    LoadMenuDielectric(0);
                     break;
 
                 case 6:

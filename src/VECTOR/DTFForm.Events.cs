@@ -212,19 +212,19 @@ namespace VECTOR
             return curva;
         }
 
-        #region dieletric
+        #region dielectric
 
-        void LoadDieletrics(bool retry = true)
+        void LoadDielectrics(bool retry = true)
         {
             string oneString;
 
             String FolderString_UFD = DeviceInfoHw.FolderPath;
-            String traceFileString = Path.Combine(FolderString_UFD, "Dieletric.xml");
+            String dielectricFilePath = Path.Combine(FolderString_UFD, "Dieletric.xml");
 
             try
             {
-                Xmlconfig DieletricPar = new Xmlconfig(traceFileString, false);
-                NCable = DieletricPar.Settings["NCABLE"].intValue;
+                Xmlconfig DielectricPar = new Xmlconfig(dielectricFilePath, false);
+                NCable = DielectricPar.Settings["NCABLE"].intValue;
                 CABLENAME = new string[NCable];
                 CABLEVAL = new Double[NCable];
 
@@ -232,35 +232,35 @@ namespace VECTOR
                 {
                     //AclParamNames
                     oneString = "CABLE" + i.ToString();
-                    CABLENAME[i] = DieletricPar.Settings[oneString].Value;
+                    CABLENAME[i] = DielectricPar.Settings[oneString].Value;
                     //AclParamVals
                     oneString = "VF" + i.ToString();
-                    CABLEVAL[i] = DieletricPar.Settings[oneString].floatValue;
+                    CABLEVAL[i] = DielectricPar.Settings[oneString].floatValue;
                 }
 
-                TotPageDieletric = NCable / 3 + 1;
+                TotPageDielectric = NCable / 3 + 1;
             }
 
             catch (Exception)
             {
-                if (retry) { SaveDieletrics(); LoadDieletrics(false); }
+                if (retry) { SaveDielectrics(); LoadDielectrics(false); }
             }
         }
 
-        void SaveDieletrics()
+        void SaveDielectrics()
         {
             String FolderString_UFD = DeviceInfoHw.FolderPath;
-            String traceFileString = Path.Combine(FolderString_UFD, "Dieletric.xml");
+            String dielectricFilePath = Path.Combine(FolderString_UFD, "Dieletric.xml");
 
             try
             {
-                Xmlconfig DieletricPar = new Xmlconfig(traceFileString, true);
+                Xmlconfig DielectricPar = new Xmlconfig(dielectricFilePath, true);
 
-                DieletricPar.Settings["NCABLE"].intValue = 1;
-                DieletricPar.Settings["CABLE0"].Value = "RG-58";
-                DieletricPar.Settings["VF0"].floatValue = (float)0.66;
+                DielectricPar.Settings["NCABLE"].intValue = 1;
+                DielectricPar.Settings["CABLE0"].Value = "RG-58";
+                DielectricPar.Settings["VF0"].floatValue = (float)0.66;
 
-                DieletricPar.Save(traceFileString);
+                DielectricPar.Save(dielectricFilePath);
             }
             catch (Exception ex)
             {
@@ -405,7 +405,7 @@ namespace VECTOR
             CreateMarkers();
             SetScaleDefaultParameter();
             TraceSelected = 1;
-            LoadDieletrics();
+            LoadDielectrics();
 			
 			LoadForm.SetLblMsg(DeviceInfoHw.NameProduct, "Start UI Management", DeviceInfoHw.Company);
             //

@@ -371,8 +371,8 @@ namespace VECTOR
         private Thread KnobThread;
         private bool RunKnobThread;
         private DoubleParameter StepKnobRatio;
-        private int PageDieletric;
-        private int TotPageDieletric;
+        private int PageDielectric;
+        private int TotPageDielectric;
         private int NCable;
         private string[] CABLENAME;
         private double[] CABLEVAL;
@@ -382,7 +382,7 @@ namespace VECTOR
         private TraceFormat[] TraceFormatVector;
         private TraceDisplayMode[] TraceDisplayModeVector;
         private TraceAdvOption[] TraceAdvOptionVector;
-        private int[] TraceDieletricVector;
+        private int[] TraceDielectricVector;
         private bool UICalibMode;
         private bool HWCalibMode;
         private TraceState[] OldTraceStateVector;
