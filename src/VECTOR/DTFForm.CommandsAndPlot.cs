@@ -536,27 +536,27 @@ namespace VECTOR
 
 
 
-            int[] touse = new int[4];
-            touse[0] = GetTraceMeasId(TraceFormatVector[0]);
-            touse[1] = GetTraceMeasId(TraceFormatVector[1]);
-            touse[2] = GetTraceMeasId(TraceFormatVector[2]);
-            touse[3] = GetTraceMeasId(TraceFormatVector[3]);
+            int[] traceMeasIds = new int[4];
+            traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
+            traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
+            traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
+            traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
 
-            double rl0 = RefLevel[touse[0], 0].UiVal;
-            double rp0 = RefPosition[touse[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[touse[0]][PointPerDivIdx[touse[0], 0].UiVal];
+            double rl0 = RefLevel[traceMeasIds[0], 0].UiVal;
+            double rp0 = RefPosition[traceMeasIds[0], 0].UiVal;
+            double ppd0 = PointPerDivPreset[traceMeasIds[0]][PointPerDivIdx[traceMeasIds[0], 0].UiVal];
 
-            double rl1 = RefLevel[touse[1], 1].UiVal;
-            double rp1 = RefPosition[touse[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[touse[1]][PointPerDivIdx[touse[1], 1].UiVal];
+            double rl1 = RefLevel[traceMeasIds[1], 1].UiVal;
+            double rp1 = RefPosition[traceMeasIds[1], 1].UiVal;
+            double ppd1 = PointPerDivPreset[traceMeasIds[1]][PointPerDivIdx[traceMeasIds[1], 1].UiVal];
 
-            double rl2 = RefLevel[touse[2], 2].UiVal;
-            double rp2 = RefPosition[touse[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[touse[2]][PointPerDivIdx[touse[2], 2].UiVal];
+            double rl2 = RefLevel[traceMeasIds[2], 2].UiVal;
+            double rp2 = RefPosition[traceMeasIds[2], 2].UiVal;
+            double ppd2 = PointPerDivPreset[traceMeasIds[2]][PointPerDivIdx[traceMeasIds[2], 2].UiVal];
 
-            double rl3 = RefLevel[touse[3], 3].UiVal;
-            double rp3 = RefPosition[touse[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[touse[3]][PointPerDivIdx[touse[3], 3].UiVal];
+            double rl3 = RefLevel[traceMeasIds[3], 3].UiVal;
+            double rp3 = RefPosition[traceMeasIds[3], 3].UiVal;
+            double ppd3 = PointPerDivPreset[traceMeasIds[3]][PointPerDivIdx[traceMeasIds[3], 3].UiVal];
 
 
 
@@ -570,15 +570,15 @@ namespace VECTOR
 
             for (var k = 0; k < 4; k++)
             {
-                plotter1.RefLevel[k] = RefLevel[touse[k], k].UiVal;
+                plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
             for (var k = 0; k < 4; k++)
             {
-                plotter1.PointPerDiv[k] = PointPerDivPreset[touse[k]][PointPerDivIdx[touse[k], k].UiVal];
+                plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
             for (var k = 0; k < 4; k++)
             {
-                plotter1.RefPosition[k] = RefPosition[touse[k], k].UiVal;
+                plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 
@@ -644,27 +644,27 @@ namespace VECTOR
 
 
 
-            int[] touse = new int[4];
-            touse[0] = GetTraceMeasId(TraceFormatVector[0]);
-            touse[1] = GetTraceMeasId(TraceFormatVector[1]);
-            touse[2] = GetTraceMeasId(TraceFormatVector[2]);
-            touse[3] = GetTraceMeasId(TraceFormatVector[3]);
+            int[] traceMeasIds = new int[4];
+            traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
+            traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
+            traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
+            traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
 
-            double rl0 = RefLevel[touse[0], 0].UiVal;
-            double rp0 = RefPosition[touse[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[touse[0]][PointPerDivIdx[touse[0], 0].UiVal];
+            double rl0 = RefLevel[traceMeasIds[0], 0].UiVal;
+            double rp0 = RefPosition[traceMeasIds[0], 0].UiVal;
+            double ppd0 = PointPerDivPreset[traceMeasIds[0]][PointPerDivIdx[traceMeasIds[0], 0].UiVal];
 
-            double rl1 = RefLevel[touse[1], 1].UiVal;
-            double rp1 = RefPosition[touse[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[touse[1]][PointPerDivIdx[touse[1], 1].UiVal];
+            double rl1 = RefLevel[traceMeasIds[1], 1].UiVal;
+            double rp1 = RefPosition[traceMeasIds[1], 1].UiVal;
+            double ppd1 = PointPerDivPreset[traceMeasIds[1]][PointPerDivIdx[traceMeasIds[1], 1].UiVal];
 
-            double rl2 = RefLevel[touse[2], 2].UiVal;
-            double rp2 = RefPosition[touse[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[touse[2]][PointPerDivIdx[touse[2], 2].UiVal];
+            double rl2 = RefLevel[traceMeasIds[2], 2].UiVal;
+            double rp2 = RefPosition[traceMeasIds[2], 2].UiVal;
+            double ppd2 = PointPerDivPreset[traceMeasIds[2]][PointPerDivIdx[traceMeasIds[2], 2].UiVal];
 
-            double rl3 = RefLevel[touse[3], 3].UiVal;
-            double rp3 = RefPosition[touse[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[touse[3]][PointPerDivIdx[touse[3], 3].UiVal];
+            double rl3 = RefLevel[traceMeasIds[3], 3].UiVal;
+            double rp3 = RefPosition[traceMeasIds[3], 3].UiVal;
+            double ppd3 = PointPerDivPreset[traceMeasIds[3]][PointPerDivIdx[traceMeasIds[3], 3].UiVal];
 
 
 
@@ -678,15 +678,15 @@ namespace VECTOR
 
             for (var k = 0; k < 4; k++)
             {
-                plotter1.RefLevel[k] = RefLevel[touse[k], k].UiVal;
+                plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
             for (var k = 0; k < 4; k++)
             {
-                plotter1.PointPerDiv[k] = PointPerDivPreset[touse[k]][PointPerDivIdx[touse[k], k].UiVal];
+                plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
             for (var k = 0; k < 4; k++)
             {
-                plotter1.RefPosition[k] = RefPosition[touse[k], k].UiVal;
+                plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 

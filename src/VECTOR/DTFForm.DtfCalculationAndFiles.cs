@@ -789,7 +789,7 @@ namespace VECTOR
         private void GenerateGraphics(String ImgPath)
         {
             int height = this.plotter1.BorderTop;
-            int weight = this.plotter1.Width;
+            int width = this.plotter1.Width;
             int height2 = this.plotter1.Height;
             PloterColorInfo ColorBackup = BackupColorInfo(this.plotter1);
             bool DisplayReferenceMarkers = this.plotter1.DisplayRefMarkers;
@@ -828,7 +828,7 @@ namespace VECTOR
             finally
             {
                 this.plotter1.BorderTop = height;
-                this.plotter1.Width = weight;
+                this.plotter1.Width = width;
                 this.plotter1.Height = height2;
                 this.plotter1.DisplayRefMarkers = DisplayReferenceMarkers;
                 this.plotter1.DisplayTraceLegend = DisplayLeyenda;

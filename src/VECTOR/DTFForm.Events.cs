@@ -603,16 +603,16 @@ namespace VECTOR
         {
             Int32 remainingCapacity = 0;
             bool flagACconnected = false;
-            bool flagChargingCharging = false;
+            bool flagOnBattery = false;
             int ret = int.MinValue;
             GetCpuLoad();
             if (IsBatteryDevHandleOpened)
             {
-                ret = ReadBatteryInfos(ref flagChargingCharging, ref remainingCapacity, ref flagACconnected, ref shutdownPC);
+                ret = ReadBatteryInfos(ref flagOnBattery, ref remainingCapacity, ref flagACconnected, ref shutdownPC);
             }
             if (ret == 0)
             {
-                GestioneBatt(flagChargingCharging, remainingCapacity, flagACconnected);
+                GestioneBatt(flagOnBattery, remainingCapacity, flagACconnected);
                 if (shutdownPC)
                 {
                     SoftClose();

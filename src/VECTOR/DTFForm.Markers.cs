@@ -322,11 +322,11 @@ namespace VECTOR
         {
             int presetCount = GetPresetCount();
             string defaultName = string.Format("Preset_{0}", presetCount.ToString("0000"));
-            PresetNameForm PresetETDdialog = new PresetNameForm(DefaultPresetDir, defaultName);
-            PresetETDdialog.SetPosition(new Point(Width / 2 - PresetETDdialog.Width / 2, Height / 2 - PresetETDdialog.Height / 2));
-            if (PresetETDdialog.ShowDialog() == DialogResult.OK)
+            PresetNameForm presetNameDialog = new PresetNameForm(DefaultPresetDir, defaultName);
+            presetNameDialog.SetPosition(new Point(Width / 2 - presetNameDialog.Width / 2, Height / 2 - presetNameDialog.Height / 2));
+            if (presetNameDialog.ShowDialog() == DialogResult.OK)
             {
-                string fileName = Path.Combine(DefaultPresetDir, PresetETDdialog.PresetName + ".xml");
+                string fileName = Path.Combine(DefaultPresetDir, presetNameDialog.PresetName + ".xml");
                 SwSettingsSave(fileName);
             }
         }

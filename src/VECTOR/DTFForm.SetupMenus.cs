@@ -276,8 +276,8 @@ public partial class DTFForm: Form
     private void LoadMenuCalibrationS11(int SelectedParameter)
     {
         labelMM.Text = "CALIBRATION";
-        int T = 7;
-        bool Enabled = ((CalPerformedStatus & T) == T);
+        int calDoneFlag = 7;
+        bool Enabled = ((CalPerformedStatus & calDoneFlag) == calDoneFlag);
         DimmedButton(0);
         CurrentMenu = new Menu("Open", "", "Short", "", "Load", "", "Reset", "", Enabled ? "Done":"", "",
             "- Back -", "",
@@ -385,13 +385,13 @@ public partial class DTFForm: Form
     private void LoadMenuFactoryCalibrationS11(int SelectedParameter)
     {
         labelMM.Text = "FACTORY CAL";
-        int T = 7;
-        bool cal = ((CalPerformedStatus & T) == T);
+        int calDoneFlag = 7;
+        bool cal = ((CalPerformedStatus & calDoneFlag) == calDoneFlag);
         string Enabled = (cal) ? "Done" : "";
         string Factory = (cal) ? "Factory" : "";
-		string s = CalibrationS11Enabled ? "Disable" : "Enable";
+		string btnTxt = CalibrationS11Enabled ? "Disable" : "Enable";
         DimmedButton(0);
-        CurrentMenu = new Menu("Open", "Factory", "Short", "Factory", "Load", "Factory", s, "", Enabled, Factory,
+        CurrentMenu = new Menu("Open", "Factory", "Short", "Factory", "Load", "Factory", btnTxt, "", Enabled, Factory,
             "- Back -", "",
             MenuFactoryCalibrationS11Button, MenuFactoryCalibrationS11Button, MenuFactoryCalibrationS11Button, MenuFactoryCalibrationS11Button, MenuFactoryCalibrationS11Button, MenuFactoryCalibrationS11Button,
             Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull);
@@ -450,9 +450,9 @@ public partial class DTFForm: Form
         bool cal = ((CalPerformedStatus & 8) == 8);
         string Enabled = (cal) ? "Done" : "";
         string Factory = (cal) ? "Factory" : "";
-		string s = CalibrationS21Enabled ? "Disable" : "Enable";
+		string btnTxt = CalibrationS21Enabled ? "Disable" : "Enable";
         DimmedButton(0);
-        CurrentMenu = new Menu("Through", "Factory", "", "", "", "", s, "", Enabled, Factory,
+        CurrentMenu = new Menu("Through", "Factory", "", "", "", "", btnTxt, "", Enabled, Factory,
             "- Back -", "",
             MenuFactoryCalibrationS21Button, MenuFactoryCalibrationS21Button, MenuFactoryCalibrationS21Button, MenuFactoryCalibrationS21Button, MenuFactoryCalibrationS21Button, MenuFactoryCalibrationS21Button,
             Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull);

@@ -106,10 +106,10 @@ namespace VECTOR
 
         void OpenAlcCalibration()
         {
-            AlcCalibration u = new AlcCalibration(SetAlcCalibrationPoint
+            AlcCalibration alcCalibration = new AlcCalibration(SetAlcCalibrationPoint
                                                         , DeviceInfoHw.Company
                                                         , DeviceInfoHw.NameProduct);
-            u.ShowDialog();
+            alcCalibration.ShowDialog();
             ForceSendSweepTable = true;
         }
 

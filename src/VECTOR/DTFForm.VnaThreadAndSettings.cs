@@ -415,11 +415,11 @@ namespace VECTOR
                 /*<..SETUP..>*/
                 for (int i = 0; i < 4; i++)
                 {       //i is as for TraceState []
-                    string MkModulation = "";
+                    string MkSettingName = "";
                     for (int j = 0; j < 8; j++)
                     {	//j is 0 to 7 for the Marker number
-                        MkModulation = string.Format("MK{0}{1}", i, j);
-                        LoadMkStatusFromString(pConfig.Settings["DTF"]["SETUP"][MkModulation].Value, i, j);
+                        MkSettingName = string.Format("MK{0}{1}", i, j);
+                        LoadMkStatusFromString(pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value, i, j);
                     }
                 }
 
@@ -536,11 +536,11 @@ namespace VECTOR
 
                 for (int i = 0; i < 4; i++)
                 {       //i is as TraceState []
-                    string MkModulation = "";
+                    string MkSettingName = "";
                     for (int j = 0; j < 8; j++)
                     {	//j is 0 to 7 for the 8 available Markers
-                        MkModulation = string.Format("MK{0}{1}", i, j);
-                        pConfig.Settings["DTF"]["SETUP"][MkModulation].Value = GenerateMkStatusString(i, j);
+                        MkSettingName = string.Format("MK{0}{1}", i, j);
+                        pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value = GenerateMkStatusString(i, j);
                     }
                 }
                 pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue = UIResfreshTime.UiVal;
