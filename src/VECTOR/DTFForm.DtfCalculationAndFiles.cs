@@ -788,9 +788,9 @@ namespace VECTOR
 
         private void GenerateGraphics(String ImgPath)
         {
-            int height = this.plotter1.BorderTop;
+            int borderTop = this.plotter1.BorderTop;
             int width = this.plotter1.Width;
-            int height2 = this.plotter1.Height;
+            int height = this.plotter1.Height;
             PloterColorInfo ColorBackup = BackupColorInfo(this.plotter1);
             bool DisplayReferenceMarkers = this.plotter1.DisplayRefMarkers;
             bool DisplayLeyenda = this.plotter1.DisplayTraceLegend;
@@ -827,9 +827,9 @@ namespace VECTOR
             }
             finally
             {
-                this.plotter1.BorderTop = height;
+                this.plotter1.BorderTop = borderTop;
                 this.plotter1.Width = width;
-                this.plotter1.Height = height2;
+                this.plotter1.Height = height;
                 this.plotter1.DisplayRefMarkers = DisplayReferenceMarkers;
                 this.plotter1.DisplayTraceLegend = DisplayLeyenda;
                 this.plotter1.DisplayDateTime = DisplayShowDateTime;

@@ -747,7 +747,7 @@ namespace VECTOR
         }
         #endregion
         //
-        #region marker endori
+        #region marker menus
         void LoadMenuNormalMarker_1()
         {
             labelMM.Text = "MARKER";

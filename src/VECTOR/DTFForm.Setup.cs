@@ -375,20 +375,20 @@ namespace VECTOR
         private int SetUITime(double coeff)
         {            
             string StrNum = "";
-            int UIResfreshTimeInMilisec = 0;
+            int UIRefreshTimeInMilisec = 0;
 
             if (ExtractNumFromString(txtParamEdit.Text, out StrNum))
             {                
                 try
                 {
-                    UIResfreshTimeInMilisec = int.Parse(StrNum, System.Globalization.NumberStyles.AllowThousands);
+                    UIRefreshTimeInMilisec = int.Parse(StrNum, System.Globalization.NumberStyles.AllowThousands);
                 }
                 catch (Exception ex)
                 {
                     LoadMenuSetup2Cb(LBL_LOAD_SETUP2_NORMAL);
                     return 0;
                 }
-                UIResfreshTime.UiVal = UIResfreshTimeInMilisec;
+                UIResfreshTime.UiVal = UIRefreshTimeInMilisec;
             }
             
             LoadMenuSetup2Cb(LBL_LOAD_SETUP2_UI_TIME);
