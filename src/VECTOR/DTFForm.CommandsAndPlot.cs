@@ -37,7 +37,7 @@ namespace VECTOR
 
             if (UseHW)
             {
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(StatusPars.CommandSetNo, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_RESET_FLG_CAL_TERM, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -71,7 +71,7 @@ namespace VECTOR
             if (UseHW)
             {
                 int BufferSize = 0;
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_SAVE_PRESET_CALIB, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_SAVE_PRES_CALIB, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -105,7 +105,7 @@ namespace VECTOR
             if (UseHW)
             {
                 int BufferSize = 0;
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_LOAD_PRESET_CALIB, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_LOAD_PRES_CALIB, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -127,7 +127,7 @@ namespace VECTOR
             try
             {
 
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_GET_MIN_MEAS_TIME, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_GET_MIN_MEAS_TIME, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }

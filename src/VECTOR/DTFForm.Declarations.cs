@@ -41,18 +41,6 @@ namespace VECTOR
 
         private enum MeasurementSetupStatus { CW_DBG_FLG = MEAS_STATUS_MASK_CWDBG }
 
-        private static class StatusPars
-        {
-            public const int CommandSetNo = CMD_RESET_FLG_CAL_TERM;
-        }
-
-        private static class ProgramOptions
-        {
-            public const int CMD_SAVE_PRESET_CALIB = CMD_SAVE_PRES_CALIB;
-            public const int CMD_LOAD_PRESET_CALIB = CMD_LOAD_PRES_CALIB;
-            public const int CMD_GET_MIN_MEAS_TIME = DTFForm.CMD_GET_MIN_MEAS_TIME;
-        }
-
         private delegate void GestBattDel(bool batt, int lev, bool charge);
         private delegate void PlotDel();
         private delegate void ReloadMenuDel(int val);
