@@ -542,22 +542,6 @@ namespace VECTOR
             traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
             traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
 
-            double rl0 = RefLevel[traceMeasIds[0], 0].UiVal;
-            double rp0 = RefPosition[traceMeasIds[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[traceMeasIds[0]][PointPerDivIdx[traceMeasIds[0], 0].UiVal];
-
-            double rl1 = RefLevel[traceMeasIds[1], 1].UiVal;
-            double rp1 = RefPosition[traceMeasIds[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[traceMeasIds[1]][PointPerDivIdx[traceMeasIds[1], 1].UiVal];
-
-            double rl2 = RefLevel[traceMeasIds[2], 2].UiVal;
-            double rp2 = RefPosition[traceMeasIds[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[traceMeasIds[2]][PointPerDivIdx[traceMeasIds[2], 2].UiVal];
-
-            double rl3 = RefLevel[traceMeasIds[3], 3].UiVal;
-            double rp3 = RefPosition[traceMeasIds[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[traceMeasIds[3]][PointPerDivIdx[traceMeasIds[3], 3].UiVal];
-
 
 
             plotter1.RefLevel = new double[4];
@@ -649,22 +633,6 @@ namespace VECTOR
             traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
             traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
             traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
-
-            double rl0 = RefLevel[traceMeasIds[0], 0].UiVal;
-            double rp0 = RefPosition[traceMeasIds[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[traceMeasIds[0]][PointPerDivIdx[traceMeasIds[0], 0].UiVal];
-
-            double rl1 = RefLevel[traceMeasIds[1], 1].UiVal;
-            double rp1 = RefPosition[traceMeasIds[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[traceMeasIds[1]][PointPerDivIdx[traceMeasIds[1], 1].UiVal];
-
-            double rl2 = RefLevel[traceMeasIds[2], 2].UiVal;
-            double rp2 = RefPosition[traceMeasIds[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[traceMeasIds[2]][PointPerDivIdx[traceMeasIds[2], 2].UiVal];
-
-            double rl3 = RefLevel[traceMeasIds[3], 3].UiVal;
-            double rp3 = RefPosition[traceMeasIds[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[traceMeasIds[3]][PointPerDivIdx[traceMeasIds[3], 3].UiVal];
 
 
 

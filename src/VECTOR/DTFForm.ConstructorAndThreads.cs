@@ -103,7 +103,7 @@ namespace VECTOR
             Icon = icon;
             label1.Location = new Point(pictureBox2.Location.X + pictureBox2.Size.Width + 5, 448);
             label1.Text = DeviceInfoHw.NameProduct;
-            pictureBox2.BackgroundImage = (Image)logo;
+            pictureBox2.BackgroundImage = logo;
         }
 
         public DTFForm()

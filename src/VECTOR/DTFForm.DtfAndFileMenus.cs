@@ -667,7 +667,7 @@ namespace VECTOR
 
             ClearButtonUnderline();
 
-            SetButtonUnderline(Convert.ToInt32((TraceDielectricVector[TmpSelectedTrace])) + 1);
+            SetButtonUnderline(TraceDielectricVector[TmpSelectedTrace] + 1);
         }
 
         private int MenuDielectricButton(int SelectedParameter)
@@ -808,7 +808,7 @@ namespace VECTOR
 			}
 			else
 			{
-				Range.SetIncrPreset(Incr, Convert.ToInt32(1));
+				Range.SetIncrPreset(Incr, 1);
 			}
 			Range.UiVal = Math.Round(Range.UiVal, 2, MidpointRounding.AwayFromZero);
 			CheckRange();

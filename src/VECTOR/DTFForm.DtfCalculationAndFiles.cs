@@ -308,18 +308,18 @@ namespace VECTOR
 
         void DTF_SpanToRange(double freqSpan, int npoints, double dielectric_c, out double rangem, out double resm)
         {
-            double valueT = 0.5 * (((double)npoints - 1.0) / freqSpan);
+            double valueT = 0.5 * ((npoints - 1.0) / freqSpan);
             double valueR = valueT * lightSpeed * dielectric_c;
             rangem = valueR;
-            resm = valueR / ((double)npoints - 1.0);
+            resm = valueR / (npoints - 1.0);
         }
 
         void DTF_RangeToSpan(double rangem, int npoints, double dielectric_c, out double freqSpan, out double resm)
         {
             double valueT = rangem / (lightSpeed * dielectric_c);
-            double valueR = 0.5 * (((double)npoints - 1.0) / valueT);
+            double valueR = 0.5 * ((npoints - 1.0) / valueT);
             freqSpan = valueR;
-            resm = rangem / ((double)npoints - 1.0);
+            resm = rangem / (npoints - 1.0);
         }
 
         int DTF_Calculation(int winType, float[] ampDb, float[] phaseDeg, out double[] pwrSpectrumDb, bool msgBoxFlag)
@@ -868,10 +868,10 @@ namespace VECTOR
             plotter.DataDrawColorVector[1] = Color.Red;
             plotter.DataDrawColorVector[2] = Color.Green;
             plotter.DataDrawColorVector[3] = Color.Fuchsia;
-            plotter1.RefDrawColorVector[0] = Color.FromArgb((int)(plotter.DataDrawColorVector[0].R / 2), (int)(plotter.DataDrawColorVector[0].G / 2), (int)(plotter.DataDrawColorVector[0].B / 2));
-            plotter1.RefDrawColorVector[1] = Color.FromArgb((int)(plotter.DataDrawColorVector[1].R / 2), (int)(plotter.DataDrawColorVector[1].G / 2), (int)(plotter.DataDrawColorVector[1].B / 2));
-            plotter1.RefDrawColorVector[2] = Color.FromArgb((int)(plotter.DataDrawColorVector[2].R / 2), (int)(plotter.DataDrawColorVector[2].G / 2), (int)(plotter.DataDrawColorVector[2].B / 2));
-            plotter1.RefDrawColorVector[3] = Color.FromArgb((int)(plotter.DataDrawColorVector[3].R / 2), (int)(plotter.DataDrawColorVector[3].G / 2), (int)(plotter.DataDrawColorVector[3].B / 2));
+            plotter1.RefDrawColorVector[0] = Color.FromArgb(plotter.DataDrawColorVector[0].R / 2, plotter.DataDrawColorVector[0].G / 2, plotter.DataDrawColorVector[0].B / 2);
+            plotter1.RefDrawColorVector[1] = Color.FromArgb(plotter.DataDrawColorVector[1].R / 2, plotter.DataDrawColorVector[1].G / 2, plotter.DataDrawColorVector[1].B / 2);
+            plotter1.RefDrawColorVector[2] = Color.FromArgb(plotter.DataDrawColorVector[2].R / 2, plotter.DataDrawColorVector[2].G / 2, plotter.DataDrawColorVector[2].B / 2);
+            plotter1.RefDrawColorVector[3] = Color.FromArgb(plotter.DataDrawColorVector[3].R / 2, plotter.DataDrawColorVector[3].G / 2, plotter.DataDrawColorVector[3].B / 2);
             plotter.NoteColor = Color.Black;
         }
 

@@ -18,17 +18,17 @@ namespace VECTOR
             //
             int TraceMeasType = GetTraceMeasId(TraceFormatVector[i]);
             //
-            if (!Enum.IsDefined(typeof(TraceState), (TraceState)TraceStateVector[i]))
+            if (!Enum.IsDefined(typeof(TraceState), TraceStateVector[i]))
             {
                 TraceStateVector[i] = TraceState.OFF;
             }
             //
-            if (!Enum.IsDefined(typeof(TraceMeas), (TraceMeas)TraceMeasVector[i]))
+            if (!Enum.IsDefined(typeof(TraceMeas), TraceMeasVector[i]))
             {
                 TraceMeasVector[i] = TraceMeas.Unassigned;
             }
             //
-            if (!Enum.IsDefined(typeof(TraceFormat), (TraceFormat)TraceFormatVector[i]))
+            if (!Enum.IsDefined(typeof(TraceFormat), TraceFormatVector[i]))
             {
                 TraceFormatVector[i] = TraceFormat.Unassigned;
             }
@@ -159,9 +159,8 @@ namespace VECTOR
                         TmpStr = TmpStr + curva[i].Imag.ToString() + ";";
                     }
                 }
-                catch (SystemException e)
+                catch (SystemException)
                 {
-                    string mess = e.Message;
                     return "";
                 }
             }
@@ -203,9 +202,8 @@ namespace VECTOR
                     }
                 }
             }
-            catch (SystemException e)
+            catch (SystemException)
             {
-                string mess = e.Message;
                 return null;
             }
             if (loadError) return null;

@@ -136,8 +136,7 @@ namespace VECTOR
 
         private int PowerParamUp(double coeff)
         {
-            int m = SelectedButton;
-            switch (m)
+            switch (SelectedButton)
             {
                 case 1:
                     SetPowerLevelIncr(IncrDirection.Up, 1);
@@ -153,8 +152,7 @@ namespace VECTOR
 
         private int PowerParamDw(double coeff)
         {
-            int m = SelectedButton;
-            switch (m)
+            switch (SelectedButton)
             {
                 case 1:
                     SetPowerLevelIncr(IncrDirection.Down, 1);
@@ -608,7 +606,7 @@ namespace VECTOR
 
         private int SetMkFreqIncr(IncrDirection IncrDir, double IncrCount)
         {
-            int Npoints = (int)SweepPointN.UiVal;
+            int Npoints = SweepPointN.UiVal;
             switch (DtfMode)
             {
                 case DTFMode.FromFile:

@@ -292,7 +292,7 @@ namespace VECTOR
             SelectedMenu = MenuList.TRACE;
             LoadMenu(CurrentMenu);
             ClearButtonUnderline();
-            SetButtonUnderline(Convert.ToInt32(SelectedParameter + 1));
+            SetButtonUnderline(SelectedParameter + 1);
             lblParamName.Text = "";
             txtParamEdit.Text = "";
             lblParamName.Focus();
@@ -399,7 +399,7 @@ namespace VECTOR
             if (CwDbgFlg)
             {
                 tmpMeasStat |= (int)(MeasurementSetupStatus.CW_DBG_FLG);
-                tmpMeasStat |= (int)(CwStopPointIdx.UiVal << 8);
+                tmpMeasStat |= (CwStopPointIdx.UiVal << 8);
             }
             MeasurementConfig = tmpMeasStat;
 
@@ -757,7 +757,6 @@ namespace VECTOR
 
                 case 2:
                     int currTrace = TraceSelected - 1;
-                    int traceMeasAllowedStatus = GetTraceMeasId(TraceFormatVector[currTrace]);
 
                     lblParamName.Text = "Ref. Position";
                     txtParamEdit.Text = string.Format("{0}", FormatRefPos(currTrace));
@@ -818,7 +817,7 @@ namespace VECTOR
         private string FormatSweepTime()
         {
             string sweepstr = "";
-            sweepstr = string.Format("{0}ms", (object)SweepTime.UiVal.ToString("###,##0.######"));
+            sweepstr = string.Format("{0}ms", SweepTime.UiVal.ToString("###,##0.######"));
 
             return sweepstr;
         }

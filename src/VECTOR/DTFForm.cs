@@ -535,7 +535,7 @@ namespace VECTOR
         private static double RadianToDegree(float angle)
         {
             double degree = 0;
-            degree = (double)angle * (180d / Math.PI);    // Mag(rad) * 180/PI = Mag(deg)
+            degree = angle * (180d / Math.PI);    // Mag(rad) * 180/PI = Mag(deg)
             return degree;
         }
 
@@ -544,7 +544,7 @@ namespace VECTOR
             double resDb = 0.0;
             try
             {
-                resDb = 20 * Math.Log10((double)LinMag);
+                resDb = 20 * Math.Log10(LinMag);
             }
             catch (Exception)
             {
@@ -921,7 +921,7 @@ namespace VECTOR
                 int j = 0, discIdx = 0;
                 for (i = 0; i < SweepPointN.UiVal - 1; i++)
                 {
-                    tmp[j] = Convert.ToUInt32(fa[i]);
+                    tmp[j] = fa[i];
                     j++;
                     for (int k = discIdx; k < CalibDiscFrequencies.Length; k++)
                     {
@@ -987,7 +987,7 @@ namespace VECTOR
                 int j = 0, discIdx = 0;
                 for (i = 0; i < numberOfPointsFromFile - 1; i++)
                 {
-                    tmp[j] = Convert.ToUInt32(fa[i]);
+                    tmp[j] = fa[i];
                     j++;
                     for (int k = discIdx; k < CalibDiscFrequencies.Length; k++)
                     {
