@@ -126,7 +126,7 @@ namespace VECTOR
             PointPerDiv_Delay = new double[4] { 1, 2, 5, 10 };
             PointPerDiv_Polar = new double[4] { 3, 6, 9, 18 };
             PointPerDiv_LinMag = new double[4] { 1, 2, 5, 10 };
-            PointPerDiv_SWR = new double[8] { MinFreq, .2, .5, 1, 2, 5, 10, 20 };
+            PointPerDiv_SWR = new double[8] { .1, .2, .5, 1, 2, 5, 10, 20 };
             PointPerDivPreset = new List<double[]>();
             PointPerDivIdx = new IntParameter[8, NumOfTrace]{// DeviceValue, MinVal, StepN, MaxVal, MinStepResolution, MaxStepResolution, StepResolution
             { new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1)/*Unassigned PointPerDiv*/ },
@@ -139,14 +139,14 @@ namespace VECTOR
             { new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1)/*SWR PointPerDiv*/ }
             };
             RefLevel = new DoubleParameter[8, NumOfTrace]{//Value, MinVal, Resolution, MaxVal, MinVal(MAG), MaxStepResolution, MinAbscissa
-            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq)/*Unassigned RefLevel*/ },
-            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq)/*Log Mag RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Smith RefLevel*/ },
-            { new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq)/*Phase RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Delay RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Polar RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*LinMag RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq)/*SWR RefLevel*/ }
+            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Unassigned RefLevel*/ },
+            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Log Mag RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Smith RefLevel*/ },
+            { new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1)/*Phase RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Delay RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Polar RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*LinMag RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1)/*SWR RefLevel*/ }
             };
             RefPosition = new DoubleParameter[8, NumOfTrace]{
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Unassigned RefLevel*/ },
@@ -158,9 +158,9 @@ namespace VECTOR
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*LinMag RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*SWR RefLevel*/ }
             };
-            FreqIncrStepPresets = new double[28] { MinimumSpan, 0.000002, 0.000005, 0.00001, 0.00002, 0.00005, 0.0001, 0.0002, 0.0005, MinDielectric, 0.002, 0.005, MinRange, 0.02, 0.05, MinFreq, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, RefLevelSwrMax, 500, 1000 };
+            FreqIncrStepPresets = new double[28] { 0.000001, 0.000002, 0.000005, 0.00001, 0.00002, 0.00005, 0.0001, 0.0002, 0.0005, 0.001, 0.002, 0.005, 0.01, 0.02, 0.05, 0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000 };
             SweepPointNumberPreset = new int[4] { 201, SweepPointNDefault, 801, 1001 };
-            FilterBwPreset = new int[17] { 100, 200, 300, 500, 700, SweepTimeDefault, 1500, 2000, 3000, 5000, 7000, 10000, 20000, 50000, 75000, 100000, 150000 };
+            FilterBwPreset = new int[17] { 100, 200, 300, 500, 700, 1000, 1500, 2000, 3000, 5000, 7000, 10000, 20000, 50000, 75000, 100000, 150000 };
             FilterBwPresetStr = new string[17] { "100Hz", "200Hz", "300Hz", "500Hz", "700Hz", "1kHz", "1.5kHz", "2kHz", "3kHz", "5kHz", "7kHz", "10kHz", "20kHz", "50kHz", "75kHz", "100kHz", "150kHz" };
             BwFilterIdx = new IntParameter(0, 0, 1, 16, 0, 1, 1);
             MinMeasTimeVector = new int[0];
@@ -176,7 +176,7 @@ namespace VECTOR
             UserCalS21 = new UserCalibration();
             UIResfreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
             EnableDTFalgorithm = true;
-            RangeIncrStepPresets = new double[15] { MinRange, 0.02, 0.05, MinFreq, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, RefLevelSwrMax, 500 };
+            RangeIncrStepPresets = new double[15] { 0.01, 0.02, 0.05, 0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, 200, 500 };
             meterResolution = 1.0;
             meterResolutionFromFile = 1.0;
             numberOfPointsFromFile = 201;
@@ -209,11 +209,11 @@ namespace VECTOR
             PointPerDivPreset.Add(PointPerDiv_LinMag);
             PointPerDivPreset.Add(PointPerDiv_SWR);
 
-            StartFrequency = new DoubleParameter(1, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, MinFreq, 2999.9, MinimumSpan, FreqIncrStepPresets);
-            Dielectric = new DoubleParameter(DefaultDielectric, 0, MinFreq, MaxDielectric, MinDielectric, 1, MinDielectric);
+            StartFrequency = new DoubleParameter(1, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
+            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 0.1, 2999.9, MinimumSpan, FreqIncrStepPresets);
+            Dielectric = new DoubleParameter(DefaultDielectric, 0, 0.1, MaxDielectric, MinDielectric, 1, 0.001);
             Range = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
             RangeFromFile = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
             Window = new IntParameter(0, -1, 1, dtfWindowLen - 1, 0, 1, 1);
@@ -226,7 +226,7 @@ namespace VECTOR
 
             SweepPointN = new IntParameter(SweepPointNDefault, 0, 1, 1001, 1, 1, 1);
             SweepPointNumberIdx = new IntParameter(1, 0, 1, SweepPointNumberPreset.Length - 1, 0, 1, 1);
-            CwStopPointIdx = new UshortParameter((ushort)DEFAULT_MAX_OUTPUT_POWER_ATTENUATION, (ushort)0, (ushort)1, (ushort)SweepTimeDefault, (ushort)0, (ushort)100, (ushort)1);
+            CwStopPointIdx = new UshortParameter(50, 0, 1, 1000, 0, 100, 1);
             DefaultPrintScreenDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Printscreen");
             DefaultTraceDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Trace");
             DefaultReportDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Report");

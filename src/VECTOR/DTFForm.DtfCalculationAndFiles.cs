@@ -801,7 +801,7 @@ namespace VECTOR
             EVRIVEX_FastPlotterControl printPlotter = new EVRIVEX_FastPlotterControl();
             printPlotter = this.plotter1;
 
-            printPlotter.BorderTop = DEFAULT_MAX_OUTPUT_POWER_ATTENUATION;
+            printPlotter.BorderTop = 50;
             printPlotter.Width = 1024;
             printPlotter.Height = 768;
             printPlotter.DisplayRefMarkers = true;
@@ -917,7 +917,7 @@ namespace VECTOR
 
                 while (flagGlobalMeasBusy_VnaThread) //Wait for VNA thread fisnish
                 {
-                    Thread.Sleep(MeasPointTimeDefault);
+                    Thread.Sleep(25);
                 }
                 flagGlobalMeasBusy_SaveTrace = true;
                 float[] measTemp = new float[GlobalMeasData.Length];

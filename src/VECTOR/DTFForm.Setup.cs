@@ -76,7 +76,7 @@ namespace VECTOR
         //==============================================================================
         private void CheckAndSetSweepTime()
         {
-            int SweepTimeInMilisec = SweepPointN.UiVal * MinMeasTimeVector[BwFilterIdx.UiVal] / SweepTimeDefault;
+            int SweepTimeInMilisec = SweepPointN.UiVal * MinMeasTimeVector[BwFilterIdx.UiVal] / 1000;
 
             if (SweepTime.UiVal <= SweepTimeInMilisec)
             {
@@ -88,12 +88,12 @@ namespace VECTOR
             if (SweepTime.UiVal >= SweepTimeMax)
             {
                 SweepTime.UiVal = SweepTimeMax;
-                MeasPointTime.UiVal = SweepTime.UiVal * SweepTimeDefault / SweepPointN.UiVal;
+                MeasPointTime.UiVal = SweepTime.UiVal * 1000 / SweepPointN.UiVal;
 
                 return;
             }
 
-            MeasPointTime.UiVal = SweepTime.UiVal * SweepTimeDefault / SweepPointN.UiVal;
+            MeasPointTime.UiVal = SweepTime.UiVal * 1000 / SweepPointN.UiVal;
             return;
         }
 
@@ -112,13 +112,13 @@ namespace VECTOR
         //==============================================================================
         private void ReCalcSweepTime()
         {
-            SweepTime.UiVal = MeasPointTime.UiVal * SweepPointN.UiVal / SweepTimeDefault;
+            SweepTime.UiVal = MeasPointTime.UiVal * SweepPointN.UiVal / 1000;
         }
 
         //==============================================================================
         private void ReCalcMeasPointTime()
         {
-            MeasPointTime.UiVal = SweepTime.UiVal *  SweepTimeDefault / SweepPointN.UiVal;
+            MeasPointTime.UiVal = SweepTime.UiVal *  1000 / SweepPointN.UiVal;
         }
 
         //==============================================================================
@@ -227,9 +227,9 @@ namespace VECTOR
             double SweepTimeD = 0;
             double divider = 0;
 
-            if (coeff == MinimumSpan)
+            if (coeff == 0.000001)
                 divider = 1;
-            else if (coeff == MinDielectric)
+            else if (coeff == 0.001)
                 divider = 1000;
             else if (coeff == 1000)
                 divider = 1;
@@ -267,10 +267,10 @@ namespace VECTOR
             double MeasTimeD = 0;
             double divider;
 
-            if (coeff == MinimumSpan)
+            if (coeff == 0.000001)
                 divider = 1000;
-            else if (coeff == MinDielectric)
-                divider = freqDivisor;
+            else if (coeff == 0.001)
+                divider = 1000000;
             else if (coeff == 1000)
                 divider = 1;
             else
