@@ -209,19 +209,19 @@ namespace VECTOR
             PointPerDivPreset.Add(PointPerDiv_LinMag);
             PointPerDivPreset.Add(PointPerDiv_SWR);
 
-            StartFrequency = new DoubleParameter(1, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 0.1, 3000, MinFreq, FreqIncrStepPresets);
+            StartFrequency = new DoubleParameter(StartFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
             FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 0.1, 2999.9, MinimumSpan, FreqIncrStepPresets);
             Dielectric = new DoubleParameter(DefaultDielectric, 0, 0.1, MaxDielectric, MinDielectric, 1, 0.001);
-            Range = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
-            RangeFromFile = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
-            Window = new IntParameter(0, -1, 1, dtfWindowLen - 1, 0, 1, 1);
-            StartFrequencyFromFile = 1;
-            StopFrequencyFromFile = 3000;
+            Range = new DoubleParameter(DefaultRange, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
+            RangeFromFile = new DoubleParameter(DefaultRange, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
+            Window = new IntParameter(DefaultWindow, -1, 1, dtfWindowLen - 1, 0, 1, 1);
+            StartFrequencyFromFile = StartFrequencyFromFileDefault;
+            StopFrequencyFromFile = StopFrequencyFromFileDefault;
             CenterFrequencyFromFile = 3000;
             FrequencySpanFromFile = FrequencySpanFromFileDefault;
-            SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, 10, 100, 1);
+            SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, SweepTimeMin, 100, 1);
             MeasPointTime = new IntParameter(MeasPointTimeDefault, MeasPointTimeDefault, 10, 1000000, 1, 100000, 1);
 
             SweepPointN = new IntParameter(SweepPointNDefault, 0, 1, 1001, 1, 1, 1);

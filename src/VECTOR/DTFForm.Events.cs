@@ -46,29 +46,29 @@ namespace VECTOR
             //
             if (TraceFormatVector[i] == TraceFormat.LogMag)
             {
-                if (RefLevel[TraceMeasType, i].UiVal < RefLevelDbMin || RefLevel[TraceMeasType, i].UiVal > 100.0)
+                if (RefLevel[TraceMeasType, i].UiVal < RefLevelDbMin || RefLevel[TraceMeasType, i].UiVal > RefLevelDbMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             if (TraceFormatVector[i] == TraceFormat.Phase)
             {
                 if (RefLevel[TraceMeasType, i].UiVal < RefLevelDegMin || RefLevel[TraceMeasType, i].UiVal > RefLevelDegMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             if (TraceFormatVector[i] == TraceFormat.SWR)
             {
-                if (RefLevel[TraceMeasType, i].UiVal < 0.0 || RefLevel[TraceMeasType, i].UiVal > RefLevelSwrMax)
+                if (RefLevel[TraceMeasType, i].UiVal < RefLevelSwrMin || RefLevel[TraceMeasType, i].UiVal > RefLevelSwrMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             //
-            if (RefPosition[TraceMeasType, i].UiVal < 0.0 || RefPosition[TraceMeasType, i].UiVal > 10.0)
+            if (RefPosition[TraceMeasType, i].UiVal < RefPositionMin || RefPosition[TraceMeasType, i].UiVal > RefPositionMax)
             {
-                RefPosition[TraceMeasType, i].UiVal = 10.0;
+                RefPosition[TraceMeasType, i].UiVal = RefPositionDefault;
             }
             //
             if (TraceFormatVector[i] == TraceFormat.LogMag)
@@ -256,7 +256,7 @@ namespace VECTOR
 
                 DielectricPar.Settings["NCABLE"].intValue = 1;
                 DielectricPar.Settings["CABLE0"].Value = "RG-58";
-                DielectricPar.Settings["VF0"].floatValue = (float)0.66;
+                DielectricPar.Settings["VF0"].floatValue = (float)DefaultDielectric;
 
                 DielectricPar.Save(dielectricFilePath);
             }

@@ -71,7 +71,7 @@ namespace VECTOR
                             {
                                 case TraceFormat.LogMag:
                                 case TraceFormat.Phase:
-                                    valAmpli = string.Format("{0}{1}", marker.OrdinateValue.Real.ToString("+##0.00;-##0.00;+##0.00"), marker.OrdinateUnit);
+                                    valAmpli = string.Format("{0}{1}", marker.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), marker.OrdinateUnit);
                                     break;
                             }
                             TraceMkVector.Add(new MarkerReportDTF((i == 0), (i == 1), (i == 2), (i == 3), m, f, val, valAmpli));
@@ -188,14 +188,14 @@ namespace VECTOR
             if (StartFrequency.UiVal >= StopFrequency.UiVal)
             {
                 double tempStop = StartFrequency.UiVal + MinimumSpan;
-                if (tempStop <= 3000)
+                if (tempStop <= MaxFreq)
                 {
                     StopFrequency.UiVal = tempStop;
                 }
                 else
                 {
                     StartFrequency.UiVal = 2999.999999;
-                    StopFrequency.UiVal = 3000;
+                    StopFrequency.UiVal = MaxFreq;
                 }
             }
             if (StartFrequency.UiVal < MinFreq)
@@ -219,9 +219,9 @@ namespace VECTOR
                     StopFrequency.UiVal = MinFreq + 0.000001;
                 }
             }
-            if (StopFrequency.UiVal > 3000)
+            if (StopFrequency.UiVal > MaxFreq)
             {
-                StopFrequency.UiVal = 3000;
+                StopFrequency.UiVal = MaxFreq;
             }
         }
 
@@ -232,18 +232,18 @@ namespace VECTOR
                 CenterFrequency.UiVal = MinFreq + 0.000001;
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if (CenterFrequency.UiVal >= 3000)
+            if (CenterFrequency.UiVal >= MaxFreq)
             {
                 CenterFrequency.UiVal = 2999.999999;
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
             if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
             {
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > 3000)
+            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             {
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
         }
 
@@ -257,9 +257,9 @@ namespace VECTOR
             {
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > 3000)
+            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             {
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
         }
 
@@ -774,7 +774,7 @@ namespace VECTOR
         private static string FormatMkMeasString(double val, string UnitsVal)
         {
             string resStr = "";
-            resStr = val.ToString("+##0.00;-##0.00;+##0.00");
+            resStr = val.ToString(AMPL_FORMAT_MARKER);
             resStr += UnitsVal;
             return resStr;
         }

@@ -19,14 +19,14 @@ namespace VECTOR
             {
                 case TraceFormat.LogMag:
                     limitMin = RefLevelDbMin;
-                    limitMax = 100;
+                    limitMax = RefLevelDbMax;
                     break;
                 case TraceFormat.Phase:
                     limitMin = RefLevelDegMin;
                     limitMax = RefLevelDegMax;
                     break;
                 case TraceFormat.SWR:
-                    limitMin = 0;
+                    limitMin = RefLevelSwrMin;
                     limitMax = RefLevelSwrMax;
                     break;
                 case TraceFormat.Smith:
@@ -49,11 +49,11 @@ namespace VECTOR
         {
             int traceMeasId = GetTraceMeasId(TraceFormatVector[traceIndex]);
 
-            if (RefPosition[traceMeasId, traceIndex].UiVal < 0)
-                RefPosition[traceMeasId, traceIndex].UiVal = 0;
+            if (RefPosition[traceMeasId, traceIndex].UiVal < RefPositionMin)
+                RefPosition[traceMeasId, traceIndex].UiVal = RefPositionMin;
 
-            if (RefPosition[traceMeasId, traceIndex].UiVal > 10)
-                RefPosition[traceMeasId, traceIndex].UiVal = 10;
+            if (RefPosition[traceMeasId, traceIndex].UiVal > RefPositionMax)
+                RefPosition[traceMeasId, traceIndex].UiVal = RefPositionMax;
         }
 
         //==============================================================================
@@ -94,14 +94,14 @@ namespace VECTOR
             for (int i = 0; i < 4; i++)
             {
                 traceMeasId = GetTraceMeasId(TraceFormat.LogMag);
-                RefLevel[traceMeasId, i].UiVal = 0;                
-                RefPosition[traceMeasId, i].UiVal = 10;
-                PointPerDivIdx[traceMeasId, i].UiVal = 3;
+                RefLevel[traceMeasId, i].UiVal = RefLevelDefault;                
+                RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
+                PointPerDivIdx[traceMeasId, i].UiVal = PointPerDivIdx_dB_Default;
 
                 traceMeasId = GetTraceMeasId(TraceFormat.Phase);
-                RefLevel[traceMeasId, i].UiVal = 0;
-                RefPosition[traceMeasId, i].UiVal = 10;
-                PointPerDivIdx[traceMeasId, i].UiVal = 3;
+                RefLevel[traceMeasId, i].UiVal = RefLevelDefault;
+                RefPosition[traceMeasId, i].UiVal = RefPositionDefault;
+                PointPerDivIdx[traceMeasId, i].UiVal = PointPerDivIdx_Deg_Default;
             }
 
         }
@@ -114,23 +114,23 @@ namespace VECTOR
             switch (TraceFormatVector[traceIndex])
             {
                 case TraceFormat.LogMag:
-                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_dB_Default;
                     break;
                 case TraceFormat.Phase:
-                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_Deg_Default;
                     break;
                 case TraceFormat.SWR:
-                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = 0;
+                    PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_SWR_Default;
                     break;
                 case TraceFormat.Smith:
                     break;
             }
 
             if (TraceFormatVector[traceIndex] == TraceFormat.LogMag)
-                PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+                PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_dB_Default;
 
             if (TraceFormatVector[traceIndex] == TraceFormat.Phase)
-                PointPerDivIdx[traceMeasId, traceIndex].UiVal = 3;
+                PointPerDivIdx[traceMeasId, traceIndex].UiVal = PointPerDivIdx_Deg_Default;
         }
 
         //==============================================================================
@@ -138,7 +138,7 @@ namespace VECTOR
         {
             int traceMeasId = GetTraceMeasId(TraceFormatVector[traceIndex]);
 
-            RefLevel[traceMeasId, traceIndex].UiVal = 0;                
+            RefLevel[traceMeasId, traceIndex].UiVal = RefLevelDefault;                
         }
 
         //==============================================================================
@@ -146,7 +146,7 @@ namespace VECTOR
         {
             int traceMeasId = GetTraceMeasId(TraceFormatVector[traceIndex]);
 
-            RefPosition[traceMeasId, traceIndex].UiVal = 5;
+            RefPosition[traceMeasId, traceIndex].UiVal = RefPositionForCalibrationDefault;
         }
 
         //==============================================================================
@@ -154,7 +154,7 @@ namespace VECTOR
         {
             int traceMeasId = GetTraceMeasId(TraceFormatVector[traceIndex]);
 
-            RefPosition[traceMeasId, traceIndex].UiVal = 10;
+            RefPosition[traceMeasId, traceIndex].UiVal = RefPositionDefault;
         }
     
 

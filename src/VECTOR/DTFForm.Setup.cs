@@ -614,9 +614,9 @@ namespace VECTOR
         {
             ActivateTraceForCalib(TraceMeas.S11);
 
-            UpdateStartCalParamS11(0x01, 0x01, 0x01);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_OPEN);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x01;
+            CalPerformedStatus |= CAL_OPEN_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
@@ -626,9 +626,9 @@ namespace VECTOR
         {
             ActivateTraceForCalib(TraceMeas.S11);
 
-            UpdateStartCalParamS11(0x01, 0x01, 0x02);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_SHORT);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x02;
+            CalPerformedStatus |= CAL_SHORT_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
@@ -638,9 +638,9 @@ namespace VECTOR
         {
             ActivateTraceForCalib(TraceMeas.S11);
 
-            UpdateStartCalParamS11(0x01, 0x01, 0x03);
+            UpdateStartCalParamS11(CAL_3TERMS, MEAS_STATUS_MASK_S11, CAL_3TERMS_LOAD);
             StartCalFlagS11 = true;
-            CalPerformedStatus |= 0x04;
+            CalPerformedStatus |= CAL_LOAD_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
@@ -670,7 +670,7 @@ namespace VECTOR
             {
                 // perform cal
 
-                UpdateStartCalParamS11(0x03, 0x01, 0x00);
+                UpdateStartCalParamS11(CAL_DONE, MEAS_STATUS_MASK_S11, 0x00);
                 StartCalFlagS11 = true;
 
                 plotter1.CalStatusS11 = CalibrationStatus.Cal;
@@ -690,7 +690,7 @@ namespace VECTOR
             if ((CalPerformedStatus & calDoneFlag) == calDoneFlag)
             {
                 // activate factory cal
-                UpdateStartCalParamS11(0x02, 0x01, 0x0);
+                UpdateStartCalParamS11(CAL_DONE_FACTORY, MEAS_STATUS_MASK_S11, 0x0);
                 StartCalFlagS11 = true;
 
                 plotter1.CalStatusS11 = CalibrationStatus.Uncal;
@@ -714,9 +714,9 @@ namespace VECTOR
         {
             ActivateTraceForCalib(TraceMeas.S21);
 
-            UpdateStartCalParamS21(0x01, 0x02, 0x04);
+            UpdateStartCalParamS21(CAL_3TERMS, MEAS_STATUS_MASK_S21, CAL_3TERMS_THROUGH);
             StartCalFlagS21 = true;
-            CalPerformedStatus |= 0x08;
+            CalPerformedStatus |= CAL_THROUGH_OK;
             lblCalibration.Visible = true;
             plotter1.RedrawGrid();
         }
@@ -724,7 +724,7 @@ namespace VECTOR
         //==============================================================================
         private void ResetCalS21()
         {
-            CalPerformedStatus &= ~0x08;
+            CalPerformedStatus &= ~CAL_THROUGH_OK;
             plotter1.CalStatusS21 = CalibrationStatus.Uncal;
             ForceSendSweepTable = true;
             plotter1.RedrawGrid();
@@ -740,11 +740,11 @@ namespace VECTOR
         //==============================================================================
         private void DoneCalS21()
         {
-            if((CalPerformedStatus & 0x08) == 0x08)
+            if((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK)
             {
                 // perform cal
 
-                UpdateStartCalParamS21(0x03, 0x02, 0x00);
+                UpdateStartCalParamS21(CAL_DONE, MEAS_STATUS_MASK_S21, 0x00);
                 StartCalFlagS21 = true;
 
                 plotter1.CalStatusS21 = CalibrationStatus.Cal;

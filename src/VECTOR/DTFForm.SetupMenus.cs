@@ -335,7 +335,7 @@ public partial class DTFForm: Form
     private void LoadMenuCalibrationS21(int SelectedParameter)
     {
         labelMM.Text = "CALIBRATION";
-        bool Enabled = ((CalPerformedStatus & 8) == 8);
+        bool Enabled = ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK);
         DimmedButton(0);
         CurrentMenu = new Menu("Through", "", "", "", "", "", "Reset", "", Enabled ? "Done":"", "",
             "- Back -", "",
@@ -447,7 +447,7 @@ public partial class DTFForm: Form
     private void LoadMenuFactoryCalibrationS21(int SelectedParameter)
     {
         labelMM.Text = "FACTORY CAL";
-        bool cal = ((CalPerformedStatus & 8) == 8);
+        bool cal = ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK);
         string Enabled = (cal) ? "Done" : "";
         string Factory = (cal) ? "Factory" : "";
 		string btnTxt = CalibrationS21Enabled ? "Disable" : "Enable";

@@ -19,9 +19,9 @@ namespace VECTOR
         
         void DoneCalFactoryS21()
         {
-            if ((CalPerformedStatus & 8) == 8)
+            if ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK)
             {
-                UpdateStartCalParamS21(2, 2, 0);
+                UpdateStartCalParamS21(CAL_DONE_FACTORY, MEAS_STATUS_MASK_S21, 0);
                 StartCalFlagS21 = true;
                 plotter1.CalStatusS21 = CalibrationStatus.Uncal;
 

@@ -228,9 +228,9 @@ namespace VECTOR
                         }
                     }
 
-                    if ((status1 & 1) == 1)
+                    if ((status1 & VNA_STAUS_CAL_TERM_FLG) == VNA_STAUS_CAL_TERM_FLG)
                     {   // The calibration is done, we can reset the soft trigger
-                        CmdResetStatus(1);
+                        CmdResetStatus(VNA_STAUS_CAL_TERM_FLG);
                         SetLblVisibleCb(lblCalibration, false);
                         UICalibMode = false;
                     }
@@ -741,13 +741,13 @@ namespace VECTOR
             if ((TraceSelected <= 0) || (TraceSelected >= 4))
                 TraceSelected = 1;
 
-            if ((StartFrequency.UiVal < MinFreq) || (StartFrequency.UiVal > 3e3))
-                StartFrequency.UiVal = 1;
-            if ((StopFrequency.UiVal < MinFreq) || (StopFrequency.UiVal > 3e3))
+            if ((StartFrequency.UiVal < MinFreq) || (StartFrequency.UiVal > MaxFreq))
+                StartFrequency.UiVal = StartFrequencyDefault;
+            if ((StopFrequency.UiVal < MinFreq) || (StopFrequency.UiVal > MaxFreq))
                 StopFrequency.UiVal = StopFrequencyDefault;
             if (StartFrequency.UiVal >= StopFrequency.UiVal)
             {
-                StartFrequency.UiVal = 1;
+                StartFrequency.UiVal = StartFrequencyDefault;
                 StopFrequency.UiVal = StopFrequencyDefault;
             }
 
@@ -759,7 +759,7 @@ namespace VECTOR
             if ((BwFilterIdx.UiVal < 0) || (BwFilterIdx.UiVal >= FilterBwPreset.Length))
                 BwFilterIdx.UiVal = 0;
 
-            if ((SweepPointN.UiVal < 11) || (SweepPointN.UiVal > SweepPointNMax))
+            if ((SweepPointN.UiVal < SweepPointNMin) || (SweepPointN.UiVal > SweepPointNMax))
                 SweepPointN.UiVal = SweepPointNDefault;
 
             CheckDielectric();

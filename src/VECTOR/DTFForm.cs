@@ -1117,7 +1117,7 @@ namespace VECTOR
                     retVal = -1;
                 }
 
-            if ((StartCalParam & 3) == 3 || (StartCalParam & 2) == 2)
+            if ((StartCalParam & CAL_DONE) == CAL_DONE || (StartCalParam & CAL_DONE_FACTORY) == CAL_DONE_FACTORY)
             {
                 ForceSendSweepTable = true;
             }
