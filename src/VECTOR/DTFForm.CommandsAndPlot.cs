@@ -536,7 +536,7 @@ namespace VECTOR
 
 
 
-            int[] traceMeasIds = new int[4];
+            int[] traceMeasIds = new int[NumOfTrace];
             traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
             traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
             traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
@@ -544,32 +544,32 @@ namespace VECTOR
 
 
 
-            plotter1.RefLevel = new double[4];
-            plotter1.PointPerDiv = new double[4];
-            plotter1.RefPosition = new double[4];
+            plotter1.RefLevel = new double[NumOfTrace];
+            plotter1.PointPerDiv = new double[NumOfTrace];
+            plotter1.RefPosition = new double[NumOfTrace];
 
 
 
 
 
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 
-           Array.Copy(TraceStateVector, plotter1.TraceStatusVector, 4);
-            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
-            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, 4);
-            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, 4);
+           Array.Copy(TraceStateVector, plotter1.TraceStatusVector, NumOfTrace);
+            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, NumOfTrace);
+            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, NumOfTrace);
+            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, NumOfTrace);
 
             for (var k = 0; k < TraceStateVector.Length; k++)
             {
@@ -628,7 +628,7 @@ namespace VECTOR
 
 
 
-            int[] traceMeasIds = new int[4];
+            int[] traceMeasIds = new int[NumOfTrace];
             traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
             traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
             traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
@@ -636,32 +636,32 @@ namespace VECTOR
 
 
 
-            plotter1.RefLevel = new double[4];
-            plotter1.PointPerDiv = new double[4];
-            plotter1.RefPosition = new double[4];
+            plotter1.RefLevel = new double[NumOfTrace];
+            plotter1.PointPerDiv = new double[NumOfTrace];
+            plotter1.RefPosition = new double[NumOfTrace];
 
 
 
 
 
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
                 plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 
-            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, 4);
-            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
-            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, 4);
-            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, 4);
+            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, NumOfTrace);
+            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, NumOfTrace);
+            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, NumOfTrace);
+            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, NumOfTrace);
 
             for (var k = 0; k < TraceStateVector.Length; k++)
             {

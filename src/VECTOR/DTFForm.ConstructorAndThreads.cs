@@ -113,11 +113,11 @@ namespace VECTOR
             DeviceInfoHw = new DeviceInfoHwClass();            
             NewInstrumentModeId = 5;
             StepKnobRatio = new DoubleParameter(10, 0, 1, 100, 1, 1, 1);
-            TraceStateVector = new TraceState[4];
-            TraceMeasVector = new TraceMeas[4];
-            TraceFormatVector = new TraceFormat[4];
-            TraceDisplayModeVector = new TraceDisplayMode[4];
-            TraceAdvOptionVector = new TraceAdvOption[4];
+            TraceStateVector = new TraceState[NumOfTrace];
+            TraceMeasVector = new TraceMeas[NumOfTrace];
+            TraceFormatVector = new TraceFormat[NumOfTrace];
+            TraceDisplayModeVector = new TraceDisplayMode[NumOfTrace];
+            TraceAdvOptionVector = new TraceAdvOption[NumOfTrace];
             TraceDielectricVector = new int[15];
             PointPerDiv_Unassigned = new double[5] { 1, 2, 5, 10, 20 };
             PointPerDiv_LogMag = new double[5] { 1, 2, 5, 10, 20 };
@@ -128,7 +128,7 @@ namespace VECTOR
             PointPerDiv_LinMag = new double[4] { 1, 2, 5, 10 };
             PointPerDiv_SWR = new double[8] { .1, .2, .5, 1, 2, 5, 10, 20 };
             PointPerDivPreset = new List<double[]>();
-            PointPerDivIdx = new IntParameter[8, NumOfTrace]{// DeviceValue, MinVal, StepN, MaxVal, MinStepResolution, MaxStepResolution, StepResolution
+            PointPerDivIdx = new IntParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{// DeviceValue, MinVal, StepN, MaxVal, MinStepResolution, MaxStepResolution, StepResolution
             { new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1)/*Unassigned PointPerDiv*/ },
             { new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1)/*Log Mag PointPerDiv*/ },
             { new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1)/*Smith PointPerDiv*/ },
@@ -138,7 +138,7 @@ namespace VECTOR
             { new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1)/*LinMag PointPerDiv*/ },
             { new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1)/*SWR PointPerDiv*/ }
             };
-            RefLevel = new DoubleParameter[8, NumOfTrace]{//Value, MinVal, Resolution, MaxVal, MinVal(MAG), MaxStepResolution, MinAbscissa
+            RefLevel = new DoubleParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{//Value, MinVal, Resolution, MaxVal, MinVal(MAG), MaxStepResolution, MinAbscissa
             { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Unassigned RefLevel*/ },
             { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Log Mag RefLevel*/ },
             { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Smith RefLevel*/ },
@@ -148,7 +148,7 @@ namespace VECTOR
             { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*LinMag RefLevel*/ },
             { new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1)/*SWR RefLevel*/ }
             };
-            RefPosition = new DoubleParameter[8, NumOfTrace]{
+            RefPosition = new DoubleParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Unassigned RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Log Mag RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Smith RefLevel*/ },
@@ -169,7 +169,7 @@ namespace VECTOR
             OperatorName = "name";
             Site = "site";
             SelectedButton_Old = 1;
-            markers = new Marker[NumOfTrace, 8];
+            markers = new Marker[NumOfTrace, MARKER_PER_TRACE];
             OutputPowerAttenuation = new IntParameter(0, -50, 1, DEFAULT_MAX_OUTPUT_POWER_ATTENUATION, 0, 10, 1);
             OutputPower = new IntParameter(0, OUTPUT_POWER_MIN, 1, OUTPUT_POWER_MAX, OUTPUT_POWER_MIN + OUTPUT_POWER_MAX, 10, 1);
             UserCalS11 = new UserCalibration();
@@ -360,7 +360,7 @@ namespace VECTOR
             {
                 if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Enabled)
                         {
@@ -398,7 +398,7 @@ namespace VECTOR
             {
                 if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Enabled)
                         {

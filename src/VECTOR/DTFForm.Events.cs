@@ -14,7 +14,7 @@ namespace VECTOR
     {
         void CheckTraces(int i)
         {
-            if (i < 0 || i >= 4) return;
+            if (i < 0 || i >= NumOfTrace) return;
             //
             int TraceMeasType = GetTraceMeasId(TraceFormatVector[i]);
             //
@@ -102,7 +102,7 @@ namespace VECTOR
             if (TraceStateVector[TraceSelected - 1] == TraceState.OFF)
             {
                 TraceSelected = 0;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     if (TraceStateVector[i] != TraceState.OFF)
                     {
@@ -499,7 +499,7 @@ namespace VECTOR
             //
             plotter1.markers = markers;
             //
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 AssignTraceMkXlabel(i, "MHz");
                 if (this.TraceFormatVector[i] == TraceFormat.LogMag)
@@ -823,7 +823,7 @@ namespace VECTOR
         void debugFunction()
         {
             string mess = "";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 mess = mess + i.ToString() + ": ";
                 mess = mess + "enabled:" + markers[TraceSelected - 1, i].Enabled.ToString();

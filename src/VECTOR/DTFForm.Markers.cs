@@ -48,11 +48,11 @@ namespace VECTOR
         {
             // Pass marker description also
             List<MarkerReportDTF> TraceMkVector = new List<MarkerReportDTF>();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         Marker marker = markers[i, j];
 
@@ -333,9 +333,9 @@ namespace VECTOR
         #region Markers
         private void CreateMarkers()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     markers[i, j] = new Marker();
                 }
@@ -345,7 +345,7 @@ namespace VECTOR
         private string GetMarkerState(int traceNumber, int markerNumber)
         {
             string strOut = "-";
-            if (traceNumber < 4 && markerNumber < 8)
+            if (traceNumber < NumOfTrace && markerNumber < MARKER_PER_TRACE)
             {
                 if (markers[traceNumber, markerNumber].Enabled == true)
                 {
@@ -368,7 +368,7 @@ namespace VECTOR
         }
         private int GetSelectedMarker(int trace)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if (markers[trace, i].Selected == true)
                 {
@@ -379,14 +379,14 @@ namespace VECTOR
         }
         private void DeselectAllMarkers(int trace)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[trace, i].Selected = false;
             }
         }
         private void AllMkOff(int traceIndex)
         {
-            for (int imk = 0; imk < 8; imk++)
+            for (int imk = 0; imk < MARKER_PER_TRACE; imk++)
             {
                 markers[traceIndex, imk].Enabled = false;
             }
@@ -394,7 +394,7 @@ namespace VECTOR
         }
         private bool AtLeastOneMarkerEnabled(int traceIndex)
         {
-            for (int i = 0; i < 8; i += 1)
+            for (int i = 0; i < MARKER_PER_TRACE; i += 1)
             {
                 if (markers[traceIndex, i].Enabled == true)
                 {
@@ -410,7 +410,7 @@ namespace VECTOR
             {
                 return NothingFound;
             }
-            for (int i = 0; i < 8; i += 1)
+            for (int i = 0; i < MARKER_PER_TRACE; i += 1)
             {
                 if (markers[traceIndex, i].Enabled == true)
                 {
@@ -437,7 +437,7 @@ namespace VECTOR
                 markers[traceNumber, markerNumber].Selected = false;
                 DeselectAllMarkers(traceNumber);
 
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     if (j != markerNumber && markers[traceNumber, j].Enabled == true)
                     {
@@ -452,7 +452,7 @@ namespace VECTOR
                 markers[traceNumber, markerNumber].Enabled = false;
                 DeselectAllMarkers(traceNumber);
                 markers[traceNumber, markerNumber].Selected = false;
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     if (j != markerNumber && markers[traceNumber, j].Enabled == true)
                     {
@@ -508,11 +508,11 @@ namespace VECTOR
 
         private void UpdateMkFreqIdx()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         Marker mk = markers[i, j];
                         double startFreq = StartFrequency.UiVal;
@@ -654,17 +654,17 @@ namespace VECTOR
                 {
                     SelectedMarker--;
                 }
-                if (SelectedMarker > 8)
+                if (SelectedMarker > MARKER_PER_TRACE)
                 {
                     SelectedMarker = 1;
                 }
                 if (SelectedMarker < 1)
                 {
-                    SelectedMarker = 8;
+                    SelectedMarker = MARKER_PER_TRACE;
                 }
                 nrevIt++;
             }
-            while ((markers[Trace0, SelectedMarker - 1].Enabled == false) && (nrevIt < 8));
+            while ((markers[Trace0, SelectedMarker - 1].Enabled == false) && (nrevIt < MARKER_PER_TRACE));
 
             LoadMkMenuCb(SelectedMarker);
             return 0;
@@ -726,7 +726,7 @@ namespace VECTOR
 
         private void AssignTraceMkXlabel(int TraceIdx, string Xlabel)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[TraceIdx, i].AbscissaUnit = Xlabel;
             }
@@ -734,7 +734,7 @@ namespace VECTOR
 
         private void AssignTraceMkYlabel(int TraceIdx, string Ylabel, Marker.FormatTypeEnum FormatType)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[TraceIdx, i].OrdinateUnit = Ylabel;
                 markers[TraceIdx, i].FormatType = FormatType;
@@ -851,11 +851,11 @@ namespace VECTOR
 
         private void ChkActiveMkFreq()
         {
-            for (int itrace = 0; itrace < 4; itrace += 1)
+            for (int itrace = 0; itrace < NumOfTrace; itrace += 1)
             {
                 if (TraceStateVector[itrace] == TraceState.ON)
                 {
-                    for (int imk = 0; imk < 8; imk++)
+                    for (int imk = 0; imk < MARKER_PER_TRACE; imk++)
                     {
                         if (markers[itrace, imk].Enabled || markers[itrace, imk].Selected)
                         {
@@ -1032,7 +1032,7 @@ namespace VECTOR
         {
             bool standardplotReg = false;
             bool SmithplotReg = false;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {

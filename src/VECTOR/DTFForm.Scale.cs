@@ -91,7 +91,7 @@ namespace VECTOR
         {
             int traceMeasId = 0;
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 traceMeasId = GetTraceMeasId(TraceFormat.LogMag);
                 RefLevel[traceMeasId, i].UiVal = RefLevelDefault;                

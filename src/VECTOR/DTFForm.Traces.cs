@@ -41,11 +41,11 @@ namespace VECTOR
 
         void SavePreCalibrationTraceStatus()
         {
-            OldTraceStateVector = new TraceState[4];
-            OldTraceMeasVector = new TraceMeas[4];
-            OldTraceFormatVector = new TraceFormat[4];
-            OldTraceDisplayModeVector = new TraceDisplayMode[4];
-            OldTraceAdvOptionVector = new TraceAdvOption[4];
+            OldTraceStateVector = new TraceState[NumOfTrace];
+            OldTraceMeasVector = new TraceMeas[NumOfTrace];
+            OldTraceFormatVector = new TraceFormat[NumOfTrace];
+            OldTraceDisplayModeVector = new TraceDisplayMode[NumOfTrace];
+            OldTraceAdvOptionVector = new TraceAdvOption[NumOfTrace];
 
             Array.Copy(TraceStateVector, OldTraceStateVector, OldTraceStateVector.Length);
             Array.Copy(TraceMeasVector, OldTraceMeasVector, OldTraceStateVector.Length);

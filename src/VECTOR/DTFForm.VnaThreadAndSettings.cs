@@ -205,7 +205,7 @@ namespace VECTOR
                                 }
 
                                 // Markers: Update OrdinateValue and DisplayString
-                                for (int j = 0; j < 8; j++)
+                                for (int j = 0; j < MARKER_PER_TRACE; j++)
                                 {
                                     if (markers[traceIndex, j].Selected || markers[traceIndex, j].Enabled)
                                     {
@@ -247,7 +247,7 @@ namespace VECTOR
                 else //no data was available, but we still update markers if 'tracking' enabled
                 {
                     int i = 0;
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Selected || markers[i, j].Enabled)
                         {
@@ -272,7 +272,7 @@ namespace VECTOR
                                 try
                                 {
                                     BasicCplx[] inDataDemo = plotter1.YdataList[traceIndex];
-                                    for (int j = 0; j < 8; j++)
+                                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                                     {
                                         if (markers[traceIndex, j].Selected || markers[traceIndex, j].Enabled)
                                         {
@@ -379,13 +379,13 @@ namespace VECTOR
                 FrequencySpan.LoadIncrStepFromString(pConfig.Settings["DTF"]["FREQ"]["SPAN"].Value);
 
                 /*<..TRACE..>*/
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     string subPath = string.Format("TRACE{0}", (i + 1).ToString());
                     TraceStateVector[i] = pConfig.Settings["DTF"]["TRACE"][subPath]["STATE"].boolValue ? TraceState.ON : TraceState.OFF;
                     TraceMeasVector[i] = GetTraceMeasure(pConfig.Settings["DTF"]["TRACE"][subPath]["MEASURENB"].intValue);
                     TraceFormatVector[i] = GetTraceFormat(pConfig.Settings["DTF"]["TRACE"][subPath]["FORMATNB"].intValue);
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < TRACE_FORMAT_NUMBER; j++)
                     {
                         string RefLevelText = string.Format("REFLEVEL{0}", j.ToString());
                         string PositionText = string.Format("POSITION{0}", j.ToString());
@@ -413,10 +413,10 @@ namespace VECTOR
                 ReCalcSweepTime();
 
                 /*<..SETUP..>*/
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {       //i is as for TraceState []
                     string MkSettingName = "";
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {	//j is 0 to 7 for the Marker number
                         MkSettingName = string.Format("MK{0}{1}", i, j);
                         LoadMkStatusFromString(pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value, i, j);
@@ -498,13 +498,13 @@ namespace VECTOR
                 pConfig.Settings["DTF"]["FREQ"]["SPAN"].Value = FrequencySpan.GetSettingsString();
 
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     string subPath = string.Format("TRACE{0}", (i + 1).ToString());
                     pConfig.Settings["DTF"]["TRACE"][subPath]["STATE"].boolValue = TraceStateVector[i] == TraceState.ON ? true : false;
                     pConfig.Settings["DTF"]["TRACE"][subPath]["MEASURENB"].intValue = GetMeasureNumber(TraceMeasVector[i]);
                     pConfig.Settings["DTF"]["TRACE"][subPath]["FORMATNB"].intValue = GetFormatNumber(TraceFormatVector[i]);
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < TRACE_FORMAT_NUMBER; j++)
                     {
                         string RefLevelText = string.Format("REFLEVEL{0}", j.ToString());
                         string PositionText = string.Format("POSITION{0}", j.ToString());
@@ -534,10 +534,10 @@ namespace VECTOR
                 pConfig.Settings["DTF"]["SETUP"]["SWEEPPOINTS"].intValue = SweepPointN.UiVal;
                 pConfig.Settings["DTF"]["SETUP"]["MEASTIME"].intValue = MeasPointTime.UiVal;
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {       //i is as TraceState []
                     string MkSettingName = "";
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {	//j is 0 to 7 for the 8 available Markers
                         MkSettingName = string.Format("MK{0}{1}", i, j);
                         pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value = GenerateMkStatusString(i, j);
