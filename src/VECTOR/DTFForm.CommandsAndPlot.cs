@@ -586,8 +586,8 @@ namespace VECTOR
             plotter1.StopFreqString = string.Format(STR_FMT__RANGE, Range.UiVal.ToString(TO_STR__RANGE));
 
             
-            double dMHzPerDiv = Range.UiVal / plotter1.DivX;
-            plotter1.MHzPerDivString = string.Format("{0}m/div", dMHzPerDiv.ToString(TO_STR__RANGE));
+            double dMeterPerDiv = Range.UiVal / plotter1.DivX;
+            plotter1.MHzPerDivString = string.Format("{0}m/div", dMeterPerDiv.ToString(TO_STR__RANGE));
 
 
             OutputPower.UiVal = OutputPowerAtAttenuation0dB - OutputPowerAttenuation.UiVal;
@@ -678,8 +678,8 @@ namespace VECTOR
             plotter1.StopFreqString = string.Format(STR_FMT__RANGE, RangeFromFile.UiVal.ToString(TO_STR__RANGE));
 
 
-            double dMHzPerDiv = RangeFromFile.UiVal / plotter1.DivX;
-            plotter1.MHzPerDivString = string.Format("{0}m/div", dMHzPerDiv.ToString(TO_STR__RANGE));
+            double dMeterPerDiv = RangeFromFile.UiVal / plotter1.DivX;
+            plotter1.MHzPerDivString = string.Format("{0}m/div", dMeterPerDiv.ToString(TO_STR__RANGE));
 
 
             

@@ -365,11 +365,11 @@ namespace VECTOR
                         if (markers[i, j].Enabled)
                         {
                             bool outNewPointFreq = false;
-                            UInt32 CalMarker_MHz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
-                            int ArrayIdx = FindMkIdx(CalMarker_MHz, inFreqTable, SweepPointN.UiVal, ref outNewPointFreq);
+                            UInt32 CalMarker_Hz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
+                            int ArrayIdx = FindMkIdx(CalMarker_Hz, inFreqTable, SweepPointN.UiVal, ref outNewPointFreq);
                             if (outNewPointFreq)
                             {
-                                inFreqTable[ArrayIdx] = CalMarker_MHz;
+                                inFreqTable[ArrayIdx] = CalMarker_Hz;
                             }
                             markers[i, j].FreqVectorIdx.UiVal = ArrayIdx;
                             MkChanged = MkChanged || outNewPointFreq;
@@ -403,11 +403,11 @@ namespace VECTOR
                         if (markers[i, j].Enabled)
                         {
                             bool outNewPointFreq = false;
-                            UInt32 CalMarker_MHz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
-                            int ArrayIdx = FindMkIdx(CalMarker_MHz, inFreqTable, (int)numberOfPointsFromFile, ref outNewPointFreq);
+                            UInt32 CalMarker_Hz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
+                            int ArrayIdx = FindMkIdx(CalMarker_Hz, inFreqTable, (int)numberOfPointsFromFile, ref outNewPointFreq);
                             if (outNewPointFreq)
                             {
-                                inFreqTable[ArrayIdx] = CalMarker_MHz;
+                                inFreqTable[ArrayIdx] = CalMarker_Hz;
                             }
                             markers[i, j].FreqVectorIdx.UiVal = ArrayIdx;
                             MkChanged = MkChanged || outNewPointFreq;

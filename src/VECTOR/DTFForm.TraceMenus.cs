@@ -300,7 +300,7 @@ namespace VECTOR
 
         private int MenuTraceDisplayModeButton(int SelectedParameter)
         {
-            double centerFreq = 0;
+            double startDistance = 0;
             double MHzPerDiv = 0;
             SelectedButton = SelectedParameter;
             int curr_trace = TraceSelected - 1;
@@ -318,9 +318,9 @@ namespace VECTOR
                     EnableDTFalgorithm = true;
 
                     //set plotter parameter
-                    centerFreq = 0;
+                    startDistance = 0;
 
-                    plotter1.StartFreqString = string.Format(STR_FMT__RANGE, centerFreq.ToString(TO_STR__RANGE));
+                    plotter1.StartFreqString = string.Format(STR_FMT__RANGE, startDistance.ToString(TO_STR__RANGE));
                     plotter1.StopFreqString = string.Format(STR_FMT__RANGE, Range.UiVal.ToString(TO_STR__RANGE));
                     MHzPerDiv = (Range.UiVal) / plotter1.DivX;
                     plotter1.MHzPerDivString = string.Format("{0}m/div", MHzPerDiv.ToString(TO_STR__RANGE));
@@ -371,9 +371,9 @@ namespace VECTOR
                     EnableDTFalgorithm = true;
 
                     //set plotter parameter
-                    centerFreq = 0;
+                    startDistance = 0;
 
-                    plotter1.StartFreqString = string.Format(STR_FMT__RANGE, centerFreq.ToString(TO_STR__RANGE));
+                    plotter1.StartFreqString = string.Format(STR_FMT__RANGE, startDistance.ToString(TO_STR__RANGE));
                     plotter1.StopFreqString = string.Format(STR_FMT__RANGE, Range.UiVal.ToString(TO_STR__RANGE));
                     MHzPerDiv = (Range.UiVal) / plotter1.DivX;
                     plotter1.MHzPerDivString = string.Format("{0}m/div", MHzPerDiv.ToString(TO_STR__RANGE));
