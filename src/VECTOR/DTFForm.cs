@@ -371,8 +371,8 @@ namespace VECTOR
         private Thread KnobThread;
         private bool RunKnobThread;
         private DoubleParameter StepKnobRatio;
-        private int PageDieletric;
-        private int TotPageDieletric;
+        private int PageDielectric;
+        private int TotPageDielectric;
         private int NCable;
         private string[] CABLENAME;
         private double[] CABLEVAL;
@@ -382,7 +382,7 @@ namespace VECTOR
         private TraceFormat[] TraceFormatVector;
         private TraceDisplayMode[] TraceDisplayModeVector;
         private TraceAdvOption[] TraceAdvOptionVector;
-        private int[] TraceDieletricVector;
+        private int[] TraceDielectricVector;
         private bool UICalibMode;
         private bool HWCalibMode;
         private TraceState[] OldTraceStateVector;
@@ -535,7 +535,7 @@ namespace VECTOR
         private static double RadianToDegree(float angle)
         {
             double degree = 0;
-            degree = (double)angle * (180d / Math.PI);    // Mag(rad) * 180/PI = Mag(deg)
+            degree = angle * (180d / Math.PI);    // Mag(rad) * 180/PI = Mag(deg)
             return degree;
         }
 
@@ -544,7 +544,7 @@ namespace VECTOR
             double resDb = 0.0;
             try
             {
-                resDb = 20 * Math.Log10((double)LinMag);
+                resDb = 20 * Math.Log10(LinMag);
             }
             catch (Exception)
             {
@@ -921,7 +921,7 @@ namespace VECTOR
                 int j = 0, discIdx = 0;
                 for (i = 0; i < SweepPointN.UiVal - 1; i++)
                 {
-                    tmp[j] = Convert.ToUInt32(fa[i]);
+                    tmp[j] = fa[i];
                     j++;
                     for (int k = discIdx; k < CalibDiscFrequencies.Length; k++)
                     {
@@ -987,7 +987,7 @@ namespace VECTOR
                 int j = 0, discIdx = 0;
                 for (i = 0; i < numberOfPointsFromFile - 1; i++)
                 {
-                    tmp[j] = Convert.ToUInt32(fa[i]);
+                    tmp[j] = fa[i];
                     j++;
                     for (int k = discIdx; k < CalibDiscFrequencies.Length; k++)
                     {
@@ -1117,7 +1117,7 @@ namespace VECTOR
                     retVal = -1;
                 }
 
-            if ((StartCalParam & 3) == 3 || (StartCalParam & 2) == 2)
+            if ((StartCalParam & CAL_DONE) == CAL_DONE || (StartCalParam & CAL_DONE_FACTORY) == CAL_DONE_FACTORY)
             {
                 ForceSendSweepTable = true;
             }

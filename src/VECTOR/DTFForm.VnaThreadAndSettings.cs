@@ -205,7 +205,7 @@ namespace VECTOR
                                 }
 
                                 // Markers: Update OrdinateValue and DisplayString
-                                for (int j = 0; j < 8; j++)
+                                for (int j = 0; j < MARKER_PER_TRACE; j++)
                                 {
                                     if (markers[traceIndex, j].Selected || markers[traceIndex, j].Enabled)
                                     {
@@ -228,9 +228,9 @@ namespace VECTOR
                         }
                     }
 
-                    if ((status1 & 1) == 1)
+                    if ((status1 & VNA_STAUS_CAL_TERM_FLG) == VNA_STAUS_CAL_TERM_FLG)
                     {   // The calibration is done, we can reset the soft trigger
-                        CmdResetStatus(1);
+                        CmdResetStatus(VNA_STAUS_CAL_TERM_FLG);
                         SetLblVisibleCb(lblCalibration, false);
                         UICalibMode = false;
                     }
@@ -247,7 +247,7 @@ namespace VECTOR
                 else //no data was available, but we still update markers if 'tracking' enabled
                 {
                     int i = 0;
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Selected || markers[i, j].Enabled)
                         {
@@ -272,7 +272,7 @@ namespace VECTOR
                                 try
                                 {
                                     BasicCplx[] inDataDemo = plotter1.YdataList[traceIndex];
-                                    for (int j = 0; j < 8; j++)
+                                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                                     {
                                         if (markers[traceIndex, j].Selected || markers[traceIndex, j].Enabled)
                                         {
@@ -379,13 +379,13 @@ namespace VECTOR
                 FrequencySpan.LoadIncrStepFromString(pConfig.Settings["DTF"]["FREQ"]["SPAN"].Value);
 
                 /*<..TRACE..>*/
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     string subPath = string.Format("TRACE{0}", (i + 1).ToString());
                     TraceStateVector[i] = pConfig.Settings["DTF"]["TRACE"][subPath]["STATE"].boolValue ? TraceState.ON : TraceState.OFF;
                     TraceMeasVector[i] = GetTraceMeasure(pConfig.Settings["DTF"]["TRACE"][subPath]["MEASURENB"].intValue);
                     TraceFormatVector[i] = GetTraceFormat(pConfig.Settings["DTF"]["TRACE"][subPath]["FORMATNB"].intValue);
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < TRACE_FORMAT_NUMBER; j++)
                     {
                         string RefLevelText = string.Format("REFLEVEL{0}", j.ToString());
                         string PositionText = string.Format("POSITION{0}", j.ToString());
@@ -413,13 +413,13 @@ namespace VECTOR
                 ReCalcSweepTime();
 
                 /*<..SETUP..>*/
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {       //i is as for TraceState []
-                    string MkModulation = "";
-                    for (int j = 0; j < 8; j++)
+                    string MkSettingName = "";
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {	//j is 0 to 7 for the Marker number
-                        MkModulation = string.Format("MK{0}{1}", i, j);
-                        LoadMkStatusFromString(pConfig.Settings["DTF"]["SETUP"][MkModulation].Value, i, j);
+                        MkSettingName = string.Format("MK{0}{1}", i, j);
+                        LoadMkStatusFromString(pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value, i, j);
                     }
                 }
 
@@ -498,13 +498,13 @@ namespace VECTOR
                 pConfig.Settings["DTF"]["FREQ"]["SPAN"].Value = FrequencySpan.GetSettingsString();
 
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     string subPath = string.Format("TRACE{0}", (i + 1).ToString());
                     pConfig.Settings["DTF"]["TRACE"][subPath]["STATE"].boolValue = TraceStateVector[i] == TraceState.ON ? true : false;
                     pConfig.Settings["DTF"]["TRACE"][subPath]["MEASURENB"].intValue = GetMeasureNumber(TraceMeasVector[i]);
                     pConfig.Settings["DTF"]["TRACE"][subPath]["FORMATNB"].intValue = GetFormatNumber(TraceFormatVector[i]);
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < TRACE_FORMAT_NUMBER; j++)
                     {
                         string RefLevelText = string.Format("REFLEVEL{0}", j.ToString());
                         string PositionText = string.Format("POSITION{0}", j.ToString());
@@ -534,13 +534,13 @@ namespace VECTOR
                 pConfig.Settings["DTF"]["SETUP"]["SWEEPPOINTS"].intValue = SweepPointN.UiVal;
                 pConfig.Settings["DTF"]["SETUP"]["MEASTIME"].intValue = MeasPointTime.UiVal;
 
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {       //i is as TraceState []
-                    string MkModulation = "";
-                    for (int j = 0; j < 8; j++)
+                    string MkSettingName = "";
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {	//j is 0 to 7 for the 8 available Markers
-                        MkModulation = string.Format("MK{0}{1}", i, j);
-                        pConfig.Settings["DTF"]["SETUP"][MkModulation].Value = GenerateMkStatusString(i, j);
+                        MkSettingName = string.Format("MK{0}{1}", i, j);
+                        pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value = GenerateMkStatusString(i, j);
                     }
                 }
                 pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue = UIResfreshTime.UiVal;
@@ -741,13 +741,13 @@ namespace VECTOR
             if ((TraceSelected <= 0) || (TraceSelected >= 4))
                 TraceSelected = 1;
 
-            if ((StartFrequency.UiVal < MinFreq) || (StartFrequency.UiVal > 3e3))
-                StartFrequency.UiVal = 1;
-            if ((StopFrequency.UiVal < MinFreq) || (StopFrequency.UiVal > 3e3))
+            if ((StartFrequency.UiVal < MinFreq) || (StartFrequency.UiVal > MaxFreq))
+                StartFrequency.UiVal = StartFrequencyDefault;
+            if ((StopFrequency.UiVal < MinFreq) || (StopFrequency.UiVal > MaxFreq))
                 StopFrequency.UiVal = StopFrequencyDefault;
             if (StartFrequency.UiVal >= StopFrequency.UiVal)
             {
-                StartFrequency.UiVal = 1;
+                StartFrequency.UiVal = StartFrequencyDefault;
                 StopFrequency.UiVal = StopFrequencyDefault;
             }
 
@@ -759,7 +759,7 @@ namespace VECTOR
             if ((BwFilterIdx.UiVal < 0) || (BwFilterIdx.UiVal >= FilterBwPreset.Length))
                 BwFilterIdx.UiVal = 0;
 
-            if ((SweepPointN.UiVal < 11) || (SweepPointN.UiVal > SweepPointNMax))
+            if ((SweepPointN.UiVal < SweepPointNMin) || (SweepPointN.UiVal > SweepPointNMax))
                 SweepPointN.UiVal = SweepPointNDefault;
 
             CheckDielectric();

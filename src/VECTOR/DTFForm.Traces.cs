@@ -19,9 +19,9 @@ namespace VECTOR
         
         void DoneCalFactoryS21()
         {
-            if ((CalPerformedStatus & 8) == 8)
+            if ((CalPerformedStatus & CAL_THROUGH_OK) == CAL_THROUGH_OK)
             {
-                UpdateStartCalParamS21(2, 2, 0);
+                UpdateStartCalParamS21(CAL_DONE_FACTORY, MEAS_STATUS_MASK_S21, 0);
                 StartCalFlagS21 = true;
                 plotter1.CalStatusS21 = CalibrationStatus.Uncal;
 
@@ -41,11 +41,11 @@ namespace VECTOR
 
         void SavePreCalibrationTraceStatus()
         {
-            OldTraceStateVector = new TraceState[4];
-            OldTraceMeasVector = new TraceMeas[4];
-            OldTraceFormatVector = new TraceFormat[4];
-            OldTraceDisplayModeVector = new TraceDisplayMode[4];
-            OldTraceAdvOptionVector = new TraceAdvOption[4];
+            OldTraceStateVector = new TraceState[NumOfTrace];
+            OldTraceMeasVector = new TraceMeas[NumOfTrace];
+            OldTraceFormatVector = new TraceFormat[NumOfTrace];
+            OldTraceDisplayModeVector = new TraceDisplayMode[NumOfTrace];
+            OldTraceAdvOptionVector = new TraceAdvOption[NumOfTrace];
 
             Array.Copy(TraceStateVector, OldTraceStateVector, OldTraceStateVector.Length);
             Array.Copy(TraceMeasVector, OldTraceMeasVector, OldTraceStateVector.Length);
@@ -106,10 +106,10 @@ namespace VECTOR
 
         void OpenAlcCalibration()
         {
-            AlcCalibration u = new AlcCalibration(SetAlcCalibrationPoint
+            AlcCalibration alcCalibration = new AlcCalibration(SetAlcCalibrationPoint
                                                         , DeviceInfoHw.Company
                                                         , DeviceInfoHw.NameProduct);
-            u.ShowDialog();
+            alcCalibration.ShowDialog();
             ForceSendSweepTable = true;
         }
 

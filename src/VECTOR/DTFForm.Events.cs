@@ -14,21 +14,21 @@ namespace VECTOR
     {
         void CheckTraces(int i)
         {
-            if (i < 0 || i >= 4) return;
+            if (i < 0 || i >= NumOfTrace) return;
             //
             int TraceMeasType = GetTraceMeasId(TraceFormatVector[i]);
             //
-            if (!Enum.IsDefined(typeof(TraceState), (TraceState)TraceStateVector[i]))
+            if (!Enum.IsDefined(typeof(TraceState), TraceStateVector[i]))
             {
                 TraceStateVector[i] = TraceState.OFF;
             }
             //
-            if (!Enum.IsDefined(typeof(TraceMeas), (TraceMeas)TraceMeasVector[i]))
+            if (!Enum.IsDefined(typeof(TraceMeas), TraceMeasVector[i]))
             {
                 TraceMeasVector[i] = TraceMeas.Unassigned;
             }
             //
-            if (!Enum.IsDefined(typeof(TraceFormat), (TraceFormat)TraceFormatVector[i]))
+            if (!Enum.IsDefined(typeof(TraceFormat), TraceFormatVector[i]))
             {
                 TraceFormatVector[i] = TraceFormat.Unassigned;
             }
@@ -46,29 +46,29 @@ namespace VECTOR
             //
             if (TraceFormatVector[i] == TraceFormat.LogMag)
             {
-                if (RefLevel[TraceMeasType, i].UiVal < RefLevelDbMin || RefLevel[TraceMeasType, i].UiVal > 100.0)
+                if (RefLevel[TraceMeasType, i].UiVal < RefLevelDbMin || RefLevel[TraceMeasType, i].UiVal > RefLevelDbMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             if (TraceFormatVector[i] == TraceFormat.Phase)
             {
                 if (RefLevel[TraceMeasType, i].UiVal < RefLevelDegMin || RefLevel[TraceMeasType, i].UiVal > RefLevelDegMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             if (TraceFormatVector[i] == TraceFormat.SWR)
             {
-                if (RefLevel[TraceMeasType, i].UiVal < 0.0 || RefLevel[TraceMeasType, i].UiVal > RefLevelSwrMax)
+                if (RefLevel[TraceMeasType, i].UiVal < RefLevelSwrMin || RefLevel[TraceMeasType, i].UiVal > RefLevelSwrMax)
                 {
-                    RefLevel[TraceMeasType, i].UiVal = 0.0;
+                    RefLevel[TraceMeasType, i].UiVal = RefLevelDefault;
                 }
             }
             //
-            if (RefPosition[TraceMeasType, i].UiVal < 0.0 || RefPosition[TraceMeasType, i].UiVal > 10.0)
+            if (RefPosition[TraceMeasType, i].UiVal < RefPositionMin || RefPosition[TraceMeasType, i].UiVal > RefPositionMax)
             {
-                RefPosition[TraceMeasType, i].UiVal = 10.0;
+                RefPosition[TraceMeasType, i].UiVal = RefPositionDefault;
             }
             //
             if (TraceFormatVector[i] == TraceFormat.LogMag)
@@ -102,7 +102,7 @@ namespace VECTOR
             if (TraceStateVector[TraceSelected - 1] == TraceState.OFF)
             {
                 TraceSelected = 0;
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NumOfTrace; i++)
                 {
                     if (TraceStateVector[i] != TraceState.OFF)
                     {
@@ -159,9 +159,8 @@ namespace VECTOR
                         TmpStr = TmpStr + curva[i].Imag.ToString() + ";";
                     }
                 }
-                catch (SystemException e)
+                catch (SystemException)
                 {
-                    string mess = e.Message;
                     return "";
                 }
             }
@@ -203,28 +202,27 @@ namespace VECTOR
                     }
                 }
             }
-            catch (SystemException e)
+            catch (SystemException)
             {
-                string mess = e.Message;
                 return null;
             }
             if (loadError) return null;
             return curva;
         }
 
-        #region dieletric
+        #region dielectric
 
-        void LoadDieletrics(bool retry = true)
+        void LoadDielectrics(bool retry = true)
         {
             string oneString;
 
             String FolderString_UFD = DeviceInfoHw.FolderPath;
-            String traceFileString = Path.Combine(FolderString_UFD, "Dieletric.xml");
+            String dielectricFilePath = Path.Combine(FolderString_UFD, "Dieletric.xml");
 
             try
             {
-                Xmlconfig DieletricPar = new Xmlconfig(traceFileString, false);
-                NCable = DieletricPar.Settings["NCABLE"].intValue;
+                Xmlconfig DielectricPar = new Xmlconfig(dielectricFilePath, false);
+                NCable = DielectricPar.Settings["NCABLE"].intValue;
                 CABLENAME = new string[NCable];
                 CABLEVAL = new Double[NCable];
 
@@ -232,35 +230,35 @@ namespace VECTOR
                 {
                     //AclParamNames
                     oneString = "CABLE" + i.ToString();
-                    CABLENAME[i] = DieletricPar.Settings[oneString].Value;
+                    CABLENAME[i] = DielectricPar.Settings[oneString].Value;
                     //AclParamVals
                     oneString = "VF" + i.ToString();
-                    CABLEVAL[i] = DieletricPar.Settings[oneString].floatValue;
+                    CABLEVAL[i] = DielectricPar.Settings[oneString].floatValue;
                 }
 
-                TotPageDieletric = NCable / 3 + 1;
+                TotPageDielectric = NCable / 3 + 1;
             }
 
             catch (Exception)
             {
-                if (retry) { SaveDieletrics(); LoadDieletrics(false); }
+                if (retry) { SaveDielectrics(); LoadDielectrics(false); }
             }
         }
 
-        void SaveDieletrics()
+        void SaveDielectrics()
         {
             String FolderString_UFD = DeviceInfoHw.FolderPath;
-            String traceFileString = Path.Combine(FolderString_UFD, "Dieletric.xml");
+            String dielectricFilePath = Path.Combine(FolderString_UFD, "Dieletric.xml");
 
             try
             {
-                Xmlconfig DieletricPar = new Xmlconfig(traceFileString, true);
+                Xmlconfig DielectricPar = new Xmlconfig(dielectricFilePath, true);
 
-                DieletricPar.Settings["NCABLE"].intValue = 1;
-                DieletricPar.Settings["CABLE0"].Value = "RG-58";
-                DieletricPar.Settings["VF0"].floatValue = (float)0.66;
+                DielectricPar.Settings["NCABLE"].intValue = 1;
+                DielectricPar.Settings["CABLE0"].Value = "RG-58";
+                DielectricPar.Settings["VF0"].floatValue = (float)DefaultDielectric;
 
-                DieletricPar.Save(traceFileString);
+                DielectricPar.Save(dielectricFilePath);
             }
             catch (Exception ex)
             {
@@ -405,7 +403,7 @@ namespace VECTOR
             CreateMarkers();
             SetScaleDefaultParameter();
             TraceSelected = 1;
-            LoadDieletrics();
+            LoadDielectrics();
 			
 			LoadForm.SetLblMsg(DeviceInfoHw.NameProduct, "Start UI Management", DeviceInfoHw.Company);
             //
@@ -501,7 +499,7 @@ namespace VECTOR
             //
             plotter1.markers = markers;
             //
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 AssignTraceMkXlabel(i, "MHz");
                 if (this.TraceFormatVector[i] == TraceFormat.LogMag)
@@ -603,16 +601,16 @@ namespace VECTOR
         {
             Int32 remainingCapacity = 0;
             bool flagACconnected = false;
-            bool flagChargingCharging = false;
+            bool flagOnBattery = false;
             int ret = int.MinValue;
             GetCpuLoad();
             if (IsBatteryDevHandleOpened)
             {
-                ret = ReadBatteryInfos(ref flagChargingCharging, ref remainingCapacity, ref flagACconnected, ref shutdownPC);
+                ret = ReadBatteryInfos(ref flagOnBattery, ref remainingCapacity, ref flagACconnected, ref shutdownPC);
             }
             if (ret == 0)
             {
-                GestioneBatt(flagChargingCharging, remainingCapacity, flagACconnected);
+                GestioneBatt(flagOnBattery, remainingCapacity, flagACconnected);
                 if (shutdownPC)
                 {
                     SoftClose();
@@ -747,7 +745,7 @@ namespace VECTOR
         }
         #endregion
         //
-        #region marker endori
+        #region marker menus
         void LoadMenuNormalMarker_1()
         {
             labelMM.Text = "MARKER";
@@ -825,7 +823,7 @@ namespace VECTOR
         void debugFunction()
         {
             string mess = "";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 mess = mess + i.ToString() + ": ";
                 mess = mess + "enabled:" + markers[TraceSelected - 1, i].Enabled.ToString();

@@ -308,18 +308,18 @@ namespace VECTOR
 
         void DTF_SpanToRange(double freqSpan, int npoints, double dielectric_c, out double rangem, out double resm)
         {
-            double valueT = 0.5 * (((double)npoints - 1.0) / freqSpan);
+            double valueT = 0.5 * ((npoints - 1.0) / freqSpan);
             double valueR = valueT * lightSpeed * dielectric_c;
             rangem = valueR;
-            resm = valueR / ((double)npoints - 1.0);
+            resm = valueR / (npoints - 1.0);
         }
 
         void DTF_RangeToSpan(double rangem, int npoints, double dielectric_c, out double freqSpan, out double resm)
         {
             double valueT = rangem / (lightSpeed * dielectric_c);
-            double valueR = 0.5 * (((double)npoints - 1.0) / valueT);
+            double valueR = 0.5 * ((npoints - 1.0) / valueT);
             freqSpan = valueR;
-            resm = rangem / ((double)npoints - 1.0);
+            resm = rangem / (npoints - 1.0);
         }
 
         int DTF_Calculation(int winType, float[] ampDb, float[] phaseDeg, out double[] pwrSpectrumDb, bool msgBoxFlag)
@@ -788,9 +788,9 @@ namespace VECTOR
 
         private void GenerateGraphics(String ImgPath)
         {
-            int height = this.plotter1.BorderTop;
-            int weight = this.plotter1.Width;
-            int height2 = this.plotter1.Height;
+            int borderTop = this.plotter1.BorderTop;
+            int width = this.plotter1.Width;
+            int height = this.plotter1.Height;
             PloterColorInfo ColorBackup = BackupColorInfo(this.plotter1);
             bool DisplayReferenceMarkers = this.plotter1.DisplayRefMarkers;
             bool DisplayLeyenda = this.plotter1.DisplayTraceLegend;
@@ -801,7 +801,7 @@ namespace VECTOR
             EVRIVEX_FastPlotterControl printPlotter = new EVRIVEX_FastPlotterControl();
             printPlotter = this.plotter1;
 
-            printPlotter.BorderTop = DEFAULT_MAX_OUTPUT_POWER_ATTENUATION;
+            printPlotter.BorderTop = 50;
             printPlotter.Width = 1024;
             printPlotter.Height = 768;
             printPlotter.DisplayRefMarkers = true;
@@ -827,9 +827,9 @@ namespace VECTOR
             }
             finally
             {
-                this.plotter1.BorderTop = height;
-                this.plotter1.Width = weight;
-                this.plotter1.Height = height2;
+                this.plotter1.BorderTop = borderTop;
+                this.plotter1.Width = width;
+                this.plotter1.Height = height;
                 this.plotter1.DisplayRefMarkers = DisplayReferenceMarkers;
                 this.plotter1.DisplayTraceLegend = DisplayLeyenda;
                 this.plotter1.DisplayDateTime = DisplayShowDateTime;
@@ -868,10 +868,10 @@ namespace VECTOR
             plotter.DataDrawColorVector[1] = Color.Red;
             plotter.DataDrawColorVector[2] = Color.Green;
             plotter.DataDrawColorVector[3] = Color.Fuchsia;
-            plotter1.RefDrawColorVector[0] = Color.FromArgb((int)(plotter.DataDrawColorVector[0].R / 2), (int)(plotter.DataDrawColorVector[0].G / 2), (int)(plotter.DataDrawColorVector[0].B / 2));
-            plotter1.RefDrawColorVector[1] = Color.FromArgb((int)(plotter.DataDrawColorVector[1].R / 2), (int)(plotter.DataDrawColorVector[1].G / 2), (int)(plotter.DataDrawColorVector[1].B / 2));
-            plotter1.RefDrawColorVector[2] = Color.FromArgb((int)(plotter.DataDrawColorVector[2].R / 2), (int)(plotter.DataDrawColorVector[2].G / 2), (int)(plotter.DataDrawColorVector[2].B / 2));
-            plotter1.RefDrawColorVector[3] = Color.FromArgb((int)(plotter.DataDrawColorVector[3].R / 2), (int)(plotter.DataDrawColorVector[3].G / 2), (int)(plotter.DataDrawColorVector[3].B / 2));
+            plotter1.RefDrawColorVector[0] = Color.FromArgb(plotter.DataDrawColorVector[0].R / 2, plotter.DataDrawColorVector[0].G / 2, plotter.DataDrawColorVector[0].B / 2);
+            plotter1.RefDrawColorVector[1] = Color.FromArgb(plotter.DataDrawColorVector[1].R / 2, plotter.DataDrawColorVector[1].G / 2, plotter.DataDrawColorVector[1].B / 2);
+            plotter1.RefDrawColorVector[2] = Color.FromArgb(plotter.DataDrawColorVector[2].R / 2, plotter.DataDrawColorVector[2].G / 2, plotter.DataDrawColorVector[2].B / 2);
+            plotter1.RefDrawColorVector[3] = Color.FromArgb(plotter.DataDrawColorVector[3].R / 2, plotter.DataDrawColorVector[3].G / 2, plotter.DataDrawColorVector[3].B / 2);
             plotter.NoteColor = Color.Black;
         }
 
@@ -917,7 +917,7 @@ namespace VECTOR
 
                 while (flagGlobalMeasBusy_VnaThread) //Wait for VNA thread fisnish
                 {
-                    Thread.Sleep(MeasPointTimeDefault);
+                    Thread.Sleep(25);
                 }
                 flagGlobalMeasBusy_SaveTrace = true;
                 float[] measTemp = new float[GlobalMeasData.Length];

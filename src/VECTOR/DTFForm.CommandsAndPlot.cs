@@ -37,7 +37,7 @@ namespace VECTOR
 
             if (UseHW)
             {
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(StatusPars.CommandSetNo, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_RESET_FLG_CAL_TERM, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -71,7 +71,7 @@ namespace VECTOR
             if (UseHW)
             {
                 int BufferSize = 0;
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_SAVE_PRESET_CALIB, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_SAVE_PRES_CALIB, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -105,7 +105,7 @@ namespace VECTOR
             if (UseHW)
             {
                 int BufferSize = 0;
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_LOAD_PRESET_CALIB, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_LOAD_PRES_CALIB, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -127,7 +127,7 @@ namespace VECTOR
             try
             {
 
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(ProgramOptions.CMD_GET_MIN_MEAS_TIME, ref Buff, ref BufferSize) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_GET_MIN_MEAS_TIME, ref Buff, ref BufferSize) < 0)
                 {
                     Ret = -1;
                 }
@@ -319,11 +319,11 @@ namespace VECTOR
 
 
 
-        private void LoadMenuDtfCb2(int val)
+        private void LoadMenuDielectricCb(int val)
         {
             if (btn1.InvokeRequired)
             {
-                ReloadMenuDel d = new ReloadMenuDel(LoadMenuDtfCb2);
+                ReloadMenuDel d = new ReloadMenuDel(LoadMenuDielectricCb);
                 try
                 {
                     this.Invoke(d, new object[] { val });
@@ -335,7 +335,7 @@ namespace VECTOR
             }
             else
             {
-                LoadMenuDieletric(val);
+                LoadMenuDielectric(val);
             }
 
         }
@@ -536,56 +536,40 @@ namespace VECTOR
 
 
 
-            int[] touse = new int[4];
-            touse[0] = GetTraceMeasId(TraceFormatVector[0]);
-            touse[1] = GetTraceMeasId(TraceFormatVector[1]);
-            touse[2] = GetTraceMeasId(TraceFormatVector[2]);
-            touse[3] = GetTraceMeasId(TraceFormatVector[3]);
-
-            double rl0 = RefLevel[touse[0], 0].UiVal;
-            double rp0 = RefPosition[touse[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[touse[0]][PointPerDivIdx[touse[0], 0].UiVal];
-
-            double rl1 = RefLevel[touse[1], 1].UiVal;
-            double rp1 = RefPosition[touse[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[touse[1]][PointPerDivIdx[touse[1], 1].UiVal];
-
-            double rl2 = RefLevel[touse[2], 2].UiVal;
-            double rp2 = RefPosition[touse[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[touse[2]][PointPerDivIdx[touse[2], 2].UiVal];
-
-            double rl3 = RefLevel[touse[3], 3].UiVal;
-            double rp3 = RefPosition[touse[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[touse[3]][PointPerDivIdx[touse[3], 3].UiVal];
+            int[] traceMeasIds = new int[NumOfTrace];
+            traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
+            traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
+            traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
+            traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
 
 
 
-            plotter1.RefLevel = new double[4];
-            plotter1.PointPerDiv = new double[4];
-            plotter1.RefPosition = new double[4];
+            plotter1.RefLevel = new double[NumOfTrace];
+            plotter1.PointPerDiv = new double[NumOfTrace];
+            plotter1.RefPosition = new double[NumOfTrace];
 
 
 
 
 
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.RefLevel[k] = RefLevel[touse[k], k].UiVal;
+                plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.PointPerDiv[k] = PointPerDivPreset[touse[k]][PointPerDivIdx[touse[k], k].UiVal];
+                plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.RefPosition[k] = RefPosition[touse[k], k].UiVal;
+                plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 
-           Array.Copy(TraceStateVector, plotter1.TraceStatusVector, 4);
-            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
-            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, 4);
-            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, 4);
+           Array.Copy(TraceStateVector, plotter1.TraceStatusVector, NumOfTrace);
+            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, NumOfTrace);
+            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, NumOfTrace);
+            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, NumOfTrace);
 
             for (var k = 0; k < TraceStateVector.Length; k++)
             {
@@ -602,8 +586,8 @@ namespace VECTOR
             plotter1.StopFreqString = string.Format(STR_FMT__RANGE, Range.UiVal.ToString(TO_STR__RANGE));
 
             
-            double dMHzPerDiv = Range.UiVal / plotter1.DivX;
-            plotter1.MHzPerDivString = string.Format("{0}m/div", dMHzPerDiv.ToString(TO_STR__RANGE));
+            double dMeterPerDiv = Range.UiVal / plotter1.DivX;
+            plotter1.MHzPerDivString = string.Format("{0}m/div", dMeterPerDiv.ToString(TO_STR__RANGE));
 
 
             OutputPower.UiVal = OutputPowerAtAttenuation0dB - OutputPowerAttenuation.UiVal;
@@ -644,56 +628,40 @@ namespace VECTOR
 
 
 
-            int[] touse = new int[4];
-            touse[0] = GetTraceMeasId(TraceFormatVector[0]);
-            touse[1] = GetTraceMeasId(TraceFormatVector[1]);
-            touse[2] = GetTraceMeasId(TraceFormatVector[2]);
-            touse[3] = GetTraceMeasId(TraceFormatVector[3]);
-
-            double rl0 = RefLevel[touse[0], 0].UiVal;
-            double rp0 = RefPosition[touse[0], 0].UiVal;
-            double ppd0 = PointPerDivPreset[touse[0]][PointPerDivIdx[touse[0], 0].UiVal];
-
-            double rl1 = RefLevel[touse[1], 1].UiVal;
-            double rp1 = RefPosition[touse[1], 1].UiVal;
-            double ppd1 = PointPerDivPreset[touse[1]][PointPerDivIdx[touse[1], 1].UiVal];
-
-            double rl2 = RefLevel[touse[2], 2].UiVal;
-            double rp2 = RefPosition[touse[2], 2].UiVal;
-            double ppd2 = PointPerDivPreset[touse[2]][PointPerDivIdx[touse[2], 2].UiVal];
-
-            double rl3 = RefLevel[touse[3], 3].UiVal;
-            double rp3 = RefPosition[touse[3], 3].UiVal;
-            double ppd3 = PointPerDivPreset[touse[3]][PointPerDivIdx[touse[3], 3].UiVal];
+            int[] traceMeasIds = new int[NumOfTrace];
+            traceMeasIds[0] = GetTraceMeasId(TraceFormatVector[0]);
+            traceMeasIds[1] = GetTraceMeasId(TraceFormatVector[1]);
+            traceMeasIds[2] = GetTraceMeasId(TraceFormatVector[2]);
+            traceMeasIds[3] = GetTraceMeasId(TraceFormatVector[3]);
 
 
 
-            plotter1.RefLevel = new double[4];
-            plotter1.PointPerDiv = new double[4];
-            plotter1.RefPosition = new double[4];
+            plotter1.RefLevel = new double[NumOfTrace];
+            plotter1.PointPerDiv = new double[NumOfTrace];
+            plotter1.RefPosition = new double[NumOfTrace];
 
 
 
 
 
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.RefLevel[k] = RefLevel[touse[k], k].UiVal;
+                plotter1.RefLevel[k] = RefLevel[traceMeasIds[k], k].UiVal;
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.PointPerDiv[k] = PointPerDivPreset[touse[k]][PointPerDivIdx[touse[k], k].UiVal];
+                plotter1.PointPerDiv[k] = PointPerDivPreset[traceMeasIds[k]][PointPerDivIdx[traceMeasIds[k], k].UiVal];
             }
-            for (var k = 0; k < 4; k++)
+            for (var k = 0; k < NumOfTrace; k++)
             {
-                plotter1.RefPosition[k] = RefPosition[touse[k], k].UiVal;
+                plotter1.RefPosition[k] = RefPosition[traceMeasIds[k], k].UiVal;
 
             }
 
-            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, 4);
-            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
-            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, 4);
-            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, 4);
+            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, NumOfTrace);
+            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, NumOfTrace);
+            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, NumOfTrace);
+            Array.Copy(TraceMeasVector, plotter1.TraceMeasVector, NumOfTrace);
 
             for (var k = 0; k < TraceStateVector.Length; k++)
             {
@@ -710,8 +678,8 @@ namespace VECTOR
             plotter1.StopFreqString = string.Format(STR_FMT__RANGE, RangeFromFile.UiVal.ToString(TO_STR__RANGE));
 
 
-            double dMHzPerDiv = RangeFromFile.UiVal / plotter1.DivX;
-            plotter1.MHzPerDivString = string.Format("{0}m/div", dMHzPerDiv.ToString(TO_STR__RANGE));
+            double dMeterPerDiv = RangeFromFile.UiVal / plotter1.DivX;
+            plotter1.MHzPerDivString = string.Format("{0}m/div", dMeterPerDiv.ToString(TO_STR__RANGE));
 
 
             

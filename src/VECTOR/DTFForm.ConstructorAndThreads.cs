@@ -103,7 +103,7 @@ namespace VECTOR
             Icon = icon;
             label1.Location = new Point(pictureBox2.Location.X + pictureBox2.Size.Width + 5, 448);
             label1.Text = DeviceInfoHw.NameProduct;
-            pictureBox2.BackgroundImage = (Image)logo;
+            pictureBox2.BackgroundImage = logo;
         }
 
         public DTFForm()
@@ -113,12 +113,12 @@ namespace VECTOR
             DeviceInfoHw = new DeviceInfoHwClass();            
             NewInstrumentModeId = 5;
             StepKnobRatio = new DoubleParameter(10, 0, 1, 100, 1, 1, 1);
-            TraceStateVector = new TraceState[4];
-            TraceMeasVector = new TraceMeas[4];
-            TraceFormatVector = new TraceFormat[4];
-            TraceDisplayModeVector = new TraceDisplayMode[4];
-            TraceAdvOptionVector = new TraceAdvOption[4];
-            TraceDieletricVector = new int[15];
+            TraceStateVector = new TraceState[NumOfTrace];
+            TraceMeasVector = new TraceMeas[NumOfTrace];
+            TraceFormatVector = new TraceFormat[NumOfTrace];
+            TraceDisplayModeVector = new TraceDisplayMode[NumOfTrace];
+            TraceAdvOptionVector = new TraceAdvOption[NumOfTrace];
+            TraceDielectricVector = new int[15];
             PointPerDiv_Unassigned = new double[5] { 1, 2, 5, 10, 20 };
             PointPerDiv_LogMag = new double[5] { 1, 2, 5, 10, 20 };
             PointPerDiv_Smith = new double[4] { 3, 6, 9, 18 };
@@ -126,9 +126,9 @@ namespace VECTOR
             PointPerDiv_Delay = new double[4] { 1, 2, 5, 10 };
             PointPerDiv_Polar = new double[4] { 3, 6, 9, 18 };
             PointPerDiv_LinMag = new double[4] { 1, 2, 5, 10 };
-            PointPerDiv_SWR = new double[8] { MinFreq, .2, .5, 1, 2, 5, 10, 20 };
+            PointPerDiv_SWR = new double[8] { .1, .2, .5, 1, 2, 5, 10, 20 };
             PointPerDivPreset = new List<double[]>();
-            PointPerDivIdx = new IntParameter[8, NumOfTrace]{// DeviceValue, MinVal, StepN, MaxVal, MinStepResolution, MaxStepResolution, StepResolution
+            PointPerDivIdx = new IntParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{// DeviceValue, MinVal, StepN, MaxVal, MinStepResolution, MaxStepResolution, StepResolution
             { new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1)/*Unassigned PointPerDiv*/ },
             { new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1), new IntParameter(3, 3, 1, 4,0 ,1, 1)/*Log Mag PointPerDiv*/ },
             { new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1)/*Smith PointPerDiv*/ },
@@ -138,17 +138,17 @@ namespace VECTOR
             { new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1), new IntParameter(0, 0, 1, 36, 1, 1, 1)/*LinMag PointPerDiv*/ },
             { new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1), new IntParameter(0, 0, 1, 7, 0, 1, 1)/*SWR PointPerDiv*/ }
             };
-            RefLevel = new DoubleParameter[8, NumOfTrace]{//Value, MinVal, Resolution, MaxVal, MinVal(MAG), MaxStepResolution, MinAbscissa
-            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq)/*Unassigned RefLevel*/ },
-            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, MinFreq)/*Log Mag RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Smith RefLevel*/ },
-            { new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, MinFreq)/*Phase RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Delay RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*Polar RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, MinFreq)/*LinMag RefLevel*/ },
-            { new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, MinFreq)/*SWR RefLevel*/ }
+            RefLevel = new DoubleParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{//Value, MinVal, Resolution, MaxVal, MinVal(MAG), MaxStepResolution, MinAbscissa
+            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Unassigned RefLevel*/ },
+            { new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 10, 100,  RefLevelDbMin, 10, 0.1)/*Log Mag RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Smith RefLevel*/ },
+            { new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1), new DoubleParameter(0, 0, 10, RefLevelDegMax,  RefLevelDegMin, 10, 0.1)/*Phase RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Delay RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*Polar RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1), new DoubleParameter(0, 0, 1, 100,  RefLevelDbMin, 10, 0.1)/*LinMag RefLevel*/ },
+            { new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1), new DoubleParameter(0, 0, 1, RefLevelSwrMax, 0, 10, 0.1)/*SWR RefLevel*/ }
             };
-            RefPosition = new DoubleParameter[8, NumOfTrace]{
+            RefPosition = new DoubleParameter[TRACE_FORMAT_NUMBER, NumOfTrace]{
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Unassigned RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Log Mag RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*Smith RefLevel*/ },
@@ -158,9 +158,9 @@ namespace VECTOR
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*LinMag RefLevel*/ },
             { new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1), new DoubleParameter(10, 10, 1, 10, 0, 1, 1)/*SWR RefLevel*/ }
             };
-            FreqIncrStepPresets = new double[28] { MinimumSpan, 0.000002, 0.000005, 0.00001, 0.00002, 0.00005, 0.0001, 0.0002, 0.0005, MinDielectric, 0.002, 0.005, MinRange, 0.02, 0.05, MinFreq, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, RefLevelSwrMax, 500, 1000 };
+            FreqIncrStepPresets = new double[28] { 0.000001, 0.000002, 0.000005, 0.00001, 0.00002, 0.00005, 0.0001, 0.0002, 0.0005, 0.001, 0.002, 0.005, 0.01, 0.02, 0.05, 0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, 200, 500, 1000 };
             SweepPointNumberPreset = new int[4] { 201, SweepPointNDefault, 801, 1001 };
-            FilterBwPreset = new int[17] { 100, 200, 300, 500, 700, SweepTimeDefault, 1500, 2000, 3000, 5000, 7000, 10000, 20000, 50000, 75000, 100000, 150000 };
+            FilterBwPreset = new int[17] { 100, 200, 300, 500, 700, 1000, 1500, 2000, 3000, 5000, 7000, 10000, 20000, 50000, 75000, 100000, 150000 };
             FilterBwPresetStr = new string[17] { "100Hz", "200Hz", "300Hz", "500Hz", "700Hz", "1kHz", "1.5kHz", "2kHz", "3kHz", "5kHz", "7kHz", "10kHz", "20kHz", "50kHz", "75kHz", "100kHz", "150kHz" };
             BwFilterIdx = new IntParameter(0, 0, 1, 16, 0, 1, 1);
             MinMeasTimeVector = new int[0];
@@ -169,14 +169,14 @@ namespace VECTOR
             OperatorName = "name";
             Site = "site";
             SelectedButton_Old = 1;
-            markers = new Marker[NumOfTrace, 8];
+            markers = new Marker[NumOfTrace, MARKER_PER_TRACE];
             OutputPowerAttenuation = new IntParameter(0, -50, 1, DEFAULT_MAX_OUTPUT_POWER_ATTENUATION, 0, 10, 1);
             OutputPower = new IntParameter(0, OUTPUT_POWER_MIN, 1, OUTPUT_POWER_MAX, OUTPUT_POWER_MIN + OUTPUT_POWER_MAX, 10, 1);
             UserCalS11 = new UserCalibration();
             UserCalS21 = new UserCalibration();
             UIResfreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
             EnableDTFalgorithm = true;
-            RangeIncrStepPresets = new double[15] { MinRange, 0.02, 0.05, MinFreq, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, RefLevelSwrMax, 500 };
+            RangeIncrStepPresets = new double[15] { 0.01, 0.02, 0.05, 0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, 200, 500 };
             meterResolution = 1.0;
             meterResolutionFromFile = 1.0;
             numberOfPointsFromFile = 201;
@@ -209,24 +209,24 @@ namespace VECTOR
             PointPerDivPreset.Add(PointPerDiv_LinMag);
             PointPerDivPreset.Add(PointPerDiv_SWR);
 
-            StartFrequency = new DoubleParameter(1, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, MinFreq, 3000, MinFreq, FreqIncrStepPresets);
-            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, MinFreq, 2999.9, MinimumSpan, FreqIncrStepPresets);
-            Dielectric = new DoubleParameter(DefaultDielectric, 0, MinFreq, MaxDielectric, MinDielectric, 1, MinDielectric);
-            Range = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
-            RangeFromFile = new DoubleParameter(100, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
-            Window = new IntParameter(0, -1, 1, dtfWindowLen - 1, 0, 1, 1);
-            StartFrequencyFromFile = 1;
-            StopFrequencyFromFile = 3000;
+            StartFrequency = new DoubleParameter(StartFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 0.1, MaxFreq, MinFreq, FreqIncrStepPresets);
+            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 0.1, 2999.9, MinimumSpan, FreqIncrStepPresets);
+            Dielectric = new DoubleParameter(DefaultDielectric, 0, 0.1, MaxDielectric, MinDielectric, 1, 0.001);
+            Range = new DoubleParameter(DefaultRange, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
+            RangeFromFile = new DoubleParameter(DefaultRange, 0, 1, MaxRange, MinRange, RangeIncrStepPresets);
+            Window = new IntParameter(DefaultWindow, -1, 1, dtfWindowLen - 1, 0, 1, 1);
+            StartFrequencyFromFile = StartFrequencyFromFileDefault;
+            StopFrequencyFromFile = StopFrequencyFromFileDefault;
             CenterFrequencyFromFile = 3000;
             FrequencySpanFromFile = FrequencySpanFromFileDefault;
-            SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, 10, 100, 1);
+            SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, SweepTimeMin, 100, 1);
             MeasPointTime = new IntParameter(MeasPointTimeDefault, MeasPointTimeDefault, 10, 1000000, 1, 100000, 1);
 
             SweepPointN = new IntParameter(SweepPointNDefault, 0, 1, 1001, 1, 1, 1);
             SweepPointNumberIdx = new IntParameter(1, 0, 1, SweepPointNumberPreset.Length - 1, 0, 1, 1);
-            CwStopPointIdx = new UshortParameter((ushort)DEFAULT_MAX_OUTPUT_POWER_ATTENUATION, (ushort)0, (ushort)1, (ushort)SweepTimeDefault, (ushort)0, (ushort)100, (ushort)1);
+            CwStopPointIdx = new UshortParameter(50, 0, 1, 1000, 0, 100, 1);
             DefaultPrintScreenDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Printscreen");
             DefaultTraceDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Trace");
             DefaultReportDir = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), DeviceInfoHw.Company, DeviceInfoHw.NameProduct, "Saves", "Report");
@@ -360,16 +360,16 @@ namespace VECTOR
             {
                 if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Enabled)
                         {
                             bool outNewPointFreq = false;
-                            UInt32 CalMarker_MHz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
-                            int ArrayIdx = FindMkIdx(CalMarker_MHz, inFreqTable, SweepPointN.UiVal, ref outNewPointFreq);
+                            UInt32 CalMarker_Hz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
+                            int ArrayIdx = FindMkIdx(CalMarker_Hz, inFreqTable, SweepPointN.UiVal, ref outNewPointFreq);
                             if (outNewPointFreq)
                             {
-                                inFreqTable[ArrayIdx] = CalMarker_MHz;
+                                inFreqTable[ArrayIdx] = CalMarker_Hz;
                             }
                             markers[i, j].FreqVectorIdx.UiVal = ArrayIdx;
                             MkChanged = MkChanged || outNewPointFreq;
@@ -398,16 +398,16 @@ namespace VECTOR
             {
                 if (TraceStateVector[i] == VECTOR.TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         if (markers[i, j].Enabled)
                         {
                             bool outNewPointFreq = false;
-                            UInt32 CalMarker_MHz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
-                            int ArrayIdx = FindMkIdx(CalMarker_MHz, inFreqTable, (int)numberOfPointsFromFile, ref outNewPointFreq);
+                            UInt32 CalMarker_Hz = Convert.ToUInt32(markers[i, j].AbscissaValue * freqDivisor);
+                            int ArrayIdx = FindMkIdx(CalMarker_Hz, inFreqTable, (int)numberOfPointsFromFile, ref outNewPointFreq);
                             if (outNewPointFreq)
                             {
-                                inFreqTable[ArrayIdx] = CalMarker_MHz;
+                                inFreqTable[ArrayIdx] = CalMarker_Hz;
                             }
                             markers[i, j].FreqVectorIdx.UiVal = ArrayIdx;
                             MkChanged = MkChanged || outNewPointFreq;

@@ -48,11 +48,11 @@ namespace VECTOR
         {
             // Pass marker description also
             List<MarkerReportDTF> TraceMkVector = new List<MarkerReportDTF>();
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         Marker marker = markers[i, j];
 
@@ -71,7 +71,7 @@ namespace VECTOR
                             {
                                 case TraceFormat.LogMag:
                                 case TraceFormat.Phase:
-                                    valAmpli = string.Format("{0}{1}", marker.OrdinateValue.Real.ToString("+##0.00;-##0.00;+##0.00"), marker.OrdinateUnit);
+                                    valAmpli = string.Format("{0}{1}", marker.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), marker.OrdinateUnit);
                                     break;
                             }
                             TraceMkVector.Add(new MarkerReportDTF((i == 0), (i == 1), (i == 2), (i == 3), m, f, val, valAmpli));
@@ -136,8 +136,7 @@ namespace VECTOR
 
         private int PowerParamUp(double coeff)
         {
-            int m = SelectedButton;
-            switch (m)
+            switch (SelectedButton)
             {
                 case 1:
                     SetPowerLevelIncr(IncrDirection.Up, 1);
@@ -153,8 +152,7 @@ namespace VECTOR
 
         private int PowerParamDw(double coeff)
         {
-            int m = SelectedButton;
-            switch (m)
+            switch (SelectedButton)
             {
                 case 1:
                     SetPowerLevelIncr(IncrDirection.Down, 1);
@@ -190,14 +188,14 @@ namespace VECTOR
             if (StartFrequency.UiVal >= StopFrequency.UiVal)
             {
                 double tempStop = StartFrequency.UiVal + MinimumSpan;
-                if (tempStop <= 3000)
+                if (tempStop <= MaxFreq)
                 {
                     StopFrequency.UiVal = tempStop;
                 }
                 else
                 {
                     StartFrequency.UiVal = 2999.999999;
-                    StopFrequency.UiVal = 3000;
+                    StopFrequency.UiVal = MaxFreq;
                 }
             }
             if (StartFrequency.UiVal < MinFreq)
@@ -221,9 +219,9 @@ namespace VECTOR
                     StopFrequency.UiVal = MinFreq + 0.000001;
                 }
             }
-            if (StopFrequency.UiVal > 3000)
+            if (StopFrequency.UiVal > MaxFreq)
             {
-                StopFrequency.UiVal = 3000;
+                StopFrequency.UiVal = MaxFreq;
             }
         }
 
@@ -234,18 +232,18 @@ namespace VECTOR
                 CenterFrequency.UiVal = MinFreq + 0.000001;
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if (CenterFrequency.UiVal >= 3000)
+            if (CenterFrequency.UiVal >= MaxFreq)
             {
                 CenterFrequency.UiVal = 2999.999999;
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
             if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
             {
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > 3000)
+            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             {
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
         }
 
@@ -259,9 +257,9 @@ namespace VECTOR
             {
                 FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
             }
-            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > 3000)
+            if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             {
-                FrequencySpan.UiVal = (3000 - CenterFrequency.UiVal) * 2.0;
+                FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
             }
         }
 
@@ -322,11 +320,11 @@ namespace VECTOR
         {
             int presetCount = GetPresetCount();
             string defaultName = string.Format("Preset_{0}", presetCount.ToString("0000"));
-            PresetNameForm PresetETDdialog = new PresetNameForm(DefaultPresetDir, defaultName);
-            PresetETDdialog.SetPosition(new Point(Width / 2 - PresetETDdialog.Width / 2, Height / 2 - PresetETDdialog.Height / 2));
-            if (PresetETDdialog.ShowDialog() == DialogResult.OK)
+            PresetNameForm presetNameDialog = new PresetNameForm(DefaultPresetDir, defaultName);
+            presetNameDialog.SetPosition(new Point(Width / 2 - presetNameDialog.Width / 2, Height / 2 - presetNameDialog.Height / 2));
+            if (presetNameDialog.ShowDialog() == DialogResult.OK)
             {
-                string fileName = Path.Combine(DefaultPresetDir, PresetETDdialog.PresetName + ".xml");
+                string fileName = Path.Combine(DefaultPresetDir, presetNameDialog.PresetName + ".xml");
                 SwSettingsSave(fileName);
             }
         }
@@ -335,9 +333,9 @@ namespace VECTOR
         #region Markers
         private void CreateMarkers()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     markers[i, j] = new Marker();
                 }
@@ -347,7 +345,7 @@ namespace VECTOR
         private string GetMarkerState(int traceNumber, int markerNumber)
         {
             string strOut = "-";
-            if (traceNumber < 4 && markerNumber < 8)
+            if (traceNumber < NumOfTrace && markerNumber < MARKER_PER_TRACE)
             {
                 if (markers[traceNumber, markerNumber].Enabled == true)
                 {
@@ -370,7 +368,7 @@ namespace VECTOR
         }
         private int GetSelectedMarker(int trace)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 if (markers[trace, i].Selected == true)
                 {
@@ -381,14 +379,14 @@ namespace VECTOR
         }
         private void DeselectAllMarkers(int trace)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[trace, i].Selected = false;
             }
         }
         private void AllMkOff(int traceIndex)
         {
-            for (int imk = 0; imk < 8; imk++)
+            for (int imk = 0; imk < MARKER_PER_TRACE; imk++)
             {
                 markers[traceIndex, imk].Enabled = false;
             }
@@ -396,7 +394,7 @@ namespace VECTOR
         }
         private bool AtLeastOneMarkerEnabled(int traceIndex)
         {
-            for (int i = 0; i < 8; i += 1)
+            for (int i = 0; i < MARKER_PER_TRACE; i += 1)
             {
                 if (markers[traceIndex, i].Enabled == true)
                 {
@@ -412,7 +410,7 @@ namespace VECTOR
             {
                 return NothingFound;
             }
-            for (int i = 0; i < 8; i += 1)
+            for (int i = 0; i < MARKER_PER_TRACE; i += 1)
             {
                 if (markers[traceIndex, i].Enabled == true)
                 {
@@ -439,7 +437,7 @@ namespace VECTOR
                 markers[traceNumber, markerNumber].Selected = false;
                 DeselectAllMarkers(traceNumber);
 
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     if (j != markerNumber && markers[traceNumber, j].Enabled == true)
                     {
@@ -454,7 +452,7 @@ namespace VECTOR
                 markers[traceNumber, markerNumber].Enabled = false;
                 DeselectAllMarkers(traceNumber);
                 markers[traceNumber, markerNumber].Selected = false;
-                for (int j = 0; j < 8; j++)
+                for (int j = 0; j < MARKER_PER_TRACE; j++)
                 {
                     if (j != markerNumber && markers[traceNumber, j].Enabled == true)
                     {
@@ -510,11 +508,11 @@ namespace VECTOR
 
         private void UpdateMkFreqIdx()
         {
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {
-                    for (int j = 0; j < 8; j++)
+                    for (int j = 0; j < MARKER_PER_TRACE; j++)
                     {
                         Marker mk = markers[i, j];
                         double startFreq = StartFrequency.UiVal;
@@ -608,7 +606,7 @@ namespace VECTOR
 
         private int SetMkFreqIncr(IncrDirection IncrDir, double IncrCount)
         {
-            int Npoints = (int)SweepPointN.UiVal;
+            int Npoints = SweepPointN.UiVal;
             switch (DtfMode)
             {
                 case DTFMode.FromFile:
@@ -656,17 +654,17 @@ namespace VECTOR
                 {
                     SelectedMarker--;
                 }
-                if (SelectedMarker > 8)
+                if (SelectedMarker > MARKER_PER_TRACE)
                 {
                     SelectedMarker = 1;
                 }
                 if (SelectedMarker < 1)
                 {
-                    SelectedMarker = 8;
+                    SelectedMarker = MARKER_PER_TRACE;
                 }
                 nrevIt++;
             }
-            while ((markers[Trace0, SelectedMarker - 1].Enabled == false) && (nrevIt < 8));
+            while ((markers[Trace0, SelectedMarker - 1].Enabled == false) && (nrevIt < MARKER_PER_TRACE));
 
             LoadMkMenuCb(SelectedMarker);
             return 0;
@@ -728,7 +726,7 @@ namespace VECTOR
 
         private void AssignTraceMkXlabel(int TraceIdx, string Xlabel)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[TraceIdx, i].AbscissaUnit = Xlabel;
             }
@@ -736,7 +734,7 @@ namespace VECTOR
 
         private void AssignTraceMkYlabel(int TraceIdx, string Ylabel, Marker.FormatTypeEnum FormatType)
         {
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[TraceIdx, i].OrdinateUnit = Ylabel;
                 markers[TraceIdx, i].FormatType = FormatType;
@@ -776,7 +774,7 @@ namespace VECTOR
         private static string FormatMkMeasString(double val, string UnitsVal)
         {
             string resStr = "";
-            resStr = val.ToString("+##0.00;-##0.00;+##0.00");
+            resStr = val.ToString(AMPL_FORMAT_MARKER);
             resStr += UnitsVal;
             return resStr;
         }
@@ -853,11 +851,11 @@ namespace VECTOR
 
         private void ChkActiveMkFreq()
         {
-            for (int itrace = 0; itrace < 4; itrace += 1)
+            for (int itrace = 0; itrace < NumOfTrace; itrace += 1)
             {
                 if (TraceStateVector[itrace] == TraceState.ON)
                 {
-                    for (int imk = 0; imk < 8; imk++)
+                    for (int imk = 0; imk < MARKER_PER_TRACE; imk++)
                     {
                         if (markers[itrace, imk].Enabled || markers[itrace, imk].Selected)
                         {
@@ -1034,7 +1032,7 @@ namespace VECTOR
         {
             bool standardplotReg = false;
             bool SmithplotReg = false;
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NumOfTrace; i++)
             {
                 if (TraceStateVector[i] == TraceState.ON)
                 {
