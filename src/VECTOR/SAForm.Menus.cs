@@ -16,12 +16,12 @@ namespace VECTOR
 
         private static double RadianToDegree(float angle)
         {
-            return (double)angle * (180d / Math.PI);
+            return angle * (180d / Math.PI);
         }
 
         private static double ToLogMag(float LinMag)
         {
-            return 20 * Math.Log10((double)LinMag);
+            return 20 * Math.Log10(LinMag);
         }
 
         private void OpenAbout()

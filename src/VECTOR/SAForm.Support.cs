@@ -30,7 +30,7 @@ namespace VECTOR
             uint startHz = Convert.ToUInt32(StartFrequency.UiVal * Mega);
             for (int Index = 0; Index < SweepPointN.UiVal; Index++)
             {
-                freqTable[Index] = (uint)((uint)(startHz + Index * stepHz));
+                freqTable[Index] = (uint)(startHz + Index * stepHz);
             }
 
             return freqTable;
@@ -98,7 +98,7 @@ namespace VECTOR
             uint startHz = Convert.ToUInt32(StartFrequency.UiVal * 1e6);
                 for (int Index = 0; Index < SweepPointN.UiVal; Index++)
                 {
-                    uint freqHz = (uint)((uint)(startHz + Index * stepHz));
+                    uint freqHz = (uint)(startHz + Index * stepHz);
                     Array.Copy(BitConverter.GetBytes(freqHz), 0, cmdData, cmd_offset, 4);
                     cmd_offset += 4;
                 }
@@ -811,10 +811,10 @@ namespace VECTOR
 
             CwStopPointIdx = new UshortParameter(50, 0, 1, 1001, 0, 100, 1);
 
-            StartFrequency = new DoubleParameter(1, 0, 1, MaxFreq, 0.1, RefLevelDbMax, (Double)(1.0 / Mega));
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, (Double)(1.0 / Mega));
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, (Double)(1.0 / Mega));
-            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, (Double)(1.0 / Mega));
+            StartFrequency = new DoubleParameter(1, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
+            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
             SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, SweepTimeMin, 100, 1);
             MeasPointTime = new IntParameter(MeasPointTimeDefault, MeasPointTimeDefault, 1, 1000000000, 1, 500000000, 1);
             SweepPointN = new IntParameter(SweepPointNDefault, SweepPointNDefault, 1, SweepPointNMax, SweepPointNMin, 101, 1);

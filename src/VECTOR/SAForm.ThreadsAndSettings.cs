@@ -45,12 +45,12 @@ namespace VECTOR
 					{
 						if (IncrValue > 0)
 						{
-							CurrentMenu.KnobFunction(IncrDirection.Up, (double)IncrValue);
+							CurrentMenu.KnobFunction(IncrDirection.Up, IncrValue);
 							KnobRead0 = KnobRead;
 						}
 						else
 						{
-							CurrentMenu.KnobFunction(IncrDirection.Down, (double)(-1 * IncrValue));
+							CurrentMenu.KnobFunction(IncrDirection.Down, -1 * IncrValue);
 							KnobRead0 = KnobRead;
 						}
 					}

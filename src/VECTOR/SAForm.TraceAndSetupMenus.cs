@@ -344,7 +344,7 @@ namespace VECTOR
             }
             else if (SweepTime.UiVal >= SweepTimeDefault)
             {
-                double strSweepTimeToDouble = (double)SweepTime.UiVal / 1000.0;
+                double strSweepTimeToDouble = SweepTime.UiVal / 1000.0;
                 strSweepTime = string.Format("{0:0.000}s", strSweepTimeToDouble);
             }
             else

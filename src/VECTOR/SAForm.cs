@@ -434,8 +434,8 @@ namespace VECTOR
                     }
                     else if (MkFreqHz > FreqTable[idx - 1] && MkFreqHz < FreqTable[idx])
                     {
-                        uint distance1 = (uint)(MkFreqHz - FreqTable[idx - 1]);
-                        uint distance2 = (uint)(FreqTable[idx] - MkFreqHz);
+                        uint distance1 = MkFreqHz - FreqTable[idx - 1];
+                        uint distance2 = FreqTable[idx] - MkFreqHz;
                         if (distance2 <= distance1)
                         {
                             mkIdx = idx;
@@ -853,7 +853,7 @@ namespace VECTOR
                     InitPlot();
                     return 0;
                 }
-                PointPerDiv[measId, traceIndex].UiVal = (double)num;
+                PointPerDiv[measId, traceIndex].UiVal = num;
                 CheckPointPerDiv(traceIndex);
             }
             LoadMenuScale(3);
