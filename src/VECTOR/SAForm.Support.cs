@@ -54,7 +54,7 @@ namespace VECTOR
 
             if (UseHw)
             {
-                int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(8, ref cmdData, ref CmdSendSetMeasLength);
+                int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_SET_MEAS, ref cmdData, ref CmdSendSetMeasLength);
                 if (error_status < 0)
                     Status = -1;
 
@@ -105,7 +105,7 @@ namespace VECTOR
 
             if (UseHw)
             {
-                int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(4, ref cmdData, ref CmdSendSweepTableLength);
+                int error_status = PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_SWEEP_TABLE, ref cmdData, ref CmdSendSweepTableLength);
                 if (error_status < 0)
                     Status = -1;
                   
@@ -122,7 +122,7 @@ namespace VECTOR
 
             if (UseHw)
             {
-                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(5, ref DataBuffer, ref CmdReadSweepDataLength) < 0)
+                if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_RECV_DATA, ref DataBuffer, ref CmdReadSweepDataLength) < 0)
                 {
                     Status = -1;
                     //error
@@ -156,7 +156,7 @@ namespace VECTOR
             byte[] DataBuffer = BitConverter.GetBytes(StartCalParam);
             int CmdStartCalibLength = DataBuffer.Length;
 
-            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(6, ref DataBuffer, ref CmdStartCalibLength) < 0)
+            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_START_CAL, ref DataBuffer, ref CmdStartCalibLength) < 0)
             {
                 Status = -1;
                 //error
@@ -172,7 +172,7 @@ namespace VECTOR
             byte[] DataBuffer = new byte[0];
             int CmdResetFlgCalTermLength = 0;
 
-            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(7, ref DataBuffer, ref CmdResetFlgCalTermLength) < 0)
+            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(CMD_RESET_FLG_CAL_TERM, ref DataBuffer, ref CmdResetFlgCalTermLength) < 0)
             {
                 Status = -1;
                 //error
@@ -188,7 +188,7 @@ namespace VECTOR
             byte[] DataBuffer = new byte[0];
             int CmdGetDeviceInfoLength = 0;
 
-            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(16, ref DataBuffer, ref CmdGetDeviceInfoLength) < 0)
+            if (PNA4500DllInterfaceClass.DecodeCmdVNALib(VNA_CMD_GET_INFO_DEV, ref DataBuffer, ref CmdGetDeviceInfoLength) < 0)
             {
                 Status = -1;
                 //error
