@@ -632,7 +632,7 @@ namespace VECTOR
             PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.CloseKnobConnection();
 
             if(shutdownPC == false)
-               Thread.Sleep(SweepTimeDefault);
+               Thread.Sleep(1000);
          }
          StopVnaThread();
 
@@ -707,7 +707,7 @@ namespace VECTOR
          plotter.DisplayRefMarkers = true;
          plotter.DisplayTraceLegend = true;
          plotter.DisplayDateTime = true;
-         plotter.LabelBorder = SweepTimeMin;
+         plotter.LabelBorder = 10;
          plotter.DisplayBorderRectangle = true;
 
          SetPrintColors(plotter);

@@ -735,7 +735,7 @@ namespace VECTOR
             {
                 TheImage = (Bitmap)manager.GetObject("RensaRaLogo");
                 pictureBox2.Size = new Size(83, 23);
-                pictureBox2.Location = new Point(SweepTimeMin, 447);
+                pictureBox2.Location = new Point(10, 447);
 
                 anIcon = (Icon)manager.GetObject("RensaRa");
 
@@ -744,7 +744,7 @@ namespace VECTOR
             {
                 TheImage = (Bitmap)manager.GetObject("logoEvrivex");
                 pictureBox2.Size = new Size(35, 35);
-                pictureBox2.Location = new Point(SweepTimeMin, 433);
+                pictureBox2.Location = new Point(10, 433);
 
                 anIcon = (Icon)manager.GetObject("logoeladnew");
 
@@ -811,10 +811,10 @@ namespace VECTOR
 
             CwStopPointIdx = new UshortParameter(50, 0, 1, 1001, 0, 100, 1);
 
-            StartFrequency = new DoubleParameter(1, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
-            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, 0.1, RefLevelDbMax, 1.0 / Mega);
+            StartFrequency = new DoubleParameter(1, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
+            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
             SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, SweepTimeMin, 100, 1);
             MeasPointTime = new IntParameter(MeasPointTimeDefault, MeasPointTimeDefault, 1, 1000000000, 1, 500000000, 1);
             SweepPointN = new IntParameter(SweepPointNDefault, SweepPointNDefault, 1, SweepPointNMax, SweepPointNMin, 101, 1);

@@ -338,11 +338,11 @@ namespace VECTOR
             {
                 strSweepTime = "5.000s";
             }
-            else if (SweepTime.UiVal < SweepTimeDefault)
+            else if (SweepTime.UiVal < 1000)
             {
                 strSweepTime = SweepTime.UiVal.ToString() + "ms";
             }
-            else if (SweepTime.UiVal >= SweepTimeDefault)
+            else if (SweepTime.UiVal >= 1000)
             {
                 double strSweepTimeToDouble = SweepTime.UiVal / 1000.0;
                 strSweepTime = string.Format("{0:0.000}s", strSweepTimeToDouble);

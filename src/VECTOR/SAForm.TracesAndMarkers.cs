@@ -716,7 +716,7 @@ namespace VECTOR
                     break;
 
                 case 2:
-                    LoadMenuSearchMarker(SweepTimeDefault);
+                    LoadMenuSearchMarker(1000);
                     break;
             }
             return 0;
