@@ -46,29 +46,29 @@ namespace VECTOR
          {
              if ((RefLevel[MeasIdx,i].UiVal < RefLevelDbMin)
                   || (RefLevel[MeasIdx, i].UiVal > RefLevelDbMax))
-                 RefLevel[MeasIdx, i].UiVal = 0;
+                 RefLevel[MeasIdx, i].UiVal = RefLevelDefault;
          }
             
          if (TraceFormatVector[i] == TraceFormat.Phase)
          {
              if ((RefLevel[MeasIdx, i].UiVal < RefLevelDegMin)
                     || (RefLevel[MeasIdx, i].UiVal > RefLevelDegMax))
-                RefLevel[MeasIdx, i].UiVal = 0;
+                RefLevel[MeasIdx, i].UiVal = RefLevelDefault;
          }
            
         
-         if ((RefPosition[MeasIdx, i].UiVal < 0.0) || (RefPosition[MeasIdx, i].UiVal > 10.0))
-             RefPosition[MeasIdx, i].UiVal = 5.0;
+         if ((RefPosition[MeasIdx, i].UiVal < RefPositionMin) || (RefPosition[MeasIdx, i].UiVal > RefPositionMax))
+             RefPosition[MeasIdx, i].UiVal = RefPositionDefault;
 
          if (TraceFormatVector[i] == TraceFormat.LogMag)
          {
-             if ((PointPerDiv[MeasIdx, i].UiVal < 0.1) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDbMax)) 
-                PointPerDiv[MeasIdx, i].UiVal = 10.0;
+             if ((PointPerDiv[MeasIdx, i].UiVal < ScaleDbMin) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDbMax)) 
+                PointPerDiv[MeasIdx, i].UiVal = PointPerDivDbDefault;
          }
 
          if (TraceFormatVector[i] == TraceFormat.Phase)
          {
-             if ((PointPerDiv[MeasIdx, i].UiVal < 0.5) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDegMax))
+             if ((PointPerDiv[MeasIdx, i].UiVal < ScaleDegMin) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDegMax))
                  PointPerDiv[MeasIdx, i].UiVal = PointPerDivDegDefault;
          }
       }
@@ -103,7 +103,7 @@ namespace VECTOR
          string Strg = "";
 
          Marker thisMarker = markers[TraceIdx, MkIdx];
-         uint FreqMHzU = Convert.ToUInt32(thisMarker.AbscissaValue * 1e6);
+         uint FreqMHzU = Convert.ToUInt32(thisMarker.AbscissaValue * Mega);
 
          Strg = thisMarker.Enabled.ToString() + ";" +
                 thisMarker.Selected.ToString() + ";" +
@@ -858,7 +858,7 @@ namespace VECTOR
          {
             if (TraceStateVector[i] == TraceState.ON)
             {
-               for (int x = 0; x < 8; x++)
+               for (int x = 0; x < MARKER_PER_TRACE; x++)
                {
                   Marker mk = markers[i, x];
                   if (mk.Enabled == true)
@@ -920,7 +920,7 @@ namespace VECTOR
 
       private void SetFrequenciesDefaultValue()
       {
-         StartFrequency.UiVal = 1.0;
+         StartFrequency.UiVal = StartFrequencyDefault;
          StopFrequency.UiVal = StopFrequencyDefault;
          CenterFrequency.UiVal = CenterFrequencyDefault;
          FrequencySpan.UiVal = FrequencySpanDefault;
@@ -934,8 +934,8 @@ namespace VECTOR
          if (StartFrequency.UiVal > MaxFreq)
             StartFrequency.UiVal = MaxFreq;
 
-         if (StartFrequency.UiVal < 0.1)
-            StartFrequency.UiVal = 0.1;
+         if (StartFrequency.UiVal < MinFreq)
+            StartFrequency.UiVal = MinFreq;
       }
 
       private void CheckStopFrequency()
@@ -946,16 +946,16 @@ namespace VECTOR
          if (StopFrequency.UiVal > MaxFreq)
             StopFrequency.UiVal = MaxFreq;
 
-         if (StopFrequency.UiVal < 0.1)
-            StopFrequency.UiVal = 0.1;
+         if (StopFrequency.UiVal < MinFreq)
+            StopFrequency.UiVal = MinFreq;
       }
 
       private void CheckCenterFrequency()
       {
-         if (CenterFrequency.UiVal <= 0.1)
+         if (CenterFrequency.UiVal <= MinFreq)
          {
-            CenterFrequency.UiVal = 0.1 + freqOffset;
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+            CenterFrequency.UiVal = MinFreq + freqOffset;
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
          }
 
          if (CenterFrequency.UiVal >= MaxFreq)
@@ -964,8 +964,8 @@ namespace VECTOR
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
          }
 
-         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < 0.1)
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
 
          if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
@@ -974,8 +974,8 @@ namespace VECTOR
 
       private void CheckSpanFrequency()
       {
-         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < 0.1)
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
 
          if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;

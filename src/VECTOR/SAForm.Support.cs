@@ -94,8 +94,8 @@ namespace VECTOR
             cmd_offset += 1;
             Array.Copy(BitConverter.GetBytes(numSweepPoints), 0, cmdData, cmd_offset, 4);
             cmd_offset += 4;
-            uint stepHz = Convert.ToUInt32((((FrequencySpan.UiVal)) / (SweepPointN.UiVal - 1)) * 1e6);
-            uint startHz = Convert.ToUInt32(StartFrequency.UiVal * 1e6);
+            uint stepHz = Convert.ToUInt32((((FrequencySpan.UiVal)) / (SweepPointN.UiVal - 1)) * Mega);
+            uint startHz = Convert.ToUInt32(StartFrequency.UiVal * Mega);
                 for (int Index = 0; Index < SweepPointN.UiVal; Index++)
                 {
                     uint freqHz = (uint)(startHz + Index * stepHz);
@@ -416,37 +416,37 @@ namespace VECTOR
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
             plotter1.YdataList.Add(CreateBasicCplxArray(SweepPointN.UiVal));
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TRACE_NUMBER; i++)
                 if (plotter1.YrefList[i] != null && plotter1.YrefList[i].Length != SweepPointN.UiVal)
                     plotter1.YrefList[i] = null;
 
-            int[] IdCurve = new int[4];
+            int[] IdCurve = new int[TRACE_NUMBER];
   
             IdCurve[0] = GetTraceMeasId(TraceFormatVector[0]);
             IdCurve[1] = GetTraceMeasId(TraceFormatVector[1]);
             IdCurve[2] = GetTraceMeasId(TraceFormatVector[2]);
             IdCurve[3] = GetTraceMeasId(TraceFormatVector[3]);
 
-            plotter1.RefLevel = new double[4];
-            plotter1.PointPerDiv = new double[4];
-            plotter1.RefPosition = new double[4];
+            plotter1.RefLevel = new double[TRACE_NUMBER];
+            plotter1.PointPerDiv = new double[TRACE_NUMBER];
+            plotter1.RefPosition = new double[TRACE_NUMBER];
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TRACE_NUMBER; i++)
             {
                 plotter1.RefLevel[i] = RefLevel[IdCurve[i], i].UiVal;
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TRACE_NUMBER; i++)
             {
                 plotter1.PointPerDiv[i] = PointPerDiv[IdCurve[i], i].UiVal; ;
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < TRACE_NUMBER; i++)
             {
                 plotter1.RefPosition[i] = RefPosition[IdCurve[i], i].UiVal; ;
             }
 
-            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, 4);
-            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
-            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, 4);
+            Array.Copy(TraceStateVector, plotter1.TraceStatusVector, TRACE_NUMBER);
+            Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, TRACE_NUMBER);
+            Array.Copy(TraceFormatVector, plotter1.TraceFormatVector, TRACE_NUMBER);
 
             for (int Index = 0; Index < TraceStateVector.Length; Index++)
             {
@@ -768,24 +768,24 @@ namespace VECTOR
 
             OskInterface = new OnScreenKeyboardInterface();
 
-            TraceStateVector = new TraceState[4];
-            TraceMeasVector = new TraceMeas[4];
-            TraceFormatVector = new TraceFormat[4];
-            TraceDisplayModeVector = new TraceDisplayMode[4];
+            TraceStateVector = new TraceState[TRACE_NUMBER];
+            TraceMeasVector = new TraceMeas[TRACE_NUMBER];
+            TraceFormatVector = new TraceFormat[TRACE_NUMBER];
+            TraceDisplayModeVector = new TraceDisplayMode[TRACE_NUMBER];
 
-            DoubleParameter[,] PointPerDivInit = new DoubleParameter[2, 4];
-            PointPerDivInit[0, 0] = new DoubleParameter(10, 10, 1, ScaleDbMax, 0.1, 10, 1);
-            PointPerDivInit[0, 1] = new DoubleParameter(10, 10, 1, ScaleDbMax, 0.1, 10, 1);
-            PointPerDivInit[0, 2] = new DoubleParameter(10, 10, 1, ScaleDbMax, 0.1, 10, 1);
-            PointPerDivInit[0, 3] = new DoubleParameter(10, 10, 1, ScaleDbMax, 0.1, 10, 1);
-            PointPerDivInit[1, 0] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, 0.5, 10, 1);
-            PointPerDivInit[1, 1] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, 0.5, 10, 1);
-            PointPerDivInit[1, 2] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, 0.5, 10, 1);
-            PointPerDivInit[1, 3] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, 0.5, 10, 1);
+            DoubleParameter[,] PointPerDivInit = new DoubleParameter[2, TRACE_NUMBER];
+            PointPerDivInit[0, 0] = new DoubleParameter(PointPerDivDbDefault, PointPerDivDbDefault, 1, ScaleDbMax, ScaleDbMin, 10, 1);
+            PointPerDivInit[0, 1] = new DoubleParameter(PointPerDivDbDefault, PointPerDivDbDefault, 1, ScaleDbMax, ScaleDbMin, 10, 1);
+            PointPerDivInit[0, 2] = new DoubleParameter(PointPerDivDbDefault, PointPerDivDbDefault, 1, ScaleDbMax, ScaleDbMin, 10, 1);
+            PointPerDivInit[0, 3] = new DoubleParameter(PointPerDivDbDefault, PointPerDivDbDefault, 1, ScaleDbMax, ScaleDbMin, 10, 1);
+            PointPerDivInit[1, 0] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, ScaleDegMin, 10, 1);
+            PointPerDivInit[1, 1] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, ScaleDegMin, 10, 1);
+            PointPerDivInit[1, 2] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, ScaleDegMin, 10, 1);
+            PointPerDivInit[1, 3] = new DoubleParameter(PointPerDivDegDefault, PointPerDivDegDefault, 1, ScaleDegMax, ScaleDegMin, 10, 1);
 
             PointPerDiv = PointPerDivInit;
 
-            DoubleParameter[,] RefLevelInit = new DoubleParameter[2, 4];
+            DoubleParameter[,] RefLevelInit = new DoubleParameter[2, TRACE_NUMBER];
             RefLevelInit[0, 0] = new DoubleParameter(0, 0, 1, RefLevelDbMax, RefLevelDbMin, 10, 0.1);
             RefLevelInit[0, 1] = new DoubleParameter(0, 0, 1, RefLevelDbMax, RefLevelDbMin, 10, 0.1);
             RefLevelInit[0, 2] = new DoubleParameter(0, 0, 1, RefLevelDbMax, RefLevelDbMin, 10, 0.1);
@@ -797,7 +797,7 @@ namespace VECTOR
 
             RefLevel = RefLevelInit;
 
-            DoubleParameter[,] RefPositionInit = new DoubleParameter[2, 4];
+            DoubleParameter[,] RefPositionInit = new DoubleParameter[2, TRACE_NUMBER];
             RefPositionInit[0, 0] = new DoubleParameter(5, 5, 1, 10, 1, 1, 1);
             RefPositionInit[0, 1] = new DoubleParameter(5, 5, 1, 10, 1, 1, 1);
             RefPositionInit[0, 2] = new DoubleParameter(5, 5, 1, 10, 1, 1, 1);
@@ -811,10 +811,10 @@ namespace VECTOR
 
             CwStopPointIdx = new UshortParameter(50, 0, 1, 1001, 0, 100, 1);
 
-            StartFrequency = new DoubleParameter(1, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
-            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
-            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
-            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, 0.1, 100, 1.0 / Mega);
+            StartFrequency = new DoubleParameter(StartFrequencyDefault, 0, 1, MaxFreq, MinFreq, 100, 1.0 / Mega);
+            StopFrequency = new DoubleParameter(StopFrequencyDefault, 0, 1, MaxFreq, MinFreq, 100, 1.0 / Mega);
+            CenterFrequency = new DoubleParameter(CenterFrequencyDefault, 0, 1, MaxFreq, MinFreq, 100, 1.0 / Mega);
+            FrequencySpan = new DoubleParameter(FrequencySpanDefault, 0, 1, MaxFreq, MinFreq, 100, 1.0 / Mega);
             SweepTime = new IntParameter(SweepTimeDefault, SweepTimeDefault, 1, SweepTimeMax, SweepTimeMin, 100, 1);
             MeasPointTime = new IntParameter(MeasPointTimeDefault, MeasPointTimeDefault, 1, 1000000000, 1, 500000000, 1);
             SweepPointN = new IntParameter(SweepPointNDefault, SweepPointNDefault, 1, SweepPointNMax, SweepPointNMin, 101, 1);
@@ -824,7 +824,7 @@ namespace VECTOR
 
             BwFilterIdx = new IntParameter(0, 0, 1, 16, 0, 1, 1);
 
-            markers = new Marker[4, 4 * 2];
+            markers = new Marker[TRACE_NUMBER, MARKER_PER_TRACE];
 
             LevelPreset = new int[] { 0, -10, -20, -30 };
             LevelPresetStr = new String[] { "0dBm", "-10dBm", "-20dBm", "-30dBm" };

@@ -63,16 +63,16 @@ namespace VECTOR
 		#region Cb UI update functions
 		private void CheckFreqTablePoints(ref uint[] FreqTable)
 		{
-			for (int TraceCount = 0; TraceCount < 4; TraceCount++)
+			for (int TraceCount = 0; TraceCount < TRACE_NUMBER; TraceCount++)
 			{
 				if (TraceStateVector[TraceCount] == TraceState.ON)
 				{
-					for (int MarkerCount = 0; MarkerCount < 8; MarkerCount++)
+					for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
 					{
 						if (markers[TraceCount, MarkerCount].Enabled)
 						{
 							bool NeedAdjustFreqTable = false;
-							uint MarkerFreqInHz = Convert.ToUInt32(markers[TraceCount, MarkerCount].AbscissaValue * 1000000.0);
+							uint MarkerFreqInHz = Convert.ToUInt32(markers[TraceCount, MarkerCount].AbscissaValue * Mega);
 							int MarkerTableIdx = FindMkIdx(MarkerFreqInHz, FreqTable, ref NeedAdjustFreqTable);
 							if (NeedAdjustFreqTable)
 							{
@@ -257,7 +257,7 @@ namespace VECTOR
 							}
 
 							// update marker values
-							for (int MarkerCount = 0; MarkerCount < 8; MarkerCount++)
+							for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
 							{
 								if (markers[TraceCount, MarkerCount].Selected || markers[TraceCount, MarkerCount].Enabled)
 								{
@@ -306,7 +306,7 @@ namespace VECTOR
 								{
 									BasicCplx[] YarrTemp = plotter1.YdataList[TraceCount];
 									
-									for (int MarkerCount = 0; MarkerCount < 8; MarkerCount++)
+									for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
 									{
 										if (markers[TraceCount, MarkerCount].Selected || markers[TraceCount, MarkerCount].Enabled)
 										{
@@ -437,9 +437,9 @@ namespace VECTOR
 				MeasPointTime.UiVal = myxml.Settings["SA"]["SETUP"]["MEASTIME"].intValue;
 
 				string Keyword = "";
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < TRACE_NUMBER; i++)
 				{
-					for (int j = 0; j < 8; j++)
+					for (int j = 0; j < MARKER_PER_TRACE; j++)
 					{
 						Keyword = string.Format("MK{0}{1}", i, j);
 						LoadMkStatusFromString(myxml.Settings["SA"]["SETUP"][Keyword].Value, i, j);
@@ -586,9 +586,9 @@ namespace VECTOR
 				myxml.Settings["SA"]["SETUP"]["MEASTIME"].intValue = MeasPointTime.UiVal;
 				
 				string Keyword = "";
-				for (int i = 0; i < 4; i++)
+				for (int i = 0; i < TRACE_NUMBER; i++)
 				{
-					for (int j = 0; j < 8; j++)
+					for (int j = 0; j < MARKER_PER_TRACE; j++)
 					{
 						Keyword = string.Format("MK{0}{1}", i, j);
 						myxml.Settings["SA"]["SETUP"][Keyword].Value = GenerateMkStatusString(i, j);
@@ -694,23 +694,23 @@ namespace VECTOR
 		
 		private void SwSettingsCheck()
 		{
-			if ((TraceSelected <= 0) || (TraceSelected > 4))
+			if ((TraceSelected <= 0) || (TraceSelected > TRACE_NUMBER))
 			{
 				TraceSelected = 1;
 			}
-			if (StartFrequency.UiVal < 0.1 ||
+			if (StartFrequency.UiVal < MinFreq ||
 				StartFrequency.UiVal > MaxFreq)
 			{
-				StartFrequency.UiVal = 1.0;
+				StartFrequency.UiVal = StartFrequencyDefault;
 			}
-			if (StopFrequency.UiVal < 0.1 ||
+			if (StopFrequency.UiVal < MinFreq ||
 				StopFrequency.UiVal > MaxFreq)
 			{
 				StopFrequency.UiVal = StopFrequencyDefault;
 			}
 			if (StartFrequency.UiVal >= StopFrequency.UiVal)
 			{
-				StartFrequency.UiVal = 1.0;
+				StartFrequency.UiVal = StartFrequencyDefault;
 				StopFrequency.UiVal = StopFrequencyDefault;
 			}
 			

@@ -39,25 +39,25 @@ namespace VECTOR
             {
                 case 1:
                     TraceDisplayModeVector[SelectedTrace] = TraceDisplayMode.Data;
-                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
+                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, TRACE_NUMBER);
                     plotter1.RedrawGrid();
                     LoadMenuTraceDisplayMode(1);
                     break;
                 case 2:
                     TraceDisplayModeVector[SelectedTrace] = TraceDisplayMode.Reference;
-                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
+                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, TRACE_NUMBER);
                     plotter1.RedrawGrid();
                     LoadMenuTraceDisplayMode(2);
                     break;
                 case 3:
                     TraceDisplayModeVector[SelectedTrace] = TraceDisplayMode.DataAndReference;
-                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
+                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, TRACE_NUMBER);
                     plotter1.RedrawGrid();
                     LoadMenuTraceDisplayMode(3);
                     break;
                 case 4:
                     TraceDisplayModeVector[SelectedTrace] = TraceDisplayMode.DataMinusReference;
-                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, 4);
+                    Array.Copy(TraceDisplayModeVector, plotter1.TraceDisplayModeVector, TRACE_NUMBER);
                     plotter1.RedrawGrid();
                     LoadMenuTraceDisplayMode(4);
                     break;

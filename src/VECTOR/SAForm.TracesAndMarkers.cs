@@ -438,7 +438,7 @@ namespace VECTOR
             int currentTrace = this.TraceSelected - 1;
 
             // Readout enabled and selected markers
-            for (int mkIt = 0; mkIt < 8; mkIt++)
+            for (int mkIt = 0; mkIt < MARKER_PER_TRACE; mkIt++)
             {
                 switch (mkIt)
                 {
@@ -495,7 +495,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn1BStr = "-";
+                this.CurrentMenu.Btn1BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk2)
             {
@@ -503,7 +503,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn2BStr = "-";
+                this.CurrentMenu.Btn2BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk3)
             {
@@ -511,7 +511,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn3BStr = "-";
+                this.CurrentMenu.Btn3BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk4)
             {
@@ -519,7 +519,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn4BStr = "-";
+                this.CurrentMenu.Btn4BStr = SAForm.STR_MARKER_OFF;
             }
             this.LoadMenu(this.CurrentMenu);
 
@@ -544,7 +544,7 @@ namespace VECTOR
             int currentTrace = this.TraceSelected - 1;
 
             // Readout enabled and selected markers
-            for (int mkIt = 0; mkIt < 8; mkIt++)
+            for (int mkIt = 0; mkIt < MARKER_PER_TRACE; mkIt++)
             {
                 switch (mkIt)
                 {
@@ -601,7 +601,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn1BStr = "-";
+                this.CurrentMenu.Btn1BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk2_enabled)
             {
@@ -609,7 +609,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn2BStr = "-";
+                this.CurrentMenu.Btn2BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk3_enabled)
             {
@@ -617,7 +617,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn3BStr = "-";
+                this.CurrentMenu.Btn3BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk4_enabled)
             {
@@ -625,7 +625,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn4BStr = "-";
+                this.CurrentMenu.Btn4BStr = SAForm.STR_MARKER_OFF;
             }
             this.LoadMenu(this.CurrentMenu);
 
@@ -816,7 +816,7 @@ namespace VECTOR
         private void debugFunction()
         {
             string s = "";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 s = s + i.ToString() + ": ";
                 s = s + "enabled:" + this.markers[this.TraceSelected - 1, i].Enabled.ToString();

@@ -165,7 +165,7 @@ namespace VECTOR
         {
             for (int traceNum = 0; traceNum < TRACE_NUMBER; ++traceNum)
             {
-                for (int markerNum = 0; markerNum < 8; ++markerNum)
+                for (int markerNum = 0; markerNum < MARKER_PER_TRACE; ++markerNum)
                 {
                     markers[traceNum, markerNum] = new Marker();
                 }
@@ -176,7 +176,7 @@ namespace VECTOR
         private string GetMarkerState(int traceNumber, int markerNumber)
         {
             string mkState = STR_MARKER_OFF;
-            if ((traceNumber < TRACE_NUMBER) && (markerNumber < 8))
+            if ((traceNumber < TRACE_NUMBER) && (markerNumber < MARKER_PER_TRACE))
             {
                 if (markers[traceNumber, markerNumber].Enabled)
                     mkState = STR_MARKER_ON;
@@ -188,7 +188,7 @@ namespace VECTOR
         {
             for (int trIdx = 0; trIdx < TRACE_NUMBER; trIdx++)
             {
-                for (int mkIdx = 0; mkIdx < 8; mkIdx++)
+                for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                 {
                     if (markers[trIdx, mkIdx].Selected)
                         return mkIdx;
@@ -201,7 +201,7 @@ namespace VECTOR
         {
             for (int trIdx = 0; trIdx < TRACE_NUMBER; trIdx++)
             {
-                for (int mkIdx = 0; mkIdx < 8; mkIdx++)
+                for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                 {
                     markers[trIdx, mkIdx].Selected = false;
                 }
@@ -212,7 +212,7 @@ namespace VECTOR
         {
             for (int trIdx = 0; trIdx < TRACE_NUMBER; trIdx++)
             {
-                for (int mkIdx = 0; mkIdx < 8; mkIdx++)
+                for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                 {
                     if (markers[trIdx, mkIdx].Enabled)
                         return true;
@@ -279,7 +279,7 @@ namespace VECTOR
                 markers[traceNumber, markerNumber].Selected = false;
                 SelectedMarker = 0;
                 //Check for any other marker in this trace        
-                for (int counter = 0; counter < 8; ++counter)
+                for (int counter = 0; counter < MARKER_PER_TRACE; ++counter)
                 {
                     if (markers[traceNumber, counter].Enabled == true)
                     {
@@ -968,7 +968,7 @@ namespace VECTOR
                     InitPlot();
                     return 0;
                 }
-                filter = (int)(num * 1e6);
+                filter = (int)(num * Mega);
                 if (SearchInBWArray(filter))
                 {
                     SendSweepTableFlag = true;
