@@ -103,12 +103,12 @@ namespace VECTOR
          string Strg = "";
 
          Marker thisMarker = markers[TraceIdx, MkIdx];
-         uint FreqMHzU = Convert.ToUInt32(thisMarker.AbscissaValue * Mega);
+         uint FreqHz = Convert.ToUInt32(thisMarker.AbscissaValue * Mega);
 
          Strg = thisMarker.Enabled.ToString() + ";" +
                 thisMarker.Selected.ToString() + ";" +
                 thisMarker.FormatType.ToString() + ";" +
-                FreqMHzU.ToString() + ";" +
+                FreqHz.ToString() + ";" +
                 thisMarker.AbscissaUnit + ";" +
                 thisMarker.OrdinateUnit ;
 
@@ -228,9 +228,9 @@ namespace VECTOR
 
       protected override bool ProcessDialogKey(Keys keyData)
       {
-         bool res1 = ManageKeyShortcut(keyData);
-         if(res1 == true)
-            return res1;
+         bool handled = ManageKeyShortcut(keyData);
+         if(handled == true)
+            return handled;
 
          return base.ProcessDialogKey(keyData);
       }
@@ -687,17 +687,17 @@ namespace VECTOR
 
       private void GenerateGraphics(string ImgPath)
       {
-         int tmp1 = plotter1.BorderTop;
-         int tmp2 = plotter1.Width;
-         int tmp3 = plotter1.Height;
+         int savedBorderTop = plotter1.BorderTop;
+         int savedWidth = plotter1.Width;
+         int savedHeight = plotter1.Height;
 
          PloterColorInfo info = BackupColorInfo(plotter1);
          //Reference markers
-         bool tmp4 = plotter1.DisplayRefMarkers;
-         bool tmp5 = plotter1.DisplayTraceLegend;
-         bool tmp6 = plotter1.DisplayDateTime;
-         int tmp7 = plotter1.LabelBorder;
-         bool tmp8 = plotter1.DisplayBorderRectangle;
+         bool savedRefMarkers = plotter1.DisplayRefMarkers;
+         bool savedTraceLegend = plotter1.DisplayTraceLegend;
+         bool savedDateTime = plotter1.DisplayDateTime;
+         int savedLabelBorder = plotter1.LabelBorder;
+         bool savedBorderRectangle = plotter1.DisplayBorderRectangle;
 
          EVRIVEX_FastPlotterControl plotter = new EVRIVEX_FastPlotterControl();
          plotter = plotter1;
@@ -728,14 +728,14 @@ namespace VECTOR
          }
          finally
          {
-            plotter1.BorderTop = tmp1;
-            plotter1.Width = tmp2;
-            plotter1.Height = tmp3;
-            plotter1.DisplayRefMarkers = tmp4;
-            plotter1.DisplayTraceLegend = tmp5;
-            plotter1.DisplayDateTime = tmp6;
-            plotter1.LabelBorder = tmp7;
-            plotter1.DisplayBorderRectangle = tmp8;
+            plotter1.BorderTop = savedBorderTop;
+            plotter1.Width = savedWidth;
+            plotter1.Height = savedHeight;
+            plotter1.DisplayRefMarkers = savedRefMarkers;
+            plotter1.DisplayTraceLegend = savedTraceLegend;
+            plotter1.DisplayDateTime = savedDateTime;
+            plotter1.LabelBorder = savedLabelBorder;
+            plotter1.DisplayBorderRectangle = savedBorderRectangle;
             RestorePlotterColor(plotter1, info);
             plotter1.RedrawGrid();
             plotter1.Refresh();

@@ -63,23 +63,23 @@ namespace VECTOR
 		#region Cb UI update functions
 		private void CheckFreqTablePoints(ref uint[] FreqTable)
 		{
-			for (int TraceCount = 0; TraceCount < TRACE_NUMBER; TraceCount++)
+			for (int TraceIdx = 0; TraceIdx < TRACE_NUMBER; TraceIdx++)
 			{
-				if (TraceStateVector[TraceCount] == TraceState.ON)
+				if (TraceStateVector[TraceIdx] == TraceState.ON)
 				{
-					for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
+					for (int MarkerIdx = 0; MarkerIdx < MARKER_PER_TRACE; MarkerIdx++)
 					{
-						if (markers[TraceCount, MarkerCount].Enabled)
+						if (markers[TraceIdx, MarkerIdx].Enabled)
 						{
 							bool NeedAdjustFreqTable = false;
-							uint MarkerFreqInHz = Convert.ToUInt32(markers[TraceCount, MarkerCount].AbscissaValue * Mega);
+							uint MarkerFreqInHz = Convert.ToUInt32(markers[TraceIdx, MarkerIdx].AbscissaValue * Mega);
 							int MarkerTableIdx = FindMkIdx(MarkerFreqInHz, FreqTable, ref NeedAdjustFreqTable);
 							if (NeedAdjustFreqTable)
 							{
 								FreqTable[MarkerTableIdx] = MarkerFreqInHz;
 							}
 							
-							markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal = MarkerTableIdx;
+							markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal = MarkerTableIdx;
 
 							SendSweepTableFlag |= NeedAdjustFreqTable;
 						}
@@ -113,8 +113,8 @@ namespace VECTOR
 
 		void SAThreadLoop()
 		{
-			int start = 0;
-			int chflg = 0;
+			int measCount = 0;
+			int vnaStatus = 0;
 			float[] data = new float[0];
 			FreqTable = GenerateFreqTable();
 
@@ -158,13 +158,13 @@ namespace VECTOR
 				#endregion
 
 				int status = 0;
-				status = CmdReadSweepData(ref chflg, ref start, ref data);
+				status = CmdReadSweepData(ref vnaStatus, ref measCount, ref data);
 				// enough data
-				if (status >= 0 && start >= 2 * SweepPointN.UiVal)
+				if (status >= 0 && measCount >= 2 * SweepPointN.UiVal)
 				{
-					for (int TraceCount = 0; TraceCount < TraceMeasVector.Length; TraceCount++)
+					for (int TraceIdx = 0; TraceIdx < TraceMeasVector.Length; TraceIdx++)
 					{
-						if (TraceStateVector[TraceCount] == TraceState.ON)
+						if (TraceStateVector[TraceIdx] == TraceState.ON)
 						{
 							int NeededDataForOneTrace = 0;
 							NeededDataForOneTrace = 2 * SweepPointN.UiVal; // 2 values: real, img
@@ -172,102 +172,102 @@ namespace VECTOR
 							int DataPointer = 0;
 
 							// check point(s) to plot
-							if (TraceFormatVector[TraceCount] == TraceFormat.LogMag)
+							if (TraceFormatVector[TraceIdx] == TraceFormat.LogMag)
 							{
 								DataPointer = NeededDataForOneTrace;
 							}
-							if (TraceFormatVector[TraceCount] == TraceFormat.Phase)
+							if (TraceFormatVector[TraceIdx] == TraceFormat.Phase)
 							{
 								DataPointer = NeededDataForOneTrace + 1;
 							}
 
-							switch (TraceDisplayModeVector[TraceCount])
+							switch (TraceDisplayModeVector[TraceIdx])
 							{
 								case TraceDisplayMode.Data:
-									for (int PointCount = 0; PointCount < SweepPointN.UiVal; PointCount++)
+									for (int PointIdx = 0; PointIdx < SweepPointN.UiVal; PointIdx++)
 									{
-										if (TraceFormatVector[TraceCount] == TraceFormat.LogMag)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.LogMag)
 										{
-											plotter1.YdataList[TraceCount][PointCount].Real = ToLogMag(data[DataPointer]);
+											plotter1.YdataList[TraceIdx][PointIdx].Real = ToLogMag(data[DataPointer]);
 											DataPointer += 2;
 										}
-										if (TraceFormatVector[TraceCount] == TraceFormat.Phase)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.Phase)
 										{
-											plotter1.YdataList[TraceCount][PointCount].Real = RadianToDegree(data[DataPointer]);
+											plotter1.YdataList[TraceIdx][PointIdx].Real = RadianToDegree(data[DataPointer]);
 											DataPointer += 2;
 										}
 									}
 									break;
 
 								case TraceDisplayMode.DataAndReference:
-									if (plotter1.YrefList[TraceCount] == null)
+									if (plotter1.YrefList[TraceIdx] == null)
 									{
-										SaveDataToReferenceTrace(TraceCount);
+										SaveDataToReferenceTrace(TraceIdx);
 									}
-									for (int PointCount = 0; PointCount < SweepPointN.UiVal; PointCount++)
+									for (int PointIdx = 0; PointIdx < SweepPointN.UiVal; PointIdx++)
 									{
-										if (TraceFormatVector[TraceCount] == TraceFormat.LogMag)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.LogMag)
 										{
-											plotter1.YdataList[TraceCount][PointCount].Real = ToLogMag(data[DataPointer]);
+											plotter1.YdataList[TraceIdx][PointIdx].Real = ToLogMag(data[DataPointer]);
 											DataPointer += 2;
 										}
-										if (TraceFormatVector[TraceCount] == TraceFormat.Phase)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.Phase)
 										{
-											plotter1.YdataList[TraceCount][PointCount].Real = RadianToDegree(data[DataPointer]);
+											plotter1.YdataList[TraceIdx][PointIdx].Real = RadianToDegree(data[DataPointer]);
 											DataPointer += 2;
 										}
 									}
 									break;
 
 								case TraceDisplayMode.Reference:
-									if (plotter1.YrefList[TraceCount] == null)
+									if (plotter1.YrefList[TraceIdx] == null)
 									{
-										SaveDataToReferenceTrace(TraceCount);
+										SaveDataToReferenceTrace(TraceIdx);
 									}
 									else
 									{
-										for (int PointCount = 0; PointCount < plotter1.YdataList[TraceCount].Length; PointCount++)
-											plotter1.YdataList[TraceCount][PointCount].Real = plotter1.YrefList[TraceCount][PointCount].Real;
+										for (int PointIdx = 0; PointIdx < plotter1.YdataList[TraceIdx].Length; PointIdx++)
+											plotter1.YdataList[TraceIdx][PointIdx].Real = plotter1.YrefList[TraceIdx][PointIdx].Real;
 									}
 									break;
 
 								case TraceDisplayMode.DataMinusReference:
-									if (plotter1.YrefList[TraceCount] == null)
+									if (plotter1.YrefList[TraceIdx] == null)
 									{
-										SaveDataToReferenceTrace(TraceCount);
+										SaveDataToReferenceTrace(TraceIdx);
 									}
-									for (int PointCount = 0; PointCount < SweepPointN.UiVal; PointCount++)
+									for (int PointIdx = 0; PointIdx < SweepPointN.UiVal; PointIdx++)
 									{
 										double data1 = 0;
-										if (TraceFormatVector[TraceCount] == TraceFormat.LogMag)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.LogMag)
 										{
 											data1 = ToLogMag(data[DataPointer]);
 										}
-										if (TraceFormatVector[TraceCount] == TraceFormat.Phase)
+										if (TraceFormatVector[TraceIdx] == TraceFormat.Phase)
 										{
 											data1 = RadianToDegree(data[DataPointer]);
 										}
 										DataPointer += 2;
 										
-										double data2 = plotter1.YrefList[TraceCount][PointCount].Real;
+										double data2 = plotter1.YrefList[TraceIdx][PointIdx].Real;
 										
-										plotter1.YdataList[TraceCount][PointCount].Real = data1 - data2;
+										plotter1.YdataList[TraceIdx][PointIdx].Real = data1 - data2;
 									}
 									break;
 							}
 
 							// update marker values
-							for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
+							for (int MarkerIdx = 0; MarkerIdx < MARKER_PER_TRACE; MarkerIdx++)
 							{
-								if (markers[TraceCount, MarkerCount].Selected || markers[TraceCount, MarkerCount].Enabled)
+								if (markers[TraceIdx, MarkerIdx].Selected || markers[TraceIdx, MarkerIdx].Enabled)
 								{
 									try
 									{
-										if (markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal >= 0)
+										if (markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal >= 0)
 										{
-											markers[TraceCount, MarkerCount]
-												.OrdinateValue.Real = plotter1.YdataList[TraceCount][markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal].Real;
-											markers[TraceCount, MarkerCount].DisplayString = GenerateMkString(TraceCount, MarkerCount);
+											markers[TraceIdx, MarkerIdx]
+												.OrdinateValue.Real = plotter1.YdataList[TraceIdx][markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal].Real;
+											markers[TraceIdx, MarkerIdx].DisplayString = GenerateMkString(TraceIdx, MarkerIdx);
 										}
 									}
 									catch 
@@ -280,7 +280,7 @@ namespace VECTOR
 					}
 					
 					// reset time taking flag
-					if ((chflg & 0x0001) == 0x0001)
+					if ((vnaStatus & 0x0001) == 0x0001)
 					{
 						CmdResetFlgCalTerm();
 					}
@@ -298,24 +298,24 @@ namespace VECTOR
 				{
 					if (UseHw == false)
 					{
-						for (int TraceCount = 0; TraceCount < TraceMeasVector.Length; TraceCount++)
+						for (int TraceIdx = 0; TraceIdx < TraceMeasVector.Length; TraceIdx++)
 						{
-							if (TraceStateVector[TraceCount] == TraceState.ON)
+							if (TraceStateVector[TraceIdx] == TraceState.ON)
 							{
 								try
 								{
-									BasicCplx[] YarrTemp = plotter1.YdataList[TraceCount];
+									BasicCplx[] YarrTemp = plotter1.YdataList[TraceIdx];
 									
-									for (int MarkerCount = 0; MarkerCount < MARKER_PER_TRACE; MarkerCount++)
+									for (int MarkerIdx = 0; MarkerIdx < MARKER_PER_TRACE; MarkerIdx++)
 									{
-										if (markers[TraceCount, MarkerCount].Selected || markers[TraceCount, MarkerCount].Enabled)
+										if (markers[TraceIdx, MarkerIdx].Selected || markers[TraceIdx, MarkerIdx].Enabled)
 										{
 											
-											if (markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal >= 0 &&
-											    markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal < YarrTemp.Length)
+											if (markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal >= 0 &&
+											    markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal < YarrTemp.Length)
 											{
-												markers[TraceCount, MarkerCount].OrdinateValue.Real = YarrTemp[markers[TraceCount, MarkerCount].FreqVectorIdx.UiVal].Real;
-												markers[TraceCount, MarkerCount].DisplayString = GenerateMkString(TraceCount, MarkerCount);
+												markers[TraceIdx, MarkerIdx].OrdinateValue.Real = YarrTemp[markers[TraceIdx, MarkerIdx].FreqVectorIdx.UiVal].Real;
+												markers[TraceIdx, MarkerIdx].DisplayString = GenerateMkString(TraceIdx, MarkerIdx);
 											}
 										}
 									}
@@ -641,10 +641,10 @@ namespace VECTOR
 			bool UseHwVar = true;
 
 			string FolderPath = DeviceInfoHw.FolderPath;
-			string UseKnobPath = Path.Combine(FolderPath, "Kn01.xml");
+			string UseHwPath = Path.Combine(FolderPath, "Kn01.xml");
 			try
 			{
-				Xmlconfig myxml = new Xmlconfig(UseKnobPath, false);
+				Xmlconfig myxml = new Xmlconfig(UseHwPath, false);
 				UseHwVar = myxml.Settings["USEHW"].intValue == 1;
 			}
 			catch (Exception)
@@ -677,12 +677,12 @@ namespace VECTOR
 		private void SaveUseHwStatus()
 		{
 			string FolderPath = DeviceInfoHw.FolderPath;
-			string UseKnobPath = Path.Combine(FolderPath, "Kn01.xml");
+			string UseHwPath = Path.Combine(FolderPath, "Kn01.xml");
 			try
 			{
-				Xmlconfig myxml = new Xmlconfig(UseKnobPath, true);
+				Xmlconfig myxml = new Xmlconfig(UseHwPath, true);
 				myxml.Settings["USEHW"].intValue = 1;
-				myxml.Save(UseKnobPath);
+				myxml.Save(UseHwPath);
 			}
 			catch (Exception ex)
 			{

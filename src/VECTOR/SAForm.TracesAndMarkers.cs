@@ -208,15 +208,15 @@ namespace VECTOR
         #region Methods
         private int GetTraceMeasId(TraceFormat f)
         {
-            int y;
+            int measId;
 
             switch (f)
             {
-                case TraceFormat.LogMag: y = 0; break;
-                case TraceFormat.Phase: y = 1; break;
-                default: y = 0; break;
+                case TraceFormat.LogMag: measId = 0; break;
+                case TraceFormat.Phase: measId = 1; break;
+                default: measId = 0; break;
             }
-            return y; 
+            return measId; 
         }
         private void HideTrace()
         {
