@@ -131,8 +131,7 @@ namespace VECTOR
       
       private TraceDisplayMode GetTraceDisplayMode(int val)
       {
-         TraceDisplayMode Val = (TraceDisplayMode)val;
-         return Val;
+         return (TraceDisplayMode)val;
       }
 
 
@@ -153,9 +152,8 @@ namespace VECTOR
                   Strg = Strg + Ref[i].Imag.ToString() + ";";
                }
             }
-            catch(SystemException err)
+            catch(SystemException)
             {
-               string str = err.Message;
                return "";
             }
          }
@@ -199,9 +197,8 @@ namespace VECTOR
                }
             }
          }
-         catch(SystemException err)
+         catch(SystemException)
          {
-            string str1 = err.Message;
             return null;
          }
          if (IsOutOfLimit == true)

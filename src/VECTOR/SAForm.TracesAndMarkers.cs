@@ -364,10 +364,7 @@ namespace VECTOR
         }
         private string GetCurrentFormat(int selectedTrace)
         {
-            string dummy = "";
-     
-            dummy = GetFormatName(this.TraceFormatVector[selectedTrace]);
-            return dummy;
+            return GetFormatName(this.TraceFormatVector[selectedTrace]);
         }
         private string HideShow_TraceMenuItem(int traceIndex)
         {
