@@ -272,95 +272,95 @@ namespace VECTOR
         }
         private string GetTraceDescription(int traceIndex)
         {
-            string dummy = "";
+            string description = "";
             if (this.TraceStateVector[traceIndex] == TraceState.OFF | this.TraceMeasVector[traceIndex] == TraceMeas.Unassigned | this.TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "---";
-                return dummy;
+                description = "---";
+                return description;
             }
-            dummy = this.TraceMeasVector[traceIndex].ToString();
-            dummy += "\n\r";
-            dummy += this.TraceFormatVector[traceIndex].ToString();
-            return dummy;
+            description = this.TraceMeasVector[traceIndex].ToString();
+            description += "\n\r";
+            description += this.TraceFormatVector[traceIndex].ToString();
+            return description;
         }
 
         private string GetTraceDescriptionForReport(int traceIndex)
         {
-            string dummy = string.Format("Trace {0}: ",(traceIndex + 1).ToString()); 
+            string description = string.Format("Trace {0}: ",(traceIndex + 1).ToString()); 
             
             if (TraceStateVector[traceIndex] == TraceState.OFF | TraceMeasVector[traceIndex] == TraceMeas.Unassigned | TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "---";
-                return dummy;
+                description = "---";
+                return description;
             }
-            dummy += TraceMeasVector[traceIndex].ToString();
-            dummy += " - ";
-            dummy += TraceFormatVector[traceIndex].ToString();
-            return dummy;
+            description += TraceMeasVector[traceIndex].ToString();
+            description += " - ";
+            description += TraceFormatVector[traceIndex].ToString();
+            return description;
         }
 
         private string GetPlotTraceDescription(int traceIndex)
         {
-            string dummy = "";
+            string description = "";
             int measId = GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 
             if (this.TraceStateVector[traceIndex] == TraceState.OFF | this.TraceMeasVector[traceIndex] == TraceMeas.Unassigned | this.TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "";
-                return dummy;
+                description = "";
+                return description;
             }
-            dummy = TraceMeasVector[traceIndex].ToString();
-            dummy += " " + TraceFormatVector[traceIndex].ToString();
-            dummy += " " + this.PointPerDiv[measId, traceIndex].UiVal.ToString("##0.#");
+            description = TraceMeasVector[traceIndex].ToString();
+            description += " " + TraceFormatVector[traceIndex].ToString();
+            description += " " + this.PointPerDiv[measId, traceIndex].UiVal.ToString("##0.#");
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
             {
-                dummy += "dB/div";
+                description += "dB/div";
             }
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
             {
-                dummy += "deg/div";
+                description += "deg/div";
             }
 
-            dummy += " " + this.RefLevel[measId, traceIndex].UiVal.ToString("##0.#");
+            description += " " + this.RefLevel[measId, traceIndex].UiVal.ToString("##0.#");
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
             {
-                dummy += "dBm";
+                description += "dBm";
             }
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
             {
-                dummy += "deg";
+                description += "deg";
             }
-            return dummy;
+            return description;
         }
         private string GetCurrentMeasure(int selectedTrace)
         {
-            string dummy = "";
+            string measure = "";
             switch (this.TraceMeasVector[selectedTrace])
             {
                 case TraceMeas.Unassigned:
-                    dummy = "---";
+                    measure = "---";
                     break;
                 case TraceMeas.S11:
-                    dummy = "S11";
+                    measure = "S11";
                     break;
                 case TraceMeas.S12:
-                    dummy = "S12";
+                    measure = "S12";
                     break;
                 case TraceMeas.S21:
-                    dummy = "S21";
+                    measure = "S21";
                     break;
                 case TraceMeas.S22:
-                    dummy = "S22";
+                    measure = "S22";
                     break;
                 default:
-                    dummy = "---";
+                    measure = "---";
                     break;
             }
-            return dummy;
+            return measure;
         }
         private string GetCurrentFormat(int selectedTrace)
         {
@@ -368,17 +368,17 @@ namespace VECTOR
         }
         private string HideShow_TraceMenuItem(int traceIndex)
         {
-            string dummy = "";
+            string itemText = "";
 
             if (TraceStateVector[traceIndex] == TraceState.ON)
             {
-                dummy = "Hide";
+                itemText = "Hide";
             }
             else
             {
-                dummy = "Show";
+                itemText = "Show";
             }
-            return dummy;
+            return itemText;
         }
         private string GetDisplayModeDescr(int traceIdx)
         {
