@@ -533,42 +533,42 @@ namespace VECTOR
             int kV = (int)e.KeyCode;
             switch (kV)
             {
-               case (char)'I':
+               case 'I':
                    break;
-               case (char)'J':
+               case 'J':
                    break;
-               case (char)'L':
+               case 'L':
                    break;
                //--------- PREVIEW NEXT MENU
-               case (char)112:
+               case (int)Keys.F1:
                    LoadMenuMode(0);
                    return;
-               case (char)113:
+               case (int)Keys.F2:
                    LoadMenuFreq(1);
                    CurrentMenu.Btn1Function(1);
                    return;
-               case (char)114:
+               case (int)Keys.F3:
                    LoadMenuFreq(2);
                    CurrentMenu.Btn2Function(2);
                    return;
-               case (char)115:
+               case (int)Keys.F4:
                    LoadMenuPower(1);
                    CurrentMenu.Btn2Function(1);
                    return;
-               case (char)116:
+               case (int)Keys.F5:
                    LoadMenuTrace(0);
                    return;
-               case (char)117:
+               case (int)Keys.F6:
                    LoadMenuUtility(0);
                    return;
-               case (char)118:
+               case (int)Keys.F7:
                    LoadMenuSetup(1);
                    CurrentMenu.Btn1Function(1);
                    return;
-               case (char)119:
+               case (int)Keys.F8:
                    LoadMenuMainMarker(0);
                    return;
-               case (char)'G':
+               case 'G':
                    CurrentMenu.EnterFunction(1000);
                    if (txtParamEdit.Text != "")
                    {
@@ -576,7 +576,7 @@ namespace VECTOR
                        txtParamEdit.SelectAll();
                    }
                    return;
-               case (char)'M':
+               case 'M':
                    CurrentMenu.EnterFunction(1);
                    if (txtParamEdit.Text != "")
                    {
@@ -584,7 +584,7 @@ namespace VECTOR
                        txtParamEdit.SelectAll();
                    }
                     return;
-               case((char)'K'):
+               case 'K':
                   CurrentMenu.EnterFunction(0.001);
                   if(txtParamEdit.Text != "")
                   {
@@ -592,7 +592,7 @@ namespace VECTOR
                      txtParamEdit.SelectAll();
                   }
                   return;
-               case((char)'H'):
+               case 'H':
                   CurrentMenu.EnterFunction(0.000001);
                   if(txtParamEdit.Text != "")
                   {
@@ -606,7 +606,7 @@ namespace VECTOR
          {
             switch (e.KeyValue)
             { 
-               case (char)13:
+               case (int)Keys.Enter:
                   CurrentMenu.EnterFunction(1.0);
                   if (txtParamEdit.Text != "")
                   {
