@@ -46,29 +46,29 @@ namespace VECTOR
          {
              if ((RefLevel[MeasIdx,i].UiVal < RefLevelDbMin)
                   || (RefLevel[MeasIdx, i].UiVal > RefLevelDbMax))
-                 RefLevel[MeasIdx, i].UiVal = 0;
+                 RefLevel[MeasIdx, i].UiVal = RefLevelDefault;
          }
             
          if (TraceFormatVector[i] == TraceFormat.Phase)
          {
              if ((RefLevel[MeasIdx, i].UiVal < RefLevelDegMin)
                     || (RefLevel[MeasIdx, i].UiVal > RefLevelDegMax))
-                RefLevel[MeasIdx, i].UiVal = 0;
+                RefLevel[MeasIdx, i].UiVal = RefLevelDefault;
          }
            
         
-         if ((RefPosition[MeasIdx, i].UiVal < 0.0) || (RefPosition[MeasIdx, i].UiVal > 10.0))
-             RefPosition[MeasIdx, i].UiVal = 5.0;
+         if ((RefPosition[MeasIdx, i].UiVal < RefPositionMin) || (RefPosition[MeasIdx, i].UiVal > RefPositionMax))
+             RefPosition[MeasIdx, i].UiVal = RefPositionDefault;
 
          if (TraceFormatVector[i] == TraceFormat.LogMag)
          {
-             if ((PointPerDiv[MeasIdx, i].UiVal < 0.1) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDbMax)) 
-                PointPerDiv[MeasIdx, i].UiVal = 10.0;
+             if ((PointPerDiv[MeasIdx, i].UiVal < ScaleDbMin) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDbMax)) 
+                PointPerDiv[MeasIdx, i].UiVal = PointPerDivDbDefault;
          }
 
          if (TraceFormatVector[i] == TraceFormat.Phase)
          {
-             if ((PointPerDiv[MeasIdx, i].UiVal < 0.5) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDegMax))
+             if ((PointPerDiv[MeasIdx, i].UiVal < ScaleDegMin) || (PointPerDiv[MeasIdx, i].UiVal > ScaleDegMax))
                  PointPerDiv[MeasIdx, i].UiVal = PointPerDivDegDefault;
          }
       }
@@ -103,12 +103,12 @@ namespace VECTOR
          string Strg = "";
 
          Marker thisMarker = markers[TraceIdx, MkIdx];
-         uint FreqMHzU = Convert.ToUInt32(thisMarker.AbscissaValue * 1e6);
+         uint FreqHz = Convert.ToUInt32(thisMarker.AbscissaValue * Mega);
 
          Strg = thisMarker.Enabled.ToString() + ";" +
                 thisMarker.Selected.ToString() + ";" +
                 thisMarker.FormatType.ToString() + ";" +
-                FreqMHzU.ToString() + ";" +
+                FreqHz.ToString() + ";" +
                 thisMarker.AbscissaUnit + ";" +
                 thisMarker.OrdinateUnit ;
 
@@ -131,8 +131,7 @@ namespace VECTOR
       
       private TraceDisplayMode GetTraceDisplayMode(int val)
       {
-         TraceDisplayMode Val = (TraceDisplayMode)val;
-         return Val;
+         return (TraceDisplayMode)val;
       }
 
 
@@ -153,9 +152,8 @@ namespace VECTOR
                   Strg = Strg + Ref[i].Imag.ToString() + ";";
                }
             }
-            catch(SystemException err)
+            catch(SystemException)
             {
-               string str = err.Message;
                return "";
             }
          }
@@ -199,9 +197,8 @@ namespace VECTOR
                }
             }
          }
-         catch(SystemException err)
+         catch(SystemException)
          {
-            string str1 = err.Message;
             return null;
          }
          if (IsOutOfLimit == true)
@@ -228,9 +225,9 @@ namespace VECTOR
 
       protected override bool ProcessDialogKey(Keys keyData)
       {
-         bool res1 = ManageKeyShortcut(keyData);
-         if(res1 == true)
-            return res1;
+         bool handled = ManageKeyShortcut(keyData);
+         if(handled == true)
+            return handled;
 
          return base.ProcessDialogKey(keyData);
       }
@@ -536,42 +533,42 @@ namespace VECTOR
             int kV = (int)e.KeyCode;
             switch (kV)
             {
-               case (char)'I':
+               case 'I':
                    break;
-               case (char)'J':
+               case 'J':
                    break;
-               case (char)'L':
+               case 'L':
                    break;
                //--------- PREVIEW NEXT MENU
-               case (char)112:
+               case (int)Keys.F1:
                    LoadMenuMode(0);
                    return;
-               case (char)113:
+               case (int)Keys.F2:
                    LoadMenuFreq(1);
                    CurrentMenu.Btn1Function(1);
                    return;
-               case (char)114:
+               case (int)Keys.F3:
                    LoadMenuFreq(2);
                    CurrentMenu.Btn2Function(2);
                    return;
-               case (char)115:
+               case (int)Keys.F4:
                    LoadMenuPower(1);
                    CurrentMenu.Btn2Function(1);
                    return;
-               case (char)116:
+               case (int)Keys.F5:
                    LoadMenuTrace(0);
                    return;
-               case (char)117:
+               case (int)Keys.F6:
                    LoadMenuUtility(0);
                    return;
-               case (char)118:
+               case (int)Keys.F7:
                    LoadMenuSetup(1);
                    CurrentMenu.Btn1Function(1);
                    return;
-               case (char)119:
+               case (int)Keys.F8:
                    LoadMenuMainMarker(0);
                    return;
-               case (char)'G':
+               case 'G':
                    CurrentMenu.EnterFunction(1000);
                    if (txtParamEdit.Text != "")
                    {
@@ -579,7 +576,7 @@ namespace VECTOR
                        txtParamEdit.SelectAll();
                    }
                    return;
-               case (char)'M':
+               case 'M':
                    CurrentMenu.EnterFunction(1);
                    if (txtParamEdit.Text != "")
                    {
@@ -587,7 +584,7 @@ namespace VECTOR
                        txtParamEdit.SelectAll();
                    }
                     return;
-               case((char)'K'):
+               case 'K':
                   CurrentMenu.EnterFunction(0.001);
                   if(txtParamEdit.Text != "")
                   {
@@ -595,7 +592,7 @@ namespace VECTOR
                      txtParamEdit.SelectAll();
                   }
                   return;
-               case((char)'H'):
+               case 'H':
                   CurrentMenu.EnterFunction(0.000001);
                   if(txtParamEdit.Text != "")
                   {
@@ -609,7 +606,7 @@ namespace VECTOR
          {
             switch (e.KeyValue)
             { 
-               case (char)13:
+               case (int)Keys.Enter:
                   CurrentMenu.EnterFunction(1.0);
                   if (txtParamEdit.Text != "")
                   {
@@ -632,7 +629,7 @@ namespace VECTOR
             PNA4500EncoderInterface.PNA4500EncoderInterfaceClass.CloseKnobConnection();
 
             if(shutdownPC == false)
-               Thread.Sleep(SweepTimeDefault);
+               Thread.Sleep(1000);
          }
          StopVnaThread();
 
@@ -687,17 +684,17 @@ namespace VECTOR
 
       private void GenerateGraphics(string ImgPath)
       {
-         int tmp1 = plotter1.BorderTop;
-         int tmp2 = plotter1.Width;
-         int tmp3 = plotter1.Height;
+         int savedBorderTop = plotter1.BorderTop;
+         int savedWidth = plotter1.Width;
+         int savedHeight = plotter1.Height;
 
          PloterColorInfo info = BackupColorInfo(plotter1);
          //Reference markers
-         bool tmp4 = plotter1.DisplayRefMarkers;
-         bool tmp5 = plotter1.DisplayTraceLegend;
-         bool tmp6 = plotter1.DisplayDateTime;
-         int tmp7 = plotter1.LabelBorder;
-         bool tmp8 = plotter1.DisplayBorderRectangle;
+         bool savedRefMarkers = plotter1.DisplayRefMarkers;
+         bool savedTraceLegend = plotter1.DisplayTraceLegend;
+         bool savedDateTime = plotter1.DisplayDateTime;
+         int savedLabelBorder = plotter1.LabelBorder;
+         bool savedBorderRectangle = plotter1.DisplayBorderRectangle;
 
          EVRIVEX_FastPlotterControl plotter = new EVRIVEX_FastPlotterControl();
          plotter = plotter1;
@@ -707,7 +704,7 @@ namespace VECTOR
          plotter.DisplayRefMarkers = true;
          plotter.DisplayTraceLegend = true;
          plotter.DisplayDateTime = true;
-         plotter.LabelBorder = SweepTimeMin;
+         plotter.LabelBorder = 10;
          plotter.DisplayBorderRectangle = true;
 
          SetPrintColors(plotter);
@@ -728,14 +725,14 @@ namespace VECTOR
          }
          finally
          {
-            plotter1.BorderTop = tmp1;
-            plotter1.Width = tmp2;
-            plotter1.Height = tmp3;
-            plotter1.DisplayRefMarkers = tmp4;
-            plotter1.DisplayTraceLegend = tmp5;
-            plotter1.DisplayDateTime = tmp6;
-            plotter1.LabelBorder = tmp7;
-            plotter1.DisplayBorderRectangle = tmp8;
+            plotter1.BorderTop = savedBorderTop;
+            plotter1.Width = savedWidth;
+            plotter1.Height = savedHeight;
+            plotter1.DisplayRefMarkers = savedRefMarkers;
+            plotter1.DisplayTraceLegend = savedTraceLegend;
+            plotter1.DisplayDateTime = savedDateTime;
+            plotter1.LabelBorder = savedLabelBorder;
+            plotter1.DisplayBorderRectangle = savedBorderRectangle;
             RestorePlotterColor(plotter1, info);
             plotter1.RedrawGrid();
             plotter1.Refresh();
@@ -858,7 +855,7 @@ namespace VECTOR
          {
             if (TraceStateVector[i] == TraceState.ON)
             {
-               for (int x = 0; x < 8; x++)
+               for (int x = 0; x < MARKER_PER_TRACE; x++)
                {
                   Marker mk = markers[i, x];
                   if (mk.Enabled == true)
@@ -920,7 +917,7 @@ namespace VECTOR
 
       private void SetFrequenciesDefaultValue()
       {
-         StartFrequency.UiVal = 1.0;
+         StartFrequency.UiVal = StartFrequencyDefault;
          StopFrequency.UiVal = StopFrequencyDefault;
          CenterFrequency.UiVal = CenterFrequencyDefault;
          FrequencySpan.UiVal = FrequencySpanDefault;
@@ -934,8 +931,8 @@ namespace VECTOR
          if (StartFrequency.UiVal > MaxFreq)
             StartFrequency.UiVal = MaxFreq;
 
-         if (StartFrequency.UiVal < 0.1)
-            StartFrequency.UiVal = 0.1;
+         if (StartFrequency.UiVal < MinFreq)
+            StartFrequency.UiVal = MinFreq;
       }
 
       private void CheckStopFrequency()
@@ -946,16 +943,16 @@ namespace VECTOR
          if (StopFrequency.UiVal > MaxFreq)
             StopFrequency.UiVal = MaxFreq;
 
-         if (StopFrequency.UiVal < 0.1)
-            StopFrequency.UiVal = 0.1;
+         if (StopFrequency.UiVal < MinFreq)
+            StopFrequency.UiVal = MinFreq;
       }
 
       private void CheckCenterFrequency()
       {
-         if (CenterFrequency.UiVal <= 0.1)
+         if (CenterFrequency.UiVal <= MinFreq)
          {
-            CenterFrequency.UiVal = 0.1 + freqOffset;
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+            CenterFrequency.UiVal = MinFreq + freqOffset;
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
          }
 
          if (CenterFrequency.UiVal >= MaxFreq)
@@ -964,8 +961,8 @@ namespace VECTOR
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
          }
 
-         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < 0.1)
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
 
          if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;
@@ -974,8 +971,8 @@ namespace VECTOR
 
       private void CheckSpanFrequency()
       {
-         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < 0.1)
-            FrequencySpan.UiVal = (CenterFrequency.UiVal - 0.1) * 2.0;
+         if ((CenterFrequency.UiVal - FrequencySpan.UiVal / 2.0) < MinFreq)
+            FrequencySpan.UiVal = (CenterFrequency.UiVal - MinFreq) * 2.0;
 
          if ((CenterFrequency.UiVal + FrequencySpan.UiVal / 2.0) > MaxFreq)
             FrequencySpan.UiVal = (MaxFreq - CenterFrequency.UiVal) * 2.0;

@@ -208,15 +208,15 @@ namespace VECTOR
         #region Methods
         private int GetTraceMeasId(TraceFormat f)
         {
-            int y;
+            int measId;
 
             switch (f)
             {
-                case TraceFormat.LogMag: y = 0; break;
-                case TraceFormat.Phase: y = 1; break;
-                default: y = 0; break;
+                case TraceFormat.LogMag: measId = 0; break;
+                case TraceFormat.Phase: measId = 1; break;
+                default: measId = 0; break;
             }
-            return y; 
+            return measId; 
         }
         private void HideTrace()
         {
@@ -272,116 +272,113 @@ namespace VECTOR
         }
         private string GetTraceDescription(int traceIndex)
         {
-            string dummy = "";
+            string description = "";
             if (this.TraceStateVector[traceIndex] == TraceState.OFF | this.TraceMeasVector[traceIndex] == TraceMeas.Unassigned | this.TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "---";
-                return dummy;
+                description = "---";
+                return description;
             }
-            dummy = this.TraceMeasVector[traceIndex].ToString();
-            dummy += "\n\r";
-            dummy += this.TraceFormatVector[traceIndex].ToString();
-            return dummy;
+            description = this.TraceMeasVector[traceIndex].ToString();
+            description += "\n\r";
+            description += this.TraceFormatVector[traceIndex].ToString();
+            return description;
         }
 
         private string GetTraceDescriptionForReport(int traceIndex)
         {
-            string dummy = string.Format("Trace {0}: ",(traceIndex + 1).ToString()); 
+            string description = string.Format("Trace {0}: ",(traceIndex + 1).ToString()); 
             
             if (TraceStateVector[traceIndex] == TraceState.OFF | TraceMeasVector[traceIndex] == TraceMeas.Unassigned | TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "---";
-                return dummy;
+                description = "---";
+                return description;
             }
-            dummy += TraceMeasVector[traceIndex].ToString();
-            dummy += " - ";
-            dummy += TraceFormatVector[traceIndex].ToString();
-            return dummy;
+            description += TraceMeasVector[traceIndex].ToString();
+            description += " - ";
+            description += TraceFormatVector[traceIndex].ToString();
+            return description;
         }
 
         private string GetPlotTraceDescription(int traceIndex)
         {
-            string dummy = "";
+            string description = "";
             int measId = GetTraceMeasId(this.TraceFormatVector[traceIndex]);
 
             if (this.TraceStateVector[traceIndex] == TraceState.OFF | this.TraceMeasVector[traceIndex] == TraceMeas.Unassigned | this.TraceFormatVector[traceIndex] == TraceFormat.Unassigned)
             {
-                dummy = "";
-                return dummy;
+                description = "";
+                return description;
             }
-            dummy = TraceMeasVector[traceIndex].ToString();
-            dummy += " " + TraceFormatVector[traceIndex].ToString();
-            dummy += " " + this.PointPerDiv[measId, traceIndex].UiVal.ToString("##0.#");
+            description = TraceMeasVector[traceIndex].ToString();
+            description += " " + TraceFormatVector[traceIndex].ToString();
+            description += " " + this.PointPerDiv[measId, traceIndex].UiVal.ToString("##0.#");
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
             {
-                dummy += "dB/div";
+                description += "dB/div";
             }
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
             {
-                dummy += "deg/div";
+                description += "deg/div";
             }
 
-            dummy += " " + this.RefLevel[measId, traceIndex].UiVal.ToString("##0.#");
+            description += " " + this.RefLevel[measId, traceIndex].UiVal.ToString("##0.#");
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)
             {
-                dummy += "dBm";
+                description += "dBm";
             }
 
             if (this.TraceFormatVector[traceIndex] == TraceFormat.Phase)
             {
-                dummy += "deg";
+                description += "deg";
             }
-            return dummy;
+            return description;
         }
         private string GetCurrentMeasure(int selectedTrace)
         {
-            string dummy = "";
+            string measure = "";
             switch (this.TraceMeasVector[selectedTrace])
             {
                 case TraceMeas.Unassigned:
-                    dummy = "---";
+                    measure = "---";
                     break;
                 case TraceMeas.S11:
-                    dummy = "S11";
+                    measure = "S11";
                     break;
                 case TraceMeas.S12:
-                    dummy = "S12";
+                    measure = "S12";
                     break;
                 case TraceMeas.S21:
-                    dummy = "S21";
+                    measure = "S21";
                     break;
                 case TraceMeas.S22:
-                    dummy = "S22";
+                    measure = "S22";
                     break;
                 default:
-                    dummy = "---";
+                    measure = "---";
                     break;
             }
-            return dummy;
+            return measure;
         }
         private string GetCurrentFormat(int selectedTrace)
         {
-            string dummy = "";
-     
-            dummy = GetFormatName(this.TraceFormatVector[selectedTrace]);
-            return dummy;
+            return GetFormatName(this.TraceFormatVector[selectedTrace]);
         }
         private string HideShow_TraceMenuItem(int traceIndex)
         {
-            string dummy = "";
+            string itemText = "";
 
             if (TraceStateVector[traceIndex] == TraceState.ON)
             {
-                dummy = "Hide";
+                itemText = "Hide";
             }
             else
             {
-                dummy = "Show";
+                itemText = "Show";
             }
-            return dummy;
+            return itemText;
         }
         private string GetDisplayModeDescr(int traceIdx)
         {
@@ -438,7 +435,7 @@ namespace VECTOR
             int currentTrace = this.TraceSelected - 1;
 
             // Readout enabled and selected markers
-            for (int mkIt = 0; mkIt < 8; mkIt++)
+            for (int mkIt = 0; mkIt < MARKER_PER_TRACE; mkIt++)
             {
                 switch (mkIt)
                 {
@@ -495,7 +492,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn1BStr = "-";
+                this.CurrentMenu.Btn1BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk2)
             {
@@ -503,7 +500,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn2BStr = "-";
+                this.CurrentMenu.Btn2BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk3)
             {
@@ -511,7 +508,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn3BStr = "-";
+                this.CurrentMenu.Btn3BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk4)
             {
@@ -519,7 +516,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn4BStr = "-";
+                this.CurrentMenu.Btn4BStr = SAForm.STR_MARKER_OFF;
             }
             this.LoadMenu(this.CurrentMenu);
 
@@ -544,7 +541,7 @@ namespace VECTOR
             int currentTrace = this.TraceSelected - 1;
 
             // Readout enabled and selected markers
-            for (int mkIt = 0; mkIt < 8; mkIt++)
+            for (int mkIt = 0; mkIt < MARKER_PER_TRACE; mkIt++)
             {
                 switch (mkIt)
                 {
@@ -601,7 +598,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn1BStr = "-";
+                this.CurrentMenu.Btn1BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk2_enabled)
             {
@@ -609,7 +606,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn2BStr = "-";
+                this.CurrentMenu.Btn2BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk3_enabled)
             {
@@ -617,7 +614,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn3BStr = "-";
+                this.CurrentMenu.Btn3BStr = SAForm.STR_MARKER_OFF;
             }
             if (mk4_enabled)
             {
@@ -625,7 +622,7 @@ namespace VECTOR
             }
             else
             {
-                this.CurrentMenu.Btn4BStr = "-";
+                this.CurrentMenu.Btn4BStr = SAForm.STR_MARKER_OFF;
             }
             this.LoadMenu(this.CurrentMenu);
 
@@ -716,7 +713,7 @@ namespace VECTOR
                     break;
 
                 case 2:
-                    LoadMenuSearchMarker(SweepTimeDefault);
+                    LoadMenuSearchMarker(1000);
                     break;
             }
             return 0;
@@ -816,7 +813,7 @@ namespace VECTOR
         private void debugFunction()
         {
             string s = "";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 s = s + i.ToString() + ": ";
                 s = s + "enabled:" + this.markers[this.TraceSelected - 1, i].Enabled.ToString();
