@@ -8,7 +8,7 @@ namespace VECTOR
 {
     public partial class PMForm : Form
     {
-        #region missing variables
+        #region variables
         public int NewInstrumentModeId;
         private DeviceInfoHwClass DeviceInfoHw;
         private int IdBattery;
