@@ -205,7 +205,7 @@ namespace VECTOR
             {
 
 
-                if (PNA4500batteryInteface.PNA4500batteryIntefaceClass.HIDGetFeatures(ref buffer, 64u) == 1)
+                if (PNA4500batteryInteface.PNA4500batteryIntefaceClass.HIDGetFeatures(ref buffer, USB_PACKET_SIZE) == 1)
                 {
 
                     var _switch = buffer[(int)WAVE_DATA_PARAM.INFO_BATT_INDEX];

@@ -20,7 +20,7 @@ namespace VECTOR
             bool selected2 = false;
             bool selected3 = false;
             bool selected4 = false;
-            for (int ii = 0; ii < 8; ii++)
+            for (int ii = 0; ii < MARKER_PER_TRACE; ii++)
             {
                 switch (ii)
                 {
@@ -81,7 +81,7 @@ namespace VECTOR
             }
             else
             {
-                CurrentMenu.Btn1BStr = "-";
+                CurrentMenu.Btn1BStr = STR_MARKER_OFF;
             }
 
             if (enabled2 == true)
@@ -90,7 +90,7 @@ namespace VECTOR
             }
             else
             {
-                CurrentMenu.Btn2BStr = "-";
+                CurrentMenu.Btn2BStr = STR_MARKER_OFF;
             }
 
             if (enabled3 == true)
@@ -99,7 +99,7 @@ namespace VECTOR
             }
             else
             {
-                CurrentMenu.Btn3BStr = "-";
+                CurrentMenu.Btn3BStr = STR_MARKER_OFF;
             }
 
             if (enabled4 == true)
@@ -108,7 +108,7 @@ namespace VECTOR
             }
             else
             {
-                CurrentMenu.Btn4BStr = "-";
+                CurrentMenu.Btn4BStr = STR_MARKER_OFF;
             }
 
             LoadMenu(CurrentMenu);
@@ -239,7 +239,7 @@ namespace VECTOR
         private void debugFunction()
         {
             string mkinfo = "";
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 mkinfo += i + ": ";
                 mkinfo += "enabled:" + markers[i].Enabled.ToString();
@@ -420,16 +420,16 @@ namespace VECTOR
                 {
                     SelectedMarker--;
                 }
-                if (SelectedMarker > 8)
+                if (SelectedMarker > MARKER_PER_TRACE)
                 {
                     SelectedMarker= 1;
                 }
                 if (SelectedMarker < 1)
                 {
-                    SelectedMarker = 8;
+                    SelectedMarker = MARKER_PER_TRACE;
                 }
                 repeatCnt++;
-            } while ((markers[SelectedMarker - 1].Enabled == false) && (repeatCnt < 8));
+            } while ((markers[SelectedMarker - 1].Enabled == false) && (repeatCnt < MARKER_PER_TRACE));
             LoadMkMenuCb(SelectedMarker);
             return 0;
         }
@@ -554,7 +554,7 @@ namespace VECTOR
         private void SetMksInMainLoop()
         {
             //Using MainTimer, write on each frame the data require by the active Markers
-            for (int j = 0; j < 8; j++)
+            for (int j = 0; j < MARKER_PER_TRACE; j++)
             {
                 if ((markers[j].Selected || markers[j].Enabled))
                 {
@@ -809,7 +809,7 @@ namespace VECTOR
                     UpdateTraceButtonText();
                     InitPlot();
 
-                    if (PMselect == 0)
+                    if (PMselect == MINICIRCUIT)
                     {
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                     }
@@ -821,7 +821,7 @@ namespace VECTOR
                     UpdateTraceButtonText();
                     InitPlot();
 
-                    if (PMselect == 0)
+                    if (PMselect == MINICIRCUIT)
                     {
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                     }
@@ -964,7 +964,7 @@ namespace VECTOR
         }
         private string PMserial()
         {
-            if (PMselect == 0)
+            if (PMselect == MINICIRCUIT)
             {
                 return "";
             }
@@ -975,7 +975,7 @@ namespace VECTOR
         }
         private string PMserialport()
         {
-            if (PMselect == 0)
+            if (PMselect == MINICIRCUIT)
             {
                 return "";
             }
@@ -1004,7 +1004,7 @@ namespace VECTOR
             labelMM.Text = "SETUP";
             DimmedButton(0);
             this.CurrentMenu = new Menu(
-                                        "Mini-Circuits PM", PMenabled(0), DeviceInfoHw.Company + " PM",PMenabled(1),
+                                        "Mini-Circuits PM", PMenabled(MINICIRCUIT), DeviceInfoHw.Company + " PM",PMenabled(USB_POWERMETER),
                                         PMserial(), PMserialport(),
                                         "", "", "UI Refresh time", FormatUIRefreshTime(),
                                         "Setup", "1/3",
@@ -1026,7 +1026,7 @@ namespace VECTOR
             switch (btn)
             {
                 case 1:
-                    PMselect = 0;
+                    PMselect = MINICIRCUIT;
                     this.StopCOM();
                     this.timer2.Enabled = false;
                     LoadMenuSetup(0);
@@ -1038,7 +1038,7 @@ namespace VECTOR
 
                     break;
                 case 2:
-                    PMselect = 1;
+                    PMselect = USB_POWERMETER;
                                        
                     LoadMenuSetup(0);
                     timer2.Enabled = true;
@@ -1046,7 +1046,7 @@ namespace VECTOR
                     PMThreadCurrentStatus = PMThreadStatus.Init;
                     break;
                 case 3:
-                    if (PMselect == 1)
+                    if (PMselect == USB_POWERMETER)
                     {
                         OpenSerialPortSelectionForm();
                     }
@@ -1069,7 +1069,7 @@ namespace VECTOR
         private string SamplingConfig()
         {
             string st = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 st = "Sampling Setting";
             }
@@ -1078,7 +1078,7 @@ namespace VECTOR
         private string TrigConfig(int par)
         {
             string st = "";
-            if (PMselect == 1)
+            if (PMselect == USB_POWERMETER)
             {
                 if (par == 0)
                 {

@@ -29,7 +29,7 @@ namespace VECTOR
                     SetButtonUnderline(SelectedParameter);
                     break;
                 case 2:
-                    ModeWork = 0;
+                    ModeWork = MODE_CONTINUE;
                     lblParamName.Text = LoadLabelModeWork();
                     txtParamEdit.Text = LoadLabelModeWorkType(ModeWork);
                     PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
@@ -42,7 +42,7 @@ namespace VECTOR
                     ReinitPlot();
                     break;
                 case 3:
-                    ModeWork = 1;
+                    ModeWork = MODE_SINGLE;
                     lblParamName.Text = LoadLabelModeWork();
                     txtParamEdit.Text = LoadLabelModeWorkType(ModeWork);
                     PMThreadCurrentStatus = PMThreadStatus.WaitStartRead;
@@ -53,7 +53,7 @@ namespace VECTOR
                     SetButtonUnderline(SelectedParameter);
                     break;
                 case 4:
-                    ModeWork = 2;
+                    ModeWork = MODE_NORMAL;
                     lblParamName.Text = LoadLabelModeWork();
                     txtParamEdit.Text = LoadLabelModeWorkType(ModeWork);
                     PMThreadCurrentStatus = PMThreadStatus.WaitStartRead;
@@ -64,9 +64,9 @@ namespace VECTOR
                     SetButtonUnderline(SelectedParameter);
                     break;
                 case 5:
-                    if (PMselect == 1)
+                    if (PMselect == USB_POWERMETER)
                     {
-                        if ((ModeWork == 2) || (ModeWork == 1))
+                        if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                         {
                             plotterPM.ZoomEnabled = false;
                             MoveGrEnable = false;
@@ -84,9 +84,9 @@ namespace VECTOR
                     }
                     break;
                 case 6:
-                    if (PMselect == 1)
+                    if (PMselect == USB_POWERMETER)
                     {
-                        if ((ModeWork == 2) || (ModeWork == 1))
+                        if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                         {
                             PMThreadCurrentStatus = PMThreadStatus.AnalyzeTrig;
                             SetButtonUnderline(SelectedParameter);
@@ -173,7 +173,7 @@ namespace VECTOR
         private void CreateMarkers()
         {
             // trace 1
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < MARKER_PER_TRACE; i++)
             {
                 markers[i] = new Marker();
             }
@@ -182,8 +182,8 @@ namespace VECTOR
         // определить, в каком состоянии метка
         private string GetMarkerState(int markerNumber)
         {
-            string markerState = "-";
-            if ((markerNumber < 8) && markers[markerNumber].Enabled)
+            string markerState = STR_MARKER_OFF;
+            if ((markerNumber < MARKER_PER_TRACE) && markers[markerNumber].Enabled)
             {
                 markerState = STR_MARKER_ON;
             }
@@ -195,7 +195,7 @@ namespace VECTOR
         {
             for (int traceIdx = 0; traceIdx < 1; traceIdx++)
             {
-                for (int mkIdx = 0; mkIdx < 8; mkIdx++)
+                for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                 {
                     if (markers[mkIdx].Selected)
                     {
@@ -211,7 +211,7 @@ namespace VECTOR
         {
             for (int traceIdx = 0; traceIdx < 1; traceIdx++)
             {
-                for (int mkIdx = 0; mkIdx < 8; mkIdx++)
+                for (int mkIdx = 0; mkIdx < MARKER_PER_TRACE; mkIdx++)
                 {
                     markers[mkIdx].Selected = false;
                 }
@@ -224,7 +224,7 @@ namespace VECTOR
         private bool AtLeastOneMarkerEnabled()
         {
 
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 if (markers[n1Mk].Enabled)
                 {
@@ -240,7 +240,7 @@ namespace VECTOR
         private bool AllMkOff()
         {
 
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 markers[n1Mk].Enabled = false;
             }
@@ -254,7 +254,7 @@ namespace VECTOR
 
             int firstEnabledMarker = 0;
 
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 if (markers[n1Mk].Enabled)
                 {
@@ -286,7 +286,7 @@ namespace VECTOR
                 markers[markerNumber].Enabled = false;
                 markers[markerNumber].Selected = false;
                 SelectedMarker = 0;
-                for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+                for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
                 {
                     if (markers[n1Mk].Enabled)
                     {
@@ -332,7 +332,7 @@ namespace VECTOR
         // sets marker value given its frequency index
         private void UpdateMkFreqIdx(int minX, int point)
         {
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 if (markers[n1Mk].Selected || markers[n1Mk].Enabled)
                 {
@@ -376,7 +376,7 @@ namespace VECTOR
         // riposiziona i marker secondo il nuovo intervallo di frequenze
         private void RiposizionaMK()
         {
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 if (markers[n1Mk].Selected || markers[n1Mk].Enabled)
                 {
@@ -474,7 +474,7 @@ namespace VECTOR
         // assign trace marker X-axis label
         private void AssignTraceMkXlabel(string Xlabel)
         {
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 markers[n1Mk].AbscissaUnit = Xlabel;
 
@@ -484,7 +484,7 @@ namespace VECTOR
         // assign trace marker Y-axis label
         private void AssignTraceMkYlabel(string Ylabel, Marker.FormatTypeEnum FormatType)
         {
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 markers[n1Mk].OrdinateUnit = Ylabel;
                 markers[n1Mk].FormatType = FormatType;
@@ -562,14 +562,14 @@ namespace VECTOR
                 case TracePwrUnits.dBm:
                     {
                         MinVal = RefLevel_dBm_Min;
-                        MaxVal = 100;
+                        MaxVal = RefLevel_dBm_Max;
                         break;
                     }
 
                 case TracePwrUnits.mWatt:
                     {
-                        MinVal = 0;
-                        MaxVal = 1000;
+                        MinVal = RefLevel_mW_Min;
+                        MaxVal = RefLevel_mW_Max;
                         break;
                     }
             }
@@ -587,11 +587,11 @@ namespace VECTOR
         {
             int CurrentTraceIndx = GetTraceMeasId(TracePwrUnitsVector);
 
-            if (RefPosition[CurrentTraceIndx].UiVal < 0)
-            { RefPosition[CurrentTraceIndx].UiVal = 0; }
+            if (RefPosition[CurrentTraceIndx].UiVal < RefPositionMin)
+            { RefPosition[CurrentTraceIndx].UiVal = RefPositionMin; }
 
-            if (RefPosition[CurrentTraceIndx].UiVal > 10)
-            { RefPosition[CurrentTraceIndx].UiVal = 10; }
+            if (RefPosition[CurrentTraceIndx].UiVal > RefPositionMax)
+            { RefPosition[CurrentTraceIndx].UiVal = RefPositionMax; }
         }
 
         // verificatore di PointPerDiv
@@ -614,7 +614,7 @@ namespace VECTOR
                 case TracePwrUnits.mWatt:
                     {
                         MinVal = Scale_mW_Min;
-                        MaxVal = 1000;
+                        MaxVal = Scale_mW_Max;
                         break;
                     }
             }
@@ -634,15 +634,15 @@ namespace VECTOR
             {
                 CurrentTraceIndx = GetTraceMeasId(TracePwrUnits.dBm);
 
-                RefLevel[CurrentTraceIndx].UiVal = 0;
-                RefPosition[CurrentTraceIndx].UiVal = 10;
-                PointPerDiv[CurrentTraceIndx].UiVal = 5;
+                RefLevel[CurrentTraceIndx].UiVal = RefLevelDefault;
+                RefPosition[CurrentTraceIndx].UiVal = RefPosition_dBm_Default;
+                PointPerDiv[CurrentTraceIndx].UiVal = PointPerDiv_dBm_Default;
 
                 CurrentTraceIndx = GetTraceMeasId(TracePwrUnits.mWatt);
 
-                RefLevel[CurrentTraceIndx].UiVal = 0;
-                RefPosition[CurrentTraceIndx].UiVal = 0;
-                PointPerDiv[CurrentTraceIndx].UiVal = 10;
+                RefLevel[CurrentTraceIndx].UiVal = RefLevelDefault;
+                RefPosition[CurrentTraceIndx].UiVal = RefPosition_mW_Default;
+                PointPerDiv[CurrentTraceIndx].UiVal = PointPerDiv_mW_Default;
             }
 
         }
@@ -656,9 +656,9 @@ namespace VECTOR
             switch (TracePwrUnitsVector)
             {
                 case TracePwrUnits.dBm:
-                    { PointPerDiv[CurrentTraceIndx].UiVal = 5; break; }
+                    { PointPerDiv[CurrentTraceIndx].UiVal = PointPerDiv_dBm_Default; break; }
                 case TracePwrUnits.mWatt:
-                    { PointPerDiv[CurrentTraceIndx].UiVal = 10; break; }
+                    { PointPerDiv[CurrentTraceIndx].UiVal = PointPerDiv_mW_Default; break; }
             }
         }
 
@@ -666,7 +666,7 @@ namespace VECTOR
         private void SetRefLevelDefaultValue()
         {
             int CurrentTraceIndx = GetTraceMeasId(TracePwrUnitsVector);
-            RefLevel[CurrentTraceIndx].UiVal = 0;
+            RefLevel[CurrentTraceIndx].UiVal = RefLevelDefault;
         }
 
         // setta i valori predefiniti della RefPosition
@@ -677,9 +677,9 @@ namespace VECTOR
             switch (TracePwrUnitsVector)
             {
                 case TracePwrUnits.dBm:
-                    { RefPosition[CurrentTraceIndx].UiVal = 10; break; }
+                    { RefPosition[CurrentTraceIndx].UiVal = RefPosition_dBm_Default; break; }
                 case TracePwrUnits.mWatt:
-                    { RefPosition[CurrentTraceIndx].UiVal = 0; break; }
+                    { RefPosition[CurrentTraceIndx].UiVal = RefPosition_mW_Default; break; }
             }
         }
 
@@ -1350,7 +1350,7 @@ namespace VECTOR
             bool MKSel2 = false;
             bool MKSel3 = false;
             bool MKSel4 = false;
-            for (int n1Mk = 0; n1Mk < 8; n1Mk++)
+            for (int n1Mk = 0; n1Mk < MARKER_PER_TRACE; n1Mk++)
             {
                 {
                     switch (n1Mk)
@@ -1408,7 +1408,7 @@ namespace VECTOR
             } 
             else
             {
-                CurrentMenu.Btn1BStr = "-";
+                CurrentMenu.Btn1BStr = STR_MARKER_OFF;
             }
 
             if (MK2)
@@ -1417,7 +1417,7 @@ namespace VECTOR
             } 
             else
             {
-                CurrentMenu.Btn2BStr = "-";
+                CurrentMenu.Btn2BStr = STR_MARKER_OFF;
             }
 
             if (MK3)
@@ -1426,7 +1426,7 @@ namespace VECTOR
             } 
             else
             {
-                CurrentMenu.Btn3BStr = "-";
+                CurrentMenu.Btn3BStr = STR_MARKER_OFF;
             }
 
             if (MK4)
@@ -1435,7 +1435,7 @@ namespace VECTOR
             }
             else
             {
-                CurrentMenu.Btn4BStr = "-";
+                CurrentMenu.Btn4BStr = STR_MARKER_OFF;
             }
 
             LoadMenu(CurrentMenu);

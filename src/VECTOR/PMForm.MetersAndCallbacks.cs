@@ -422,12 +422,12 @@ namespace VECTOR
                 case PMThreadStatus.ReadPower:		// rilevazione potenza
                     switch (ModeWork)
                     {
-                        case 0:	// Continuous
-                        case 1: // ROLL
-                        case 2: // Continuous + TRG/SAVE
+                        case MODE_CONTINUE:
+                        case MODE_SINGLE:
+                        case MODE_NORMAL:
                             Decode_StreamDati(indata);
                             break;
-                        case 3: // Single
+                        case MODE_READ_PM:
                             DecodeUSB_PM_Cmd(indata);
                             break;
                         default:
@@ -467,7 +467,7 @@ namespace VECTOR
                         continue;
                     }
 
-                    if ((ModeWork == 2) || (ModeWork == 1))
+                    if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                     {
                         if (!TriggerFind)
                         {
@@ -528,7 +528,7 @@ namespace VECTOR
                                     AddPowerWatt(power_mW);
                                 }
 
-                                if (ModeWork == 2)
+                                if (ModeWork == MODE_NORMAL)
                                 {
                                     TrigCounterIndex = ((PlotPointN - 1) / NbufferGr) * (NbufferGr - Trig_PreTrigIndex.UiVal);
                                     TriggerFind = false;
@@ -549,7 +549,7 @@ namespace VECTOR
                         }
                     }
 
-                    if (ModeWork == 0)
+                    if (ModeWork == MODE_CONTINUE)
                     {
                         if (TracePwrUnitsVector == TracePwrUnits.dBm)
                         {
@@ -576,9 +576,9 @@ namespace VECTOR
         private void timer2_Tick(object sender, EventArgs e)
         {
             if (
-                    ( ModeWork == 0 ) &&                            // is Continuos ON
+                    ( ModeWork == MODE_CONTINUE ) &&                            // is Continuos ON
                     ( PMThreadCurrentStatus == PMThreadStatus.ReadPower ) && // is in Measure Power
-                    ( PMselect == 1 )                                        // is in select mode
+                    ( PMselect == USB_POWERMETER )                                        // is in select mode
                )
             {
                 SetMksInMainLoop();

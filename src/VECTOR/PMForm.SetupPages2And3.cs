@@ -36,7 +36,7 @@ namespace VECTOR
             switch (btn)
             {
                 case 1:
-                    if (PMselect == 1) //apertura menù preset (solo PM)
+                    if (PMselect == USB_POWERMETER) //apertura menù preset (solo PM)
                     {
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
@@ -46,7 +46,7 @@ namespace VECTOR
                     }
                     break;
                 case 2:
-                    if ((PMselect == 1)) //apertura menù TRIG (solo PM)
+                    if ((PMselect == USB_POWERMETER)) //apertura menù TRIG (solo PM)
                     {
                         lblParamName.Text = "Trigger Setting";
                         txtParamEdit.Text = string.Format(STR_FMT__TRIG,
@@ -244,7 +244,7 @@ namespace VECTOR
                         tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3))];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
@@ -266,7 +266,7 @@ namespace VECTOR
                         tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
@@ -288,7 +288,7 @@ namespace VECTOR
                         tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
