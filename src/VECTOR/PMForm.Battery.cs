@@ -97,7 +97,7 @@ namespace VECTOR
                         tempLevel = 2;
                     }
                     else
-                        if (level > NbufferGr)
+                        if (level > 10)
                         {
                             tempLevel = 1;
                         }

@@ -175,7 +175,7 @@ namespace VECTOR
             }
             this.LoadForm.SetLblMsg(this.DeviceInfoHw.NameProduct, "", this.DeviceInfoHw.Company);
             this.LoadForm.Close();
-            Thread.Sleep(0x7d0);
+            Thread.Sleep(2000);
             this.Activate();
         }
 
@@ -221,42 +221,42 @@ namespace VECTOR
             {
                 switch ((int)e.KeyCode)
                 {
-                    case 0x70:
+                    case (int)Keys.F1:
                         this.LoadMenuMode(0);
                         return;
 
-                    case 0x71:
+                    case (int)Keys.F2:
                         this.LoadMenuFreq(1);
                         this.CurrentMenu.Btn1Function(1);
                         return;
 
-                    case 0x72:
+                    case (int)Keys.F3:
                         this.LoadMenuFreq(2);
                         this.CurrentMenu.Btn2Function(2);
                         return;
 
-                    case 0x73:
+                    case (int)Keys.F4:
                         this.LoadMenuPower(1);
                         this.CurrentMenu.Btn2Function(1);
                         return;
 
-                    case 0x74:
+                    case (int)Keys.F5:
                         this.LoadMenuTrace(0);
                         return;
 
-                    case 0x75:
+                    case (int)Keys.F6:
                         this.LoadMenuUtility(0);
                         return;
 
-                    case 0x76:
+                    case (int)Keys.F7:
                         this.LoadMenuSetup(0);
                         return;
 
-                    case 0x77:
+                    case (int)Keys.F8:
                         this.LoadMenuNormalMarker_1();
                         return;
 
-                    case 0x47:
+                    case (int)Keys.G:
                         this.CurrentMenu.EnterFunction(1000.0);
                         if (this.txtParamEdit.Text != "")
                         {
@@ -265,7 +265,7 @@ namespace VECTOR
                         }
                         return;
 
-                    case 0x4d:
+                    case (int)Keys.M:
                         this.CurrentMenu.EnterFunction(1.0);
                         if (this.txtParamEdit.Text != "")
                         {
@@ -274,8 +274,8 @@ namespace VECTOR
                         }
                         return;
 
-                    case 0x4b:
-                        this.CurrentMenu.EnterFunction(Scale_mW_Min);
+                    case (int)Keys.K:
+                        this.CurrentMenu.EnterFunction(0.001);
                         if (this.txtParamEdit.Text != "")
                         {
                             this.ActiveControl = this.txtParamEdit;
@@ -283,7 +283,7 @@ namespace VECTOR
                         }
                         return;
 
-                    case 0x48:
+                    case (int)Keys.H:
                         this.CurrentMenu.EnterFunction(0.000001);
                         if (this.txtParamEdit.Text != "")
                         {
@@ -294,7 +294,7 @@ namespace VECTOR
                 }
                 return;
             }
-            if (e.KeyValue == 13)
+            if (e.KeyValue == (int)Keys.Enter)
             {
                 this.CurrentMenu.EnterFunction(1.0);
                 if (this.txtParamEdit.Text != "")
@@ -381,11 +381,11 @@ namespace VECTOR
             double seconds = ((double) PeriodGraph) / 1000.0;
             int minutes = (int) (seconds / 60.0);
             int remainingSeconds = ((int) seconds) - (minutes * 60);
-            if (PeriodGraph < 0x7d0)
+            if (PeriodGraph < 2000)
             {
                 this.plotterPM.stopFreqString = PeriodGraph.ToString() + "ms";
             }
-            else if (PeriodGraph < 0xea60)
+            else if (PeriodGraph < 60000)
             {
                 this.plotterPM.stopFreqString = seconds.ToString("#.0") + "s";
             }

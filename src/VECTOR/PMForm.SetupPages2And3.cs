@@ -40,7 +40,7 @@ namespace VECTOR
                     {
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                            ((double)Freq_Sampling_Continue / CONSTTimeout).ToString(TO_STR__FREQSAMPLEING));
+                            ((double)Freq_Sampling_Continue / 1000).ToString(TO_STR__FREQSAMPLEING));
                         if (PagePreset < 1 || PagePreset > TotPagePreset) { PagePreset = 1; }//! se la pagina eccede gli estremi va riportata a 1..totpage.
                         LoadMenuPreset2USB_PM(0);
                     }
@@ -124,27 +124,27 @@ namespace VECTOR
                 serPreset.Settings["Ncamp1"].intValue = 500;
                 serPreset.Settings["Label2"].Value = "10ms";
                 serPreset.Settings["Freq2"].intValue = 100000;
-                serPreset.Settings["Ncamp2"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp2"].intValue = 1000;
                 serPreset.Settings["Label3"].Value = "20ms";
                 serPreset.Settings["Freq3"].intValue = 50000;
-                serPreset.Settings["Ncamp3"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp3"].intValue = 1000;
                 serPreset.Settings["Label4"].Value = "50ms";
                 serPreset.Settings["Freq4"].intValue = 20000;
-                serPreset.Settings["Ncamp4"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp4"].intValue = 1000;
 
                 serPreset.Settings["Label5"].Value = "100ms";
                 serPreset.Settings["Freq5"].intValue = 10000;
-                serPreset.Settings["Ncamp5"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp5"].intValue = 1000;
 
                 serPreset.Settings["Label6"].Value = "200ms";
                 serPreset.Settings["Freq6"].intValue = 5000;
-                serPreset.Settings["Ncamp6"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp6"].intValue = 1000;
                 serPreset.Settings["Label7"].Value = "500ms";
-                serPreset.Settings["Freq7"].intValue = CONSTTimeout;
+                serPreset.Settings["Freq7"].intValue = 1000;
                 serPreset.Settings["Ncamp7"].intValue = 500;
                 serPreset.Settings["Label8"].Value = "1s";
-                serPreset.Settings["Freq8"].intValue = CONSTTimeout;
-                serPreset.Settings["Ncamp8"].intValue = CONSTTimeout;
+                serPreset.Settings["Freq8"].intValue = 1000;
+                serPreset.Settings["Ncamp8"].intValue = 1000;
 
                 serPreset.Save(pathPreset);
             }
@@ -170,7 +170,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 1) <= NPreset)
             {
                 str1 = PresetNAME[(((PagePreset - 1) * 3))];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3))] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3))] / 1000;
                 str5 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
             }
@@ -182,7 +182,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 2) <= NPreset)
             {
                 str2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / 1000;
                 str6 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
             }
@@ -194,7 +194,7 @@ namespace VECTOR
             if ((((PagePreset - 1) * 3) + 3) <= NPreset)
             {
                 str3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / CONSTTimeout;
+                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / 1000;
                 str7 = string.Format(STR_FMT__FREQSAMPLEING,
                     tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
             }
@@ -205,7 +205,7 @@ namespace VECTOR
             }
 
             DimmedButton(0);
-            tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+            tmpF = (double)Freq_Sampling_Continue / 1000;
             CurrentMenu = new Menu(STR__PRESET,
                           string.Format(STR_FMT__FREQSAMPLEING, tmpF.ToString(TO_STR__FREQSAMPLEING)) +
                               " " + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
@@ -231,7 +231,7 @@ namespace VECTOR
             {
                 case 1:
                     lblParamName.Text = STR__PRESET;
-                    double tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                    double tmpF = (double)Freq_Sampling_Continue / 1000;
                     txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
                                 tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                 string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
@@ -241,7 +241,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 1) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3))];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3))];
 
                         ModeWork = MODE_CONTINUE;
@@ -263,7 +263,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 2) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 1)];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)];
 
                         ModeWork = MODE_CONTINUE;
@@ -285,7 +285,7 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 3) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 2)];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        tmpF = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)];
 
                         ModeWork = MODE_CONTINUE;

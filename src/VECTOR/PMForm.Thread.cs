@@ -152,7 +152,7 @@ namespace VECTOR
             }
             else
             {
-                double Tsamp = (double)Freq_Sampling_Continue / CONSTTimeout;
+                double Tsamp = (double)Freq_Sampling_Continue / 1000;
                 DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
                                     + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString()));
                 datalast = "";

@@ -312,7 +312,7 @@ namespace VECTOR
 			tmpPlotter.BorderTop = 50;
 			tmpPlotter.Width = 1024;
 			tmpPlotter.Height = 768;
-			tmpPlotter.LabelBorder = NbufferGr;
+			tmpPlotter.LabelBorder = 10;
 
 			SetPrintColors(tmpPlotter);
 
@@ -479,7 +479,7 @@ namespace VECTOR
 												+ PlotPointN.ToString() + "point"
 												+ Environment.NewLine;
 
-					double Tsamp = ((double)Freq_Sampling_Continue / CONSTTimeout);
+					double Tsamp = ((double)Freq_Sampling_Continue / 1000);
 
 					HeaderFile = HeaderFile + "# " + string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
 											+ string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
