@@ -553,7 +553,7 @@ namespace VECTOR
                 {
                     double gridStepX = (xRangeEnd - xRangeStart) / divX;
 
-                    int stepY = Convert.ToInt32((double)(this.Height - borderTop - BorderBottom - r_y) / (double)divY);
+                    int stepY = Convert.ToInt32((double)(this.Height - borderTop - BorderBottom - r_y) / divY);
                     for (int i = 0; i < divY; i++)
                     {
                         //draw line at ref level
@@ -599,7 +599,7 @@ namespace VECTOR
                     else
                         if (xRangeEnd == xRangeStart)
                         {
-                            double StepPixGrid = (double)(bound_right - bound_left) / (double)divX;
+                            double StepPixGrid = (double)(bound_right - bound_left) / divX;
                             for (int i = 0; i < divX; i++)
                             {
                                 int x = bound_left + Convert.ToInt32(StepPixGrid * i);
@@ -687,7 +687,7 @@ namespace VECTOR
                 }
                 else
                 {
-                    double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / ((double)(Ydata.Length - 1));
+                    double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / (Ydata.Length - 1);
                     marker.X = Convert.ToInt32(borderLeft + (YstepPix * idx));
                     marker.Y = Convert.ToInt32(b_bottom - ((Ydata[idx] - GridMin) / (GridMax - GridMin)) * (b_bottom - borderTop));
                 }
@@ -865,7 +865,7 @@ namespace VECTOR
             else if ((p1X < bound_left) && (p2X > bound_left) && (p2X <= bound_right))
             {
                 //try to clip left bound
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p1Y = (int)((m * bound_left) + q);
                 p1X = bound_left;
@@ -875,7 +875,7 @@ namespace VECTOR
             {
                 //try to clip right bound
 
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p2Y = (int)((m * bound_right) + q);
                 p2X = bound_right;
@@ -886,7 +886,7 @@ namespace VECTOR
             {
                 //try to clip left bound
 
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p1Y = (int)((m * bound_left) + q);
                 p1X = bound_left;
@@ -901,7 +901,7 @@ namespace VECTOR
                 {
                     if (p1X != p2X)
                     {
-                        double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                        double m = (double)(p2Y - p1Y) / (p2X - p1X);
                         double q = p2Y - (m * p2X);
                         p2X = (int)((1 / m) * (b_top - q));
                     }
@@ -911,7 +911,7 @@ namespace VECTOR
                 {
                     if (p1X != p2X)
                     {
-                        double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                        double m = (double)(p2Y - p1Y) / (p2X - p1X);
                         double q = p2Y - (m * p2X);
                         p1X = (int)((1 / m) * (b_top - q));
                     }
@@ -926,7 +926,7 @@ namespace VECTOR
             {
                 if (p1X != p2X)
                 {
-                    double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                    double m = (double)(p2Y - p1Y) / (p2X - p1X);
                     double q = p2Y - (m * p2X);
                     p2X = (int)((1 / m) * (b_bottom - q));
                 }
@@ -936,7 +936,7 @@ namespace VECTOR
             {
                 if (p1X != p2X)
                 {
-                    double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                    double m = (double)(p2Y - p1Y) / (p2X - p1X);
                     double q = p2Y - (m * p2X);
                     p1X = (int)((1 / m) * (b_bottom - q));
                 }
@@ -1018,7 +1018,7 @@ namespace VECTOR
                         }
                         else
                         {
-                            double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / ((double)(Ydata.Length - 1));
+                            double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / (Ydata.Length - 1);
                             marker.X = Convert.ToInt32(borderLeft + (YstepPix * idx));
                             marker.Y = Convert.ToInt32(b_bottom - ((Ydata[idx] - GridMin) / (GridMax - GridMin)) * (b_bottom - borderTop));
                         }

@@ -208,8 +208,7 @@ namespace VECTOR
                 if (PNA4500batteryInteface.PNA4500batteryIntefaceClass.HIDGetFeatures(ref buffer, USB_PACKET_SIZE) == 1)
                 {
 
-                    var _switch = buffer[(int)WAVE_DATA_PARAM.INFO_BATT_INDEX];
-                    switch (_switch)
+                    switch (buffer[(int)WAVE_DATA_PARAM.INFO_BATT_INDEX])
                     {
                         case 0x00:
                             {

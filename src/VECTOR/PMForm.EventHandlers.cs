@@ -10,7 +10,7 @@ namespace VECTOR
         private string GenerateMkStatusString(int MkIdx)
         {
             Marker marker = this.markers[MkIdx];
-            int abscissaHundredths = Convert.ToInt32((double)(marker.AbscissaValue * 100.0));
+            int abscissaHundredths = Convert.ToInt32(marker.AbscissaValue * 100.0);
             return (marker.Enabled.ToString() + ";" + marker.Selected.ToString() + ";" + marker.FormatType.ToString() + ";" + abscissaHundredths.ToString() + ";" + marker.AbscissaUnit + ";" + marker.OrdinateUnit + ";" + marker.FreqVectorIdx.UiVal);
         }
 
@@ -370,15 +370,15 @@ namespace VECTOR
 
         private void CalculatePeriodSampling()
         {
-            this.Period_Continue = ((1.0 / ((double) this.Freq_Sampling_Continue)) * ((double) this.NSample_Continue)) * 1000.0;
+            this.Period_Continue = ((1.0 / this.Freq_Sampling_Continue) * this.NSample_Continue) * 1000.0;
             this.plotterPM.msPointPeriod = this.Period_Continue;
-            int PeriodGraph = (int) (((double) (this.PlotPointN - 1)) * this.Period_Continue);
+            int PeriodGraph = (int) ((this.PlotPointN - 1) * this.Period_Continue);
             this.CalcPeriod(PeriodGraph);
         }
 
         private void CalcPeriod(int PeriodGraph)
         {
-            double seconds = ((double) PeriodGraph) / 1000.0;
+            double seconds = PeriodGraph / 1000.0;
             int minutes = (int) (seconds / 60.0);
             int remainingSeconds = ((int) seconds) - (minutes * 60);
             if (PeriodGraph < 2000)
@@ -547,7 +547,7 @@ namespace VECTOR
                 }
                 this.UpdateMkFreqIdx(newStart, newPointCount);
                 this.PlotPointN = newPointCount;
-                int PeriodGraph = (int) (((double) (this.PlotPointN - 1)) * this.Period_Continue);
+                int PeriodGraph = (int) ((this.PlotPointN - 1) * this.Period_Continue);
                 this.CalcPeriod(PeriodGraph);
                 this.InitPlotCb();
                 int i = 0;

@@ -439,7 +439,7 @@ namespace VECTOR
 
                 }
 
-                markers[selectedMarker].AbscissaValue = Convert.ToDouble(plotterPM.Ydata[markers[selectedMarker].FreqVectorIdx.UiVal]);
+                markers[selectedMarker].AbscissaValue = plotterPM.Ydata[markers[selectedMarker].FreqVectorIdx.UiVal];
                 LoadMkSelFreqCb(0);
             }
             return 0;

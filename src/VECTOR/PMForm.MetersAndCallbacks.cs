@@ -443,9 +443,7 @@ namespace VECTOR
         private void Decode_StreamDati(string indata)
         {
             double pow;
-            string[] Dati = new string[100];
-
-            Dati = indata.Split(';');
+            string[] Dati = indata.Split(';');
 
             if ((datalast != "") && (Dati[0].Length < 8))
                 Dati[0] = datalast + Dati[0];
@@ -588,7 +586,7 @@ namespace VECTOR
 
         private void DecodeUSB_PM_Cmd(string indata)
         {
-            string[] Dati = new string[100];
+            string[] Dati;
 
             double tmp_pow;
 
@@ -668,9 +666,8 @@ namespace VECTOR
                 }
                 myFtdiDevice = null;
             }
-            catch (SystemException Ex)
+            catch (SystemException)
             {
-                string cs = Ex.Message;
             }
         }
 
@@ -1081,16 +1078,11 @@ namespace VECTOR
             // asse x
             plotterPM.Xdata = new double[PlotPointN];
             plotterPM.Ydata = new double[PlotPointN];
-            int j = 0;
+            int j = GetTraceMeasId(TracePwrUnitsVector);
 
-            j = GetTraceMeasId(TracePwrUnitsVector);
-
-            double tmpreflevel = RefLevel[j].UiVal;
-            double tmprefpos = RefPosition[j].UiVal;
-            double tmppoinperdiv = PointPerDiv[0].UiVal;
             for (int i = 0; i < PlotPointN; i++)
             {
-                plotterPM.Xdata[i] = (double)(i);
+                plotterPM.Xdata[i] = i;
             }
 
             // xinit

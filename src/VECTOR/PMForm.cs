@@ -306,8 +306,7 @@ namespace VECTOR
 			var currentPlotterInfo = BackupColorInfo(plotterPM);
 			var currentNote = plotterPM.LabelBorder;
 
-			EVRIVEX_PwrPlotterControl tmpPlotter = new EVRIVEX_PwrPlotterControl();
-			tmpPlotter = plotterPM;
+			EVRIVEX_PwrPlotterControl tmpPlotter = plotterPM;
 
 			tmpPlotter.BorderTop = 50;
 			tmpPlotter.Width = 1024;
@@ -590,8 +589,7 @@ namespace VECTOR
 
 		int FreqParamUp(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetMeasFreqIncr(IncrDirection.Up, 1);
@@ -606,8 +604,7 @@ namespace VECTOR
 
 		int FreqParamDown(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetMeasFreqIncr(IncrDirection.Down, 1);
@@ -676,8 +673,7 @@ namespace VECTOR
 
 		int TrigParamUp(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetLevelTrigIncr(IncrDirection.Up, 1);
@@ -706,8 +702,7 @@ namespace VECTOR
 
 		int TrigParamDown(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetLevelTrigIncr(IncrDirection.Down, 1);
