@@ -961,8 +961,8 @@ namespace VECTOR
         private void DrawLabels(Graphics g)
         {
 
-            float lastDrawdetY = 0;
-            lastDrawdetY = (float)this.ClientRectangle.Height - r_y - borderBottom;
+            float lastDrawnY = 0;
+            lastDrawnY = (float)this.ClientRectangle.Height - r_y - borderBottom;
             int stepY = (this.Height - r_y - borderBottom - borderTop) / divY;
 
             double GridMin = RefLevel - RefPosition * PointPerDiv;
@@ -989,13 +989,13 @@ namespace VECTOR
                 string STR = "";
                 STR = YY.ToString(strformat);
                 SizeF size = g.MeasureString(STR, fontAxis);
-                if (lastDrawdetY > (p1Y - size.Height / 2))
+                if (lastDrawnY > (p1Y - size.Height / 2))
                 {
                     if (i == RefPosition)
                         g.DrawString(STR, fontAxis, new SolidBrush(refLineColor), bound_left - 1 * size.Width - LabelBorder, p1Y - size.Height / 2);
                     else
                         g.DrawString(STR, fontAxis, myBrush, bound_left - 1 * size.Width - LabelBorder, p1Y - size.Height / 2);
-                    lastDrawdetY = p1Y - size.Height;
+                    lastDrawnY = p1Y - size.Height;
                 }
             }
         }
@@ -1478,10 +1478,10 @@ namespace VECTOR
 
         private void DrawDateTime(Graphics g)
         {
-            string stringago;
-            stringago = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
-            SizeF size = g.MeasureString(stringago, fontAxis);
-            g.DrawString(stringago, fontAxis, new SolidBrush(noteColor), this.Width / 2 - size.Width / 2, this.Height - size.Height - 2);
+            string dateTimeString;
+            dateTimeString = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
+            SizeF size = g.MeasureString(dateTimeString, fontAxis);
+            g.DrawString(dateTimeString, fontAxis, new SolidBrush(noteColor), this.Width / 2 - size.Width / 2, this.Height - size.Height - 2);
         }
                                                                                                   
         private void EVRIVEX_FastPlotterControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)

@@ -15,9 +15,9 @@ namespace VECTOR
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            int lev = 0;
-            bool charge = false;
-            bool debug = false;
+            int level = 0;
+            bool batteryPresent = false;
+            bool charging = false;
 
             try
             {
@@ -26,14 +26,14 @@ namespace VECTOR
                 if (IsBatteryDevHandleOpened)
                 {
 
-                    res = ReadBatteryInfos(ref charge, ref lev, ref debug, ref shutdownPC);
+                    res = ReadBatteryInfos(ref batteryPresent, ref level, ref charging, ref shutdownPC);
 
                 }
 
 
                 if (res == 0)
                 {
-                    GestioneBatt(charge, lev, debug);
+                    GestioneBatt(batteryPresent, level, charging);
 
                     if (shutdownPC == true)
                     {

@@ -761,20 +761,20 @@ namespace VECTOR
 
         private string GetFormatName(TracePwrUnits traceFormat)
         {
-            string num_str = "";
+            string name = "";
             switch (traceFormat)
             {
                 case TracePwrUnits.dBm:
-                    num_str = "dBm";
+                    name = "dBm";
                     break;
                 case TracePwrUnits.mWatt:
-                    num_str = "mW";
+                    name = "mW";
                     break;
                 default:
-                    num_str = "dBm";
+                    name = "dBm";
                     break;
             }
-            return num_str;
+            return name;
         }
         private void LoadMenuFormat(int SelectedParameter)
         {

@@ -325,8 +325,8 @@ namespace VECTOR
         {
             if (SelectedMarker <= 0) return;
             lblParamName.Text = String.Format("Mk{0}", SelectedMarker);
-            int timeSin = (int)(Period_Continue * markers[SelectedMarker - 1].FreqVectorIdx.UiVal);
-            txtParamEdit.Text = String.Format(STR_FMT__PERIODSAMPLE, timeSin.ToString());
+            int timeMs = (int)(Period_Continue * markers[SelectedMarker - 1].FreqVectorIdx.UiVal);
+            txtParamEdit.Text = String.Format(STR_FMT__PERIODSAMPLE, timeMs.ToString());
         }
 
         // sets marker value given its frequency index
@@ -392,23 +392,23 @@ namespace VECTOR
         // set marker position from the entered time
         private int SetMkFreq(double coeff)
         {
-            string freqStr = "";
-            double freqHz = 0;
+            string timeStr = "";
+            double timeMs = 0;
             // convert string to value
-            Boolean b = ExtractNumFromString(txtParamEdit.Text, out freqStr);
+            Boolean b = ExtractNumFromString(txtParamEdit.Text, out timeStr);
       
             if ((b == true) && (SelectedMarker > 0))
             {
                 try
                 {
-                    freqHz = Convert.ToDouble(freqStr);
+                    timeMs = Convert.ToDouble(timeStr);
                 }
                 catch (Exception) // conversino failed
                 {
                     return 0;
                 }
 
-                markers[SelectedMarker - 1].FreqVectorIdx.UiVal = (int)(freqHz / Period_Continue);
+                markers[SelectedMarker - 1].FreqVectorIdx.UiVal = (int)(timeMs / Period_Continue);
             }
           
             ActiveControl = txtParamEdit;
@@ -514,18 +514,18 @@ namespace VECTOR
         // select trace units by its ID
         private TracePwrUnits GetTraceFormat(int unitId)
         {
-            TracePwrUnits TracePwrUnits = TracePwrUnits.dBm;
+            TracePwrUnits units = TracePwrUnits.dBm;
 
             switch (unitId)
             {
-                case 0: TracePwrUnits = TracePwrUnits.dBm;
+                case 0: units = TracePwrUnits.dBm;
                     break;
 
-                case 1: TracePwrUnits = TracePwrUnits.mWatt;
+                case 1: units = TracePwrUnits.mWatt;
                    break;
 
             }
-            return TracePwrUnits;
+            return units;
         }
 
         // convert trace power unit to button number
@@ -1066,14 +1066,14 @@ namespace VECTOR
 
         private int SetUITime(double coeff)
         {
-            string stringFreq = "";
-            int Val2 = 0;
-            bool b = ExtractNumFromString(txtParamEdit.Text, out stringFreq);
+            string timeStr = "";
+            int refreshTime = 0;
+            bool b = ExtractNumFromString(txtParamEdit.Text, out timeStr);
             if (b == true)
             {
                 try
                 {
-                    Val2 = Convert.ToInt32(stringFreq);
+                    refreshTime = Convert.ToInt32(timeStr);
 
                 }
                 catch (Exception) // conversino failed
@@ -1081,7 +1081,7 @@ namespace VECTOR
                     return 0;
                 }
 
-                UIResfreshTime = Val2;
+                UIResfreshTime = refreshTime;
 
                 if (UIResfreshTime < 1)
                 {

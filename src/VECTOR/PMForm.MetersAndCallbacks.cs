@@ -278,7 +278,7 @@ namespace VECTOR
             return 1;
         }
 
-        int OpenSerial(string SN_USBPM)
+        int OpenSerial(string serialNumber)
         {
             FT_STATUS ftStatus = FT_STATUS.FT_OK;
             uint ftdiDeviceCount = 0;
@@ -317,7 +317,7 @@ namespace VECTOR
                 if (ftdiDeviceList[i].SerialNumber.ToString().Length == LEN_SN)
                 {
                     tmpSerialStr = ftdiDeviceList[i].SerialNumber.ToString();
-                    if (tmpSerialStr.Substring(7, 5) == SN_USBPM)
+                    if (tmpSerialStr.Substring(7, 5) == serialNumber)
                     {
                         ftStatus = myFtdiDevice.OpenBySerialNumber(ftdiDeviceList[i].SerialNumber);
                         if (ftStatus != FT_STATUS.FT_OK)
@@ -393,10 +393,10 @@ namespace VECTOR
                     return;
                 }
 
-                EventHandler de = af; // reference copy to be thread safe!			
+                EventHandler handler = af; // reference copy to be thread safe!			
                 ReadData();
-                if (de != null)
-                    de(this, EventArgs.Empty);
+                if (handler != null)
+                    handler(this, EventArgs.Empty);
             }
         }
         // start the data listener
@@ -673,14 +673,14 @@ namespace VECTOR
 
         int SendWrCommand(string data)
         {
-            int i = 0;
+            int result = 0;
             byte[] bytedata = System.Text.Encoding.ASCII.GetBytes(data);
-            uint dw = 0;
+            uint bytesWritten = 0;
             FT_STATUS ftStatus;
-            ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref dw);
-            if ((ftStatus != FT_STATUS.FT_OK) || (dw != bytedata.Length))
-                i = 1;
-            return i;
+            ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref bytesWritten);
+            if ((ftStatus != FT_STATUS.FT_OK) || (bytesWritten != bytedata.Length))
+                result = 1;
+            return result;
         }
 
         private delegate void PlotDel();

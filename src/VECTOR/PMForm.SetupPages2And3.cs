@@ -159,57 +159,57 @@ namespace VECTOR
         {
             labelMM.Text = "SET MODE";
 
-            var str1 = "";
-            var str5 = "";
-            var str2 = "";
-            var str6 = "";
-            var str3 = "";
-            var str7 = "";
-            double tmpF = 0;
+            var name1 = "";
+            var info1 = "";
+            var name2 = "";
+            var info2 = "";
+            var name3 = "";
+            var info3 = "";
+            double samplingKHz = 0;
 
             if ((((PagePreset - 1) * 3) + 1) <= NPreset)
             {
-                str1 = PresetNAME[(((PagePreset - 1) * 3))];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3))] / 1000;
-                str5 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
+                name1 = PresetNAME[(((PagePreset - 1) * 3))];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3))] / 1000;
+                info1 = string.Format(STR_FMT__FREQSAMPLEING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
             }
             else
             {
-                str1 = "";
-                str5 = "";
+                name1 = "";
+                info1 = "";
             }
             if ((((PagePreset - 1) * 3) + 2) <= NPreset)
             {
-                str2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / 1000;
-                str6 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
+                name2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / 1000;
+                info2 = string.Format(STR_FMT__FREQSAMPLEING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
             }
             else
             {
-                str2 = "";
-                str6 = "";
+                name2 = "";
+                info2 = "";
             }
             if ((((PagePreset - 1) * 3) + 3) <= NPreset)
             {
-                str3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / 1000;
-                str7 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
+                name3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / 1000;
+                info3 = string.Format(STR_FMT__FREQSAMPLEING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
             }
             else
             {
-                str3 = "";
-                str7 = "";
+                name3 = "";
+                info3 = "";
             }
 
             DimmedButton(0);
-            tmpF = (double)Freq_Sampling_Continue / 1000;
+            samplingKHz = (double)Freq_Sampling_Continue / 1000;
             CurrentMenu = new Menu(STR__PRESET,
-                          string.Format(STR_FMT__FREQSAMPLEING, tmpF.ToString(TO_STR__FREQSAMPLEING)) +
+                          string.Format(STR_FMT__FREQSAMPLEING, samplingKHz.ToString(TO_STR__FREQSAMPLEING)) +
                               " " + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
-            , str1, str5, str2, str6, str3, str7, "- Preset -",
+            , name1, info1, name2, info2, name3, info3, "- Preset -",
                                  PagePreset.ToString() + "/" + TotPagePreset.ToString(), "- Back -", "",
                                  MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button,
                                  Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull,
@@ -231,9 +231,9 @@ namespace VECTOR
             {
                 case 1:
                     lblParamName.Text = STR__PRESET;
-                    double tmpF = (double)Freq_Sampling_Continue / 1000;
+                    double samplingKHz = (double)Freq_Sampling_Continue / 1000;
                     txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                                samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                 string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
                     SetButtonUnderline(SelectedParameter);
                     break;
@@ -241,14 +241,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 1) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3))];
-                        tmpF = (double)Freq_Sampling_Continue / 1000;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3))];
 
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -263,14 +263,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 2) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 1)];
-                        tmpF = (double)Freq_Sampling_Continue / 1000;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)];
 
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -285,14 +285,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 3) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 2)];
-                        tmpF = (double)Freq_Sampling_Continue / 1000;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)];
 
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
                         txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();

@@ -437,12 +437,12 @@ namespace VECTOR
 					Marker cm = markers[i];
 					if (cm.Enabled)
 					{
-						string num = string.Format("Mk{0}", (i + 1).ToString());
-						string freq = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[i].FreqVectorIdx.UiVal));
+						string mkName = string.Format("Mk{0}", (i + 1).ToString());
+						string time = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[i].FreqVectorIdx.UiVal));
 						string ampl = "";
 						ampl = string.Format("{0}{1}", cm.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), cm.OrdinateUnit);
 
-						valueList.Add(new MarkerReport(true, false, false, false, num, freq, ampl));
+						valueList.Add(new MarkerReport(true, false, false, false, mkName, time, ampl));
 					}
 				}
 			}
