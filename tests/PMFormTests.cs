@@ -207,7 +207,7 @@ namespace VECTOR.Tests
                 Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 100, 100, 0));
                 Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 250, 100, 0));
                 Assert.InRange(Get<int>(f, "PlotPointN"), 11, 200);
-                Assert.EndsWith("ms", p.stopFreqString);
+                Assert.EndsWith("ms", p.stopTimeString);
             });
         }
 
@@ -217,13 +217,13 @@ namespace VECTOR.Tests
             Run<PMForm>(3, f => {
                 SingleCapture(f);
                 EVRIVEX_PwrPlotterControl p = Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM");
-                string span = p.stopFreqString;
+                string span = p.stopTimeString;
                 Answer(null, null);                            // "Zoom limit reached!"
                 Call(f, "plotterPM_KeyDown", p, new KeyEventArgs(Keys.Shift | Keys.ShiftKey));
                 Call(f, "plotterPM_MouseDown", p, new MouseEventArgs(MouseButtons.Left, 1, 300, 100, 0));
                 Call(f, "plotterPM_MouseUp", p, new MouseEventArgs(MouseButtons.Left, 1, 670, 100, 0));   // past the grid
                 Assert.Equal(501, Get<int>(f, "PlotPointN"));
-                Assert.Equal(span, p.stopFreqString);
+                Assert.Equal(span, p.stopTimeString);
             });
         }
 
@@ -278,7 +278,7 @@ namespace VECTOR.Tests
                 Key(f, 1);                                     // Sampling Setting
                 Key(f, 3);                                     // preset "5ms"
                 Assert.Equal(500, Get<int>(f, "NSample_Continue"));
-                Assert.Equal("2.5s", Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").stopFreqString);
+                Assert.Equal("2.5s", Get<EVRIVEX_PwrPlotterControl>(f, "plotterPM").stopTimeString);
                 Key(f, 2);                                     // preset "2ms"
             });
         }
@@ -469,7 +469,7 @@ namespace VECTOR.Tests
         {
             Thread listener = null;
             Run<PMForm>(3, f => {
-                Set(f, "af", new EventHandler(delegate { listener = Thread.CurrentThread; }));
+                Set(f, "DataReadHandler", new EventHandler(delegate { listener = Thread.CurrentThread; }));
                 Sensor(f, 2, "EL3012");
                 Key(f, Keys.F3);                               // Continue
                 Wait(() => listener != null);
@@ -485,7 +485,7 @@ namespace VECTOR.Tests
             Thread first = null, current = null;
             ManualResetEvent hold = new ManualResetEvent(false);
             Run<PMForm>(3, f => {
-                Set(f, "af", new EventHandler(delegate {
+                Set(f, "DataReadHandler", new EventHandler(delegate {
                     if (first == null) first = Thread.CurrentThread;
                     if (Thread.CurrentThread == first) hold.WaitOne();   // the first listener is busy with its data
                     else current = Thread.CurrentThread;

@@ -32,7 +32,7 @@ namespace VECTOR
         public double msPointPeriod = 2.0f;
         string powerString = "Power: 107 dBµV";
         string rxAttString = "RX Atten: 10 dB";
-        public string stopFreqString = "";
+        public string stopTimeString = "";
         public double TrigLevel = 0.0f;
         public bool ViewTrigger = false;
         public double RefPosition = 10;
@@ -1439,8 +1439,8 @@ namespace VECTOR
                 e.Graphics.DrawImage(b_data1, 0, 0);
                 e.Graphics.Flush(FlushIntention.Flush);
                 SizeF size;
-                size = e.Graphics.MeasureString(stopFreqString, fontAxis);
-                e.Graphics.DrawString(stopFreqString, fontAxis, new SolidBrush(Color.White), bound_right - size.Width, this.Height - borderBottom);
+                size = e.Graphics.MeasureString(stopTimeString, fontAxis);
+                e.Graphics.DrawString(stopTimeString, fontAxis, new SolidBrush(Color.White), bound_right - size.Width, this.Height - borderBottom);
                 if (pointPerDivString != "")
                 {
                     size = e.Graphics.MeasureString(pointPerDivString, fontAxis);
@@ -1484,7 +1484,7 @@ namespace VECTOR
             g.DrawString(dateTimeString, fontAxis, new SolidBrush(noteColor), this.Width / 2 - size.Width / 2, this.Height - size.Height - 2);
         }
                                                                                                   
-        private void EVRIVEX_FastPlotterControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        private void EVRIVEX_PwrPlotterControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
         {
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
             InitGrid(e);
@@ -1492,7 +1492,7 @@ namespace VECTOR
             DrawMkLabels(e.Graphics);
         }
 
-        private void EVRIVEX_FastPlotterControl_Resize(object sender, System.EventArgs e)
+        private void EVRIVEX_PwrPlotterControl_Resize(object sender, System.EventArgs e)
         {
             RedrawGrid();
         }
@@ -1527,10 +1527,10 @@ namespace VECTOR
             this.SuspendLayout();
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Name = "EVRIVEX_FastPlotterControl";
+            this.Name = "EVRIVEX_PwrPlotterControl";
             this.Size = new System.Drawing.Size(1024, 512);
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.EVRIVEX_FastPlotterControl_Paint);
-            this.Resize += new System.EventHandler(this.EVRIVEX_FastPlotterControl_Resize);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.EVRIVEX_PwrPlotterControl_Paint);
+            this.Resize += new System.EventHandler(this.EVRIVEX_PwrPlotterControl_Resize);
             this.ResumeLayout(false);
         }
     }

@@ -366,7 +366,7 @@ namespace VECTOR
             }
             else
             {
-                plotterPM.stopFreqString = "";
+                plotterPM.stopTimeString = "";
                 plotterPM.PointDivString = "";
             }
             if (TracePwrUnitsVector == TracePwrUnits.dBm)

@@ -383,15 +383,15 @@ namespace VECTOR
             int remainingSeconds = ((int) seconds) - (minutes * 60);
             if (PeriodGraph < 2000)
             {
-                this.plotterPM.stopFreqString = PeriodGraph.ToString() + "ms";
+                this.plotterPM.stopTimeString = PeriodGraph.ToString() + "ms";
             }
             else if (PeriodGraph < 60000)
             {
-                this.plotterPM.stopFreqString = seconds.ToString("#.0") + "s";
+                this.plotterPM.stopTimeString = seconds.ToString("#.0") + "s";
             }
             else
             {
-                this.plotterPM.stopFreqString = minutes.ToString("#.0") + "min " + remainingSeconds.ToString() + "s";
+                this.plotterPM.stopTimeString = minutes.ToString("#.0") + "min " + remainingSeconds.ToString() + "s";
             }
             double msPerDiv = this.Period_Continue * ((this.PlotPointN - 1) / NbufferGr);
             this.plotterPM.PointDivString = msPerDiv.ToString() + "ms/div";

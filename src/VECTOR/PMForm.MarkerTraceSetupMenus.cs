@@ -1031,7 +1031,7 @@ namespace VECTOR
                     this.timer2.Enabled = false;
                     LoadMenuSetup(0);
 
-                    plotterPM.stopFreqString = "";
+                    plotterPM.stopTimeString = "";
                     plotterPM.PointDivString = "";
                                       
                     PMThreadCurrentStatus = PMThreadStatus.Init;

@@ -393,7 +393,7 @@ namespace VECTOR
                     return;
                 }
 
-                EventHandler handler = af; // reference copy to be thread safe!			
+                EventHandler handler = DataReadHandler; // reference copy to be thread safe!			
                 ReadData();
                 if (handler != null)
                     handler(this, EventArgs.Empty);

@@ -39,8 +39,8 @@ namespace VECTOR
                     if (PMselect == USB_POWERMETER) //apertura menù preset (solo PM)
                     {
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                            ((double)Freq_Sampling_Continue / 1000).ToString(TO_STR__FREQSAMPLEING));
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                            ((double)Freq_Sampling_Continue / 1000).ToString(TO_STR__FREQSAMPLING));
                         if (PagePreset < 1 || PagePreset > TotPagePreset) { PagePreset = 1; }//! se la pagina eccede gli estremi va riportata a 1..totpage.
                         LoadMenuPreset2USB_PM(0);
                     }
@@ -171,8 +171,8 @@ namespace VECTOR
             {
                 name1 = PresetNAME[(((PagePreset - 1) * 3))];
                 samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3))] / 1000;
-                info1 = string.Format(STR_FMT__FREQSAMPLEING,
-                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
+                info1 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
             }
             else
             {
@@ -183,8 +183,8 @@ namespace VECTOR
             {
                 name2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
                 samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / 1000;
-                info2 = string.Format(STR_FMT__FREQSAMPLEING,
-                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
+                info2 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
             }
             else
             {
@@ -195,8 +195,8 @@ namespace VECTOR
             {
                 name3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
                 samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / 1000;
-                info3 = string.Format(STR_FMT__FREQSAMPLEING,
-                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
+                info3 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
             }
             else
             {
@@ -207,7 +207,7 @@ namespace VECTOR
             DimmedButton(0);
             samplingKHz = (double)Freq_Sampling_Continue / 1000;
             CurrentMenu = new Menu(STR__PRESET,
-                          string.Format(STR_FMT__FREQSAMPLEING, samplingKHz.ToString(TO_STR__FREQSAMPLEING)) +
+                          string.Format(STR_FMT__FREQSAMPLING, samplingKHz.ToString(TO_STR__FREQSAMPLING)) +
                               " " + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
             , name1, info1, name2, info2, name3, info3, "- Preset -",
                                  PagePreset.ToString() + "/" + TotPagePreset.ToString(), "- Back -", "",
@@ -232,8 +232,8 @@ namespace VECTOR
                 case 1:
                     lblParamName.Text = STR__PRESET;
                     double samplingKHz = (double)Freq_Sampling_Continue / 1000;
-                    txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                    txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                 string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
                     SetButtonUnderline(SelectedParameter);
                     break;
@@ -247,8 +247,8 @@ namespace VECTOR
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -269,8 +269,8 @@ namespace VECTOR
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -291,8 +291,8 @@ namespace VECTOR
                         ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    samplingKHz.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();

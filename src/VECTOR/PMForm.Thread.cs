@@ -153,7 +153,7 @@ namespace VECTOR
             else
             {
                 double Tsamp = (double)Freq_Sampling_Continue / 1000;
-                DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
+                DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLING, Tsamp.ToString(TO_STR__FREQSAMPLING)) + " "
                                     + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString()));
                 datalast = "";
                 SendWrCommand(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SM0;FR{0:0.000};SR{1},{2};",

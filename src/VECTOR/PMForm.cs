@@ -56,7 +56,7 @@ namespace VECTOR
 		private System.Globalization.CultureInfo curr_UICulture;
 		public bool FlagCloseSoftware;
 
-		private const string TO_STR__FREQSAMPLEING = "###0.0";
+		private const string TO_STR__FREQSAMPLING = "###0.0";
 
 		private bool KnobConnected;
 		private Thread KnobThread;
@@ -88,7 +88,7 @@ namespace VECTOR
 
 		private const string STR__PRESET = "Stream Set";
 
-		private const string STR_FMT__FREQSAMPLEING = "{0}KHz";
+		private const string STR_FMT__FREQSAMPLING = "{0}KHz";
 		private const string STR_FMT__POINTSAMPLE = "{0}pnt";
 		private const string STR_FMT__PERIODSAMPLE = "{0}ms";
 		private const string STR_FMT__TRIG = "Lev {0}dBm/Dir {1}";
@@ -196,7 +196,7 @@ namespace VECTOR
 
 		// Get Info Device
 		private FTD2XX_NET.FTDI myFtdiDevice;
-		private System.EventHandler af;
+		private System.EventHandler DataReadHandler;
 		public EventWaitHandle evHandle;
 		private bool _done;
 		// metti multi sensore
@@ -480,7 +480,7 @@ namespace VECTOR
 
 					double Tsamp = ((double)Freq_Sampling_Continue / 1000);
 
-					HeaderFile = HeaderFile + "# " + string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
+					HeaderFile = HeaderFile + "# " + string.Format(STR_FMT__FREQSAMPLING, Tsamp.ToString(TO_STR__FREQSAMPLING)) + " "
 											+ string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
 											+ Environment.NewLine;
 
