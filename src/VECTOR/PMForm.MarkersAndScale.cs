@@ -395,9 +395,9 @@ namespace VECTOR
             string timeStr = "";
             double timeMs = 0;
             // convert string to value
-            Boolean b = ExtractNumFromString(txtParamEdit.Text, out timeStr);
+            Boolean isOk = ExtractNumFromString(txtParamEdit.Text, out timeStr);
       
-            if ((b == true) && (SelectedMarker > 0))
+            if ((isOk == true) && (SelectedMarker > 0))
             {
                 try
                 {
@@ -847,9 +847,9 @@ namespace VECTOR
             double LVLVal = 0;
             int CurrentTraceIndx = GetTraceMeasId(TracePwrUnitsVector);
 
-            Boolean b = ExtractNumFromString(txtParamEdit.Text, out LVLvalue);
+            Boolean isOk = ExtractNumFromString(txtParamEdit.Text, out LVLvalue);
 
-            if (b == true)
+            if (isOk == true)
             {
                 try
                 {
@@ -879,9 +879,9 @@ namespace VECTOR
             double POSVal = 0;
             int CurrentTraceIndx = GetTraceMeasId(TracePwrUnitsVector);
 
-            Boolean b = ExtractNumFromString(txtParamEdit.Text, out POSvalue);
+            Boolean isOk = ExtractNumFromString(txtParamEdit.Text, out POSvalue);
 
-            if (b == true)
+            if (isOk == true)
             {
                 try
                 {
@@ -908,9 +908,9 @@ namespace VECTOR
             double PPDVal = 0;
             int CurrentTraceIndx = GetTraceMeasId(TracePwrUnitsVector);
 
-            Boolean b = ExtractNumFromString(txtParamEdit.Text, out PPDvalue);
+            Boolean isOk = ExtractNumFromString(txtParamEdit.Text, out PPDvalue);
 
-            if (b == true)
+            if (isOk == true)
             {
                 try
                 {
@@ -1068,8 +1068,8 @@ namespace VECTOR
         {
             string timeStr = "";
             int refreshTime = 0;
-            bool b = ExtractNumFromString(txtParamEdit.Text, out timeStr);
-            if (b == true)
+            bool isOk = ExtractNumFromString(txtParamEdit.Text, out timeStr);
+            if (isOk == true)
             {
                 try
                 {
@@ -1171,10 +1171,10 @@ namespace VECTOR
         #endregion
 
         // ottieni indice della traccia a partire dall'unità di misura (log/lin) scelta
-        private int GetTraceMeasId(TracePwrUnits f)
+        private int GetTraceMeasId(TracePwrUnits units)
         {
             int indx = 0;
-            switch (f)
+            switch (units)
             {
                 case TracePwrUnits.dBm: indx = 0; break;
                 case TracePwrUnits.mWatt: indx = 1; break;

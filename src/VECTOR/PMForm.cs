@@ -559,15 +559,15 @@ namespace VECTOR
 
 		int SetMeasFreq(double coeff)
 		{
-			String num;
+			String numStr;
 			double val = 0;
 
-			bool isOk = ExtractNumFromString(txtParamEdit.Text, out num);
+			bool isOk = ExtractNumFromString(txtParamEdit.Text, out numStr);
 			if (isOk)
 			{
 				try
 				{
-					val = Convert.ToDouble(num);
+					val = Convert.ToDouble(numStr);
 					MeasuringFrequency.UiVal = val * coeff;
 				}
 				catch (Exception)
@@ -620,15 +620,15 @@ namespace VECTOR
 
 		int SetLevelTrig(double coeff)
 		{
-			String num;
+			String numStr;
 			double val = 0;
 
-			bool isOk = ExtractNumFromString(txtParamEdit.Text, out num);
+			bool isOk = ExtractNumFromString(txtParamEdit.Text, out numStr);
 			if (isOk)
 			{
 				try
 				{
-					val = Convert.ToDouble(num);
+					val = Convert.ToDouble(numStr);
 					TrigLevel.UiVal = val * coeff;
 					plotterPM.TrigLevel = TrigLevel.UiVal;
 				}
