@@ -576,7 +576,7 @@ namespace VECTOR
             if (
                     ( ModeWork == MODE_CONTINUE ) &&                            // is Continuos ON
                     ( PMThreadCurrentStatus == PMThreadStatus.ReadPower ) && // is in Measure Power
-                    ( PMselect == USB_POWERMETER )                                        // is in select mode
+                    ( PMselect == USB_POWERMETER )                                        // is the USB power meter
                )
             {
                 SetMksInMainLoop();
