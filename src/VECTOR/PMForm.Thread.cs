@@ -152,8 +152,8 @@ namespace VECTOR
             }
             else
             {
-                double Tsamp = (double)Freq_Sampling_Continue / CONSTTimeout;
-                DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
+                double Tsamp = (double)Freq_Sampling_Continue / 1000;
+                DisplayInfosampling(string.Format(STR_FMT__FREQSAMPLING, Tsamp.ToString(TO_STR__FREQSAMPLING)) + " "
                                     + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString()));
                 datalast = "";
                 SendWrCommand(string.Format(System.Globalization.CultureInfo.InvariantCulture, "SM0;FR{0:0.000};SR{1},{2};",

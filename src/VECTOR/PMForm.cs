@@ -56,7 +56,7 @@ namespace VECTOR
 		private System.Globalization.CultureInfo curr_UICulture;
 		public bool FlagCloseSoftware;
 
-		private const string TO_STR__FREQSAMPLEING = "###0.0";
+		private const string TO_STR__FREQSAMPLING = "###0.0";
 
 		private bool KnobConnected;
 		private Thread KnobThread;
@@ -88,7 +88,7 @@ namespace VECTOR
 
 		private const string STR__PRESET = "Stream Set";
 
-		private const string STR_FMT__FREQSAMPLEING = "{0}KHz";
+		private const string STR_FMT__FREQSAMPLING = "{0}KHz";
 		private const string STR_FMT__POINTSAMPLE = "{0}pnt";
 		private const string STR_FMT__PERIODSAMPLE = "{0}ms";
 		private const string STR_FMT__TRIG = "Lev {0}dBm/Dir {1}";
@@ -196,7 +196,7 @@ namespace VECTOR
 
 		// Get Info Device
 		private FTD2XX_NET.FTDI myFtdiDevice;
-		private System.EventHandler af;
+		private System.EventHandler DataReadHandler;
 		public EventWaitHandle evHandle;
 		private bool _done;
 		// metti multi sensore
@@ -306,13 +306,12 @@ namespace VECTOR
 			var currentPlotterInfo = BackupColorInfo(plotterPM);
 			var currentNote = plotterPM.LabelBorder;
 
-			EVRIVEX_PwrPlotterControl tmpPlotter = new EVRIVEX_PwrPlotterControl();
-			tmpPlotter = plotterPM;
+			EVRIVEX_PwrPlotterControl tmpPlotter = plotterPM;
 
 			tmpPlotter.BorderTop = 50;
 			tmpPlotter.Width = 1024;
 			tmpPlotter.Height = 768;
-			tmpPlotter.LabelBorder = NbufferGr;
+			tmpPlotter.LabelBorder = 10;
 
 			SetPrintColors(tmpPlotter);
 
@@ -438,12 +437,12 @@ namespace VECTOR
 					Marker cm = markers[i];
 					if (cm.Enabled)
 					{
-						string num = string.Format("Mk{0}", (i + 1).ToString());
-						string freq = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[i].FreqVectorIdx.UiVal));
+						string mkName = string.Format("Mk{0}", (i + 1).ToString());
+						string time = string.Format(STR_FMT__PERIODSAMPLE, (int)(Period_Continue * markers[i].FreqVectorIdx.UiVal));
 						string ampl = "";
 						ampl = string.Format("{0}{1}", cm.OrdinateValue.Real.ToString(AMPL_FORMAT_MARKER), cm.OrdinateUnit);
 
-						valueList.Add(new MarkerReport(true, false, false, false, num, freq, ampl));
+						valueList.Add(new MarkerReport(true, false, false, false, mkName, time, ampl));
 					}
 				}
 			}
@@ -479,9 +478,9 @@ namespace VECTOR
 												+ PlotPointN.ToString() + "point"
 												+ Environment.NewLine;
 
-					double Tsamp = ((double)Freq_Sampling_Continue / CONSTTimeout);
+					double Tsamp = ((double)Freq_Sampling_Continue / 1000);
 
-					HeaderFile = HeaderFile + "# " + string.Format(STR_FMT__FREQSAMPLEING, Tsamp.ToString(TO_STR__FREQSAMPLEING)) + " "
+					HeaderFile = HeaderFile + "# " + string.Format(STR_FMT__FREQSAMPLING, Tsamp.ToString(TO_STR__FREQSAMPLING)) + " "
 											+ string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
 											+ Environment.NewLine;
 
@@ -560,15 +559,15 @@ namespace VECTOR
 
 		int SetMeasFreq(double coeff)
 		{
-			String num;
+			String numStr;
 			double val = 0;
 
-			bool isOk = ExtractNumFromString(txtParamEdit.Text, out num);
+			bool isOk = ExtractNumFromString(txtParamEdit.Text, out numStr);
 			if (isOk)
 			{
 				try
 				{
-					val = Convert.ToDouble(num);
+					val = Convert.ToDouble(numStr);
 					MeasuringFrequency.UiVal = val * coeff;
 				}
 				catch (Exception)
@@ -590,8 +589,7 @@ namespace VECTOR
 
 		int FreqParamUp(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetMeasFreqIncr(IncrDirection.Up, 1);
@@ -606,8 +604,7 @@ namespace VECTOR
 
 		int FreqParamDown(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetMeasFreqIncr(IncrDirection.Down, 1);
@@ -623,15 +620,15 @@ namespace VECTOR
 
 		int SetLevelTrig(double coeff)
 		{
-			String num;
+			String numStr;
 			double val = 0;
 
-			bool isOk = ExtractNumFromString(txtParamEdit.Text, out num);
+			bool isOk = ExtractNumFromString(txtParamEdit.Text, out numStr);
 			if (isOk)
 			{
 				try
 				{
-					val = Convert.ToDouble(num);
+					val = Convert.ToDouble(numStr);
 					TrigLevel.UiVal = val * coeff;
 					plotterPM.TrigLevel = TrigLevel.UiVal;
 				}
@@ -676,8 +673,7 @@ namespace VECTOR
 
 		int TrigParamUp(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetLevelTrigIncr(IncrDirection.Up, 1);
@@ -706,8 +702,7 @@ namespace VECTOR
 
 		int TrigParamDown(double coeff)
 		{
-			int i = SelectedButton;
-			switch (i)
+			switch (SelectedButton)
 			{
 				case 1:
 					SetLevelTrigIncr(IncrDirection.Down, 1);

@@ -278,7 +278,7 @@ namespace VECTOR
             return 1;
         }
 
-        int OpenSerial(string SN_USBPM)
+        int OpenSerial(string serialNumber)
         {
             FT_STATUS ftStatus = FT_STATUS.FT_OK;
             uint ftdiDeviceCount = 0;
@@ -317,7 +317,7 @@ namespace VECTOR
                 if (ftdiDeviceList[i].SerialNumber.ToString().Length == LEN_SN)
                 {
                     tmpSerialStr = ftdiDeviceList[i].SerialNumber.ToString();
-                    if (tmpSerialStr.Substring(7, 5) == SN_USBPM)
+                    if (tmpSerialStr.Substring(7, 5) == serialNumber)
                     {
                         ftStatus = myFtdiDevice.OpenBySerialNumber(ftdiDeviceList[i].SerialNumber);
                         if (ftStatus != FT_STATUS.FT_OK)
@@ -393,10 +393,10 @@ namespace VECTOR
                     return;
                 }
 
-                EventHandler de = af; // reference copy to be thread safe!			
+                EventHandler handler = DataReadHandler; // reference copy to be thread safe!			
                 ReadData();
-                if (de != null)
-                    de(this, EventArgs.Empty);
+                if (handler != null)
+                    handler(this, EventArgs.Empty);
             }
         }
         // start the data listener
@@ -422,12 +422,12 @@ namespace VECTOR
                 case PMThreadStatus.ReadPower:		// rilevazione potenza
                     switch (ModeWork)
                     {
-                        case 0:	// Continuous
-                        case 1: // ROLL
-                        case 2: // Continuous + TRG/SAVE
+                        case MODE_CONTINUE:
+                        case MODE_SINGLE:
+                        case MODE_NORMAL:
                             Decode_StreamDati(indata);
                             break;
-                        case 3: // Single
+                        case MODE_READ_PM:
                             DecodeUSB_PM_Cmd(indata);
                             break;
                         default:
@@ -443,9 +443,7 @@ namespace VECTOR
         private void Decode_StreamDati(string indata)
         {
             double pow;
-            string[] Dati = new string[100];
-
-            Dati = indata.Split(';');
+            string[] Dati = indata.Split(';');
 
             if ((datalast != "") && (Dati[0].Length < 8))
                 Dati[0] = datalast + Dati[0];
@@ -467,7 +465,7 @@ namespace VECTOR
                         continue;
                     }
 
-                    if ((ModeWork == 2) || (ModeWork == 1))
+                    if ((ModeWork == MODE_NORMAL) || (ModeWork == MODE_SINGLE))
                     {
                         if (!TriggerFind)
                         {
@@ -528,7 +526,7 @@ namespace VECTOR
                                     AddPowerWatt(power_mW);
                                 }
 
-                                if (ModeWork == 2)
+                                if (ModeWork == MODE_NORMAL)
                                 {
                                     TrigCounterIndex = ((PlotPointN - 1) / NbufferGr) * (NbufferGr - Trig_PreTrigIndex.UiVal);
                                     TriggerFind = false;
@@ -549,7 +547,7 @@ namespace VECTOR
                         }
                     }
 
-                    if (ModeWork == 0)
+                    if (ModeWork == MODE_CONTINUE)
                     {
                         if (TracePwrUnitsVector == TracePwrUnits.dBm)
                         {
@@ -576,9 +574,9 @@ namespace VECTOR
         private void timer2_Tick(object sender, EventArgs e)
         {
             if (
-                    ( ModeWork == 0 ) &&                            // is Continuos ON
+                    ( ModeWork == MODE_CONTINUE ) &&                            // is Continuos ON
                     ( PMThreadCurrentStatus == PMThreadStatus.ReadPower ) && // is in Measure Power
-                    ( PMselect == 1 )                                        // is in select mode
+                    ( PMselect == USB_POWERMETER )                                        // is the USB power meter
                )
             {
                 SetMksInMainLoop();
@@ -588,7 +586,7 @@ namespace VECTOR
 
         private void DecodeUSB_PM_Cmd(string indata)
         {
-            string[] Dati = new string[100];
+            string[] Dati;
 
             double tmp_pow;
 
@@ -668,22 +666,21 @@ namespace VECTOR
                 }
                 myFtdiDevice = null;
             }
-            catch (SystemException Ex)
+            catch (SystemException)
             {
-                string cs = Ex.Message;
             }
         }
 
         int SendWrCommand(string data)
         {
-            int i = 0;
+            int result = 0;
             byte[] bytedata = System.Text.Encoding.ASCII.GetBytes(data);
-            uint dw = 0;
+            uint bytesWritten = 0;
             FT_STATUS ftStatus;
-            ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref dw);
-            if ((ftStatus != FT_STATUS.FT_OK) || (dw != bytedata.Length))
-                i = 1;
-            return i;
+            ftStatus = myFtdiDevice.Write(bytedata, bytedata.Length, ref bytesWritten);
+            if ((ftStatus != FT_STATUS.FT_OK) || (bytesWritten != bytedata.Length))
+                result = 1;
+            return result;
         }
 
         private delegate void PlotDel();
@@ -1081,16 +1078,11 @@ namespace VECTOR
             // asse x
             plotterPM.Xdata = new double[PlotPointN];
             plotterPM.Ydata = new double[PlotPointN];
-            int j = 0;
+            int j = GetTraceMeasId(TracePwrUnitsVector);
 
-            j = GetTraceMeasId(TracePwrUnitsVector);
-
-            double tmpreflevel = RefLevel[j].UiVal;
-            double tmprefpos = RefPosition[j].UiVal;
-            double tmppoinperdiv = PointPerDiv[0].UiVal;
             for (int i = 0; i < PlotPointN; i++)
             {
-                plotterPM.Xdata[i] = (double)(i);
+                plotterPM.Xdata[i] = i;
             }
 
             // xinit

@@ -32,7 +32,7 @@ namespace VECTOR
         public double msPointPeriod = 2.0f;
         string powerString = "Power: 107 dBµV";
         string rxAttString = "RX Atten: 10 dB";
-        public string stopFreqString = "";
+        public string stopTimeString = "";
         public double TrigLevel = 0.0f;
         public bool ViewTrigger = false;
         public double RefPosition = 10;
@@ -553,7 +553,7 @@ namespace VECTOR
                 {
                     double gridStepX = (xRangeEnd - xRangeStart) / divX;
 
-                    int stepY = Convert.ToInt32((double)(this.Height - borderTop - BorderBottom - r_y) / (double)divY);
+                    int stepY = Convert.ToInt32((double)(this.Height - borderTop - BorderBottom - r_y) / divY);
                     for (int i = 0; i < divY; i++)
                     {
                         //draw line at ref level
@@ -599,7 +599,7 @@ namespace VECTOR
                     else
                         if (xRangeEnd == xRangeStart)
                         {
-                            double StepPixGrid = (double)(bound_right - bound_left) / (double)divX;
+                            double StepPixGrid = (double)(bound_right - bound_left) / divX;
                             for (int i = 0; i < divX; i++)
                             {
                                 int x = bound_left + Convert.ToInt32(StepPixGrid * i);
@@ -687,7 +687,7 @@ namespace VECTOR
                 }
                 else
                 {
-                    double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / ((double)(Ydata.Length - 1));
+                    double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / (Ydata.Length - 1);
                     marker.X = Convert.ToInt32(borderLeft + (YstepPix * idx));
                     marker.Y = Convert.ToInt32(b_bottom - ((Ydata[idx] - GridMin) / (GridMax - GridMin)) * (b_bottom - borderTop));
                 }
@@ -865,7 +865,7 @@ namespace VECTOR
             else if ((p1X < bound_left) && (p2X > bound_left) && (p2X <= bound_right))
             {
                 //try to clip left bound
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p1Y = (int)((m * bound_left) + q);
                 p1X = bound_left;
@@ -875,7 +875,7 @@ namespace VECTOR
             {
                 //try to clip right bound
 
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p2Y = (int)((m * bound_right) + q);
                 p2X = bound_right;
@@ -886,7 +886,7 @@ namespace VECTOR
             {
                 //try to clip left bound
 
-                double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                double m = (double)(p2Y - p1Y) / (p2X - p1X);
                 double q = p2Y - (m * p2X);
                 p1Y = (int)((m * bound_left) + q);
                 p1X = bound_left;
@@ -901,7 +901,7 @@ namespace VECTOR
                 {
                     if (p1X != p2X)
                     {
-                        double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                        double m = (double)(p2Y - p1Y) / (p2X - p1X);
                         double q = p2Y - (m * p2X);
                         p2X = (int)((1 / m) * (b_top - q));
                     }
@@ -911,7 +911,7 @@ namespace VECTOR
                 {
                     if (p1X != p2X)
                     {
-                        double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                        double m = (double)(p2Y - p1Y) / (p2X - p1X);
                         double q = p2Y - (m * p2X);
                         p1X = (int)((1 / m) * (b_top - q));
                     }
@@ -926,7 +926,7 @@ namespace VECTOR
             {
                 if (p1X != p2X)
                 {
-                    double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                    double m = (double)(p2Y - p1Y) / (p2X - p1X);
                     double q = p2Y - (m * p2X);
                     p2X = (int)((1 / m) * (b_bottom - q));
                 }
@@ -936,7 +936,7 @@ namespace VECTOR
             {
                 if (p1X != p2X)
                 {
-                    double m = (double)((double)(p2Y - p1Y) / (double)(p2X - p1X));
+                    double m = (double)(p2Y - p1Y) / (p2X - p1X);
                     double q = p2Y - (m * p2X);
                     p1X = (int)((1 / m) * (b_bottom - q));
                 }
@@ -961,8 +961,8 @@ namespace VECTOR
         private void DrawLabels(Graphics g)
         {
 
-            float lastDrawdetY = 0;
-            lastDrawdetY = (float)this.ClientRectangle.Height - r_y - borderBottom;
+            float lastDrawnY = 0;
+            lastDrawnY = (float)this.ClientRectangle.Height - r_y - borderBottom;
             int stepY = (this.Height - r_y - borderBottom - borderTop) / divY;
 
             double GridMin = RefLevel - RefPosition * PointPerDiv;
@@ -989,13 +989,13 @@ namespace VECTOR
                 string STR = "";
                 STR = YY.ToString(strformat);
                 SizeF size = g.MeasureString(STR, fontAxis);
-                if (lastDrawdetY > (p1Y - size.Height / 2))
+                if (lastDrawnY > (p1Y - size.Height / 2))
                 {
                     if (i == RefPosition)
                         g.DrawString(STR, fontAxis, new SolidBrush(refLineColor), bound_left - 1 * size.Width - LabelBorder, p1Y - size.Height / 2);
                     else
                         g.DrawString(STR, fontAxis, myBrush, bound_left - 1 * size.Width - LabelBorder, p1Y - size.Height / 2);
-                    lastDrawdetY = p1Y - size.Height;
+                    lastDrawnY = p1Y - size.Height;
                 }
             }
         }
@@ -1018,7 +1018,7 @@ namespace VECTOR
                         }
                         else
                         {
-                            double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / ((double)(Ydata.Length - 1));
+                            double YstepPix = ((double)(this.Width - borderRight - borderLeft)) / (Ydata.Length - 1);
                             marker.X = Convert.ToInt32(borderLeft + (YstepPix * idx));
                             marker.Y = Convert.ToInt32(b_bottom - ((Ydata[idx] - GridMin) / (GridMax - GridMin)) * (b_bottom - borderTop));
                         }
@@ -1439,8 +1439,8 @@ namespace VECTOR
                 e.Graphics.DrawImage(b_data1, 0, 0);
                 e.Graphics.Flush(FlushIntention.Flush);
                 SizeF size;
-                size = e.Graphics.MeasureString(stopFreqString, fontAxis);
-                e.Graphics.DrawString(stopFreqString, fontAxis, new SolidBrush(Color.White), bound_right - size.Width, this.Height - borderBottom);
+                size = e.Graphics.MeasureString(stopTimeString, fontAxis);
+                e.Graphics.DrawString(stopTimeString, fontAxis, new SolidBrush(Color.White), bound_right - size.Width, this.Height - borderBottom);
                 if (pointPerDivString != "")
                 {
                     size = e.Graphics.MeasureString(pointPerDivString, fontAxis);
@@ -1478,13 +1478,13 @@ namespace VECTOR
 
         private void DrawDateTime(Graphics g)
         {
-            string stringago;
-            stringago = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
-            SizeF size = g.MeasureString(stringago, fontAxis);
-            g.DrawString(stringago, fontAxis, new SolidBrush(noteColor), this.Width / 2 - size.Width / 2, this.Height - size.Height - 2);
+            string dateTimeString;
+            dateTimeString = DateTime.Now.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
+            SizeF size = g.MeasureString(dateTimeString, fontAxis);
+            g.DrawString(dateTimeString, fontAxis, new SolidBrush(noteColor), this.Width / 2 - size.Width / 2, this.Height - size.Height - 2);
         }
                                                                                                   
-        private void EVRIVEX_FastPlotterControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
+        private void EVRIVEX_PwrPlotterControl_Paint(object sender, System.Windows.Forms.PaintEventArgs e)
         {
             e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighSpeed;
             InitGrid(e);
@@ -1492,7 +1492,7 @@ namespace VECTOR
             DrawMkLabels(e.Graphics);
         }
 
-        private void EVRIVEX_FastPlotterControl_Resize(object sender, System.EventArgs e)
+        private void EVRIVEX_PwrPlotterControl_Resize(object sender, System.EventArgs e)
         {
             RedrawGrid();
         }
@@ -1527,10 +1527,10 @@ namespace VECTOR
             this.SuspendLayout();
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Name = "EVRIVEX_FastPlotterControl";
+            this.Name = "EVRIVEX_PwrPlotterControl";
             this.Size = new System.Drawing.Size(1024, 512);
-            this.Paint += new System.Windows.Forms.PaintEventHandler(this.EVRIVEX_FastPlotterControl_Paint);
-            this.Resize += new System.EventHandler(this.EVRIVEX_FastPlotterControl_Resize);
+            this.Paint += new System.Windows.Forms.PaintEventHandler(this.EVRIVEX_PwrPlotterControl_Paint);
+            this.Resize += new System.EventHandler(this.EVRIVEX_PwrPlotterControl_Resize);
             this.ResumeLayout(false);
         }
     }

@@ -36,17 +36,17 @@ namespace VECTOR
             switch (btn)
             {
                 case 1:
-                    if (PMselect == 1) //apertura menù preset (solo PM)
+                    if (PMselect == USB_POWERMETER) //apertura menù preset (solo PM)
                     {
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                            ((double)Freq_Sampling_Continue / CONSTTimeout).ToString(TO_STR__FREQSAMPLEING));
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                            ((double)Freq_Sampling_Continue / 1000).ToString(TO_STR__FREQSAMPLING));
                         if (PagePreset < 1 || PagePreset > TotPagePreset) { PagePreset = 1; }//! se la pagina eccede gli estremi va riportata a 1..totpage.
                         LoadMenuPreset2USB_PM(0);
                     }
                     break;
                 case 2:
-                    if ((PMselect == 1)) //apertura menù TRIG (solo PM)
+                    if ((PMselect == USB_POWERMETER)) //apertura menù TRIG (solo PM)
                     {
                         lblParamName.Text = "Trigger Setting";
                         txtParamEdit.Text = string.Format(STR_FMT__TRIG,
@@ -124,27 +124,27 @@ namespace VECTOR
                 serPreset.Settings["Ncamp1"].intValue = 500;
                 serPreset.Settings["Label2"].Value = "10ms";
                 serPreset.Settings["Freq2"].intValue = 100000;
-                serPreset.Settings["Ncamp2"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp2"].intValue = 1000;
                 serPreset.Settings["Label3"].Value = "20ms";
                 serPreset.Settings["Freq3"].intValue = 50000;
-                serPreset.Settings["Ncamp3"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp3"].intValue = 1000;
                 serPreset.Settings["Label4"].Value = "50ms";
                 serPreset.Settings["Freq4"].intValue = 20000;
-                serPreset.Settings["Ncamp4"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp4"].intValue = 1000;
 
                 serPreset.Settings["Label5"].Value = "100ms";
                 serPreset.Settings["Freq5"].intValue = 10000;
-                serPreset.Settings["Ncamp5"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp5"].intValue = 1000;
 
                 serPreset.Settings["Label6"].Value = "200ms";
                 serPreset.Settings["Freq6"].intValue = 5000;
-                serPreset.Settings["Ncamp6"].intValue = CONSTTimeout;
+                serPreset.Settings["Ncamp6"].intValue = 1000;
                 serPreset.Settings["Label7"].Value = "500ms";
-                serPreset.Settings["Freq7"].intValue = CONSTTimeout;
+                serPreset.Settings["Freq7"].intValue = 1000;
                 serPreset.Settings["Ncamp7"].intValue = 500;
                 serPreset.Settings["Label8"].Value = "1s";
-                serPreset.Settings["Freq8"].intValue = CONSTTimeout;
-                serPreset.Settings["Ncamp8"].intValue = CONSTTimeout;
+                serPreset.Settings["Freq8"].intValue = 1000;
+                serPreset.Settings["Ncamp8"].intValue = 1000;
 
                 serPreset.Save(pathPreset);
             }
@@ -159,57 +159,57 @@ namespace VECTOR
         {
             labelMM.Text = "SET MODE";
 
-            var str1 = "";
-            var str5 = "";
-            var str2 = "";
-            var str6 = "";
-            var str3 = "";
-            var str7 = "";
-            double tmpF = 0;
+            var name1 = "";
+            var info1 = "";
+            var name2 = "";
+            var info2 = "";
+            var name3 = "";
+            var info3 = "";
+            double samplingKHz = 0;
 
             if ((((PagePreset - 1) * 3) + 1) <= NPreset)
             {
-                str1 = PresetNAME[(((PagePreset - 1) * 3))];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3))] / CONSTTimeout;
-                str5 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
+                name1 = PresetNAME[(((PagePreset - 1) * 3))];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3))] / 1000;
+                info1 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3))].ToString());
             }
             else
             {
-                str1 = "";
-                str5 = "";
+                name1 = "";
+                info1 = "";
             }
             if ((((PagePreset - 1) * 3) + 2) <= NPreset)
             {
-                str2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / CONSTTimeout;
-                str6 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
+                name2 = PresetNAME[(((PagePreset - 1) * 3) + 1)];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 1)] / 1000;
+                info2 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)].ToString());
             }
             else
             {
-                str2 = "";
-                str6 = "";
+                name2 = "";
+                info2 = "";
             }
             if ((((PagePreset - 1) * 3) + 3) <= NPreset)
             {
-                str3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
-                tmpF = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / CONSTTimeout;
-                str7 = string.Format(STR_FMT__FREQSAMPLEING,
-                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
+                name3 = PresetNAME[(((PagePreset - 1) * 3) + 2)];
+                samplingKHz = (double)PresetFREQ[(((PagePreset - 1) * 3) + 2)] / 1000;
+                info3 = string.Format(STR_FMT__FREQSAMPLING,
+                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " + string.Format(STR_FMT__POINTSAMPLE, PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)].ToString());
             }
             else
             {
-                str3 = "";
-                str7 = "";
+                name3 = "";
+                info3 = "";
             }
 
             DimmedButton(0);
-            tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+            samplingKHz = (double)Freq_Sampling_Continue / 1000;
             CurrentMenu = new Menu(STR__PRESET,
-                          string.Format(STR_FMT__FREQSAMPLEING, tmpF.ToString(TO_STR__FREQSAMPLEING)) +
+                          string.Format(STR_FMT__FREQSAMPLING, samplingKHz.ToString(TO_STR__FREQSAMPLING)) +
                               " " + string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString())
-            , str1, str5, str2, str6, str3, str7, "- Preset -",
+            , name1, info1, name2, info2, name3, info3, "- Preset -",
                                  PagePreset.ToString() + "/" + TotPagePreset.ToString(), "- Back -", "",
                                  MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button, MenuPreset2Button,
                                  Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull, Fnull,
@@ -231,9 +231,9 @@ namespace VECTOR
             {
                 case 1:
                     lblParamName.Text = STR__PRESET;
-                    double tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
-                    txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                    double samplingKHz = (double)Freq_Sampling_Continue / 1000;
+                    txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                 string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
                     SetButtonUnderline(SelectedParameter);
                     break;
@@ -241,14 +241,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 1) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3))];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3))];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -263,14 +263,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 2) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 1)];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 1)];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();
@@ -285,14 +285,14 @@ namespace VECTOR
                     if ((((PagePreset - 1) * 3) + 3) <= NPreset)
                     {
                         Freq_Sampling_Continue = PresetFREQ[(((PagePreset - 1) * 3) + 2)];
-                        tmpF = (double)Freq_Sampling_Continue / CONSTTimeout;
+                        samplingKHz = (double)Freq_Sampling_Continue / 1000;
                         NSample_Continue = PresetCAMPIONI[(((PagePreset - 1) * 3) + 2)];
 
-                        ModeWork = 0;
+                        ModeWork = MODE_CONTINUE;
                         PMThreadCurrentStatus = PMThreadStatus.SetPowerMeterParameter;
                         lblParamName.Text = STR__PRESET;
-                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLEING,
-                                    tmpF.ToString(TO_STR__FREQSAMPLEING)) + " " +
+                        txtParamEdit.Text = string.Format(STR_FMT__FREQSAMPLING,
+                                    samplingKHz.ToString(TO_STR__FREQSAMPLING)) + " " +
                                     string.Format(STR_FMT__POINTSAMPLE, NSample_Continue.ToString());
 
                         CalculatePeriodSampling();

@@ -8,7 +8,7 @@ namespace VECTOR
 {
     public partial class PMForm : Form
     {
-        #region missing variables
+        #region variables
         public int NewInstrumentModeId;
         private DeviceInfoHwClass DeviceInfoHw;
         private int IdBattery;
@@ -366,7 +366,7 @@ namespace VECTOR
             }
             else
             {
-                plotterPM.stopFreqString = "";
+                plotterPM.stopTimeString = "";
                 plotterPM.PointDivString = "";
             }
             if (TracePwrUnitsVector == TracePwrUnits.dBm)

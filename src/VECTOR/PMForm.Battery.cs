@@ -15,9 +15,9 @@ namespace VECTOR
 
         private void timer1_Tick(object sender, EventArgs e)
         {
-            int lev = 0;
-            bool charge = false;
-            bool debug = false;
+            int level = 0;
+            bool batteryPresent = false;
+            bool charging = false;
 
             try
             {
@@ -26,14 +26,14 @@ namespace VECTOR
                 if (IsBatteryDevHandleOpened)
                 {
 
-                    res = ReadBatteryInfos(ref charge, ref lev, ref debug, ref shutdownPC);
+                    res = ReadBatteryInfos(ref batteryPresent, ref level, ref charging, ref shutdownPC);
 
                 }
 
 
                 if (res == 0)
                 {
-                    GestioneBatt(charge, lev, debug);
+                    GestioneBatt(batteryPresent, level, charging);
 
                     if (shutdownPC == true)
                     {
@@ -97,7 +97,7 @@ namespace VECTOR
                         tempLevel = 2;
                     }
                     else
-                        if (level > NbufferGr)
+                        if (level > 10)
                         {
                             tempLevel = 1;
                         }
@@ -205,11 +205,10 @@ namespace VECTOR
             {
 
 
-                if (PNA4500batteryInteface.PNA4500batteryIntefaceClass.HIDGetFeatures(ref buffer, 64u) == 1)
+                if (PNA4500batteryInteface.PNA4500batteryIntefaceClass.HIDGetFeatures(ref buffer, USB_PACKET_SIZE) == 1)
                 {
 
-                    var _switch = buffer[(int)WAVE_DATA_PARAM.INFO_BATT_INDEX];
-                    switch (_switch)
+                    switch (buffer[(int)WAVE_DATA_PARAM.INFO_BATT_INDEX])
                     {
                         case 0x00:
                             {
