@@ -1050,7 +1050,7 @@ namespace VECTOR
             }
             if (standardplotReg && !SmithplotReg)
             {
-                plotter1.PlotType = PlotTypeEnum.Stantdard;
+                plotter1.PlotType = PlotTypeEnum.Standard;
             }
             else if (!standardplotReg && SmithplotReg)
             {
@@ -1062,7 +1062,7 @@ namespace VECTOR
             }
             else
             {
-                plotter1.PlotType = PlotTypeEnum.Stantdard;
+                plotter1.PlotType = PlotTypeEnum.Standard;
             }
         }
 

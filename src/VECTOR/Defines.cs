@@ -59,7 +59,7 @@ namespace VECTOR
 
     // Перечислитель для режима работы анализатора    
     public enum VNAMode { FromFile, SingleShot, Auto };
-    public enum PlotTypeEnum { Stantdard, SmithChart, StandardAndSmithChart }
+    public enum PlotTypeEnum { Standard, SmithChart, StandardAndSmithChart }
 
     public struct PloterColorInfo
     {

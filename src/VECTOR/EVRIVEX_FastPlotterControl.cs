@@ -104,7 +104,7 @@ namespace VECTOR
                         rgbValues[y * bmpData1.Stride + x + 1] = bkgColor.G;
                         rgbValues[y * bmpData1.Stride + x + 2] = bkgColor.R;
                     }
-            if (PlotType != PlotTypeEnum.Stantdard)
+            if (PlotType != PlotTypeEnum.Standard)
             {
                 foreach (double r in new[] { 0, 0.2, 0.5, 1, 2, 5 })
                 {

@@ -676,7 +676,7 @@ namespace VECTOR
 			}
 			if (flag && !flag2)
 			{
-				this.plotter1.PlotType = PlotTypeEnum.Stantdard;
+				this.plotter1.PlotType = PlotTypeEnum.Standard;
 				return;
 			}
 			if (!flag && flag2)
@@ -689,7 +689,7 @@ namespace VECTOR
 				this.plotter1.PlotType = PlotTypeEnum.StandardAndSmithChart;
 				return;
 			}
-			this.plotter1.PlotType = PlotTypeEnum.Stantdard;
+			this.plotter1.PlotType = PlotTypeEnum.Standard;
 		}
 
 		private void SetPlotGridType2()
@@ -712,7 +712,7 @@ namespace VECTOR
 			}
 			if (flag && !flag2)
 			{
-				this.plotter1.ChangePlotMode(PlotTypeEnum.Stantdard);
+				this.plotter1.ChangePlotMode(PlotTypeEnum.Standard);
 				return;
 			}
 			if (!flag && flag2)
@@ -725,7 +725,7 @@ namespace VECTOR
 				this.plotter1.ChangePlotMode(PlotTypeEnum.StandardAndSmithChart);
 				return;
 			}
-			this.plotter1.ChangePlotMode(PlotTypeEnum.Stantdard);
+			this.plotter1.ChangePlotMode(PlotTypeEnum.Standard);
 		}
 
 		private void SetAutoscale()
