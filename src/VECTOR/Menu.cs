@@ -15,7 +15,7 @@ namespace VECTOR
         public Func<double, int> EnterFunction;
         public Func<double, int> UpArrFunction;
         public Func<double, int> DownArrFunction;
-        public Func<double, int> UpRigthFunction;
+        public Func<double, int> UpRightFunction;
 
         public Menu(string btn1AStr, string btn1BStr, string btn2AStr, string btn2BStr, string btn3AStr, string btn3BStr,
                     string btn4AStr, string btn4BStr, string btn5AStr, string btn5BStr, string btn6AStr, string btn6BStr,
@@ -35,7 +35,7 @@ namespace VECTOR
             EnterFunction = enterFunction;
             UpArrFunction = upArrFunction;
             DownArrFunction = downArrFunction;
-            UpRigthFunction = upRigthFunction;
+            UpRightFunction = upRigthFunction;
         }
 
         public void SetButtonImages(string img1, string img2, string img3, string img4, string img5, string img6)

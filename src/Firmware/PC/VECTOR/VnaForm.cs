@@ -735,7 +735,7 @@ namespace VECTOR
                         }
                         break;
                     case (int)(Keys.PageUp):
-                        CurrentMenu.UpRigthFunction(1);
+                        CurrentMenu.UpRightFunction(1);
                         break;
                     
                 }

@@ -706,7 +706,7 @@ namespace VECTOR
                         }
                         break;
                     case 33://	PAGE UP
-                        CurrentMenu.UpRigthFunction(1);
+                        CurrentMenu.UpRightFunction(1);
                         break;
                     case 34://	PAGE DOWN
                         break;
