@@ -300,7 +300,7 @@ namespace VECTOR
 
         private void LoadPreset()
         {
-            PreseLoadForm presetLoad = new PreseLoadForm(GetPresetFileList(), DefaultPresetDir);
+            PresetLoadForm presetLoad = new PresetLoadForm(GetPresetFileList(), DefaultPresetDir);
             presetLoad.SetPosition(new Point(Width / 2 - presetLoad.Width / 2, Height / 2 - presetLoad.Height / 2));
             if (presetLoad.ShowDialog() == DialogResult.OK)
             {

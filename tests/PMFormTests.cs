@@ -386,7 +386,7 @@ namespace VECTOR.Tests
                 Key(f, Keys.F6);
                 Key(f, 1);
                 bool okBeforeChoice = true;
-                Answer<PreseLoadForm>(d => {
+                Answer<PresetLoadForm>(d => {
                     okBeforeChoice = ((Button)d.AcceptButton).Enabled;
                     Get<ListBox>(d, "lstPresets").SelectedItem = "pm-test.xml";
                     d.AcceptButton.PerformClick();

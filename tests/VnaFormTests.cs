@@ -237,7 +237,7 @@ namespace VECTOR.Tests
                 Assert.True(File.Exists(Path.Combine(Folder, "Presets", "VnaTest.xml")));
                 Get<TextBox>(f, "txtParamEdit").Text = "9";
                 Call(f, "SetFreqStart", 1.0);
-                Answer("PreseLoadForm", d => d.Controls.OfType<ListBox>().First().SelectedItem = "VnaTest.xml");
+                Answer("PresetLoadForm", d => d.Controls.OfType<ListBox>().First().SelectedItem = "VnaTest.xml");
                 Call(f, "MenuPresetButton", 1);
                 Assert.Equal(7, Ui(f, "StartFrequency"));
 

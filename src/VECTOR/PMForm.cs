@@ -777,7 +777,7 @@ namespace VECTOR
 		private void LoadPreset()
 		{
 
-			PreseLoadForm PresetLoad = new PreseLoadForm(GetPresetFileList(), DefaultPresetDir);
+			PresetLoadForm PresetLoad = new PresetLoadForm(GetPresetFileList(), DefaultPresetDir);
 			PresetLoad.SetPosition(new System.Drawing.Point(this.Width / 2 - PresetLoad.Width / 2, this.Height / 2 - PresetLoad.Height / 2));
 			if (PresetLoad.ShowDialog() == DialogResult.OK)
 			{

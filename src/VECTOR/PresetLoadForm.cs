@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace VECTOR
 {
     // Lists the preset files of a folder and hands back the file name chosen
-    public class PreseLoadForm : Form
+    public class PresetLoadForm : Form
     {
         private ListBox lstPresets;
         private Button btnOk;
@@ -13,7 +13,7 @@ namespace VECTOR
 
         public string SelectedPresetFname { get { return (string)lstPresets.SelectedItem; } }
 
-        public PreseLoadForm(IEnumerable<string> files, string dir)
+        public PresetLoadForm(IEnumerable<string> files, string dir)
         {
             Label lbl = new Label();
             lbl.Text = dir;
