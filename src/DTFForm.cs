@@ -40,7 +40,7 @@ namespace VECTOR
                                                    OperatorName,
                                                    Site);
             List<MarkerReportDTF> TraceMkVector = GetTraceMkForReport();
-            ReportViewerForm3 report = new ReportViewerForm3(ReportParam, TraceMkVector, EnableOnScreenKeyboard);
+            ReportViewerFormDTF report = new ReportViewerFormDTF(ReportParam, TraceMkVector, EnableOnScreenKeyboard);
             report.ShowDialog();
         }
 

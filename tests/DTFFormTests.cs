@@ -309,7 +309,7 @@ namespace VECTOR.Tests
         static string[] Report(Form f)
         {
             string[] shown = null;
-            Answer("ReportViewerForm3", d => {
+            Answer("ReportViewerFormDTF", d => {
                 Control panel = Get<Control>(d, "panelReport");
                 ListView lv = Get<ListView>(d, "lvMarkers");
                 shown = panel.Controls.OfType<Label>().Select(l => l.Text)

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 namespace VECTOR
 {
     // Report of the DTF form: as ReportViewerForm, with operator, site and the marker distance
-    public class ReportViewerForm3 : ReportViewerForm
+    public class ReportViewerFormDTF : ReportViewerForm
     {
-        public ReportViewerForm3(ReportParamDTF rp, List<MarkerReportDTF> markers, bool osk)
+        public ReportViewerFormDTF(ReportParamDTF rp, List<MarkerReportDTF> markers, bool osk)
             : base(rp.Version, rp.PlotImageLogo, rp.ReportTitle, rp.ReportSubTitle, rp.ReportDateTimeString, rp.PlotImagePath,
                    new bool[] { rp.Trace1Active, rp.Trace2Active, rp.Trace3Active, rp.Trace4Active },
                    new string[] { rp.Trace1Descr, rp.Trace2Descr, rp.Trace3Descr, rp.Trace4Descr },
