@@ -52,7 +52,7 @@ namespace VECTOR
     public enum TraceState { ON, OFF };
 
     // Перечислитель для типа отсчета на тракове    
-    public enum PowerPlotStarPosition { Begin, End };
+    public enum PowerPlotStartPosition { Begin, End };
 
     // Перечислитель для типа отображения трака    
     public enum TraceDisplayMode { Data, Reference, DataAndReference, DataMinusReference };

@@ -42,7 +42,7 @@ namespace VECTOR
         public bool MkOnScreen = true;
         public bool EnableDeltaMarkerStr = true;
         public bool ShowCalStatus = true;
-        public PowerPlotStarPosition PlotStartPosition = PowerPlotStarPosition.End;
+        public PowerPlotStartPosition PlotStartPosition = PowerPlotStartPosition.End;
 
         public bool DrawZoomRect = false;
         public bool ZoomEnabled = false;
@@ -401,12 +401,12 @@ namespace VECTOR
         #region Public API
         public void InitData()
         {
-            if (PlotStartPosition == PowerPlotStarPosition.Begin)
+            if (PlotStartPosition == PowerPlotStartPosition.Begin)
             {
                 TraceStartIndex = 0;
                 TraceLength = 0;
             }
-            if (PlotStartPosition == PowerPlotStarPosition.End)
+            if (PlotStartPosition == PowerPlotStartPosition.End)
             {
                 TraceStartIndex = Ydata.Length;
                 TraceLength = Ydata.Length;
@@ -420,7 +420,7 @@ namespace VECTOR
         }
         public void AddData(double NewMeas)
         {
-            if (PlotStartPosition == PowerPlotStarPosition.Begin)
+            if (PlotStartPosition == PowerPlotStartPosition.Begin)
             {
                 if (TraceLength == 0)
                 {
@@ -438,7 +438,7 @@ namespace VECTOR
                     Ydata[TraceLength - 1] = NewMeas;
                 }
             }
-            if (PlotStartPosition == PowerPlotStarPosition.End)
+            if (PlotStartPosition == PowerPlotStartPosition.End)
             {
                 if (TraceStartIndex > 0)
                 {
