@@ -32,7 +32,7 @@ namespace VECTOR
         public MarkerLayouts MarkerLayout;
 
         public string StartFreqString = "", StopFreqString = "", MHzPerDivString = "", FilterBwString = "", FilterBwAvgString = "", PowerString = "", dieletricString = "";
-        public bool DislayDieletric, DisplayCalStatus, DisplayPowerOutpuLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
+        public bool DisplayDieletric, DisplayCalStatus, DisplayPowerOutpuLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
         public bool CalibrationS11Enabled, CalibrationS21Enabled, NoGraph;
         public CalibrationStatus CalStatusS11, CalStatusS21;
         public int LabelBorder = 8, CurveSelectedLeftIdx, CurveSelectedRightIdx = 1;
@@ -252,7 +252,7 @@ namespace VECTOR
                 x += Text(g, "S11: " + CalStatusS11, NoteColor, x, yt, 0) + 8;
             if (DisplayCalStatus && CalibrationS21Enabled)
                 x += Text(g, "S21: " + CalStatusS21, NoteColor, x, yt, 0) + 8;
-            if (DislayDieletric)
+            if (DisplayDieletric)
                 x += Text(g, dieletricString, NoteColor, x, yt, 0) + 8;
             if (DisplayPowerOutpuLevel)
                 Text(g, PowerString, NoteColor, x, yt, 0);

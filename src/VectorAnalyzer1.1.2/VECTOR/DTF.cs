@@ -609,7 +609,7 @@ namespace VECTOR
             OutputPower.UiVal = OutputPowerAtAttenuation0dB - OutputPowerAttenuation.UiVal;
             plotter1.PowerString = FormatPowerLevelForPlot(OutputPower.UiVal);
 
-            plotter1.DislayDieletric = true;
+            plotter1.DisplayDieletric = true;
 
             plotter1.dieletricString = "Dielectric: " + string.Format(STR_FMT__DIELECTRIC, Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
 
