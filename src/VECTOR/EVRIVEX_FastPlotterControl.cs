@@ -32,7 +32,7 @@ namespace VECTOR
         public MarkerLayouts MarkerLayout;
 
         public string StartFreqString = "", StopFreqString = "", MHzPerDivString = "", FilterBwString = "", FilterBwAvgString = "", PowerString = "", dieletricString = "";
-        public bool DisplayDieletric, DisplayCalStatus, DisplayPowerOutpuLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
+        public bool DisplayDieletric, DisplayCalStatus, DisplayPowerOutputLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
         public bool CalibrationS11Enabled, CalibrationS21Enabled, NoGraph;
         public CalibrationStatus CalStatusS11, CalStatusS21;
         public int LabelBorder = 8, CurveSelectedLeftIdx, CurveSelectedRightIdx = 1;
@@ -254,7 +254,7 @@ namespace VECTOR
                 x += Text(g, "S21: " + CalStatusS21, NoteColor, x, yt, 0) + 8;
             if (DisplayDieletric)
                 x += Text(g, dieletricString, NoteColor, x, yt, 0) + 8;
-            if (DisplayPowerOutpuLevel)
+            if (DisplayPowerOutputLevel)
                 Text(g, PowerString, NoteColor, x, yt, 0);
         }
 

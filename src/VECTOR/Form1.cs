@@ -370,7 +370,7 @@ namespace VECTOR
          InitPlot();
          //Make Reference line visible/disable
          plotter1.DisplayCalStatus = false;
-         plotter1.DisplayPowerOutpuLevel = false;
+         plotter1.DisplayPowerOutputLevel = false;
          plotter1.RedrawGrid();
 
          //UI MANAGEMENT

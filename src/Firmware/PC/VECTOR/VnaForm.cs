@@ -507,7 +507,7 @@ namespace VECTOR
             InitPlot(true);
             SetPlotGridType();
             plotter1.DisplayCalStatus = true;
-            plotter1.DisplayPowerOutpuLevel = true;
+            plotter1.DisplayPowerOutputLevel = true;
             plotter1.RedrawGrid();
 
             if (HwConnected == true)

@@ -490,7 +490,7 @@ namespace VECTOR
             SetPlotGridType();
 
             plotter1.DisplayCalStatus = true;
-            plotter1.DisplayPowerOutpuLevel = true;
+            plotter1.DisplayPowerOutputLevel = true;
 
             plotter1.RedrawGrid();
             //
