@@ -23,8 +23,8 @@ namespace VECTOR
                     Func<int, int> btn4Function, Func<int, int> btn5Function, Func<int, int> btn6Function,
                     Func<IncrDirection, double, int> knobFunction, Func<int> knobKeyFunction, Func<double, int> enterFunction,
                     Func<double, int> leftArrFunction, Func<double, int> rightArrFunction,
-                    Func<double, int> upArrFunction, Func<double, int> downArrFunction, Func<double, int> upRigthFunction,
-                    Func<double, int> downLeftFunction, Func<double, int> downRigthFunction)
+                    Func<double, int> upArrFunction, Func<double, int> downArrFunction, Func<double, int> upRightFunction,
+                    Func<double, int> downLeftFunction, Func<double, int> downRightFunction)
         {
             Btn1AStr = btn1AStr; Btn1BStr = btn1BStr; Btn2AStr = btn2AStr; Btn2BStr = btn2BStr;
             Btn3AStr = btn3AStr; Btn3BStr = btn3BStr; Btn4AStr = btn4AStr; Btn4BStr = btn4BStr;
@@ -35,7 +35,7 @@ namespace VECTOR
             EnterFunction = enterFunction;
             UpArrFunction = upArrFunction;
             DownArrFunction = downArrFunction;
-            UpRightFunction = upRigthFunction;
+            UpRightFunction = upRightFunction;
         }
 
         public void SetButtonImages(string img1, string img2, string img3, string img4, string img5, string img6)
