@@ -33,7 +33,7 @@ namespace VECTOR
             info.FontAdvancedSize = 8F;
             info.LocXAdvancedText = 230;
             info.LocYAdvancedText = 133;
-            info.WidhtAdvancedText = 252;
+            info.WidthAdvancedText = 252;
             info.HeightAdvancedText = 20;
             SetLbl(info);
         }
@@ -56,7 +56,7 @@ namespace VECTOR
                 this.AdvancedText.Text = deviceInfo.AdvancedInfo;
                 this.AdvancedText.Font = new Font("Microsoft Sans Serif", deviceInfo.FontAdvancedSize);
                 this.AdvancedText.Location = new Point(deviceInfo.LocXAdvancedText, deviceInfo.LocYAdvancedText);
-                this.AdvancedText.Size = new Size(deviceInfo.WidhtAdvancedText, deviceInfo.HeightAdvancedText);
+                this.AdvancedText.Size = new Size(deviceInfo.WidthAdvancedText, deviceInfo.HeightAdvancedText);
             }
             OsInfoText.Text = OSInfo();
         }

@@ -57,7 +57,7 @@ namespace VECTOR
     {
         public string NameProduct, Unit, Version, SerialNumber, Company, Copyright, FrameworkText, AdvancedInfo;
         public float FontAdvancedSize;
-        public int LocXAdvancedText, LocYAdvancedText, WidhtAdvancedText, HeightAdvancedText;
+        public int LocXAdvancedText, LocYAdvancedText, WidthAdvancedText, HeightAdvancedText;
     }
 
     // Output level calibration point (frequency, DDS and DAC words) sent with CMD_SET_FREQ_AND_LEVEL
