@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace VECTOR
 {
-    // The analyzer's half of the plotter: four traces of BasicCplx points, their markers and labels, on Core's grid
+    // The analyzer's half of the plotter: four traces of BasicCplx points, their markers and labels, on the grid the spectrum piece draws
     public partial class EVRIVEX_FastPlotterControl
     {
         public enum MarkerLayouts { TwoColumnsTop, TwoColumnsBottom, OneColumnTopLeft, OneColumnTopRight, OneColumnBottomLeft, OneColumnBottomRight }
@@ -93,7 +93,7 @@ namespace VECTOR
             return new Point(right ? bound_right - w - 2 : bound_left + 2, bottom ? b_bottom - (rows - row) * h - 2 : borderTop + row * h + 2);
         }
 
-        // called by Core's DrawData: Smith chart, reference line, curves and sweep cursors into its pixel buffer
+        // called by the spectrum piece's DrawData: Smith chart, reference line, curves and sweep cursors into its pixel buffer
         void DrawTraceList()
         {
             if (PlotType == PlotTypeEnum.SmithChart)
@@ -160,7 +160,7 @@ namespace VECTOR
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Core's grid in divisions: x from 0 to 1 over DivX columns, y from 0 to DivY rows; none of its SDR extras
+            // the spectrum piece's grid in divisions: x from 0 to 1 over DivX columns, y from 0 to DivY rows; none of its SDR extras
             xRangeStart = yRangeStart = StartFreq = 0;
             xRangeEnd = FreqGridStep = 1;
             yRangeEnd = divY;
