@@ -58,10 +58,7 @@ namespace VECTOR
             {
                 if (!ProcessOskRunning())
                 {
-                    System.Diagnostics.Process proc;
-
-                    proc = Process.Start(@"C:\Windows\System32\OSK.EXE");
-                    oskProcess = proc;
+                    oskProcess = Process.Start(@"C:\Windows\System32\OSK.EXE");
 
                     int wnd = -1;
                     wnd = FindWindow("TFirstForm", "hvkFirstForm");
@@ -213,9 +210,7 @@ namespace VECTOR
 
         public string GetSettingsString()
         {
-            string result = "";
-            result = String.Format("{0};{1};", new object[]{uiVal.ToString(), incrStep.ToString()});
-            return result;
+            return String.Format("{0};{1};", new object[]{uiVal.ToString(), incrStep.ToString()});
         }
     }
 
