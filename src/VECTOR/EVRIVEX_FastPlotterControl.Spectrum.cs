@@ -1196,7 +1196,7 @@ namespace VECTOR
 
                 if (this.EnableBitmapBkg == false)
                 {
-                    for (int i = 0; i < rgbGridValues.Length; i += 4)
+                    for (int i = 0; i < rgbGridValues.Length; i += pixelwidth)
                     {
                         rgbGridValues[i] = this.bkgColor.B;
                         rgbGridValues[i + 1] = this.bkgColor.G;
@@ -1207,7 +1207,7 @@ namespace VECTOR
 
                 sy = "";
 
-                int ss = 4 * bound_right;
+                int ss = pixelwidth * bound_right;
 
                 for (int y = 0; y <= this.divY; y++)
                 {
@@ -1216,7 +1216,7 @@ namespace VECTOR
 
                     if (ShowYLabels)
                     {
-                        for (int x = (4 * borderLeft); x <= (4 * borderLeft) + 4 * 8; x += 4)
+                        for (int x = (pixelwidth * borderLeft); x <= (pixelwidth * borderLeft) + pixelwidth * 8; x += pixelwidth)
                         {
                             rgbGridValues[ycoord * bmpGridData.Stride + x] = this.gridColor.B;
                             rgbGridValues[ycoord * bmpGridData.Stride + x + 1] = this.gridColor.G;
@@ -1225,9 +1225,9 @@ namespace VECTOR
 
                         sy = ydouble.ToString("+##0.##;-##0.##") + YUnitsStr;
                         SizeF size = e.Graphics.MeasureString(sy, this.fontAxis);
-                        int mm = (int)(size.Width) * 4;
+                        int mm = (int)(size.Width) * pixelwidth;
 
-                        for (int x = (4 * borderLeft) + 4 * 8 + mm; x <= ss; x += 4)
+                        for (int x = (pixelwidth * borderLeft) + pixelwidth * 8 + mm; x <= ss; x += pixelwidth)
                         {
 
                             rgbGridValues[ycoord * bmpGridData.Stride + x] = this.gridColor.B;
@@ -1238,7 +1238,7 @@ namespace VECTOR
                     else
                     {
 
-                        for (int x = (4 * borderLeft); x <= ss; x += 4)
+                        for (int x = (pixelwidth * borderLeft); x <= ss; x += pixelwidth)
                         {
                             rgbGridValues[ycoord * bmpGridData.Stride + x] = this.gridColor.B;
                             rgbGridValues[ycoord * bmpGridData.Stride + x + 1] = this.gridColor.G;
@@ -1250,16 +1250,16 @@ namespace VECTOR
 
                 for (int i = borderTop; i <= b_bottom; i++)
                 {
-                    rgbGridValues[(4 * bound_right + i * bmpGridData.Stride)] = this.gridColor.B;
-                    rgbGridValues[(4 * bound_right + i * bmpGridData.Stride) + 1] = this.gridColor.G;
-                    rgbGridValues[(4 * bound_right + i * bmpGridData.Stride) + 2] = this.gridColor.R;
+                    rgbGridValues[(pixelwidth * bound_right + i * bmpGridData.Stride)] = this.gridColor.B;
+                    rgbGridValues[(pixelwidth * bound_right + i * bmpGridData.Stride) + 1] = this.gridColor.G;
+                    rgbGridValues[(pixelwidth * bound_right + i * bmpGridData.Stride) + 2] = this.gridColor.R;
                 }
 
                 for (int i = borderTop; i <= b_bottom; i++)
                 {
-                    rgbGridValues[(4 * this.borderLeft + i * bmpGridData.Stride)] = this.gridColor.B;
-                    rgbGridValues[(4 * this.borderLeft + i * bmpGridData.Stride) + 1] = this.gridColor.G;
-                    rgbGridValues[(4 * this.borderLeft + i * bmpGridData.Stride) + 2] = this.gridColor.R;
+                    rgbGridValues[(pixelwidth * this.borderLeft + i * bmpGridData.Stride)] = this.gridColor.B;
+                    rgbGridValues[(pixelwidth * this.borderLeft + i * bmpGridData.Stride) + 1] = this.gridColor.G;
+                    rgbGridValues[(pixelwidth * this.borderLeft + i * bmpGridData.Stride) + 2] = this.gridColor.R;
                 }
         
 
@@ -1271,9 +1271,9 @@ namespace VECTOR
 
                     for (int i = borderTop; i <= b_bottom; i++)
                     {
-                        rgbGridValues[(4 * pt.X + i * bmpGridData.Stride)] = this.gridColor.B;
-                        rgbGridValues[(4 * pt.X + i * bmpGridData.Stride) + 1] = this.gridColor.G;
-                        rgbGridValues[(4 * pt.X + i * bmpGridData.Stride) + 2] = this.gridColor.R;
+                        rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride)] = this.gridColor.B;
+                        rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride) + 1] = this.gridColor.G;
+                        rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride) + 2] = this.gridColor.R;
                         
                     }
 
@@ -1293,9 +1293,9 @@ namespace VECTOR
                         Point p1 = CalculatePointFreq(xdouble, yRangeEnd);
                         for (int i = borderTop; i <= b_bottom; i++)
                         {
-                            rgbGridValues[(4 * pt.X + i * bmpGridData.Stride)] = this.gridColor.B;
-                            rgbGridValues[(4 * pt.X + i * bmpGridData.Stride) + 1] = this.gridColor.G;
-                            rgbGridValues[(4 * pt.X + i * bmpGridData.Stride) + 2] = this.gridColor.R;
+                            rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride)] = this.gridColor.B;
+                            rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride) + 1] = this.gridColor.G;
+                            rgbGridValues[(pixelwidth * pt.X + i * bmpGridData.Stride) + 2] = this.gridColor.R;
                         }
 
                         xdouble -= FreqGridStep;

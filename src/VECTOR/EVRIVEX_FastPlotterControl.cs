@@ -98,7 +98,7 @@ namespace VECTOR
         {
             if (PlotType == PlotTypeEnum.SmithChart)
                 for (int y = borderTop + 1; y < b_bottom; y++)
-                    for (int x = 4 * bound_left + 4; x < 4 * bound_right; x += 4)
+                    for (int x = pixelwidth * bound_left + pixelwidth; x < pixelwidth * bound_right; x += pixelwidth)
                     {
                         rgbValues[y * bmpData1.Stride + x] = bkgColor.B;
                         rgbValues[y * bmpData1.Stride + x + 1] = bkgColor.G;
