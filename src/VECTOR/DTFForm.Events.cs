@@ -488,7 +488,7 @@ namespace VECTOR
             SetPlotGridType();
 
             plotter1.DisplayCalStatus = true;
-            plotter1.DisplayPowerOutpuLevel = true;
+            plotter1.DisplayPowerOutputLevel = true;
 
             plotter1.RedrawGrid();
             //
@@ -704,7 +704,7 @@ namespace VECTOR
                         }
                         break;
                     case 33://	PAGE UP
-                        CurrentMenu.UpRigthFunction(1);
+                        CurrentMenu.UpRightFunction(1);
                         break;
                     case 34://	PAGE DOWN
                         break;

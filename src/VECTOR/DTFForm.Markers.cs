@@ -40,7 +40,7 @@ namespace VECTOR
                                                    OperatorName,
                                                    Site);
             List<MarkerReportDTF> TraceMkVector = GetTraceMkForReport();
-            ReportViewerForm3 report = new ReportViewerForm3(ReportParam, TraceMkVector, EnableOnScreenKeyboard);
+            ReportViewerFormDTF report = new ReportViewerFormDTF(ReportParam, TraceMkVector, EnableOnScreenKeyboard);
             report.ShowDialog();
         }
 
@@ -298,7 +298,7 @@ namespace VECTOR
 
         private void LoadPreset()
         {
-            PreseLoadForm presetLoad = new PreseLoadForm(GetPresetFileList(), DefaultPresetDir);
+            PresetLoadForm presetLoad = new PresetLoadForm(GetPresetFileList(), DefaultPresetDir);
             presetLoad.SetPosition(new Point(Width / 2 - presetLoad.Width / 2, Height / 2 - presetLoad.Height / 2));
             if (presetLoad.ShowDialog() == DialogResult.OK)
             {
@@ -1048,7 +1048,7 @@ namespace VECTOR
             }
             if (standardplotReg && !SmithplotReg)
             {
-                plotter1.PlotType = PlotTypeEnum.Stantdard;
+                plotter1.PlotType = PlotTypeEnum.Standard;
             }
             else if (!standardplotReg && SmithplotReg)
             {
@@ -1060,7 +1060,7 @@ namespace VECTOR
             }
             else
             {
-                plotter1.PlotType = PlotTypeEnum.Stantdard;
+                plotter1.PlotType = PlotTypeEnum.Standard;
             }
         }
 

@@ -507,7 +507,7 @@ namespace VECTOR
             InitPlot(true);
             SetPlotGridType();
             plotter1.DisplayCalStatus = true;
-            plotter1.DisplayPowerOutpuLevel = true;
+            plotter1.DisplayPowerOutputLevel = true;
             plotter1.RedrawGrid();
 
             if (HwConnected == true)
@@ -735,7 +735,7 @@ namespace VECTOR
                         }
                         break;
                     case (int)(Keys.PageUp):
-                        CurrentMenu.UpRigthFunction(1);
+                        CurrentMenu.UpRightFunction(1);
                         break;
                     
                 }

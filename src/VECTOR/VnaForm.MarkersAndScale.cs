@@ -676,7 +676,7 @@ namespace VECTOR
 			}
 			if (standardOn && !smithOn)
 			{
-				this.plotter1.PlotType = PlotTypeEnum.Stantdard;
+				this.plotter1.PlotType = PlotTypeEnum.Standard;
 				return;
 			}
 			if (!standardOn && smithOn)
@@ -689,7 +689,7 @@ namespace VECTOR
 				this.plotter1.PlotType = PlotTypeEnum.StandardAndSmithChart;
 				return;
 			}
-			this.plotter1.PlotType = PlotTypeEnum.Stantdard;
+			this.plotter1.PlotType = PlotTypeEnum.Standard;
 		}
 
 		private void ChangePlotGridType()
@@ -712,7 +712,7 @@ namespace VECTOR
 			}
 			if (standardOn && !smithOn)
 			{
-				this.plotter1.ChangePlotMode(PlotTypeEnum.Stantdard);
+				this.plotter1.ChangePlotMode(PlotTypeEnum.Standard);
 				return;
 			}
 			if (!standardOn && smithOn)
@@ -725,7 +725,7 @@ namespace VECTOR
 				this.plotter1.ChangePlotMode(PlotTypeEnum.StandardAndSmithChart);
 				return;
 			}
-			this.plotter1.ChangePlotMode(PlotTypeEnum.Stantdard);
+			this.plotter1.ChangePlotMode(PlotTypeEnum.Standard);
 		}
 
 		private void SetAutoscale()

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace VECTOR
 {
-    // The analyzer's half of the plotter: four traces of BasicCplx points, their markers and labels, on Core's grid
+    // The analyzer's half of the plotter: four traces of BasicCplx points, their markers and labels, on the grid the spectrum piece draws
     public partial class EVRIVEX_FastPlotterControl
     {
         public enum MarkerLayouts { TwoColumnsTop, TwoColumnsBottom, OneColumnTopLeft, OneColumnTopRight, OneColumnBottomLeft, OneColumnBottomRight }
@@ -32,7 +32,7 @@ namespace VECTOR
         public MarkerLayouts MarkerLayout;
 
         public string StartFreqString = "", StopFreqString = "", MHzPerDivString = "", FilterBwString = "", FilterBwAvgString = "", PowerString = "", dieletricString = "";
-        public bool DislayDieletric, DisplayCalStatus, DisplayPowerOutpuLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
+        public bool DisplayDieletric, DisplayCalStatus, DisplayPowerOutputLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
         public bool CalibrationS11Enabled, CalibrationS21Enabled, NoGraph;
         public CalibrationStatus CalStatusS11, CalStatusS21;
         public int LabelBorder = 8, CurveSelectedLeftIdx, CurveSelectedRightIdx = 1;
@@ -93,18 +93,18 @@ namespace VECTOR
             return new Point(right ? bound_right - w - 2 : bound_left + 2, bottom ? b_bottom - (rows - row) * h - 2 : borderTop + row * h + 2);
         }
 
-        // called by Core's DrawData: Smith chart, reference line, curves and sweep cursors into its pixel buffer
+        // called by the spectrum piece's DrawData: Smith chart, reference line, curves and sweep cursors into its pixel buffer
         void DrawTraceList()
         {
             if (PlotType == PlotTypeEnum.SmithChart)
                 for (int y = borderTop + 1; y < b_bottom; y++)
-                    for (int x = 4 * bound_left + 4; x < 4 * bound_right; x += 4)
+                    for (int x = pixelwidth * bound_left + pixelwidth; x < pixelwidth * bound_right; x += pixelwidth)
                     {
                         rgbValues[y * bmpData1.Stride + x] = bkgColor.B;
                         rgbValues[y * bmpData1.Stride + x + 1] = bkgColor.G;
                         rgbValues[y * bmpData1.Stride + x + 2] = bkgColor.R;
                     }
-            if (PlotType != PlotTypeEnum.Stantdard)
+            if (PlotType != PlotTypeEnum.Standard)
             {
                 foreach (double r in new[] { 0, 0.2, 0.5, 1, 2, 5 })
                 {
@@ -160,7 +160,7 @@ namespace VECTOR
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            // Core's grid in divisions: x from 0 to 1 over DivX columns, y from 0 to DivY rows; none of its SDR extras
+            // the spectrum piece's grid in divisions: x from 0 to 1 over DivX columns, y from 0 to DivY rows; none of its SDR extras
             xRangeStart = yRangeStart = StartFreq = 0;
             xRangeEnd = FreqGridStep = 1;
             yRangeEnd = divY;
@@ -252,9 +252,9 @@ namespace VECTOR
                 x += Text(g, "S11: " + CalStatusS11, NoteColor, x, yt, 0) + 8;
             if (DisplayCalStatus && CalibrationS21Enabled)
                 x += Text(g, "S21: " + CalStatusS21, NoteColor, x, yt, 0) + 8;
-            if (DislayDieletric)
+            if (DisplayDieletric)
                 x += Text(g, dieletricString, NoteColor, x, yt, 0) + 8;
-            if (DisplayPowerOutpuLevel)
+            if (DisplayPowerOutputLevel)
                 Text(g, PowerString, NoteColor, x, yt, 0);
         }
 

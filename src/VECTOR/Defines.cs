@@ -52,14 +52,14 @@ namespace VECTOR
     public enum TraceState { ON, OFF };
 
     // Перечислитель для типа отсчета на тракове    
-    public enum PowerPlotStarPosition { Begin, End };
+    public enum PowerPlotStartPosition { Begin, End };
 
     // Перечислитель для типа отображения трака    
     public enum TraceDisplayMode { Data, Reference, DataAndReference, DataMinusReference };
 
     // Перечислитель для режима работы анализатора    
     public enum VNAMode { FromFile, SingleShot, Auto };
-    public enum PlotTypeEnum { Stantdard, SmithChart, StandardAndSmithChart }
+    public enum PlotTypeEnum { Standard, SmithChart, StandardAndSmithChart }
 
     public struct PloterColorInfo
     {
