@@ -244,7 +244,7 @@ namespace VECTOR.Tests
                 Assert.Equal("00001", Get<DualFontButton>(f, "btn3").Text2);
                 Key(f, 5);                                     // UI Refresh time
                 Enter(f, "50");
-                Assert.Equal(50, Get<int>(f, "UIResfreshTime"));
+                Assert.Equal(50, Get<int>(f, "UIRefreshTime"));
                 Enter(f, "100");
             });
         }

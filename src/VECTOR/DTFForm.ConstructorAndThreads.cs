@@ -174,7 +174,7 @@ namespace VECTOR
             OutputPower = new IntParameter(0, OUTPUT_POWER_MIN, 1, OUTPUT_POWER_MAX, OUTPUT_POWER_MIN + OUTPUT_POWER_MAX, 10, 1);
             UserCalS11 = new UserCalibration();
             UserCalS21 = new UserCalibration();
-            UIResfreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
+            UIRefreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
             EnableDTFalgorithm = true;
             RangeIncrStepPresets = new double[15] { 0.01, 0.02, 0.05, 0.1, 0.2, 0.5, 1, 2, 5, 10, 20, 50, 100, 200, 500 };
             meterResolution = 1.0;

@@ -366,7 +366,7 @@ namespace VECTOR
         //==============================================================================
         private int SetUITimeIncr(IncrDirection IncrDir, double IncrCount)
         {
-            UIResfreshTime.Incr(IncrDir, IncrCount);
+            UIRefreshTime.Incr(IncrDir, IncrCount);
             LoadMenuSetup2Cb(LBL_LOAD_SETUP2_UI_TIME);
             return 0;
         }
@@ -388,7 +388,7 @@ namespace VECTOR
                     LoadMenuSetup2Cb(LBL_LOAD_SETUP2_NORMAL);
                     return 0;
                 }
-                UIResfreshTime.UiVal = UIRefreshTimeInMilisec;
+                UIRefreshTime.UiVal = UIRefreshTimeInMilisec;
             }
             
             LoadMenuSetup2Cb(LBL_LOAD_SETUP2_UI_TIME);

@@ -943,7 +943,7 @@ namespace VECTOR
         {
             string uiRefreshStr = "";
 
-            uiRefreshStr = string.Format("{0}ms", UIResfreshTime.UiVal.ToString("###,##0"));
+            uiRefreshStr = string.Format("{0}ms", UIRefreshTime.UiVal.ToString("###,##0"));
 
             return uiRefreshStr;
         }

@@ -295,7 +295,7 @@ namespace VECTOR
                 RefreshPlotCb();
 
                 // Wait a certain time
-                Thread.Sleep(UIResfreshTime.UiVal);
+                Thread.Sleep(UIRefreshTime.UiVal);
             }
         }
 
@@ -423,7 +423,7 @@ namespace VECTOR
                     }
                 }
 
-                UIResfreshTime.UiVal = pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue;
+                UIRefreshTime.UiVal = pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue;
 
                 UserCalS11.StartFreq = Convert.ToDouble(pConfig.Settings["DTF"]["SETUP"]["CALS11FREQSTART"].floatValue);
                 UserCalS11.StopFreq = Convert.ToDouble(pConfig.Settings["DTF"]["SETUP"]["CALS11FREQSTOP"].floatValue);
@@ -543,7 +543,7 @@ namespace VECTOR
                         pConfig.Settings["DTF"]["SETUP"][MkSettingName].Value = GenerateMkStatusString(i, j);
                     }
                 }
-                pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue = UIResfreshTime.UiVal;
+                pConfig.Settings["DTF"]["SETUP"]["REFRESHTIME"].intValue = UIRefreshTime.UiVal;
 
                 pConfig.Settings["DTF"]["SETUP"]["CALS11FREQSTART"].floatValue = (float)UserCalS11.StartFreq;
                 pConfig.Settings["DTF"]["SETUP"]["CALS11FREQSTOP"].floatValue = (float)UserCalS11.StopFreq;

@@ -453,7 +453,7 @@ namespace VECTOR
         private bool SaveDataToReferenceFlg;
         private bool ResetReferenceFlg;
         private bool RunVnaThread;
-        private IntParameter UIResfreshTime;
+        private IntParameter UIRefreshTime;
         private Thread VnaThread;
         private bool EnableDTFcalibration;
         private bool EnableDTFalgorithm;

@@ -22,7 +22,7 @@ namespace VECTOR
         private int PlotPointN;
 
         private DoubleParameter MeasuringFrequency;
-        private int UIResfreshTime;
+        private int UIRefreshTime;
         private int Freq_Sampling_Continue;
         private int NSample_Continue;
         private DoubleParameter TrigLevel;
@@ -58,7 +58,7 @@ namespace VECTOR
             PlotPointN = NPOINT;
 
             MeasuringFrequency = new DoubleParameter(MeasuringFrequencyDefault, 0, 1, MaxFreq, MinFreq, 1000, 0.001);
-            UIResfreshTime = 100;
+            UIRefreshTime = 100;
             Freq_Sampling_Continue = 100000;
             NSample_Continue = 200;
             TrigLevel = new DoubleParameter(Trig_dBm_Default, 0, 1, RefLevel_dBm_Max, RefLevel_dBm_Min, 10, 0.1);
@@ -269,7 +269,7 @@ namespace VECTOR
                 TrigLevel.UiVal = pm["SETUP"]["TRIGLEVEL"].floatValue;
                 TrigDir = (IncrDirection)pm["SETUP"]["TRIGDIR"].intValue;
                 Trig_PreTrigIndex.UiVal = pm["SETUP"]["PRETRIG"].intValue;
-                UIResfreshTime = pm["SETUP"]["REFRESHTIME"].intValue;
+                UIRefreshTime = pm["SETUP"]["REFRESHTIME"].intValue;
                 EnableOnScreenKeyboard = pm["SETUP"]["SCREENKEYBOARD"].Value == "on";
             }
             catch (Exception ex)
@@ -316,7 +316,7 @@ namespace VECTOR
                 pm["SETUP"]["TRIGLEVEL"].floatValue = Convert.ToSingle(TrigLevel.UiVal);
                 pm["SETUP"]["TRIGDIR"].intValue = (int)TrigDir;
                 pm["SETUP"]["PRETRIG"].intValue = Trig_PreTrigIndex.UiVal;
-                pm["SETUP"]["REFRESHTIME"].intValue = UIResfreshTime;
+                pm["SETUP"]["REFRESHTIME"].intValue = UIRefreshTime;
                 pm["SETUP"]["SCREENKEYBOARD"].Value = EnableOnScreenKeyboard ? "on" : "off";
 
                 myxml.Save(FilePath);
@@ -347,9 +347,9 @@ namespace VECTOR
                 Freq_Sampling_Continue = 100000;
                 NSample_Continue = 200;
             }
-            if ((UIResfreshTime < 1) || (UIResfreshTime > 10000))
+            if ((UIRefreshTime < 1) || (UIRefreshTime > 10000))
             {
-                UIResfreshTime = 100;
+                UIRefreshTime = 100;
             }
         }
 

@@ -995,7 +995,7 @@ namespace VECTOR
         private string FormatUIRefreshTime()
         {
             string formattedString = "";
-            formattedString = string.Format(STR_FMT__PERIODSAMPLE, UIResfreshTime.ToString("###,##0"));
+            formattedString = string.Format(STR_FMT__PERIODSAMPLE, UIRefreshTime.ToString("###,##0"));
             return formattedString;
         }
 

@@ -1050,15 +1050,15 @@ namespace VECTOR
 
         private int SetUITimeIncr(int incr)
         {
-            UIResfreshTime += incr;
-            if (UIResfreshTime < 1)
+            UIRefreshTime += incr;
+            if (UIRefreshTime < 1)
             {
-                UIResfreshTime = 1;
+                UIRefreshTime = 1;
             }
 
-            if (UIResfreshTime > 10000)
+            if (UIRefreshTime > 10000)
             {
-                UIResfreshTime = 10000;
+                UIRefreshTime = 10000;
             }
 
             return 0;
@@ -1081,16 +1081,16 @@ namespace VECTOR
                     return 0;
                 }
 
-                UIResfreshTime = refreshTime;
+                UIRefreshTime = refreshTime;
 
-                if (UIResfreshTime < 1)
+                if (UIRefreshTime < 1)
                 {
-                    UIResfreshTime = 1;
+                    UIRefreshTime = 1;
                 }
 
-                if (UIResfreshTime > 10000)
+                if (UIRefreshTime > 10000)
                 {
-                    UIResfreshTime = 10000;
+                    UIRefreshTime = 10000;
                 }
                 LoadMenuSetup1Cb(5);
             }

@@ -37,7 +37,7 @@ namespace VECTOR
             // the *Cb callbacks need the running form (under Mono not yet during Form1_Load)
             while (RunPMThread && !InvokeRequired)
             {
-                Thread.Sleep(UIResfreshTime);
+                Thread.Sleep(UIRefreshTime);
             }
             while (RunPMThread)
             {
@@ -60,7 +60,7 @@ namespace VECTOR
                         if (PMselect == MINICIRCUIT)
                         {
                             // one point each refresh period
-                            Period_Continue = UIResfreshTime;
+                            Period_Continue = UIRefreshTime;
                             double power = ReadPower(PowerMeter);
                             if (TracePwrUnitsVector == TracePwrUnits.dBm)
                             {
@@ -96,7 +96,7 @@ namespace VECTOR
                         break;
                 }
                 LastStatus = Status;
-                Thread.Sleep(UIResfreshTime);
+                Thread.Sleep(UIRefreshTime);
             }
         }
 

@@ -19,7 +19,7 @@ namespace VECTOR
     public partial class SAForm : Form
     {
         //the time of the update of the RX signal (future improvement)
-        int UIResfreshTime = 1;
+        int UIRefreshTime = 1;
         bool SendSweepTableFlag = true; //this is used to force the sending the initial sweep table
 
         #region SUPPORT VARIABLES

@@ -329,7 +329,7 @@ namespace VECTOR
 					}
 				}
 				RefreshPlotCb();
-				Thread.Sleep(UIResfreshTime);
+				Thread.Sleep(UIRefreshTime);
 			}
 		}
 		#endregion
@@ -445,7 +445,7 @@ namespace VECTOR
 						LoadMkStatusFromString(myxml.Settings["SA"]["SETUP"][Keyword].Value, i, j);
 					}
 				}
-				UIResfreshTime = myxml.Settings["SA"]["SETUP"]["REFRESHTIME"].intValue;
+				UIRefreshTime = myxml.Settings["SA"]["SETUP"]["REFRESHTIME"].intValue;
 				if (myxml.Settings["SA"]["SETUP"]["SCREENKEYBOARD"].Value == "on")
 				{
 					EnableOnScreenKeyboard = true;
@@ -595,7 +595,7 @@ namespace VECTOR
 					}
 				}
 				
-				myxml.Settings["SA"]["SETUP"]["REFRESHTIME"].intValue = UIResfreshTime;
+				myxml.Settings["SA"]["SETUP"]["REFRESHTIME"].intValue = UIRefreshTime;
 				if (EnableOnScreenKeyboard)
 				{
 					myxml.Settings["SA"]["SETUP"]["SCREENKEYBOARD"].Value = "on";

@@ -426,7 +426,7 @@ namespace VECTOR
         {
             string strUIRefreshTime = "";
 
-            strUIRefreshTime = string.Format("{0}ms", UIResfreshTime.ToString("###,##0"));
+            strUIRefreshTime = string.Format("{0}ms", UIRefreshTime.ToString("###,##0"));
 
             return strUIRefreshTime;
         }

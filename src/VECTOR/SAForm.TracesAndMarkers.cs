@@ -102,16 +102,16 @@ namespace VECTOR
         }
         private int SetUITimeIncr(IncrDirection IncrDir, double IncCount)
         {
-            this.UIResfreshTime += (IncrDir == IncrDirection.Up ? 1 : -1) * Convert.ToInt32(IncCount + 0.5);
+            this.UIRefreshTime += (IncrDir == IncrDirection.Up ? 1 : -1) * Convert.ToInt32(IncCount + 0.5);
 
-            if (this.UIResfreshTime < 1)
+            if (this.UIRefreshTime < 1)
             {
-                this.UIResfreshTime = 1;
+                this.UIRefreshTime = 1;
             }
 
-            if (this.UIResfreshTime > 10000)
+            if (this.UIRefreshTime > 10000)
             {
-                this.UIResfreshTime = 10000;
+                this.UIRefreshTime = 10000;
             }
 
             LoadMenuSetup2Cb(1);
@@ -136,16 +136,16 @@ namespace VECTOR
                     LoadMenuSetup2Cb(0);
                     return 0;
                 }
-                this.UIResfreshTime = val;
+                this.UIRefreshTime = val;
 
-                if (this.UIResfreshTime < 1)
+                if (this.UIRefreshTime < 1)
                 {
-                    this.UIResfreshTime = 1;
+                    this.UIRefreshTime = 1;
                 }
 
-                if (this.UIResfreshTime > 10000)
+                if (this.UIRefreshTime > 10000)
                 {
-                    this.UIResfreshTime = 10000;
+                    this.UIRefreshTime = 10000;
                 }
             }
 

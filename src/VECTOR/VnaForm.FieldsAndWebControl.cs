@@ -284,7 +284,7 @@ namespace VECTOR
         private bool ResetReferenceFlg;
 
         // UI Resfresh time
-        private IntParameter UIResfreshTime;
+        private IntParameter UIRefreshTime;
 
         //VNA THREAD FUNCTIONS
         private bool RunVnaThread;

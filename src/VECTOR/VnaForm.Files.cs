@@ -414,7 +414,7 @@ namespace VECTOR
                     for (int j = 0; j < MARKER_PER_TRACE; j++)
                         LoadMkStatusFromString(setup[string.Format("MK{0}{1}", i, j)].Value, i, j);
                 CoupledMarkers.UiVal = setup["COUPLEDMK"].intValue;
-                UIResfreshTime.UiVal = setup["REFRESHTIME"].intValue;
+                UIRefreshTime.UiVal = setup["REFRESHTIME"].intValue;
 
                 UserCalS11.StartFreq = Convert.ToDouble(setup["CALS11FREQSTART"].floatValue);
                 UserCalS11.StopFreq = Convert.ToDouble(setup["CALS11FREQSTOP"].floatValue);
@@ -489,7 +489,7 @@ namespace VECTOR
                     for (int j = 0; j < MARKER_PER_TRACE; j++)
                         setup[string.Format("MK{0}{1}", i, j)].Value = GenerateMkStatusString(i, j);
                 setup["COUPLEDMK"].intValue = CoupledMarkers.UiVal;
-                setup["REFRESHTIME"].intValue = UIResfreshTime.UiVal;
+                setup["REFRESHTIME"].intValue = UIRefreshTime.UiVal;
                 setup["CALS11FREQSTART"].floatValue = (float)UserCalS11.StartFreq;
                 setup["CALS11FREQSTOP"].floatValue = (float)UserCalS11.StopFreq;
                 setup["CALS11POINT"].intValue = UserCalS11.PointNumber;

@@ -433,7 +433,7 @@ namespace VECTOR
 
         private string FormatUIRefreshTime()
         {
-            return string.Format("{0}ms", UIResfreshTime.UiVal.ToString("###,##0"));
+            return string.Format("{0}ms", UIRefreshTime.UiVal.ToString("###,##0"));
         }
 
         private void LoadMenuSetup(int SelectedParameter)

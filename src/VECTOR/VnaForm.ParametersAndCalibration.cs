@@ -565,7 +565,7 @@ namespace VECTOR
         #region UI Resfresh Time management
         private int SetUITimeIncr(IncrDirection IncrDir, double IncrCount)
         {
-            UIResfreshTime.Incr(IncrDir, IncrCount);
+            UIRefreshTime.Incr(IncrDir, IncrCount);
             LoadMenuSetup2Cb(1);
             return 0;
         }
@@ -587,7 +587,7 @@ namespace VECTOR
                     LoadMenuSetup2Cb(0);
                     return 0;
                 }
-                UIResfreshTime.UiVal = newVal;
+                UIRefreshTime.UiVal = newVal;
             }
             LoadMenuSetup2Cb(1);
 

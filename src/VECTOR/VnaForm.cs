@@ -83,7 +83,7 @@ namespace VECTOR
             MaxOutputPowerAttenuation = DEFAULT_MAX_OUTPUT_POWER_ATTENUATION;
             UserCalS11 = new UserCalibration();
             UserCalS21 = new UserCalibration();
-            UIResfreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
+            UIRefreshTime = new IntParameter(1, 1, 1, 10000, 1, 100, 1);
             SettingFilePath = "Settings.xml";
             CalibrationS11Enabled = true;
             CalibrationS21Enabled = true;
@@ -224,7 +224,7 @@ namespace VECTOR
                     }
                 }
                 RefreshPlotCb();
-                Thread.Sleep(UIResfreshTime.UiVal);
+                Thread.Sleep(UIRefreshTime.UiVal);
             }
         }
 
