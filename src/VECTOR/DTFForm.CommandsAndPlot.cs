@@ -230,7 +230,7 @@ namespace VECTOR
                 {
 
 
-                    if (PNA4500DllInterfaceClass.DecodeCmdVNALib(VNA_CMD_GET_OTUPUT_LEVEL_PARAM, ref Buff, ref BufferSize) < 0)
+                    if (PNA4500DllInterfaceClass.DecodeCmdVNALib(VNA_CMD_GET_OUTPUT_LEVEL_PARAM, ref Buff, ref BufferSize) < 0)
                     {
                         Ret = -1;
                     }

@@ -228,9 +228,9 @@ namespace VECTOR
                         }
                     }
 
-                    if ((status1 & VNA_STAUS_CAL_TERM_FLG) == VNA_STAUS_CAL_TERM_FLG)
+                    if ((status1 & VNA_STATUS_CAL_TERM_FLG) == VNA_STATUS_CAL_TERM_FLG)
                     {   // The calibration is done, we can reset the soft trigger
-                        CmdResetStatus(VNA_STAUS_CAL_TERM_FLG);
+                        CmdResetStatus(VNA_STATUS_CAL_TERM_FLG);
                         SetLblVisibleCb(lblCalibration, false);
                         UICalibMode = false;
                     }

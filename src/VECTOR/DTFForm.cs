@@ -172,9 +172,9 @@ namespace VECTOR
         /// </summary>
         private const int DEFAULT_OUTPUT_POWER = 0;
 
-        private const int VNA_STAUS_CAL_TERM_FLG = 0x00000001;
-        private const int VNA_STAUS_OVERLOAD_R = 0x00000002;
-        private const int VNA_STAUS_OVERLOAD_M = 0x00000004;
+        private const int VNA_STATUS_CAL_TERM_FLG = 0x00000001;
+        private const int VNA_STATUS_OVERLOAD_R = 0x00000002;
+        private const int VNA_STATUS_OVERLOAD_M = 0x00000004;
 
         #endregion constants
 
@@ -344,7 +344,7 @@ namespace VECTOR
         private const int CMD_GET_MIN_MEAS_TIME = 11;//0x0B;       // Inform VNA to read the minimum sweep time
         private const int CMD_SET_FREQ_AND_LEVEL = 12;//0x0C;       // Inform VNA to output the freq and level
         private const int VNA_CMD_GET_CALIB_DISC_FREQ = 13;//0x0D;       // Read the discontinuity frequencies
-        private const int VNA_CMD_GET_OTUPUT_LEVEL_PARAM = 14;//0x0E;       // Read the output level parameters
+        private const int VNA_CMD_GET_OUTPUT_LEVEL_PARAM = 14;//0x0E;       // Read the output level parameters
         private const int VNA_CMD_GET_INFO_DEV = 16;//0x10;
 
         private const int VNA_CMD_DTF_CALCULATION = 0x84;

@@ -60,7 +60,7 @@ namespace VECTOR
         private const int MARKER_06_INDEX = 5;
         private const int MARKER_07_INDEX = 6;
         private const int MARKER_08_INDEX = 7;
-        private const int VNA_STAUS_CAL_TERM_FLG = 1;
+        private const int VNA_STATUS_CAL_TERM_FLG = 1;
         private const int USB_PACKET_SIZE = 64;
         private const int CMD_SWEEP_TABLE = 4;
         private const int CMD_RECV_DATA = 5;

@@ -52,9 +52,9 @@ namespace VECTOR
         private const int DEFAULT_MAX_OUTPUT_POWER_AT0dB = 10;
         private const int DEFAULT_OUTPUT_POWER = 0;
         // VNA Status 
-        private const int VNA_STAUS_CAL_TERM_FLG = 0X1;
-        private const int VNA_STAUS_OVERLOAD_R = 0x2;
-        private const int VNA_STAUS_OVERLOAD_M = 0x4;
+        private const int VNA_STATUS_CAL_TERM_FLG = 0X1;
+        private const int VNA_STATUS_OVERLOAD_R = 0x2;
+        private const int VNA_STATUS_OVERLOAD_M = 0x4;
         // commands
         private const int CMD_SWEEP_TABLE = 0x4;
         private const int CMD_RECV_DATA = 0x5;
@@ -66,7 +66,7 @@ namespace VECTOR
         private const int CMD_GET_MIN_MEAS_TIME = 0xB;
         private const int CMD_SET_FREQ_AND_LEVEL = 0xC;
         private const int VNA_CMD_GET_CALIB_DISC_FREQ = 0xD;
-        private const int VNA_CMD_GET_OTUPUT_LEVEL_PARAM = 0xE;
+        private const int VNA_CMD_GET_OUTPUT_LEVEL_PARAM = 0xE;
         private const int VNA_CMD_GET_INFO_DEV = 0x10;
 
         private const int USB_PACKET_SIZE = 64; // pkt usb cmd = 64

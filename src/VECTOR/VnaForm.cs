@@ -205,11 +205,11 @@ namespace VECTOR
                             }
                         }
                     }
-                    SetLblVisibleCb(lblOvl, (status & (VNA_STAUS_OVERLOAD_R | VNA_STAUS_OVERLOAD_M)) != 0);
+                    SetLblVisibleCb(lblOvl, (status & (VNA_STATUS_OVERLOAD_R | VNA_STATUS_OVERLOAD_M)) != 0);
 
-                    if ((status & VNA_STAUS_CAL_TERM_FLG) != 0)
+                    if ((status & VNA_STATUS_CAL_TERM_FLG) != 0)
                     {
-                        CmdResetStatus(VNA_STAUS_CAL_TERM_FLG);
+                        CmdResetStatus(VNA_STATUS_CAL_TERM_FLG);
                         SetLblVisibleCb(lblCalibration, false);
                         UICalibMode = false;
                     }
@@ -530,7 +530,7 @@ namespace VECTOR
         {
             byte[] data = new byte[0];
             int len = 0;
-            if (!UseHW || PNA4500DllInterfaceClass.DecodeCmdVNALib(VNA_CMD_GET_OTUPUT_LEVEL_PARAM, ref data, ref len) < 0)
+            if (!UseHW || PNA4500DllInterfaceClass.DecodeCmdVNALib(VNA_CMD_GET_OUTPUT_LEVEL_PARAM, ref data, ref len) < 0)
                 return -1;
             OutputPowerAtAttenuation0dB = BitConverter.ToInt32(data, 0);
             MaxOutputPowerAttenuation = BitConverter.ToInt32(data, 4);
