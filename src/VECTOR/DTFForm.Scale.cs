@@ -195,7 +195,7 @@ namespace VECTOR
         }
 
         //==============================================================================
-        private string FormatScaleString2(int traceIndex)
+        private string FormatScaleUnit(int traceIndex)
         {
             string lbl = "";
 
@@ -250,7 +250,7 @@ namespace VECTOR
         }
 
         //==============================================================================
-        private string FormatRefLevel2(int traceIndex)
+        private string FormatRefLevelUnit(int traceIndex)
         {
             string lbl = "";
 

@@ -748,7 +748,7 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevel2(TraceSelected - 1));
+                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevelUnit(TraceSelected - 1));
                     txtParamEdit.Text = RefLevel[GetTraceMeasId(TraceFormatVector[TraceSelected - 1]), TraceSelected - 1].UiVal.ToString("##0.0");
                     CurrentMenu.EnterFunction = SetRefLevel;
                     CurrentMenu.KnobFunction = SetRefLevelIncr;
@@ -766,7 +766,7 @@ namespace VECTOR
                     break;
 
                 case 3:
-                    lblParamName.Text = string.Format("Scale {0}", FormatScaleString2(TraceSelected - 1));
+                    lblParamName.Text = string.Format("Scale {0}", FormatScaleUnit(TraceSelected - 1));
                     int measId = GetTraceMeasId(TraceFormatVector[TraceSelected - 1]);
                     txtParamEdit.Text = PointPerDivPreset[measId][PointPerDivIdx[measId, TraceSelected - 1].UiVal].ToString("##0.0");
                     CurrentMenu.EnterFunction = SetPointPerDivIdx;

@@ -878,7 +878,7 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevel2());
+                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevelUnit());
                     txtParamEdit.Text = RefLevel[GetTraceMeasId(TracePwrUnitsVector)].UiVal.ToString("##0.#");
                     CurrentMenu.EnterFunction = SetRefLevel;
                     CurrentMenu.KnobFunction = SetRefLevelIncr;
@@ -893,7 +893,7 @@ namespace VECTOR
                     SetButtonUnderline(SelectedParameter);
                     break;
                 case 3:
-                    lblParamName.Text = string.Format("Scale {0}", FormatScaleString2());
+                    lblParamName.Text = string.Format("Scale {0}", FormatScaleUnit());
                     txtParamEdit.Text = PointPerDiv[GetTraceMeasId(TracePwrUnitsVector)].UiVal.ToString("##0.#");
                     CurrentMenu.EnterFunction = SetPointPerDiv;
                     CurrentMenu.KnobFunction = SetPointPerDivIncr;

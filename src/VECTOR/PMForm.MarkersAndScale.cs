@@ -713,7 +713,7 @@ namespace VECTOR
             return ScaleString;
         }
         // unit string of PointPerDiv
-        private string FormatScaleString2()
+        private string FormatScaleUnit()
         {
             string ScaleString = "";
 
@@ -765,7 +765,7 @@ namespace VECTOR
             return ScaleString;
         }
         // unit string of RefLevel
-        private string FormatRefLevel2()
+        private string FormatRefLevelUnit()
         {
             string ScaleString = "";
 

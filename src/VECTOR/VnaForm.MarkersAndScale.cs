@@ -973,7 +973,7 @@ namespace VECTOR
 			return result;
 		}
 
-		private string FormatScaleString2(int traceIndex)
+		private string FormatScaleUnit(int traceIndex)
 		{
 			string result = "";
 			switch (this.TraceFormatVector[traceIndex])
@@ -1016,7 +1016,7 @@ namespace VECTOR
 			return result;
 		}
 
-		private string FormatRefLevel2(int traceIndex)
+		private string FormatRefLevelUnit(int traceIndex)
 		{
 			string result = "";
 			if (this.TraceFormatVector[traceIndex] == TraceFormat.LogMag)

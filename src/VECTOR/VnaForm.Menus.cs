@@ -378,7 +378,7 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevel2(n));
+                    lblParamName.Text = string.Format("Ref. Level {0}", FormatRefLevelUnit(n));
                     txtParamEdit.Text = RefLevel[measId, n].UiVal.ToString("##0.0");
                     CurrentMenu.EnterFunction = SetRefLevel;
                     CurrentMenu.KnobFunction = SetRefLevelIncr;
@@ -392,7 +392,7 @@ namespace VECTOR
                     SetButtonUnderline(SelectedParameter);
                     break;
                 case 3:
-                    lblParamName.Text = string.Format("Scale {0}", FormatScaleString2(n));
+                    lblParamName.Text = string.Format("Scale {0}", FormatScaleUnit(n));
                     txtParamEdit.Text = PointPerDivPreset[measId][PointPerDivIdx[measId, n].UiVal].ToString("##0.0");
                     CurrentMenu.EnterFunction = SetPointPerDivIdx;
                     CurrentMenu.KnobFunction = SetPointPerDivIdxIncr;
