@@ -160,7 +160,7 @@ namespace VECTOR
             this.pictureBoxKeyboard.Size = new Size(32, 32);
             this.pictureBoxKeyboard.BackColor = Color.Gainsboro;
             this.pictureBoxKeyboard.Visible = false;
-            this.pictureBoxKeyboard.Click += new System.EventHandler(this.pictureBox1_Click);
+            this.pictureBoxKeyboard.Click += new System.EventHandler(this.pictureBoxKeyboard_Click);
             this.pictureCharge.BackgroundImageLayout = ImageLayout.Zoom;
             this.pictureCharge.Location = new Point(660, 444);
             this.pictureCharge.Name = "pictureCharge";

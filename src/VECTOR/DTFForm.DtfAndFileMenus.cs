@@ -95,11 +95,11 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    StartOSK1(true);
+                    StartOsk(true);
                     SaveGraphics();
                     break;
                 case 2:
-                    StartOSK1(true);
+                    StartOsk(true);
                     SaveTrace();
                     break;
                 case 3:
@@ -114,7 +114,7 @@ namespace VECTOR
 
                     if (txtParamEdit.SelectionLength == 0) txtParamEdit.SelectAll();
                     SetButtonUnderline(SelectedParameter);
-                    StartOSK1(true);
+                    StartOsk(true);
                     break;
                 case 5:
                     lblParamName.Text = "Site";
@@ -125,7 +125,7 @@ namespace VECTOR
 
                     if (txtParamEdit.SelectionLength == 0) txtParamEdit.SelectAll();
                     SetButtonUnderline(SelectedParameter);
-                    StartOSK1(true);
+                    StartOsk(true);
                     break;
                 case 6:
                     LoadMenuUtility(0);

@@ -149,7 +149,7 @@ public partial class DTFForm: Form
         return ret;
     }
 
-    private void StartOSK1(bool force)      // Start the OSK from the 2 parameters events
+    private void StartOsk(bool force)      // Start the OSK from the 2 parameters events
     {
         if (!EnableOnScreenKeyboard) return;
 
@@ -164,14 +164,14 @@ public partial class DTFForm: Form
         }
     }
 
-    private void pictureBox1_Click(object sender, EventArgs e)
+    private void pictureBoxKeyboard_Click(object sender, EventArgs e)
     {
-        StartOSK1(false);
+        StartOsk(false);
     }
 
     private void lblParamName_Click(object sender, EventArgs e)
     {
-        StartOSK1(false);
+        StartOsk(false);
     }
 
     // Menu system for Measurement Setups

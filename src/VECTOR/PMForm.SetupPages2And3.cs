@@ -511,7 +511,7 @@ namespace VECTOR
         }
 
 
-        private void StartOSK1(bool force)
+        private void StartOsk(bool force)
         {
 
             if (EnableOnScreenKeyboard == false) return;
@@ -530,14 +530,14 @@ namespace VECTOR
         }
 
 
-        private void pictureBox1_Click(object sender, EventArgs e)
+        private void pictureBoxKeyboard_Click(object sender, EventArgs e)
         {
-            StartOSK1(false);
+            StartOsk(false);
         }
 
         private void lblParamName_Click(object sender, EventArgs e)
         {
-            StartOSK1(false);
+            StartOsk(false);
         }
 
 

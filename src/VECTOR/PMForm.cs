@@ -879,11 +879,11 @@ namespace VECTOR
 			switch (SelectedButton)
 			{
 				case 1:
-					StartOSK1(true);
+					StartOsk(true);
 					SaveGraphics();
 					break;
 				case 2:
-					StartOSK1(true);
+					StartOsk(true);
 					SaveTrace();
 					break;
 				case 3:

@@ -113,7 +113,7 @@ namespace VECTOR
             pictureBoxKeyboard.BackColor = Color.DimGray;
             pictureBoxKeyboard.SetBounds(608, 456, 28, 18);
             pictureBoxKeyboard.Visible = false;
-            pictureBoxKeyboard.Click += pictureBox1_Click;
+            pictureBoxKeyboard.Click += pictureBoxKeyboard_Click;
 
             // messages over the plot
             labelMode.ForeColor = Color.White;

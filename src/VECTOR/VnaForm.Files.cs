@@ -59,11 +59,11 @@ namespace VECTOR
             switch (SelectedParameter)
             {
                 case 1:
-                    StartOSK1(true);
+                    StartOsk(true);
                     SaveGraphics();
                     break;
                 case 2:
-                    StartOSK1(true);
+                    StartOsk(true);
                     SaveTrace();
                     break;
                 case 3:
@@ -71,11 +71,11 @@ namespace VECTOR
                     break;
                 case 4:
                     SetupParam("Operator", OperatorName, SaveOperator, Fnull, SelectedParameter);
-                    StartOSK1(true);
+                    StartOsk(true);
                     break;
                 case 5:
                     SetupParam("Site", Site, SaveSite, Fnull, SelectedParameter);
-                    StartOSK1(true);
+                    StartOsk(true);
                     break;
                 case 6:
                     LoadMenuUtility(0);

@@ -594,7 +594,7 @@ namespace VECTOR
             return 0;
         }
 
-        private void StartOSK1(bool force)
+        private void StartOsk(bool force)
         {
             if (!EnableOnScreenKeyboard)
                 return;
@@ -606,14 +606,14 @@ namespace VECTOR
                 OskInterface.SetOnScreenKeyboardVisible(false);
         }
 
-        private void pictureBox1_Click(object sender, EventArgs e)
+        private void pictureBoxKeyboard_Click(object sender, EventArgs e)
         {
-            StartOSK1(false);
+            StartOsk(false);
         }
 
         private void lblParamName_Click(object sender, EventArgs e)
         {
-            StartOSK1(false);
+            StartOsk(false);
         }
         #endregion
 
