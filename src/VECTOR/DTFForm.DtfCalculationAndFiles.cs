@@ -791,7 +791,7 @@ namespace VECTOR
             int borderTop = this.plotter1.BorderTop;
             int width = this.plotter1.Width;
             int height = this.plotter1.Height;
-            PloterColorInfo ColorBackup = BackupColorInfo(this.plotter1);
+            PlotterColorInfo ColorBackup = BackupColorInfo(this.plotter1);
             bool DisplayReferenceMarkers = this.plotter1.DisplayRefMarkers;
             bool DisplayLeyenda = this.plotter1.DisplayTraceLegend;
             bool DisplayShowDateTime = this.plotter1.DisplayDateTime;
@@ -841,9 +841,9 @@ namespace VECTOR
             }
         }
 
-        private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
+        private PlotterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
         {
-            PloterColorInfo colorInfo = new PloterColorInfo();
+            PlotterColorInfo colorInfo = new PlotterColorInfo();
             colorInfo.BkgColor = plotter.BkgColor;
             colorInfo.GridColor = plotter.GridColor;
             colorInfo.RefLineColor = plotter.RefLineColor;
@@ -875,7 +875,7 @@ namespace VECTOR
             plotter.NoteColor = Color.Black;
         }
 
-        private void RestorePlotterColor(EVRIVEX_FastPlotterControl plotter, PloterColorInfo info)
+        private void RestorePlotterColor(EVRIVEX_FastPlotterControl plotter, PlotterColorInfo info)
         {
             plotter.BkgColor = info.BkgColor;
             plotter.GridColor = info.GridColor;

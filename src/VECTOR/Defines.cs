@@ -61,7 +61,7 @@ namespace VECTOR
     public enum VNAMode { FromFile, SingleShot, Auto };
     public enum PlotTypeEnum { Standard, SmithChart, StandardAndSmithChart }
 
-    public struct PloterColorInfo
+    public struct PlotterColorInfo
     {
         public Color BkgColor;
         public Color GridColor;

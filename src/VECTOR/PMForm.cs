@@ -342,7 +342,7 @@ namespace VECTOR
 			}
 		}
 
-		private struct PloterColorInfo
+		private struct PlotterColorInfo
 		{
 			public Color BkgColor;
 			public Color GridColor;
@@ -358,9 +358,9 @@ namespace VECTOR
 			public Color NoteColor;
 		}
 
-		private PloterColorInfo BackupColorInfo(EVRIVEX_PwrPlotterControl plotter)
+		private PlotterColorInfo BackupColorInfo(EVRIVEX_PwrPlotterControl plotter)
 		{
-			PloterColorInfo info = new PloterColorInfo
+			PlotterColorInfo info = new PlotterColorInfo
 			{
 				BkgColor = plotter.BkgColor,
 				GridColor = plotter.GridColor,
@@ -387,7 +387,7 @@ namespace VECTOR
 			plotter.NoteColor = Color.Black;
 		}
 
-		private void RestorePlotterColor(EVRIVEX_PwrPlotterControl plotter, PloterColorInfo info)
+		private void RestorePlotterColor(EVRIVEX_PwrPlotterControl plotter, PlotterColorInfo info)
 		{
 			plotter.BkgColor = info.BkgColor;
 			plotter.GridColor = info.GridColor;

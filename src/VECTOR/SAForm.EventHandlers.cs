@@ -688,7 +688,7 @@ namespace VECTOR
          int savedWidth = plotter1.Width;
          int savedHeight = plotter1.Height;
 
-         PloterColorInfo info = BackupColorInfo(plotter1);
+         PlotterColorInfo info = BackupColorInfo(plotter1);
          //Reference markers
          bool savedRefMarkers = plotter1.DisplayRefMarkers;
          bool savedTraceLegend = plotter1.DisplayTraceLegend;
@@ -739,9 +739,9 @@ namespace VECTOR
          }
       }
 
-      private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
+      private PlotterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
       {
-         PloterColorInfo ci = new PloterColorInfo()
+         PlotterColorInfo ci = new PlotterColorInfo()
          {
             BkgColor = plotter.BkgColor,
             GridColor = plotter.GridColor,
@@ -791,7 +791,7 @@ namespace VECTOR
       }
 
       private void RestorePlotterColor(EVRIVEX_FastPlotterControl plotter,
-         PloterColorInfo info)
+         PlotterColorInfo info)
       {
          plotter.BkgColor = info.BkgColor;
          plotter.GridColor = info.GridColor;

@@ -134,7 +134,7 @@ namespace VECTOR
         {
             int borderTop = plotter1.BorderTop, width = plotter1.Width, height = plotter1.Height, labelBorder = plotter1.LabelBorder;
             bool refMk = plotter1.DisplayRefMarkers, legend = plotter1.DisplayTraceLegend, dateTime = plotter1.DisplayDateTime, rect = plotter1.DisplayBorderRectangle;
-            PloterColorInfo colors = BackupColorInfo(plotter1);
+            PlotterColorInfo colors = BackupColorInfo(plotter1);
 
             try
             {
@@ -175,9 +175,9 @@ namespace VECTOR
             }
         }
 
-        private PloterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
+        private PlotterColorInfo BackupColorInfo(EVRIVEX_FastPlotterControl plotter)
         {
-            PloterColorInfo info = new PloterColorInfo();
+            PlotterColorInfo info = new PlotterColorInfo();
             info.BkgColor = plotter.BkgColor;
             info.GridColor = plotter.GridColor;
             info.RefLineColor = plotter.RefLineColor;
@@ -207,7 +207,7 @@ namespace VECTOR
             plotter.NoteColor = Color.Black;
         }
 
-        private void RestorePlotterColor(EVRIVEX_FastPlotterControl plotter, PloterColorInfo info)
+        private void RestorePlotterColor(EVRIVEX_FastPlotterControl plotter, PlotterColorInfo info)
         {
             plotter.BkgColor = info.BkgColor;
             plotter.GridColor = info.GridColor;
