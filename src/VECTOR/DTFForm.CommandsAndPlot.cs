@@ -593,9 +593,9 @@ namespace VECTOR
             OutputPower.UiVal = OutputPowerAtAttenuation0dB - OutputPowerAttenuation.UiVal;
             plotter1.PowerString = FormatPowerLevelForPlot(OutputPower.UiVal);
 
-            plotter1.DisplayDieletric = true;
+            plotter1.DisplayDielectric = true;
 
-            plotter1.dieletricString = "Dielectric: " + string.Format(STR_FMT__DIELECTRIC, Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
+            plotter1.dielectricString = "Dielectric: " + string.Format(STR_FMT__DIELECTRIC, Dielectric.UiVal.ToString(TO_STR__DIELECTRIC));
 
 
             plotter1.FilterBwString = FormatFilterBwt();

@@ -31,8 +31,8 @@ namespace VECTOR
         public Marker[,] markers = new Marker[4, 8];
         public MarkerLayouts MarkerLayout;
 
-        public string StartFreqString = "", StopFreqString = "", MHzPerDivString = "", FilterBwString = "", FilterBwAvgString = "", PowerString = "", dieletricString = "";
-        public bool DisplayDieletric, DisplayCalStatus, DisplayPowerOutputLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
+        public string StartFreqString = "", StopFreqString = "", MHzPerDivString = "", FilterBwString = "", FilterBwAvgString = "", PowerString = "", dielectricString = "";
+        public bool DisplayDielectric, DisplayCalStatus, DisplayPowerOutputLevel, DisplayRefMarkers, DisplayTraceLegend, DisplayDateTime, DisplayBorderRectangle;
         public bool CalibrationS11Enabled, CalibrationS21Enabled, NoGraph;
         public CalibrationStatus CalStatusS11, CalStatusS21;
         public int LabelBorder = 8, CurveSelectedLeftIdx, CurveSelectedRightIdx = 1;
@@ -252,8 +252,8 @@ namespace VECTOR
                 x += Text(g, "S11: " + CalStatusS11, NoteColor, x, yt, 0) + 8;
             if (DisplayCalStatus && CalibrationS21Enabled)
                 x += Text(g, "S21: " + CalStatusS21, NoteColor, x, yt, 0) + 8;
-            if (DisplayDieletric)
-                x += Text(g, dieletricString, NoteColor, x, yt, 0) + 8;
+            if (DisplayDielectric)
+                x += Text(g, dielectricString, NoteColor, x, yt, 0) + 8;
             if (DisplayPowerOutputLevel)
                 Text(g, PowerString, NoteColor, x, yt, 0);
         }
